@@ -1,0 +1,16 @@
+using System.Net.Sockets;
+using log4net;
+using vri18n;
+using System.Windows.Forms;
+
+namespace dortarel.Weighing
+{
+    /// <summary>
+    /// Holds a TcpClient field that nothing here uses.
+    /// </summary>
+    class WeMachNetworkClient
+    {
+        TcpClient tClient;
+    }
+
+}

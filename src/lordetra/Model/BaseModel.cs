@@ -1,0 +1,6 @@
+namespace lordetra.Model
+{
+    public class BaseModel
+    {
+    }
+}
