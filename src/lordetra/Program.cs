@@ -1,0 +1,35 @@
+using System;
+using System.Windows.Forms;
+using lordetra.Controller;
+using lordetra.Data;
+using lordetra.Log;
+using dortarel.i18ntranslators;
+using dortarel.Pos;
+using dortarel.server;
+
+namespace lordetra
+{
+    /// <summary>
+    /// Start of the POS program: logging, translators, database, register, then the main window.
+    /// </summary>
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            // The log goes to Logs\Sefim\<date>.log beside the exe; without a Logs folder it is off.
+            LogManager.register(new TextLog(TextLog.getLogFileNameFor("Sefim")));
+            RegUtil.regAll();
+
+            // Reads connectionstring.txt beside the exe, creates or upgrades the database.
+            DataService.set(SqlDataFactory.createSqlData());
+
+            CashReg.initCashReg();
+
+            // The main window raises NavigateToLogin when shown; the message loop runs until
+            // Application.Exit.
+            new AppController().View(true);
+            Application.Run();
+        }
+    }
+}
