@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Windows.Forms;
-using vr;
 using lordetra.Data;
 using lordetra.Log;
 using lordetra.Model;

@@ -1,4 +1,3 @@
-using FD.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,14 +19,14 @@ namespace dortarel.server
         
         private static SefimServer instance;
         IServerMonitor monitor;
-        Server.SqlData service;
+        SqlData service;
         
         bool serverActive;
         Thread listenerThread;
         IPAddress listeningIp;
         static byte[] jsonMark = Encoding.UTF8.GetBytes("JSON");
 
-        public SefimServer(Server.SqlData service, IPAddress listeningIp, IServerMonitor monitor)
+        public SefimServer(SqlData service, IPAddress listeningIp, IServerMonitor monitor)
         {
             this.listeningIp = listeningIp;
             this.monitor = monitor;
@@ -254,7 +253,7 @@ namespace dortarel.server
             return serverActive;
         }
 
-        public void setConnection(Server.SqlData sqlData)
+        public void setConnection(SqlData sqlData)
         {
             service = sqlData;
         }

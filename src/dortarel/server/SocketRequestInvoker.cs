@@ -1,5 +1,3 @@
-using FD.Data;
-using FD.FastReporter;
 using System;
 using lordetra.Data.SocketData;
 
@@ -7,7 +5,7 @@ namespace dortarel.server
 {
     public class SocketRequestInvoker
     {
-        public static object Invoke(Server.SqlData service, SocketRequest req)
+        public static object Invoke(SqlData service, SocketRequest req)
         {
             System.Reflection.MethodInfo mi = service.GetType().GetMethod(req.MethodName);
             if (mi == null)throw new ApplicationException(req.MethodName + " isminde bir method yok.");

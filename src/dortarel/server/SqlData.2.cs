@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using System.Data;
-using vr;
 using lordetra.Data;
 using lordetra.Model;
 using lordetra.Model.PhoneOrder;

@@ -6,7 +6,6 @@ using System.Text;
 using lordetra.Data;
 using lordetra.Log;
 using dortarel;
-using dortarel.sync;
 
 namespace dortarel.server
 {

@@ -1,9 +1,7 @@
 using System;
 using lordetra.Data;
-using lordetra.Geonan;
 using lordetra.Model;
 using lordetra.View;
-using dortarel.Controller;
 
 namespace lordetra.Controller
 {

@@ -1,8 +1,6 @@
 using System;
 using lordetra.Model;
 using lordetra.View;
-using dortarel.Controller;
-using dortarel.View;
 
 namespace lordetra.Controller
 {

@@ -58,13 +58,13 @@ namespace lordetra.Data
             createDependency();
         }
 
-        public static SqlChangeTracker start(EventHandler update, string sql, Object[] args)
+        public static SqlChangeTracker start(EventHandler update, string sql, params Object[] args)
         {
             SqlData sdata = SqlDataFactory.createSqlData();
             return start(sdata, (trakers.Count == 0), update, sql, args);
         }
 
-        public static SqlChangeTrackerRefreshMethod start_refreshMethod(EventHandler update, string sql, Object[] args)
+        public static SqlChangeTrackerRefreshMethod start_refreshMethod(EventHandler update, string sql, params Object[] args)
         {
             SqlData sdata = SqlDataFactory.createSqlData();
             return start_refreshMethod(sdata, (trakers.Count == 0), update, sql, args);
@@ -74,7 +74,7 @@ namespace lordetra.Data
         /// SqlDependency.Start has to run for the connection string before any dependency is
         /// created.
         /// </summary>
-        public static SqlChangeTracker start(SqlData sdata, bool enableBroker, EventHandler update, string sql, Object[] args)
+        public static SqlChangeTracker start(SqlData sdata, bool enableBroker, EventHandler update, string sql, params Object[] args)
         {
             SqlChangeTracker tracker = new SqlChangeTracker();
             tracker.sql = sql;
@@ -91,7 +91,7 @@ namespace lordetra.Data
 
         }
 
-        public static SqlChangeTrackerRefreshMethod start_refreshMethod(SqlData sdata, bool enableBroker, EventHandler update, string sql, Object[] args)
+        public static SqlChangeTrackerRefreshMethod start_refreshMethod(SqlData sdata, bool enableBroker, EventHandler update, string sql, params Object[] args)
         {
             SqlChangeTrackerRefreshMethod tracker = new SqlChangeTrackerRefreshMethod();
             tracker.sql = sql;

@@ -89,6 +89,11 @@ namespace lordetra.Model
             return "1".Equals(getFeature_FormalBill());
         }
 
+        public static class ExitMode
+        {
+            public const int ExitWithLogout = 1;
+        }
+
         public int getExitMode()
         {
             return DataService.getInt(DataService.getLocalSettings().getValue("ExitMode", "0"), 0);

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using lordetra.Data;
 using lordetra.Log;
 using dortarel.Properties;
-using dortarel.View;
 
 namespace lordetra.Model
 {

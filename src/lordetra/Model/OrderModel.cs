@@ -4,10 +4,8 @@ using System.Data;
 using lordetra.Data;
 using dortarel.Model;
 using lordetra.View;
-using dortarel.View;
 using lordetra.Printing;
 using DevExpress.XtraEditors;
-using dortarel.i18n;
 
 namespace lordetra.Model
 {

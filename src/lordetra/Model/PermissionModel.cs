@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using lordetra.Data;
 using System.Data;
-using dortarel.i18n;
 
 namespace lordetra.Model
 {

@@ -4,7 +4,6 @@ using dortarel.Model;
 using lordetra.Printing;
 using lordetra.View;
 using DevExpress.XtraEditors;
-using dortarel.i18n;
 namespace lordetra.Model
 {
     /// <summary>

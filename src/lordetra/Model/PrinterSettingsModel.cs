@@ -2,7 +2,6 @@ using lordetra.Data;
 using System.Data;
 using lordetra.View;
 using lordetra.Log;
-using dortarel.View;
 using dortarel.Model;
 using lordetra.Printing;
 

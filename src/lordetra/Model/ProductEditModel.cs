@@ -3,7 +3,6 @@ using System.Linq;
 using System.Data;
 using lordetra.Data;
 using DevExpress.XtraEditors;
-using dortarel.i18n;
 namespace lordetra.Model
 {
     public class ProductEditModel:BaseModel

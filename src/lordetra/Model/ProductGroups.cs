@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using lordetra.Data;
 using DevExpress.XtraEditors;
-using dortarel.i18n;
 using dortarel.server;
 
 namespace lordetra.Model

@@ -5,9 +5,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 
 using lordetra.Data;
-using vr.UI;
-using lordetra.Data.Printing;
-using vr.Core.IO;
 
 namespace lordetra.Model
 {
@@ -197,7 +194,7 @@ namespace lordetra.Model
         /// <param name="matchPrice"></param>
         /// <param name="prePaymentIds"></param>
         /// <returns></returns>
-        public static DataTable compress(DataTable dataSet, Boolean matchPrice, string prePaymentIds="1=1")
+        public static DataTable compress(DataTable dataSet, Boolean matchPrice = true, string prePaymentIds="1=1")
         {
             var c = new OrderCompressor(dataSet);
             c.MatchPrices = matchPrice;

@@ -6,7 +6,6 @@ using MODELLER.ENUMLAR;
 using MODELLER.TABLOLAR;
 using POS.Model.VM;
 using POS.NESNELER;
-using SercomPOSConnection;
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -4,4 +4,12 @@ namespace lordetra.View
     /// The handler receives the details of a product typed in by hand.
     /// </summary>
     public delegate void CustomProductEnteredEventHandler(CustomProductEnteredArgs e);
+
+    /// <summary>
+    /// The price and name typed in.
+    /// </summary>
+    public class CustomProductEnteredArgs
+    {
+        public lordetra.Data.CustomProductInfo m_info;
+    }
 }

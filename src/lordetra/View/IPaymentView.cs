@@ -115,4 +115,14 @@ namespace lordetra.View
         decimal getCredit5Payment();
         string getPavoFaturaAciklama();
     }
+
+    /// <summary>
+    /// Invoice number, identity number and customer name given for a payment.
+    /// </summary>
+    public class InvoiceInfo
+    {
+        public string invoiceNo;
+        public string tcKimlik;
+        public string customerName;
+    }
 }

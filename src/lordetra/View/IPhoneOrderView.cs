@@ -49,4 +49,22 @@ namespace lordetra.View
     public delegate void DoRefreshHandler();
     public delegate void NavigateToNewPhoneOrderEventHandler(string phoneNumber);
     public delegate void NavigateToEditPhoneOrderEventHandler(int headerId);
+
+    /// <summary>
+    /// The order that gets the deliverer.
+    /// </summary>
+    public class AssignDelivererEventArgs : EventArgs
+    {
+        public int HeaderiId;
+        public string Deliverer;
+        public bool RefreshList;
+    }
+
+    /// <summary>
+    /// The new working date of the order list.
+    /// </summary>
+    public class ChangeWorkingDateEventArgs : EventArgs
+    {
+        public DateTime date_;
+    }
 }

@@ -9,4 +9,17 @@ namespace lordetra.View
     /// </summary>
     public delegate void SeceneklerSelectedHandler(SeceneklerSelectedArgs e, DataRow editingRow);
 #pragma warning restore CS1970 // Delegate type is not CLSCompliant
+
+    /// <summary>
+    /// The option names chosen.
+    /// </summary>
+    public class SeceneklerSelectedArgs
+    {
+        public System.Collections.Generic.List<string> Items;
+
+        public SeceneklerSelectedArgs(System.Collections.Generic.List<string> items)
+        {
+            Items = items;
+        }
+    }
 }

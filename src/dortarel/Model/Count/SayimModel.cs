@@ -6,7 +6,6 @@ using System.Data;
 using System.Linq;
 using System.Data.SqlTypes;
 using dortarel.Data;
-using dortaRel;
 using lordetra.Production.Utility;
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Ribbon;

@@ -608,10 +608,10 @@ namespace dortarel.Model.Integration
                                 if (con.vegaConnection.State == ConnectionState.Closed) con.vegaConnection.Open();
                                 // Sums ENVANTER for the product in this store only. When there is
                                 // no row, the result is null and the stock is taken as 0.
-                                string query1 = "SELECT SUM(ENVANTER) as ENV FROM [" + UserSettings.Instance.FirmaPrefix + UserSettings.Instance.DonemPrefix + "TBLDEPOENVANTER]";
-                                query1 += " Where STOKNO IN ({0}) AND DEPO={1} GROUP BY STOKNO,DEPO";
-                                query1 = string.Format(query1, product.STOKID, branchItem.Store.IND);
-                                SqlCommand cmdVega = new SqlCommand(query1, con.vegaConnection);
+                                string queryEnv = "SELECT SUM(ENVANTER) as ENV FROM [" + UserSettings.Instance.FirmaPrefix + UserSettings.Instance.DonemPrefix + "TBLDEPOENVANTER]";
+                                queryEnv += " Where STOKNO IN ({0}) AND DEPO={1} GROUP BY STOKNO,DEPO";
+                                queryEnv = string.Format(queryEnv, product.STOKID, branchItem.Store.IND);
+                                SqlCommand cmdVega = new SqlCommand(queryEnv, con.vegaConnection);
                                 object envValue = cmdVega.ExecuteScalar();
                                 // ExecuteScalar returns null when no row exists and DBNull when
                                 // the sum is NULL. Both cases map to 0.

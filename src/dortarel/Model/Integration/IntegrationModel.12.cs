@@ -4,10 +4,6 @@ using System.Data.SqlClient;
 using DevExpress.Data;
 using Infrastructure;
 using Infrastructure.Data.SqlServer.DapperImpl;
-using vr.core.DalnorioGroup;
-using dortarel.Model.BaseClass;
-using dortarel.Model.Class;
-using dortarel.Model.Custom;
 
 namespace dortarel.Model.Integration
 {

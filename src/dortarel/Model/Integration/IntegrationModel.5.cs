@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
-using dortarel.Model.EI;
 
 namespace dortarel.Model.Integration
 {

@@ -7,18 +7,11 @@ using System.Windows.Forms;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SefimUtil;
 using lordetra.Data;
-using lordetra.Production.Model;
 using lordetra.Production.Utility;
-using dortarel.GenericReport;
-using dortarel.Utility;
 using Vega.Belge.Wrapper;
 using FastReport;
-using vri18n;
-using dortarel.Product;
 using System.Data;
-using dortarel.Usr;
 
 namespace dortarel.Model.Integration
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
 using System.Data;
-using dortarel.Model.Reporting;
 using System.Windows.Forms;
 using Vega.Belge.Wrapper;
 using lordetra.Production.Utility;

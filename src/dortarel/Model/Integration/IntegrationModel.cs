@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Data.SqlClient;
 using System.Data;
-using dortarel.DBObject;
 using dortarel.server;
 
 namespace dortarel.Model.Integration

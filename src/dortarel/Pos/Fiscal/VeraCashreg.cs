@@ -1,10 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 using lordetra.Log;
-using vr.Util;
 using lordetra.Data;
 using System.Data;
-using SefimUtil;
 using dortarel.Model.License;
 
 using lordetra.Model;

@@ -8,7 +8,7 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using TeraPosDll;
+using static dortarel.Weighing.terapos.TeraPosDll;
 using lordetra.Data;
 using lordetra.Log;
 using lordetra.Model;

@@ -7,7 +7,7 @@ using System.Data;
 using System.Linq;
 using lordetra.Data;
 using lordetra.Log;
-using teraPosModel;
+using static dortarel.Weighing.terapos.teraPosModel;
 using System.Windows.Forms;
 using System.Threading;
 

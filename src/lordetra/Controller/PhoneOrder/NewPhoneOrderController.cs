@@ -1,4 +1,3 @@
-using Gui;
 using System;
 using lordetra.Data;
 using lordetra.Log;
@@ -6,7 +5,6 @@ using lordetra.Model;
 using lordetra.Model.PhoneOrder;
 using lordetra.Pos;
 using lordetra.View;
-using dortarel.Controller.PhoneOrder;
 using dortarel.Gui;
 
 namespace lordetra.Controller.PhoneOrder

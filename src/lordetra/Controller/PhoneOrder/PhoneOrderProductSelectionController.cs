@@ -9,7 +9,6 @@ using lordetra.Model.PhoneOrder;
 using lordetra.Model.StockLevel;
 using lordetra.View;
 using lordetra.View.PhoneOrder;
-using dortarel.Controller.PhoneOrder;
 using dortarel.Gui;
 
 namespace lordetra.Controller.PhoneOrder
@@ -78,7 +77,7 @@ namespace lordetra.Controller.PhoneOrder
                     decimal productPrice = m_model.getPrice(SelectedUrunId, SelectedSecim1Id, SelectedSecim2Id, selectedSecenekler.ToArray());
 
                     m_model.Items.setAddingQuantity(getView().getAddingQuantity(productName, productPrice));
-                    DataRow dataRow = m_model.Items.add(SelectedMenuId, selectedMenuSiraNo, SelectedUrunId, SelectedSecim1Id, SelectedSecim2Id, selectedSecenekler.ToArray(), m_customProductInfo);
+                    DataRow dataRow = m_model.Items.add(SelectedMenuId, selectedMenuSiraNo, SelectedUrunId, SelectedSecim1Id, SelectedSecim2Id, selectedSecenekler.ToArray(), m_customProductInfo, 0);
 
                     //Row Ekleme Print i iptal yapma
                     printingState.AddNewlyAddedRow(dataRow);
@@ -93,7 +92,7 @@ namespace lordetra.Controller.PhoneOrder
                 decimal productPrice = m_model.getPrice(SelectedUrunId, SelectedSecim1Id, SelectedSecim2Id, selectedSecenekler.ToArray());
 
                 m_model.Items.setAddingQuantity(getView().getAddingQuantity(productName, productPrice));
-                DataRow dataRow = m_model.Items.add(SelectedMenuId, selectedMenuSiraNo, SelectedUrunId, SelectedSecim1Id, SelectedSecim2Id, selectedSecenekler.ToArray());
+                DataRow dataRow = m_model.Items.add(SelectedMenuId, selectedMenuSiraNo, SelectedUrunId, SelectedSecim1Id, SelectedSecim2Id, selectedSecenekler.ToArray(), 0);
 
                 //Row Ekleme Print i iptal yapma
                 printingState.AddNewlyAddedRow(dataRow);
@@ -342,7 +341,7 @@ namespace lordetra.Controller.PhoneOrder
         private void setStockLevel(int productId, int choice1Id, int choice2Id)
         {
             Product product = DataService.get().getProductById(productId);
-            String productName = product.encodeProductName(choice1Id, choice2Id);
+            String productName = product.encodeProductName(choice1Id, choice2Id, null);
             StockLevelInfo info = StockLevelModel.getInstance().getStockLevelInfo(productName);
             if (info == null)
                 info = new StockLevelInfo(productName, 0, 0);

@@ -20,7 +20,6 @@ using dortarel.Pos;
 using dortarel.Printing;
 using dortarel.Reports;
 using lordetra.Controller;
-using config;
 
 namespace lordetra.Gui.Debit
 {

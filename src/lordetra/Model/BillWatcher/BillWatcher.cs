@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using dortarel.server.Json;
 using lordetra.Data;
 using lordetra.Log;
-using TableChecker;
+using static lordetra.Model.TableChecker;
 
 namespace lordetra.Model.BillWatcher
 {

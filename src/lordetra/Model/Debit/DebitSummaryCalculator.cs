@@ -37,7 +37,7 @@ namespace lordetra.Model.Debit
 
             var sale = customer.getDebitList();
 
-            summaryInfo.debit = new DataRowSummaryCalculator(sale, new String[] { "Total" }).getTotal();
+            summaryInfo.debit = new DataRowSummaryCalculator(sale, "Total").getTotal();
 
             return summaryInfo;
         }
