@@ -63,7 +63,7 @@ namespace dortarel.server
             }
 
             if (product == null)
-                throw new vr.SefException("Urun bulunamadi Name: " + urunName);
+                throw new SefException("Urun bulunamadi Name: " + urunName);
 
             return product;
         }

@@ -527,7 +527,7 @@ namespace lordetra.Controller
             new dortarel.Model.Campaign.CampaignModel().ProcessCampaign(m_activeSubBill.getData(false).Tables[0]
                 , null, e.SelectedRow);
 
-            Decimal paid = DataService.get().getPayment(this.m_activeSubBill.getHeaderId());
+            Decimal paid = DataService.get().getHeaderPaymentTotal(this.m_activeSubBill.getHeaderId());
             m_model.addOrder(e.SelectedRow);
             m_activeSubBill.deleteOrder(e.SelectedRow);
 

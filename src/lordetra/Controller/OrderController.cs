@@ -845,7 +845,7 @@ namespace lordetra.Controller
             }
             else
             {
-                string productName = getModel().getEncodedProductName(selectedProductId, selectedChoice1Id, selectedChoice2Id);
+                string productName = getModel().getEncodedProductName(selectedProductId, selectedChoice1Id, selectedChoice2Id, null);
 
                 // The selected argument defaults to null, so callers reaching this branch must
                 // pass it.
@@ -951,7 +951,7 @@ namespace lordetra.Controller
                     // The price is set to zero before the total is read, so the cover row does not
                     // count toward its own base.
                     addedRow["Price"] = 0;
-                    string namedValue = DataService.get().getNamedValueDef("KUVER");
+                    string namedValue = DataService.get().getNamedValueDef("KUVER", null);
                     decimal rate = selectedProduct.Price;
                     if (namedValue != null)
                     {

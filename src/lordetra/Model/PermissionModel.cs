@@ -148,7 +148,7 @@ namespace lordetra.Model
 
         public static void showNotAuthorizedFor(Permissions permissions)
         {
-            MsgBox.Show(String.Format (dortarel.i18n.i18n.t("Yetkiniz yok. ({0})"), dortarel.i18n.i18n.t(permissions.ToString())));
+            MsgBox.Show(String.Format (i18n.i18n.t("Yetkiniz yok. ({0})"), i18n.i18n.t(permissions.ToString())));
         }
 
         /// <summary>
