@@ -1,0 +1,29 @@
+#!/usr/bin/env bash
+# Builds the program, the stand-ins and the tests, starts the SQL Server stand-in on a fresh data
+# folder, and runs the tests under Mono.
+set -euo pipefail
+cd "$(dirname "$0")"
+PORT="${SQLSERVER_PORT:-1433}"
+
+dotnet build stubs/SqlServer/SqlServer.csproj -c Release -v q -nologo
+dotnet build tests/App.Tests/App.Tests.csproj -v q -nologo
+
+DATA="$(mktemp -d)"
+dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll --port "$PORT" --dir "$DATA" > "$DATA/server.log" 2>&1 &
+SERVER=$!
+trap 'kill $SERVER 2>/dev/null || true; rm -rf "$DATA"' EXIT
+for i in $(seq 1 100); do
+  (echo > "/dev/tcp/127.0.0.1/$PORT") 2>/dev/null && break
+  sleep 0.1
+done
+
+RUNNER="$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472)/xunit.console.exe"
+cd tests/App.Tests/bin/Debug
+set +e
+MONO_IOMAP=all SQLSERVER_PORT="$PORT" mono "$RUNNER" App.Tests.dll -noshadow -parallel none | tee "$DATA/tests.log"
+STATUS=${PIPESTATUS[0]}
+set -e
+SUMMARY=$(grep -oE "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" "$DATA/tests.log" | tail -1)
+read -r TOTAL ERRORS FAILED SKIPPED <<< "$(echo "$SUMMARY" | grep -oE "[0-9]+" | tr '\n' ' ')"
+echo "tests: $((TOTAL - ERRORS - FAILED - SKIPPED)) passed, $((FAILED + ERRORS)) failed"
+exit "$STATUS"
