@@ -1,23 +1,25 @@
 using System.Drawing;
+using lordetra.Model;
 
 namespace dortarel.Gui
 {
     /// <summary>
-    /// Sizes and fonts of the touch screen buttons, and the item picked on the touch screen.
+    /// Sizes of the touch-screen buttons, and the selection that the touch screen passes along
+    /// with its events.
     /// </summary>
     public class TouchScreenPresenter
     {
-        public static Font defaultButtonFontLarge = new Font("Tahoma", 12F, FontStyle.Bold);
-
-        public static Size getDefaultButtonSize()
-        {
-            return new Size(110, 60);
-        }
+        public static Font defaultButtonFontLarge = new Font("Tahoma", 14F, FontStyle.Bold);
 
         /// <summary>
-        /// The menu, its row and the product picked; tagTable names the list it was picked from
-        /// ("Choice1", "Choice2", "Options").
+        /// One step of the "defaultButtonSize" setting adds 20 pixels to an 80x60 button.
         /// </summary>
+        public static Size getDefaultButtonSize()
+        {
+            int step = SettingsModel.getButtonBoyut();
+            return new Size(80 + step * 20, 60 + step * 20);
+        }
+
         public class Selected
         {
             public int selectedMenuId;

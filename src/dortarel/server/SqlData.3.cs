@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data.SqlClient;
 using lordetra.Data;
 using lordetra.Model;
-using POSBANK.CDPFirmwareController;
 using dortarel.Pos;
 using lordetra.Log;
 using i18n;
@@ -64,7 +63,7 @@ namespace dortarel.server
             }
 
             if (product == null)
-                throw new vr.SefException("Urun bulunamadi Name: " + urunName);
+                throw new SefException("Urun bulunamadi Name: " + urunName);
 
             return product;
         }
