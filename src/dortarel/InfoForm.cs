@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace dortarel.sync
+namespace dortarel
 {
     /// <summary>
     /// A short information window that closes itself after the given number of seconds.
