@@ -951,7 +951,7 @@ namespace lordetra.Controller
                     // The price is set to zero before the total is read, so the cover row does not
                     // count toward its own base.
                     addedRow["Price"] = 0;
-                    string namedValue = DataService.get().getNamedValueDef("KUVER");
+                    string namedValue = DataService.get().getNamedValueDef("KUVER", null);
                     decimal rate = selectedProduct.Price;
                     if (namedValue != null)
                     {
