@@ -845,7 +845,7 @@ namespace lordetra.Controller
             }
             else
             {
-                string productName = getModel().getEncodedProductName(selectedProductId, selectedChoice1Id, selectedChoice2Id);
+                string productName = getModel().getEncodedProductName(selectedProductId, selectedChoice1Id, selectedChoice2Id, null);
 
                 // The selected argument defaults to null, so callers reaching this branch must
                 // pass it.
