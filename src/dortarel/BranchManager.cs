@@ -12,7 +12,8 @@ namespace dortarel
         /// Opens a WITH list and leaves it open after the last CTE, so callers either go on with
         /// ",name as (...)" or start their SELECT directly. Each CTE is named after its table with
         /// an "x" suffix. PaidBillx holds the bill lines of headers that have a Payment row, with
-        /// that payment's PaymentTime and FastSale.
+        /// that payment's PaymentTime and FastSale; DebitPaymentx gives its Date also as
+        /// PaymentTime, the name the other payment tables use.
         /// </summary>
         public static string getFullCTEs()
         {
@@ -21,7 +22,7 @@ Paymentx AS (SELECT * FROM Payment),
 BillWithHeaderx AS (SELECT * FROM BillWithHeader),
 PaidBillx AS (SELECT BillWithHeader.*, Payment.PaymentTime, Payment.FastSale FROM BillWithHeader JOIN Payment ON Payment.HeaderId = BillWithHeader.HeaderId),
 DeletedBillx AS (SELECT * FROM DeletedBill),
-DebitPaymentx AS (SELECT * FROM DebitPayment),
+DebitPaymentx AS (SELECT DebitPayment.*, DebitPayment.[Date] AS PaymentTime FROM DebitPayment),
 Collectx AS (SELECT * FROM Collect),
 PhoneOrderHeaderx AS (SELECT * FROM PhoneOrderHeader),
 DirectTransactionx AS (SELECT * FROM DirectTransaction)
