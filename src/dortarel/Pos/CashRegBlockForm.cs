@@ -5,45 +5,38 @@ using System.Windows.Forms;
 namespace dortarel.Pos
 {
     /// <summary>
-    /// Shown over the program while the register works, so nothing else is pressed meanwhile.
+    /// Topmost notice shown while the register works, so the user waits for the device.
     /// </summary>
     public class CashRegBlockForm : Form
     {
-        private Timer hideTimer;
-
         public CashRegBlockForm()
         {
-            Label messageLabel = new Label();
-            messageLabel.Text = i18n.i18n.t("Yazar kasa ile iletişim kuruluyor, lütfen bekleyiniz...");
-            messageLabel.Dock = DockStyle.Fill;
-            messageLabel.TextAlign = ContentAlignment.MiddleCenter;
-            messageLabel.Font = new Font("Tahoma", 14F, FontStyle.Bold);
-            Controls.Add(messageLabel);
-
-            hideTimer = new Timer();
-            hideTimer.Interval = 500;
-            hideTimer.Tick += (s, e) => { hideTimer.Stop(); Hide(); };
-
-            FormBorderStyle = FormBorderStyle.None;
-            StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(500, 120);
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            ControlBox = false;
             ShowInTaskbar = false;
             TopMost = true;
+            StartPosition = FormStartPosition.CenterScreen;
+            ClientSize = new Size(420, 90);
+            Text = i18n.i18n.t("Yazar Kasa");
+
+            Label label = new Label();
+            label.Dock = DockStyle.Fill;
+            label.TextAlign = ContentAlignment.MiddleCenter;
+            label.Font = new Font(Font.FontFamily, 12F, FontStyle.Bold);
+            label.Text = i18n.i18n.t("Yazar kasa işlemi sürüyor, lütfen bekleyiniz...");
+            Controls.Add(label);
         }
 
         /// <summary>
-        /// Hides the form half a second later, so a quick second send keeps it on screen.
+        /// Posts the hide to the message queue, so it runs at the next message pump (the caller's
+        /// Application.DoEvents), after the messages already waiting.
         /// </summary>
         public void delayedHide()
         {
-            hideTimer.Stop();
-            hideTimer.Start();
-        }
-
-        public new void Show()
-        {
-            hideTimer.Stop();
-            base.Show();
+            if (IsHandleCreated)
+                BeginInvoke(new MethodInvoker(Hide));
+            else
+                Hide();
         }
     }
 }
