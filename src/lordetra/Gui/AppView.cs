@@ -9,13 +9,12 @@ using dortarel.Gui;
 namespace lordetra.Gui
 {
     /// <summary>
-    /// Main window: asks for login when shown, keeps the working date, and opens the screens that
+    /// Main window: asks for login once shown, keeps the working date, and opens the screens that
     /// nothing else opens (settings, printer settings, phone orders).
     /// </summary>
     public class AppView : dortarel.Gui.BaseForm, IAppView
     {
         private DateTimePicker calismaTarihiPicker;
-        private Button girisButton;
         private Button ayarlarButton;
         private Button yaziciAyarlariButton;
         private Button paketServisButton;
@@ -34,7 +33,6 @@ namespace lordetra.Gui
             FlowLayoutPanel panel = new FlowLayoutPanel();
             Label calismaTarihiLabel = new Label();
             calismaTarihiPicker = new DateTimePicker();
-            girisButton = new Button();
             ayarlarButton = new Button();
             yaziciAyarlariButton = new Button();
             paketServisButton = new Button();
@@ -48,8 +46,6 @@ namespace lordetra.Gui
             calismaTarihiPicker.Size = new Size(150, 30);
             panel.SetFlowBreak(calismaTarihiPicker, true);
 
-            girisButton.Text = "Giriş";
-            girisButton.Click += girisButton_Click;
             ayarlarButton.Text = "Ayarlar";
             ayarlarButton.Click += ayarlarButton_Click;
             yaziciAyarlariButton.Text = "Yazıcı Ayarları";
@@ -63,7 +59,7 @@ namespace lordetra.Gui
             panel.Padding = new Padding(10);
             panel.Controls.Add(calismaTarihiLabel);
             panel.Controls.Add(calismaTarihiPicker);
-            foreach (Button b in new Button[] { girisButton, ayarlarButton, yaziciAyarlariButton, paketServisButton, cikisButton })
+            foreach (Button b in new Button[] { ayarlarButton, yaziciAyarlariButton, paketServisButton, cikisButton })
             {
                 b.Size = new Size(150, 60);
                 panel.Controls.Add(b);
@@ -79,12 +75,6 @@ namespace lordetra.Gui
         }
 
         private void AppView_Shown(object sender, EventArgs e)
-        {
-            if (NavigateToLogin != null)
-                NavigateToLogin(this, EventArgs.Empty);
-        }
-
-        private void girisButton_Click(object sender, EventArgs e)
         {
             if (NavigateToLogin != null)
                 NavigateToLogin(this, EventArgs.Empty);
