@@ -250,7 +250,7 @@ public class TdsWriter
         foreach (var c in cols)
         {
             I32(0);
-            int upd = c.Identity || c.Expression || c.BaseTable == null ? 0 : 1;
+            int upd = c.Identity || c.Expression || c.BaseTable == null ? 0 : 2;
             int flags = (c.Nullable ? 1 : 0) | (upd << 2) | (c.Identity ? 0x10 : 0) | (browse && c.Expression ? 0x20 : 0);
             U16(flags);
             if (Fixed(c)) { U8(c.Kind switch { 'i' => 0x38, 'I' => 0x7F, 'b' => 0x32, 'f' => 0x3E, 'm' => 0x3C, _ => 0x3D }); BVarChar(c.Name); continue; }
