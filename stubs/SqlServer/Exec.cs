@@ -522,7 +522,7 @@ public partial class Session
             LastRowCount = Math.Max(r.RecordsAffected, 0);
             if (!quiet) Done(curCmd, LastRowCount, curCmd != 0);
         }
-        catch (SqliteException e) { throw Map(e); }
+        catch (SqliteException e) { if (Trace) Console.Error.WriteLine("SQL: " + sql); throw Map(e); }
         catch (InvalidCastException e) { throw new SqlError(245, "Conversion failed: " + e.Message); }
         catch (FormatException e) { throw new SqlError(245, "Conversion failed: " + e.Message); }
         catch (OverflowException e) { throw new SqlError(8115, "Arithmetic overflow error: " + e.Message); }
@@ -571,6 +571,7 @@ public partial class Session
                 }
                 else { c.Expression = true; decl = null; }
             }
+            if (c.Expression && (c.Name.Contains('(') || c.Name.Contains(' ') || c.Name.StartsWith("'"))) c.Name = "";
             TypeOf(c, decl, rows, i);
             cols.Add(c);
         }

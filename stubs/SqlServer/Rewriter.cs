@@ -290,6 +290,7 @@ public class Rewriter
 
     public List<Node> Rewrite(List<Node> l, bool top = true)
     {
+        l = Apply(l);
         // 1. names, hints, function expansion at this level
         var r = new List<Node>();
         for (int i = 0; i < l.Count; i++)
@@ -326,6 +327,8 @@ public class Rewriter
                     var str = args[1 - di]; var del = args.Count > 1 ? args[di] : new List<Node> { new Node('s', ",") };
                     var call = new List<Node> { new Node('w', "json_each"), Node.Group(new List<Node> { new Node('w', "tsplitjson"),
                         Node.Group(Sql.Join(new List<List<Node>> { str, del })) }) };
+                    if (r.Count >= 2 && r[^1].Is("APPLY") && (r[^2].Is("CROSS") || r[^2].Is("OUTER")))
+                    { bool outer = r[^2].Is("OUTER"); r.RemoveRange(r.Count - 2, 2); r.Add(new Node('w', outer ? "LEFT JOIN" : "JOIN")); }
                     r.AddRange(call);
                     int j = i + 1; if (j < l.Count && l[j].Is("AS")) j++;
                     if (j < l.Count && l[j].IsName) s.SplitAliases[l[j].T] = fn.TableCol;
@@ -430,6 +433,59 @@ public class Rewriter
 
         // 5. string/number '+'
         o = Plus(o);
+        return o;
+    }
+
+    /// <summary>CROSS/OUTER APPLY (SELECT e AS n ... FROM ...) alias: each reference to alias.n (or n)
+    /// becomes the correlated scalar subquery (SELECT e FROM ...).</summary>
+    List<Node> Apply(List<Node> l)
+    {
+        for (int i = 0; i + 2 < l.Count; i++)
+        {
+            if (!((l[i].Is("CROSS") || l[i].Is("OUTER")) && l[i + 1].Is("APPLY") && l[i + 2].K == 'g' && l[i + 2].G.Count > 0 && l[i + 2].G[0].Is("SELECT"))) continue;
+            var g = l[i + 2].G; int end = i + 3; string alias = null;
+            if (end < l.Count && l[end].Is("AS")) end++;
+            if (end < l.Count && l[end].IsName && !Stop.Contains(l[end].T)) { alias = l[end].T; end++; }
+            int from = g.FindIndex(x => x.Is("FROM"));
+            int st = 1; var head = new List<Node> { g[0] };
+            if (st < g.Count && g[st].Is("TOP")) { head.Add(g[st]); head.Add(g[st + 1]); st += 2; }
+            var rest = from < 0 ? new List<Node>() : g.GetRange(from, g.Count - from);
+            var map = new Dictionary<string, List<Node>>(StringComparer.OrdinalIgnoreCase);
+            foreach (var it in Sql.SplitTop(g.GetRange(st, (from < 0 ? g.Count : from) - st)))
+            {
+                if (it.Count == 0) continue;
+                string name; List<Node> e;
+                if (it.Count >= 3 && it[^2].Is("AS")) { name = it[^1].T; e = it.Take(it.Count - 2).ToList(); }
+                else if (it.Count >= 2 && it[^1].IsName && !it[^2].IsP(".")) { name = it[^1].T; e = it.Take(it.Count - 1).ToList(); }
+                else { name = it[^1].T; e = it; }
+                if (e.Count == 1 && e[0].IsP("*")) throw new SqlError(50000, "CROSS APPLY with SELECT * is not supported by this server.");
+                var q = new List<Node>(head); q.AddRange(e); q.AddRange(rest);
+                map[name] = q;
+            }
+            var o = l.Take(i).Concat(l.Skip(end)).ToList();
+            return Apply(Refs(o, alias, map, true));
+        }
+        return l;
+    }
+
+    static List<Node> Refs(List<Node> l, string alias, Dictionary<string, List<Node>> map, bool top)
+    {
+        var o = new List<Node>();
+        for (int i = 0; i < l.Count; i++)
+        {
+            var n = l[i];
+            if (n.K == 'g') { o.Add(Node.Group(Refs(n.G, alias, map, false))); continue; }
+            List<Node> q = null; int skip = 0;
+            if (alias != null && n.IsName && n.T.Equals(alias, StringComparison.OrdinalIgnoreCase) && i + 2 < l.Count && l[i + 1].IsP(".") && map.TryGetValue(l[i + 2].T, out q)) skip = 2;
+            else if (n.IsName && map.TryGetValue(n.T, out q) && !(i > 0 && l[i - 1].IsP(".")) && !(i + 1 < l.Count && (l[i + 1].IsP(".") || l[i + 1].K == 'g')) && !(i > 0 && (l[i - 1].Is("AS") || l[i - 1].K == 'g' || l[i - 1].K == 's' || l[i - 1].K == 'n' || l[i - 1].K == 'q' || (l[i - 1].K == 'w' && !Stop.Contains(l[i - 1].T))))) skip = 0;
+            else q = null;
+            if (q == null) { o.Add(n); continue; }
+            string name = l[i + skip].T;
+            o.Add(Node.Group(Sql.Clone(q)));
+            bool item = o.Count > 1 && (o[^2].IsP(",") || o[^2].Is("SELECT") || o[^2].Is("DISTINCT")) && (i + skip + 1 >= l.Count || l[i + skip + 1].IsP(",") || l[i + skip + 1].Is("FROM"));
+            if (item) { o.Add(new Node('w', "AS")); o.Add(new Node('q', name)); }
+            i += skip;
+        }
         return o;
     }
 
