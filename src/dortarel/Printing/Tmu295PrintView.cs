@@ -8,9 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 
 using lordetra.Data;
-using vr.Globals;
 using lordetra.Model;
-using vr.Utility;
 using lordetra.View;
 
 using i18n;

@@ -1,6 +1,4 @@
 using System.Net.Sockets;
-using log4net;
-using vri18n;
 using System.Windows.Forms;
 
 namespace dortarel.Weighing

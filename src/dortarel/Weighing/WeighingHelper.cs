@@ -1,11 +1,7 @@
 using System;
 using System.Data;
 using System.Windows.Forms;
-using VF.DAL;
 using System.IO;
-using SharedCode.ErrorReporter;
-using VF.BLL;
-using vr.Util;
 using System.Threading;
 using System.Net.Sockets;
 using System.Text;
@@ -14,16 +10,11 @@ using System.Timers;
 using DevExpress.XtraEditors;
 using System.IO.Ports;
 using FastReport;
-using vr.DataProvider;
-using vri18n;
 using DevExpress.XtraTreeList.Columns;
 using System.Globalization;
 using DevExpress.XtraBars;
-using vr.POS.IOInterface;
 using lordetra.Data;
 using Newtonsoft.Json;
-using VegaInposWrapper;
-using POSBANK.CDPFirmwareController;
 using System.Net.NetworkInformation;
 
 namespace dortarel.Weighing

@@ -1,5 +1,3 @@
-using FD.Data;
-using FD.Server;
 using System;
 using System.Linq;
 using System.Text;

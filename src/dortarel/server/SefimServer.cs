@@ -1,4 +1,3 @@
-using FD.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,3 @@
-using FD.Data;
-using FD.FastReporter;
 using System;
 using lordetra.Data.SocketData;
 

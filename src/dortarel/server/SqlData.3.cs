@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data.SqlClient;
 using lordetra.Data;
 using lordetra.Model;
-using POSBANK.CDPFirmwareController;
 using dortarel.Pos;
 using lordetra.Log;
 using i18n;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using lordetra.View;
 using System.Data;
 using lordetra.Model;
-using vr.Util;
 using lordetra.Printing;
 using lordetra.Data;
 

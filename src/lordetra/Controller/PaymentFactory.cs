@@ -1,7 +1,6 @@
 using System;
 using lordetra.Data;
 using lordetra.Model;
-using vr.Util;
 
 namespace lordetra.Controller
 {

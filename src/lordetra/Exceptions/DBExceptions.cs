@@ -1,5 +1,4 @@
 using System;
-using vr.Utils;
 
 namespace lordetra.Exceptions
 {

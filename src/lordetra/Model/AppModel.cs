@@ -1,5 +1,3 @@
-using vr.Core;
-using vr.Common;
 
 namespace lordetra.Model
 {

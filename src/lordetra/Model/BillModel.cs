@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using log4net;
 using lordetra.Controller;
 using lordetra.Data;
 using lordetra.Exceptions;

@@ -5,9 +5,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 
 using lordetra.Data;
-using vr.UI;
 using lordetra.Data.Printing;
-using vr.Core.IO;
 
 namespace lordetra.Model
 {

@@ -1,12 +1,6 @@
-using RestaurantLibrary.Data;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.Layout;
 using DevExpress.XtraLayout;
-using MODELLER.ENUMLAR;
-using MODELLER.TABLOLAR;
-using POS.Model.VM;
-using POS.NESNELER;
-using SercomPOSConnection;
 using System;
 using System.Data;
 using System.Data.SqlClient;

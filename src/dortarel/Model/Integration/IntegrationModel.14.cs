@@ -1,5 +1,4 @@
 using DevExpress.Data.Mask;
-using POSBANK.CDPFirmwareController;
 using System;
 using System.Collections.Generic;
 using System.Data;

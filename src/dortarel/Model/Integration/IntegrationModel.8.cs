@@ -15,7 +15,6 @@ using dortarel.GenericReport;
 using dortarel.Utility;
 using Vega.Belge.Wrapper;
 using FastReport;
-using vri18n;
 using dortarel.Product;
 using System.Data;
 using dortarel.Usr;

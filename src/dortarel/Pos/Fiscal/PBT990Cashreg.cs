@@ -7,7 +7,6 @@ using System.IO;
 using lordetra.Data;
 using System.Data;
 using lordetra.Log;
-using vr.Util;
 using System.Timers;
 
 namespace dortarel.Pos.Fiscal

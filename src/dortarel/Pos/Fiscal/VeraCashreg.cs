@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using lordetra.Log;
-using vr.Util;
 using lordetra.Data;
 using System.Data;
 using SefimUtil;

@@ -13,7 +13,6 @@ using lordetra.Model;
 using lordetra.Data;
 using lordetra.Model.Kuver;
 using lordetra.Model.Accounting;
-using vr.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SefimUtil;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Threading;
 using lordetra.Data;
 using lordetra.Data.Options;
-using vr.Core.IO;
 
 namespace lordetra.Model.PhoneOrder
 {

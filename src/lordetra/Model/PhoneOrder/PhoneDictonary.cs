@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using lordetra.Data;
-using vr.Core.IO;
 using System.Collections.Generic;
 
 namespace lordetra.Model.PhoneOrder
