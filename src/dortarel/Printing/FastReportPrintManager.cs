@@ -2,7 +2,6 @@ using FastReport;
 using FastReport.Data;
 using FastReport.Export.Image;
 using FastReport.Export.Pdf;
-using FastReport.Utils;
 using System;
 using System.IO;
 using System.Windows.Forms;

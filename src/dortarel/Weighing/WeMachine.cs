@@ -4,7 +4,6 @@ using System.Timers;
 using DevExpress.XtraEditors;
 using System.IO.Ports;
 using FastReport;
-using DevExpress.XtraTreeList.Columns;
 using DevExpress.XtraBars;
 using lordetra.Data;
 using Newtonsoft.Json;

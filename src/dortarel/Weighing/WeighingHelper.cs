@@ -10,7 +10,6 @@ using System.Timers;
 using DevExpress.XtraEditors;
 using System.IO.Ports;
 using FastReport;
-using DevExpress.XtraTreeList.Columns;
 using System.Globalization;
 using DevExpress.XtraBars;
 using lordetra.Data;

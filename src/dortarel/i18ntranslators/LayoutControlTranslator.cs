@@ -2,7 +2,6 @@ using System;
 using i18n;
 using DevExpress.XtraLayout;
 using DevExpress.XtraLayout.Utils;
-using DevExpress.XtraLayout.Items;
 using DevExpress.Utils;
 
 namespace dortarel.i18ntranslators

@@ -1,6 +1,5 @@
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Ribbon;
-using DevExpress.XtraBars.Ribbon.ViewInfo;
 using DevExpress.XtraEditors;
 using DevExpress.XtraLayout;
 using i18n;

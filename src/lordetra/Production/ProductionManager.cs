@@ -1,5 +1,4 @@
 using DevExpress.XtraEditors;
-using DevExpress.XtraGrid.Views.Layout;
 using DevExpress.XtraLayout;
 using System;
 using System.Data;

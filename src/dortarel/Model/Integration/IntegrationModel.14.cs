@@ -1,4 +1,3 @@
-using DevExpress.Data.Mask;
 using System;
 using System.Collections.Generic;
 using System.Data;
