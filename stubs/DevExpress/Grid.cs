@@ -3,7 +3,8 @@
 // DataSource; its GridView answers GetFocusedDataRow, GetRowCellValue, GetRow, RowCount ...
 // from the rows shown, and its GridColumns become the DataGridView's columns (field, caption,
 // width, format, alignment; a button editor becomes a button column whose click raises the
-// editor's ButtonClick). Column sums (OptionsView.ShowFooter) are shown in a footer line.
+// editor's ButtonClick). Column sums (OptionsView.ShowFooter) are shown under the column
+// captions, in the header.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -77,7 +78,7 @@ namespace DevExpress.XtraGrid
         object dataSource;
         BaseView mainView;
         bool initializing;
-        readonly Label footer;
+        bool showSums;
 
         public GridControl()
         {
@@ -88,8 +89,6 @@ namespace DevExpress.XtraGrid
             BackgroundColor = SystemColors.Window;
             RowHeadersWidth = 24;
             AutoGenerateColumns = true;
-            footer = new Label { Dock = DockStyle.Bottom, Height = 18, Visible = false, BackColor = SystemColors.Control, TextAlign = ContentAlignment.MiddleLeft };
-            Controls.Add(footer);
             DataError += (s, e) => { e.ThrowException = false; };
             CellContentClick += OnCellContentClick;
             CurrentCellChanged += (s, e) => { var v = MainView as ColumnView; if (v != null) v.OnCurrentRowChanged(); };
@@ -183,7 +182,13 @@ namespace DevExpress.XtraGrid
             }
             if (gv != null)
             {
-                footer.Visible = gv.OptionsView.ShowFooter && view.Columns.Any(c => c.Summary.Count > 0);
+                showSums = gv.OptionsView.ShowFooter && view.Columns.Any(c => c.Summary.Count > 0);
+                if (showSums)
+                {
+                    ColumnHeadersDefaultCellStyle.WrapMode = DataGridViewTriState.True;
+                    ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.EnableResizing;
+                    ColumnHeadersHeight = 2 * Font.Height + 10;
+                }
                 RowHeadersVisible = gv.OptionsView.ShowIndicator;
             }
             UpdateFooter();
@@ -204,15 +209,17 @@ namespace DevExpress.XtraGrid
             }
         }
 
-        /// <summary>Sums of the columns that carry a Sum summary item, in the footer line.</summary>
+        /// <summary>Sums (or counts) of the columns that carry a summary item, shown as a second
+        /// line of their captions.</summary>
         internal void UpdateFooter()
         {
             var view = mainView as ColumnView;
-            if (view == null || !footer.Visible) return;
+            if (view == null || !showSums) return;
             var table = base.DataSource as DataTable;
-            var parts = new List<string>();
             foreach (var col in view.Columns)
             {
+                if (col.gridColumn == null) continue;
+                var parts = new List<string>();
                 foreach (var s in col.Summary)
                 {
                     if (s.SummaryType != SummaryItemType.Sum && s.SummaryType != SummaryItemType.Count) continue;
@@ -229,11 +236,10 @@ namespace DevExpress.XtraGrid
                         }
                     }
                     object value = s.SummaryType == SummaryItemType.Count ? (object)count : sum;
-                    var text = string.IsNullOrEmpty(s.DisplayFormat) ? (s.SummaryType == SummaryItemType.Count ? count.ToString() : sum.ToString("N2")) : string.Format(s.DisplayFormat, value);
-                    parts.Add((col.Caption ?? field) + ": " + text);
+                    parts.Add(string.IsNullOrEmpty(s.DisplayFormat) ? (s.SummaryType == SummaryItemType.Count ? count.ToString() : sum.ToString("N2")) : string.Format(s.DisplayFormat, value));
                 }
+                col.gridColumn.HeaderText = parts.Count == 0 ? col.Caption : (col.Caption ?? col.FieldName) + "\n\u03a3 " + string.Join(" ", parts);
             }
-            footer.Text = string.Join("    ", parts);
         }
     }
 }

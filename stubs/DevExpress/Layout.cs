@@ -280,7 +280,7 @@ namespace DevExpress.XtraLayout
             label.Font = item.AppearanceItemCaption.Options.UseFont ? item.AppearanceItemCaption.Font : Font;
             var measured = TextRenderer.MeasureText(item.Text, label.Font);
             int w = item.TextSize.Width > 0 ? Math.Max(item.TextSize.Width, measured.Width) : measured.Width;
-            int h = Math.Max(item.TextSize.Height, measured.Height);
+            int h = measured.Height;
             if (item.TextLocation == Locations.Top)
             {
                 label.TextAlign = ContentAlignment.BottomLeft;
@@ -336,6 +336,7 @@ namespace DevExpress.XtraLayout
                 var r = rects.Aggregate(Rectangle.Union);
                 r.Inflate(5, 5);
                 r.Y -= 14; r.Height += 14;
+                if (r.Y < 0) { r.Height += r.Y; r.Y = 0; }
                 r.Offset(AutoScrollPosition);
                 e.Graphics.DrawRectangle(SystemPens.ControlDark, r);
                 TextRenderer.DrawText(e.Graphics, g.Text, Font, new Point(r.X + 4, r.Y + 1), ForeColor);
