@@ -10,12 +10,10 @@ using System.Timers;
 using DevExpress.XtraEditors;
 using System.IO.Ports;
 using FastReport;
-using DevExpress.XtraTreeList.Columns;
 using System.Globalization;
 using DevExpress.XtraBars;
 using lordetra.Data;
 using Newtonsoft.Json;
-using VegaInposWrapper;
 using System.Net.NetworkInformation;
 
 namespace dortarel.Weighing

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using DevExpress.Data;
-using Infrastructure;
-using Infrastructure.Data.SqlServer.DapperImpl;
 
 namespace dortarel.Model.Integration
 {
