@@ -1,0 +1,94 @@
+using System;
+using System.Data.SqlClient;
+using System.Text;
+using lordetra.Data;
+using lordetra.Production.Utility;
+using dortarel.server;
+
+namespace dortarel.Data
+{
+    /// <summary>
+    /// Connections the models open beside the shared one of the data service: connection to the
+    /// application's own database, vegaConnection to the Vega ERP database (the named value VEGADB,
+    /// a Base64 UTF-8 connection string) and firmaPrefix, the company prefix of the ERP table
+    /// names. The connections are created closed; the callers open and close them.
+    /// </summary>
+    public class BaseConnection : IDisposable
+    {
+        public SqlConnection connection;
+
+        private SqlConnection vega;
+        private string prefix;
+
+        /// <summary>
+        /// A new connection to the database the data service is on (a copy of its connection, so
+        /// the password comes along), or to the local connection string when no data service is
+        /// set yet.
+        /// </summary>
+        public BaseConnection()
+        {
+            SqlConnection shared = null;
+            try
+            {
+                shared = DataService.get().getConnection();
+            }
+            catch (Exception)
+            {
+                // no data service yet
+            }
+
+            if (shared != null)
+                connection = (SqlConnection)((ICloneable)shared).Clone();
+            else
+                connection = new SqlConnection(ConnectionStringProvider.getLocalConnectionString());
+        }
+
+        public BaseConnection(string connectionString)
+        {
+            connection = new SqlConnection(connectionString);
+        }
+
+        /// <summary>
+        /// The Vega ERP database, made on first use from the named value VEGADB. Without that value
+        /// the connection has no connection string, and opening it throws.
+        /// </summary>
+        public SqlConnection vegaConnection
+        {
+            get
+            {
+                if (vega == null)
+                {
+                    string encoded = DataService.get().getNamedValue("VEGADB");
+                    vega = string.IsNullOrEmpty(encoded)
+                        ? new SqlConnection()
+                        : new SqlConnection(Encoding.UTF8.GetString(Convert.FromBase64String(encoded)));
+                }
+                return vega;
+            }
+        }
+
+        /// <summary>
+        /// The company prefix of the ERP tables ("{prefix}TBLSTOKLAR"): UserSettings.FirmaPrefix,
+        /// or the named value FirmaPrefix before UserSettings is initialised.
+        /// </summary>
+        public string firmaPrefix
+        {
+            get
+            {
+                if (prefix == null)
+                {
+                    prefix = UserSettings.Instance.FirmaPrefix;
+                    if (string.IsNullOrEmpty(prefix))
+                        prefix = DataService.get().getNamedValue("FirmaPrefix") ?? "";
+                }
+                return prefix;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (connection != null) connection.Dispose();
+            if (vega != null) vega.Dispose();
+        }
+    }
+}
