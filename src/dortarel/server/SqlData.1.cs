@@ -380,14 +380,15 @@ namespace dortarel.server
         #region Direct (cash drawer) transactions
 
         /// <summary>
-        /// Records a manual cash-drawer entry; a negative total is an expense. customerId is the
-        /// customer picked on the entry screen (0 for none).
+        /// Records a manual cash-drawer entry under the user's name (Name); a negative total is an
+        /// expense. Customer and customerId are the customer picked on the entry screen (0 for
+        /// none).
         /// </summary>
         public void DirectTransaction(string userName, DateTime date, string description, decimal total, string customerName, int customerId)
         {
-            executeSql(@"insert into DirectTransaction ([Date], Description, Total, UserName, CustomerName, CustomerId) 
+            executeSql(@"insert into DirectTransaction ([Name], [Date], Description, Total, Customer, CustomerId) 
                 values (@par1, @par2, @par3, @par4, @par5, @par6)",
-                date, description, total, userName, customerName, customerId == 0 ? (object)null : customerId);
+                userName, date, description, total, customerName, customerId == 0 ? (object)null : customerId);
         }
 
         /// <summary>
@@ -408,13 +409,13 @@ namespace dortarel.server
         /// </summary>
         public string GetUserLoginCheck(string userName)
         {
-            return getString(getSqlValue(@"select TOP 1 ISNULL(MachineName,'') + ' (' + ISNULL(IpAddress,'') + ')' from UserLogin 
+            return getString(getSqlValue(@"select TOP 1 ISNULL(ComputerName,'') + ' (' + ISNULL(IpAddress,'') + ')' from UserLogin 
                 where UserName=@par1 order by Id desc", userName));
         }
 
         public void addUserLogin(string userName, string machineName, string ipAddress)
         {
-            executeSql("insert into UserLogin (UserName, MachineName, IpAddress, [Login]) values (@par1, @par2, @par3, @par4)",
+            executeSql("insert into UserLogin (UserName, ComputerName, IpAddress, LoginDate) values (@par1, @par2, @par3, @par4)",
                 userName, machineName, ipAddress, DateTime.Now);
         }
 
@@ -497,11 +498,11 @@ namespace dortarel.server
         public void updatePriceList(int templateId, decimal factor, decimal roundToMin)
         {
             if (roundToMin > 0)
-                executeSql(@"update ProductTemplatePrice set Aktarildi=0, 
+                executeSql(@"update ProductTemplatePrice set 
                     Price = ROUND(Price * @par1 / @par2, 0) * @par2
                     where TemplateId=@par3 and Price is not null", factor, roundToMin, templateId);
             else
-                executeSql(@"update ProductTemplatePrice set Aktarildi=0, 
+                executeSql(@"update ProductTemplatePrice set 
                     Price = ROUND(Price * @par1, 2)
                     where TemplateId=@par2 and Price is not null", factor, templateId);
         }
@@ -750,7 +751,7 @@ namespace dortarel.server
         /// </summary>
         public bool getVePosFaturaDatabaseAktif()
         {
-            return DataService.getInt(getSqlValue("select case when DB_ID('vePosFatura') is null then 0 else 1 end"), 0) == 1;
+            return DataService.getInt(getSqlValue("select count(*) from sys.databases where [name]=@par1", "vePosFatura"), 0) > 0;
         }
 
         /// <summary>
@@ -786,11 +787,11 @@ namespace dortarel.server
         /// </summary>
         public void addPhoneOrderJson(PhoneOrderJsonModel model)
         {
-            if (executeSql(@"update PhoneOrderJson set Token=@par1, Status=@par2, Json=@par3, [Time]=@par4 
-                where TrackingNumber=@par5", model.Token, model.Status, model.Json, DateTime.Now, model.TrackingNumber) == 0)
+            if (executeSql(@"update PhoneOrderJson set Token=@par1, Status=@par2, Json=@par3 
+                where TrackingNumber=@par4", model.Token, model.Status, model.Json, model.TrackingNumber) == 0)
             {
-                executeSql("insert into PhoneOrderJson (TrackingNumber, Token, Status, Json, [Time]) values (@par1, @par2, @par3, @par4, @par5)",
-                    model.TrackingNumber, model.Token, model.Status, model.Json, DateTime.Now);
+                executeSql("insert into PhoneOrderJson (TrackingNumber, Token, Status, Json) values (@par1, @par2, @par3, @par4)",
+                    model.TrackingNumber, model.Token, model.Status, model.Json);
             }
         }
 
