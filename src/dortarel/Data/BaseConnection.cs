@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.Text;
 using lordetra.Data;
-using lordetra.Production.Utility;
 using dortarel.server;
 
 namespace dortarel.Data
@@ -68,19 +67,15 @@ namespace dortarel.Data
         }
 
         /// <summary>
-        /// The company prefix of the ERP tables ("{prefix}TBLSTOKLAR"): UserSettings.FirmaPrefix,
-        /// or the named value FirmaPrefix before UserSettings is initialised.
+        /// The company prefix of the ERP tables ("{prefix}TBLSTOKLAR"): the named value
+        /// FirmaPrefix, the same one UserSettings.FirmaPrefix is read from.
         /// </summary>
         public string firmaPrefix
         {
             get
             {
                 if (prefix == null)
-                {
-                    prefix = UserSettings.Instance.FirmaPrefix;
-                    if (string.IsNullOrEmpty(prefix))
-                        prefix = DataService.get().getNamedValue("FirmaPrefix") ?? "";
-                }
+                    prefix = DataService.get().getNamedValue("FirmaPrefix") ?? "";
                 return prefix;
             }
         }
