@@ -19,12 +19,12 @@ namespace dortarel.Pos.Fiscal
     {
         public void cancelBelge(lordetra.Model.IBillModel bm, System.Data.DataRow row, string reason)
         {
-            throw new vr.SefException("Lutfen iptal islemini yazar kasadan  yapiniz.");
+            throw new SefException("Lutfen iptal islemini yazar kasadan  yapiniz.");
         }
 
         public void send(lordetra.Model.IBillModel bm, lordetra.Data.Payment p)
         {
-            throw new vr.SefException("Lutfen odeme islemini yazar kasadan  yapiniz.");
+            throw new SefException("Lutfen odeme islemini yazar kasadan  yapiniz.");
         }
 
         public void sendAdvance(lordetra.Data.Payment p)
@@ -57,7 +57,7 @@ namespace dortarel.Pos.Fiscal
 
         public void sendGiderPusulasi(lordetra.Model.IBillModel bm, lordetra.Data.Payment p)
         {
-            throw new vr.SefException("Gider pusulasini lutfen kasadan oluşturunuz.");
+            throw new SefException("Gider pusulasini lutfen kasadan oluşturunuz.");
         }
 
         public string startFis(string table)
@@ -301,12 +301,12 @@ namespace dortarel.Pos.Fiscal
             if (r.ErrorCode == 91)
             {
                 tryToCancelOpenReceipt();
-                throw new vr.SefException("Kasadaki acik belge otomatik olarak iptal edildi. Code:91. Lutfen yeniden deneyin.");
+                throw new SefException("Kasadaki acik belge otomatik olarak iptal edildi. Code:91. Lutfen yeniden deneyin.");
             }
             // Any other non-zero code aborts the sequence, which leaves the receipt open for the
             // next code-91 cleanup.
             if (r.ErrorCode != 0)
-                throw new vr.SefException("PBT 990 HATA Döndürdü. Code:" + r.ErrorCode + " Msg:" + r.ErrorMessage + " Data:" + r.Data);
+                throw new SefException("PBT 990 HATA Döndürdü. Code:" + r.ErrorCode + " Msg:" + r.ErrorMessage + " Data:" + r.Data);
         }
 
         private void tryToCancelOpenReceipt()
@@ -398,7 +398,7 @@ namespace dortarel.Pos.Fiscal
                         return i;
                     }
                 }
-                throw new vr.SefException("Boş adisyon kalmadi. Max:" + MAX_ADISYON);
+                throw new SefException("Boş adisyon kalmadi. Max:" + MAX_ADISYON);
             }
         }
 

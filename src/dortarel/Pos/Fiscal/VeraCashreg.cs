@@ -203,7 +203,7 @@ namespace dortarel.Pos.Fiscal
 
         public void sendGiderPusulasi(lordetra.Model.IBillModel bm, lordetra.Data.Payment p)
         {
-            throw new vr.SefException("Gider pusulasi özelliği Vera kasalarda bulunmamaktadir.");
+            throw new SefException("Gider pusulasi özelliği Vera kasalarda bulunmamaktadir.");
         }
 
         void ICashReg.izBirak(string tableNumber, decimal currentTotal)
