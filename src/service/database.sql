@@ -279,7 +279,8 @@ CREATE TABLE [dbo].[DirectTransaction] (
     [Date] datetime NULL,
     [Description] nvarchar(450) NULL,
     [Total] decimal(18,2) NULL,
-    [Customer] nvarchar(200) NULL
+    [Customer] nvarchar(200) NULL,
+    [CustomerId] int NULL
 )
 GO
 
@@ -361,7 +362,8 @@ CREATE TABLE [dbo].[PhoneOrderJson] (
     [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [TrackingNumber] nvarchar(150) NULL,
     [Json] nvarchar(max) NULL,
-    [Token] nvarchar(max) NULL
+    [Token] nvarchar(max) NULL,
+    [Status] nvarchar(50) NULL
 )
 GO
 
@@ -700,7 +702,54 @@ GO
 IF OBJECT_ID('dbo.ReservationList') IS NULL
 CREATE TABLE [dbo].[ReservationList] (
     [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    [TableNumber] nvarchar(100) NULL
+    [ReservationName] nvarchar(200) NULL,
+    [ReservationPhone] nvarchar(50) NULL,
+    [ReservationName2] nvarchar(200) NULL,
+    [ReservationPhone2] nvarchar(50) NULL,
+    [NumberOfPersons] int NULL DEFAULT 0,
+    [Man] int NULL DEFAULT 0,
+    [Woman] int NULL DEFAULT 0,
+    [Child] int NULL DEFAULT 0,
+    [Date] datetime NULL,
+    [StartTime] nvarchar(20) NULL,
+    [EndTime] nvarchar(20) NULL,
+    [TableGroupId] int NULL,
+    [TableNumber] nvarchar(100) NULL,
+    [Note] nvarchar(max) NULL,
+    [Confirm] bit NULL DEFAULT 0,
+    [Completed] bit NULL DEFAULT 0,
+    [HeaderId] int NULL,
+    [Aktarildi] bit NULL DEFAULT 0
+)
+GO
+
+IF OBJECT_ID('dbo.UserLogin') IS NULL
+CREATE TABLE [dbo].[UserLogin] (
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [UserName] nvarchar(100) NULL,
+    [ComputerName] nvarchar(250) NULL,
+    [IpAddress] nvarchar(50) NULL,
+    [LoginDate] datetime NULL
+)
+GO
+
+IF OBJECT_ID('dbo.ReasonList') IS NULL
+CREATE TABLE [dbo].[ReasonList] (
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Key] nvarchar(50) NULL,
+    [Description] nvarchar(450) NULL,
+    [Aktarildi] bit NULL DEFAULT 0
+)
+GO
+
+IF OBJECT_ID('dbo.DefaultOptions') IS NULL
+CREATE TABLE [dbo].[DefaultOptions] (
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ProductName] nvarchar(250) NULL,
+    [Options] nvarchar(max) NULL,
+    [Aktarildi] bit NULL DEFAULT 0,
+    [IsSynced] bit NULL DEFAULT 0,
+    [IsUpdated] bit NULL DEFAULT 0
 )
 GO
 
