@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 using Newtonsoft.Json;
+using SefimUtil;
 using lordetra.Data;
 using lordetra.Log;
 using lordetra.Model;

@@ -25,7 +25,7 @@ namespace dortarel.i18ntranslators
             i18n.i18n.register(new ControlTranslator(), new String[] { "form" });
             // One button translator serves several button types; every one of them has to be a
             // SimpleButton, or the cast fails.
-            i18n.i18n.register(new ButtonTranslator(), new String[] { typeof(SefButton).FullName, typeof(SimpleButton).FullName, typeof(SefAutoStateButton).FullName, typeof(CheckButton).FullName });
+            i18n.i18n.register(new ButtonTranslator(), new String[] { typeof(SefButton).FullName, typeof(SimpleButton).FullName, typeof(SefStateButton).FullName, typeof(CheckButton).FullName });
             i18n.i18n.register(new LabelTranslator(), new String[] { typeof(Label).FullName });
             i18n.i18n.register(new LabelControlTranslator(), new String[] { typeof(LabelControl).FullName });
             i18n.i18n.register(new ContextMenuTranslator(), new String[] { typeof(ContextMenuStrip).FullName });

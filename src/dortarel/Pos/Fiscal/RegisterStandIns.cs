@@ -12,7 +12,38 @@ namespace dortarel.Pos.Fiscal.vera
 
 namespace dortarel.Pos.Fiscal.ingenico
 {
-    public class IngenicoCashReg : DummyCashReg { }
+    public class IngenicoCashReg : DummyCashReg
+    {
+        /// <summary>
+        /// The receipt a register is sent for a bill: one line per order row, the payment split
+        /// into cash, card and meal ticket, the discount and the customer.
+        /// </summary>
+        public static VegaIngenicoWrapper.jsonobjects.Baslik convert(IBillModel bm, Payment p, string fisNo)
+        {
+            var baslik = new VegaIngenicoWrapper.jsonobjects.Baslik();
+            baslik.masaNo = bm.getTableNumber();
+            baslik.fisNo = fisNo;
+            baslik.musteriAdi = p.getCustomerName();
+            baslik.vergiNo = p.getTaxNumber();
+            baslik.indirimTutari = p.Discount;
+            foreach (System.Data.DataRow row in bm.getData().Tables[0].Rows)
+            {
+                if (row.RowState == System.Data.DataRowState.Deleted)
+                    continue;
+                baslik.satirlar.Add(new VegaIngenicoWrapper.jsonobjects.Satir
+                {
+                    urunAdi = DataService.getString(row["ProductName"]),
+                    miktar = DataService.getDecimal(row["Quantity"]),
+                    birimFiyat = DataService.getDecimal(row["Price"]),
+                    kdvOrani = row.Table.Columns.Contains("VatRate") ? DataService.getDecimal(row["VatRate"]) : 0
+                });
+            }
+            baslik.odemeler.nakitTutar = p.Cash;
+            baslik.odemeler.krediKartiTutari1 = p.Credit;
+            baslik.odemeler.yemekcekiTutari = p.Ticket;
+            return baslik;
+        }
+    }
 }
 
 namespace dortarel.Pos.Fiscal.verifone

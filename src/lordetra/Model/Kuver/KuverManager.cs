@@ -81,7 +81,7 @@ namespace lordetra.Model.Kuver
         /// <summary>
         /// Total of the cover lines (Price × Quantity) on the bill.
         /// </summary>
-        public decimal getKuverAmount(BillModel bill)
+        public decimal getKuverAmount(IBillModel bill)
         {
             DataSet data = bill.getData(false);
             if (data == null)
