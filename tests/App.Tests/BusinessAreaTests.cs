@@ -1,0 +1,93 @@
+using System;
+using System.Data;
+using lordetra.Data;
+using lordetra.Model;
+using Xunit;
+
+namespace App.Tests
+{
+    [Collection("database")]
+    public class BusinessAreaTests
+    {
+        private readonly DatabaseFixture fx;
+
+        public BusinessAreaTests(DatabaseFixture fx)
+        {
+            this.fx = fx;
+        }
+
+        [Fact]
+        public void LoginAcceptsTheAdminCodeRecordsTheMachineAndRefusesAWrongCode()
+        {
+            fx.Db.delUserLogin("Admin");
+            LoginModel login = new LoginModel();
+
+            Assert.False(login.Authenticate("9999", "Sefim"));
+            Assert.Null(fx.Db.GetUserLoginCheck("Admin"));
+
+            Assert.True(login.Authenticate("1234", "Sefim"));
+            Assert.Equal("Admin", LoginModel.getUserName());
+            Assert.EndsWith(")", fx.Db.GetUserLoginCheck("Admin"));
+            // The same machine logs in again without a second record.
+            Assert.True(login.Authenticate("1234", "Sefim"));
+            Assert.Equal(1, DataService.getInt(fx.Db.getSqlValue("select count(*) from UserLogin where UserName='Admin'"), 0));
+        }
+
+        [Fact]
+        public void ReservationIsListedReadAndClosed()
+        {
+            int id = DataService.getInt(fx.Db.getSqlValue(@"insert into ReservationList (ReservationName, NumberOfPersons, [Date], StartTime, EndTime, TableNumber)
+                values (@par1, 4, @par2, '19:30', '21:00', 'A5'); select @@IDENTITY", "Yılmaz", DateTime.Today), 0);
+
+            DataTable list = new DataTable();
+            list.Columns.Add("TableNumber");
+            list.Columns.Add("ReservationId", typeof(int));
+            fx.Db.fillReservationTableList(list, "R-");
+            Assert.Contains(list.Select(), r => (int)r["ReservationId"] == id && (string)r["TableNumber"] == "R-Yılmaz #" + id);
+
+            var res = fx.Db.getReservationById(id);
+            Assert.Equal(4, res.ReservationPersonNumber);
+            Assert.Equal(DateTime.Today.AddHours(19.5), res.ReservationStartTime);
+            Assert.Equal("A5", res.ReservationTable);
+
+            fx.Db.deleteReservation(id, true);
+            list.Clear();
+            fx.Db.fillReservationTableList(list, "R-");
+            Assert.DoesNotContain(list.Select(), r => (int)r["ReservationId"] == id);
+        }
+
+        [Fact]
+        public void DirectTransactionNeedsAUserAndIsListedForToday()
+        {
+            new LoginModel().Authenticate("1234");
+            new DirectTransactionModel().Transaction("Tüp gaz", -250m, "", 0);
+
+            DataTable today = new DirectTransactionModel().getLastTransactions().Tables[0];
+            DataRow row = today.Select("Description='Tüp gaz'")[0];
+            Assert.Equal(-250m, DataService.getDecimal(row["Total"]));
+            Assert.Equal("Admin", row["Name"]);
+        }
+
+        [Fact]
+        public void AccountBalanceIsDebitSalesLessPayments()
+        {
+            fx.Db.executeSql("insert into Payment (TableNo, CustomerName, Debit, CashPayment, CreditPayment, TicketPayment, Discount) values ('A1', @par1, 300, 0, 0, 0, 0)", "Ahmet Usta");
+            fx.Db.executeSql("insert into Payment (TableNo, CustomerName, Debit, CashPayment, CreditPayment, TicketPayment, Discount) values ('DEBIT', @par1, 0, 50, 0, 0, 0)", "Ahmet Usta");
+            fx.Db.executeSql("insert into DebitPayment (CustomerName, [Date], CashPayment, CreditPayment, TicketPayment, Discount) values (@par1, @par2, 0, 100, 0, 10)", "Ahmet Usta", DateTime.Now);
+
+            Assert.Equal(140m, fx.Db.getAccountBalance("Ahmet Usta"));
+            Assert.Equal(0m, fx.Db.getAccountBalance("Kimse"));
+        }
+
+        [Fact]
+        public void DailyBillNumberFollowsTodaysHighestNumber()
+        {
+            int headerId = DataService.getInt(fx.Db.getSqlValue(@"insert into BillHeader (BillType, BillState, TableNumber, DailyBillNumber)
+                values (0, 0, 'A9', 41); select @@IDENTITY"), 0);
+            fx.Db.executeSql("insert into Bill (HeaderId, [Date], ProductName, Price, Quantity) values (@par1, @par2, 'Çay', 5, 1)", headerId, DateTime.Now);
+
+            Assert.Equal(41, fx.Db.getDailyBillNo(headerId));
+            Assert.True(fx.Db.getDailyBillNumber() >= 42);
+        }
+    }
+}
