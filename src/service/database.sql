@@ -571,6 +571,7 @@ CREATE TABLE [dbo].[Bom] (
     [Unit] nvarchar(50) NULL,
     [StokID] int NULL,
     [IsSynced] bit NULL DEFAULT 0,
+    [IsUpdated] bit NULL DEFAULT 0,
     [Aktarildi] bit NULL DEFAULT 0
 )
 GO

@@ -7,18 +7,8 @@ using System.Linq;
 using System.Data.SqlTypes;
 using dortarel.Data;
 using lordetra.Production.Utility;
-using DevExpress.XtraBars;
-using DevExpress.XtraBars.Ribbon;
-using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Controls;
-using DevExpress.XtraEditors.Repository;
-using DevExpress.XtraGrid;
-using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Views.Base;
-using DevExpress.XtraGrid.Views.Grid;
 using dortarel.Model.Integration;
 using System.Text.RegularExpressions;
-using System.Data.Sql;
 using System.Text;
 
 
