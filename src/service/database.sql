@@ -549,7 +549,7 @@ CREATE TABLE [dbo].[ProductImage] (
     [ProductId] int NULL,
     [ProductGroup] nvarchar(200) NULL,
     [Menu] nvarchar(200) NULL,
-    [Image] varbinary(max) NULL
+    [Image] nvarchar(500) NULL
 )
 GO
 

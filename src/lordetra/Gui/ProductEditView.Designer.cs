@@ -499,6 +499,7 @@ namespace lordetra.Gui
             this.addImage.TabIndex = 20;
             this.addImage.Text = "Resim Ekle";
             this.addImage.StyleController = this.layoutControl1;
+            this.addImage.Click += new System.EventHandler(this.addImage_Click);
             this.layoutControl1.Controls.Add(this.addImage);
             this.layoutControlItem18.Control = this.addImage;
             this.layoutControlItem18.Location = new System.Drawing.Point(415, 212);
@@ -512,6 +513,7 @@ namespace lordetra.Gui
             this.removeImage.TabIndex = 21;
             this.removeImage.Text = "Resmi Kaldır";
             this.removeImage.StyleController = this.layoutControl1;
+            this.removeImage.Click += new System.EventHandler(this.removeImage_Click);
             this.layoutControl1.Controls.Add(this.removeImage);
             this.layoutControlItem21.Control = this.removeImage;
             this.layoutControlItem21.Location = new System.Drawing.Point(520, 212);
@@ -551,6 +553,7 @@ namespace lordetra.Gui
             this.addGroupImage.TabIndex = 24;
             this.addGroupImage.Text = "Resim Ekle";
             this.addGroupImage.StyleController = this.layoutControl1;
+            this.addGroupImage.Click += new System.EventHandler(this.addGroupImage_Click);
             this.layoutControl1.Controls.Add(this.addGroupImage);
             this.layoutControlItem26.Control = this.addGroupImage;
             this.layoutControlItem26.Location = new System.Drawing.Point(415, 424);
@@ -564,6 +567,7 @@ namespace lordetra.Gui
             this.removeGroupImage.TabIndex = 25;
             this.removeGroupImage.Text = "Resmi Kaldır";
             this.removeGroupImage.StyleController = this.layoutControl1;
+            this.removeGroupImage.Click += new System.EventHandler(this.removeGroupImage_Click);
             this.layoutControl1.Controls.Add(this.removeGroupImage);
             this.layoutControlItem23.Control = this.removeGroupImage;
             this.layoutControlItem23.Location = new System.Drawing.Point(520, 424);
