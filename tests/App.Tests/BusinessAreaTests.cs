@@ -89,5 +89,20 @@ namespace App.Tests
             Assert.Equal(41, fx.Db.getDailyBillNo(headerId));
             Assert.True(fx.Db.getDailyBillNumber() >= 42);
         }
+
+        [Fact]
+        public void JsonRequestGoesToTheHandlerAndAnUnknownMethodComesBackAsError()
+        {
+            string method = null;
+            Exception err = null;
+            string reply = fx.Db.json("{\"methodName\":\"getTableGroups\"}", ref method, ref err);
+            Assert.Null(err);
+            Assert.Equal("getTableGroups", method);
+            Assert.Contains("Salon", reply);
+
+            reply = fx.Db.json("{\"methodName\":\"noSuchMethod\"}", ref method, ref err);
+            Assert.NotNull(err);
+            Assert.Contains("noSuchMethod", reply);
+        }
     }
 }
