@@ -1,5 +1,4 @@
 using System;
-using dortarel.Model.Count;
 
 namespace dortarel.Model.Integration
 {

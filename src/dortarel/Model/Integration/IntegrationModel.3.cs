@@ -7,11 +7,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using lordetra.Data;
-using lordetra.Production.SalesView;
 using lordetra.Production.Utility;
 using DevExpress.XtraEditors;
 using dortarel.server;
-using dortarel.Model.Count;
 
 namespace dortarel.Model.Integration
 {

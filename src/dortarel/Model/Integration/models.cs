@@ -85,4 +85,62 @@ namespace dortarel.Model.Integration
         public DateTime Date { get; set; }
         public string Comment { get; set; }
     }
+
+    /// <summary>
+    /// One payment header: the bill's cash, card, ticket and online totals with its discount.
+    /// </summary>
+    public class EntPaymentHeader
+    {
+        public int Id { get; set; }
+        public decimal CashPayment { get; set; }
+        public decimal CreditPayment { get; set; }
+        public decimal TicketPayment { get; set; }
+        public decimal OnlinePayment { get; set; }
+        public decimal Discount { get; set; }
+        public DateTime PaymentTime { get; set; }
+        public string CustomerName { get; set; }
+        public string CustomerAddress { get; set; }
+        public int FastSale { get; set; }
+        public string TableNo { get; set; }
+        public string PaymentDetail { get; set; }
+        public string PaymentMethod { get; set; }
+    }
+
+    /// <summary>
+    /// One payment line of a bill.
+    /// </summary>
+    public class EntPayment
+    {
+        public int Id { get; set; }
+        public int PaymentId { get; set; }
+        public decimal Amount { get; set; }
+        public string PaymentDetail { get; set; }
+        public string PaymentMethod { get; set; }
+        public DateTime PaymentTime { get; set; }
+    }
+
+    /// <summary>
+    /// One cash desk income or expense entry.
+    /// </summary>
+    public class EntCase
+    {
+        public int Id { get; set; }
+        public decimal Revenue { get; set; }
+        public decimal Expense { get; set; }
+        public string Description { get; set; }
+        public DateTime Date { get; set; }
+    }
+
+    /// <summary>
+    /// Difference between inventory and count for one stock item and unit.
+    /// </summary>
+    public class EntDifference
+    {
+        public int StokId { get; set; }
+        public int BirimId { get; set; }
+        public decimal Envanter { get; set; }
+        public decimal Sayim { get; set; }
+        public decimal Miktar { get; set; }
+        public decimal Maliyet { get; set; }
+    }
 }
