@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
-using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Columns;
 using System.Text;
 using dortarel.Model.Count;
-using dortarel.Data;
 using lordetra.Production.Utility;
-using lordetra.Production;
 using System.Windows.Forms;
 using Vega.Belge.Wrapper;
 namespace dortarel.Model.Integration

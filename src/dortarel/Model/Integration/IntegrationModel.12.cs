@@ -1,7 +1,5 @@
 using System;
-using System.Data;
 using System.Data.SqlClient;
-using DevExpress.Data;
 
 namespace dortarel.Model.Integration
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using lordetra.Data;
-using lordetra.Production;
 using dortarel;
 using Vega.Belge.Wrapper;
 using System.Windows.Forms;

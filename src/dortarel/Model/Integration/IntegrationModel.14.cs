@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows.Forms;
 using lordetra.Production.Utility;
 using Vega.Belge.Wrapper;
-using dortarel.Data;
 using dortarel.Model.Integration;
 
 namespace dortarel.Model.Integration

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Windows.Forms;
 using System.Data.SqlClient;
 using lordetra.Production.Utility;
-using dortarel;
 
 namespace dortarel.Model.Integration
 {

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
-using System.Linq;
 using System.Threading;
-using System.Windows.Forms;
 using lordetra.Data;
 using lordetra.Production.Utility;
-using DevExpress.XtraEditors;
 using dortarel.server;
 
 namespace dortarel.Model.Integration

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Vega.Belge.Wrapper;
 using lordetra.Data;
 using lordetra.Production.Utility;
-using dortarel.server;
 
 namespace dortarel.Model.Integration
 {

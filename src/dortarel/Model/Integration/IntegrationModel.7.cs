@@ -57,7 +57,7 @@ namespace dortarel.Model.Integration
                                     title.Izahat = IADE;
 
                                     title.DepoNo = branchItem.Store.IND;
-                                    DateTime soldedate = GetSoldDate(bCon, headerItem.Id);
+                                    DateTime soldedate = GetReturnedSoldDate(bCon, headerItem.Id);
                                     //Ödeme alındığı zamanki saat dilimi sonsuz olduğu için saat dilimi sonsuz olan dökümanın zaman saati baz alınıyor
                                     if (startDate.TimeOfDay > soldedate.TimeOfDay)
                                         title.Tarih = startDate;

@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Net.Http;
 using System.Windows.Forms;
-using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using lordetra.Data;
 using lordetra.Production.Utility;
 using Vega.Belge.Wrapper;
-using FastReport;
 using System.Data;
 
 namespace dortarel.Model.Integration
