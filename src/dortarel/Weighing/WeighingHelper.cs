@@ -1,19 +1,14 @@
 using System;
-using System.Data;
 using System.Windows.Forms;
-using System.IO;
 using System.Threading;
 using System.Net.Sockets;
 using System.Text;
-using System.Linq;
 using System.Timers;
 using DevExpress.XtraEditors;
 using System.IO.Ports;
-using FastReport;
 using System.Globalization;
 using DevExpress.XtraBars;
 using lordetra.Data;
-using Newtonsoft.Json;
 using System.Net.NetworkInformation;
 
 namespace dortarel.Weighing

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.IO;
@@ -36,6 +35,7 @@ namespace lordetra.Gui.Debit
         public bool vePosFaturaActive;
         private Customer customer;
         private DateTime reportDate;
+        private ReportFilterForm dateForm = new ReportFilterForm();
         
         public DebitCardView()
         {
