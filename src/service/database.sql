@@ -232,7 +232,6 @@ CREATE TABLE [dbo].[DebitPayment] (
     [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [CustomerName] nvarchar(200) NULL,
     [Date] datetime NULL,
-    [PaymentTime] datetime NULL,
     [CashPayment] decimal(18,2) NULL,
     [CreditPayment] decimal(18,2) NULL,
     [TicketPayment] decimal(18,2) NULL,
