@@ -13,6 +13,13 @@ public partial class Session
     void Simple(List<Node> t)
     {
         SplitAliases.Clear();
+        // "(SELECT ...) ORDER BY ..." runs as a SELECT over the parenthesised query.
+        if (t[0].K == 'g' && t[0].G.Count > 0 && t[0].G[0].Is("SELECT"))
+        {
+            var sel = new List<Node> { new Node('w', "SELECT"), new Node('p', "*"), new Node('w', "FROM"), t[0], new Node('w', "q_") };
+            sel.AddRange(t.GetRange(1, t.Count - 1));
+            t = sel;
+        }
         string f = t[0].U;
         switch (f)
         {

@@ -104,5 +104,18 @@ namespace App.Tests
             Assert.NotNull(err);
             Assert.Contains("noSuchMethod", reply);
         }
+    
+        [Fact]
+        public void DebitCardSummaryAddsUpSalesAndPayments()
+        {
+            fx.Db.executeSql("insert into Payment (TableNo, CustomerName, Debit, Discount, PaymentTime, HeaderId) values ('A3', @par1, 80, 0, @par2, 0)", "Veli Bey", DateTime.Now);
+            fx.Db.executeSql("insert into DebitPayment (CustomerName, [Date], CashPayment, CreditPayment, TicketPayment, Discount) values (@par1, @par2, 30, 0, 0, 0)", "Veli Bey", DateTime.Now);
+            lordetra.Model.Debit.DebitCardModel card = new lordetra.Model.Debit.DebitCardModel();
+            card.setCustomer(new Customer { CustomerName = "Veli Bey" });
+
+            lordetra.Model.Debit.DebitSummaryInfo info = card.getSummaryInfo();
+            Assert.Equal(80m, info.debit);
+            Assert.Equal(30m, info.payments);
+        }
     }
 }
