@@ -20,7 +20,8 @@ done
 RUNNER="$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472)/xunit.console.exe"
 cd tests/App.Tests/bin/Debug
 set +e
-MONO_IOMAP=all SQLSERVER_PORT="$PORT" mono "$RUNNER" App.Tests.dll -noshadow -parallel none | tee "$DATA/tests.log"
+XVFB=""; [ -z "${DISPLAY:-}" ] && XVFB="xvfb-run -a"
+MONO_IOMAP=all SQLSERVER_PORT="$PORT" $XVFB mono "$RUNNER" App.Tests.dll -noshadow -parallel none | tee "$DATA/tests.log"
 STATUS=${PIPESTATUS[0]}
 set -e
 SUMMARY=$(grep -oE "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" "$DATA/tests.log" | tail -1)
