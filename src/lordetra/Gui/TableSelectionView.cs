@@ -53,9 +53,8 @@ namespace lordetra.Gui
 
             masaNoText.Font = new Font("Tahoma", 14F);
             masaNoText.Size = new Size(100, 30);
-            masaNoText.KeyDown += masaNoText_KeyDown;
             altPanel.Controls.Add(masaNoText);
-            addButton(altPanel, "Masa Aç", (s, e) => raise(TableNumberEntered, masaNoText.Text));
+            AcceptButton = addButton(altPanel, "Masa Aç", (s, e) => raise(TableNumberEntered, masaNoText.Text));
             addButton(altPanel, "Hesap Pusulası", (s, e) => raise(DoPrintBill, masaNoText.Text));
             addButton(altPanel, "Resmi Adisyon", (s, e) => raise(DoPrintFormalBill, masaNoText.Text));
             addButton(altPanel, "Ödeme", (s, e) => raise(DoShowContent, masaNoText.Text));
@@ -88,12 +87,6 @@ namespace lordetra.Gui
         {
             if (handler != null && !String.IsNullOrEmpty(tableNo))
                 handler(new TableNumberEnteredArgs(tableNo, "", seciliMasaGroup, 0));
-        }
-
-        private void masaNoText_KeyDown(object sender, KeyEventArgs e)
-        {
-            if (e.KeyCode == Keys.Enter)
-                raise(TableNumberEntered, masaNoText.Text);
         }
 
         public void setTableList(string tableGroup, DataTable dataSet)
