@@ -19,6 +19,9 @@ done
 
 RUNNER="$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472)/xunit.console.exe"
 cd tests/App.Tests/bin/Debug
+# The runner runs from beside the tests: the program reads connectionstring.txt beside the exe.
+cp "$(dirname "$RUNNER")"/xunit.* .
+RUNNER=xunit.console.exe
 set +e
 XVFB=""; [ -z "${DISPLAY:-}" ] && XVFB="xvfb-run -a"
 MONO_IOMAP=all SQLSERVER_PORT="$PORT" $XVFB mono "$RUNNER" App.Tests.dll -noshadow -parallel none | tee "$DATA/tests.log"

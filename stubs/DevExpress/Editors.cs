@@ -294,10 +294,12 @@ namespace DevExpress.XtraEditors
         protected override void OnClick(EventArgs e) { Checked = !Checked; base.OnClick(e); }
     }
 
-    public class PanelControl : Panel
+    public class PanelControl : Panel, System.ComponentModel.ISupportInitialize
     {
         public PanelControl() { BorderStyle = BorderStyle.FixedSingle; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public void BeginInit() { }
+        public void EndInit() { }
     }
 
     public class GroupControl : GroupBox

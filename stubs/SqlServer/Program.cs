@@ -77,11 +77,12 @@ public partial class Session
         var c = new SqliteConnection($"Data Source={path};Pooling=False;Default Timeout=30");
         c.Open();
         Funcs.Register(c);
+        c.CreateFunction("db_id", () => (long)Directory.GetFiles(Program.Dir, "*.db").OrderBy(x => Path.GetFileNameWithoutExtension(x) == "master" ? "" : x).ToList().IndexOf(path) + 1);
         Conn?.Dispose(); Conn = c; attached.Clear();
         Db = Path.GetFileNameWithoutExtension(path);
-        Exec("CREATE TEMP TABLE sysdatabases(name TEXT COLLATE NOCASE, dbid INTEGER, filename TEXT, crdate TEXT)");
+        Exec("CREATE TEMP TABLE sysdatabases(name TEXT COLLATE NOCASE, dbid INTEGER, filename TEXT, crdate TEXT, is_broker_enabled BIT DEFAULT 1)");
         foreach (var v in new[] {
-            "\"sys.databases\" AS SELECT name, dbid AS database_id, crdate AS create_date FROM temp.sysdatabases",
+            "\"sys.databases\" AS SELECT name, dbid AS database_id, crdate AS create_date, is_broker_enabled FROM temp.sysdatabases",
             "\"sys.tables\" AS SELECT name, rowid AS object_id, 'U' AS type, 1 AS schema_id FROM main.sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE '\\_\\_%' ESCAPE '\\'",
             "\"sys.views\" AS SELECT name, rowid AS object_id, 'V' AS type, 1 AS schema_id FROM main.sqlite_master WHERE type='view'",
             "\"sys.objects\" AS SELECT name, rowid AS object_id, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type, CASE type WHEN 'view' THEN 'VIEW' ELSE 'USER_TABLE' END AS type_desc, 1 AS schema_id FROM main.sqlite_master WHERE type IN ('table','view')",
@@ -129,7 +130,7 @@ public partial class Session
         foreach (var f in Directory.GetFiles(Program.Dir, "*.db").OrderBy(x => Path.GetFileNameWithoutExtension(x) == "master" ? "" : x))
         {
             using var cmd = Conn.CreateCommand();
-            cmd.CommandText = "INSERT INTO temp.sysdatabases VALUES ($n, $i, $f, $c)";
+            cmd.CommandText = "INSERT INTO temp.sysdatabases (name, dbid, filename, crdate) VALUES ($n, $i, $f, $c)";
             cmd.Parameters.AddWithValue("$n", Path.GetFileNameWithoutExtension(f)); cmd.Parameters.AddWithValue("$i", id++);
             cmd.Parameters.AddWithValue("$f", f); cmd.Parameters.AddWithValue("$c", Fmt.Dt(File.GetCreationTime(f)));
             cmd.ExecuteNonQuery();
@@ -361,6 +362,7 @@ public partial class Session
     void Batch(string text, bool rpc)
     {
         failed = false; declCache.Clear();
+        if (Broker(text, rpc)) return;
         try
         {
             foreach (var part in rpc ? new List<string> { text } : Sql.SplitGo(text))

@@ -18,6 +18,8 @@ namespace App.Tests
         {
             string port = Environment.GetEnvironmentVariable("SQLSERVER_PORT") ?? "1433";
             ConnectionString = string.Format("Data Source=127.0.0.1,{0};Initial Catalog=t{1};User ID=sa;Password=x;", port, DateTime.Now.Ticks);
+            // Parts that open their own connection (SqlDataFactory.createSqlData()) read it here.
+            System.IO.File.WriteAllText(ConnectionStringProvider.getConnectionStringFileName(), ConnectionString);
             SqlDatabaseConnector.suppressMessages(true);
             Db = SqlDataFactory.createSqlData(ConnectionString);
             DataService.set(Db);

@@ -19,12 +19,12 @@ namespace App.Tests
         {
         }
 
-        private static T shown<T>() where T : Form
+        internal static T shown<T>() where T : Form
         {
             return Application.OpenForms.OfType<T>().Single(f => f.Visible);
         }
 
-        private static Control find(Control parent, string text)
+        internal static Control find(Control parent, string text)
         {
             foreach (Control c in parent.Controls)
             {

@@ -10,9 +10,10 @@ namespace lordetra.Gui
 {
     /// <summary>
     /// Table selection: a button per table group and per table of the chosen group. A table
-    /// number typed into the box is used by the bill, formal bill and payment buttons.
+    /// number typed into the box is used by the bill, formal bill and payment buttons. Occupied
+    /// tables (TableChecker) are shown in orange.
     /// </summary>
-    public class TableSelectionView : dortarel.Gui.BaseForm, ITableSelectionView
+    public class TableSelectionView : dortarel.Gui.BaseForm, ITableSelectionView, TableChecker.ITableCheckerListener
     {
         private FlowLayoutPanel groupPanel;
         private FlowLayoutPanel tablePanel;
@@ -33,6 +34,22 @@ namespace lordetra.Gui
         {
             InitializeComponent();
             i18n.i18n.pf(this);
+            TableChecker.addListener(this);
+        }
+
+        /// <summary>
+        /// Called from TableChecker's polling thread.
+        /// </summary>
+        public void onOccupiedTablesChange()
+        {
+            if (IsHandleCreated)
+                BeginInvoke(new MethodInvoker(showOccupied));
+        }
+
+        private void showOccupied()
+        {
+            foreach (Control b in tablePanel.Controls)
+                b.BackColor = TableChecker.isTableOccupied(b.Text) ? Color.Orange : SystemColors.Control;
         }
 
         private void InitializeComponent()
@@ -73,7 +90,7 @@ namespace lordetra.Gui
             ClientSize = new Size(800, 600);
         }
 
-        private static Button addButton(FlowLayoutPanel panel, string text, EventHandler click)
+        internal static Button addButton(FlowLayoutPanel panel, string text, EventHandler click)
         {
             Button b = new Button();
             b.Text = text;
@@ -103,6 +120,7 @@ namespace lordetra.Gui
                         TableNumberEntered(new TableNumberEnteredArgs(tableNo, "", tableGroup, reservationId));
                 });
             }
+            showOccupied();
         }
 
         public void seTableGroups(String tableGroup, DataTable table)

@@ -1,0 +1,128 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using lordetra.Controller;
+using lordetra.Data;
+using lordetra.Gui;
+using lordetra.Model;
+using Xunit;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// Order taking at a table, driven through the program's own forms from the login on (needs a
+    /// display): OrderView raises the events OrderController binds.
+    /// </summary>
+    [Collection("database")]
+    public class OrderTests
+    {
+        private readonly DatabaseFixture fx;
+        private static int kofteId;
+        private const int TableCheckerPoll = 3500;
+
+        public OrderTests(DatabaseFixture fx)
+        {
+            this.fx = fx;
+            if (kofteId != 0) return;
+            // Products before the first order screen: the group list and the product list are
+            // cached from then on.
+            string product = "insert into Product (ProductName, ProductGroup, ProductCode, [Order], Price, VatRate, ProductType) values (@par1, @par2, @par3, @par4, @par5, 10, @par6); select @@IDENTITY";
+            fx.Db.getSqlValue(product, "Çay", "İçecek", "8690001", 1, 10m, "Normal");
+            kofteId = DataService.getInt(fx.Db.getSqlValue(product, "Köfte", "Yemek", "", 2, 100m, "Normal"), 0);
+            fx.Db.getSqlValue(product, "Özel Ürün", "Yemek", "", 3, 0m, Product.CUSTOM_PRODUCT_TYPE);
+            fx.Db.getSqlValue(product, "KUVER", "$Kuver", "", 4, 15m, Product.FIXED_KUVER_PRODUCT_TYPE);
+            fx.Db.executeSql("insert into Choice1 (ProductId, Name, Price, [Order]) values (@par1, 'Büyük', 20, 1)", kofteId);
+            fx.Db.executeSql("insert into Options (ProductId, Name, Price, [Order]) values (@par1, 'Acılı', 0, 1)", kofteId);
+            fx.Db.killProducts();
+        }
+
+        private static void click(Control parent, string text)
+        {
+            ((Button)StartTests.find(parent, text)).PerformClick();
+        }
+
+        private static OrderView openTable(string userCode, string table)
+        {
+            typeof(LoginModel).GetMethod("logOut", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            new AppController().Login();
+            LoginView login = StartTests.shown<LoginView>();
+            login.Controls.OfType<TextBox>().Single().Text = userCode;
+            click(login, "Giriş");
+            click(StartTests.shown<TableSelectionView>(), table);
+            return Application.OpenForms.OfType<OrderView>().SingleOrDefault(f => f.Visible);
+        }
+
+        private static DataGridView grid(OrderView order, int index)
+        {
+            return order.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<DataGridView>()).Reverse().ElementAt(index);
+        }
+
+        private static void closeForms()
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
+        }
+
+        private DataRow[] billRows(string table)
+        {
+            return fx.Db.getDataSet("select b.* from Bill b join BillHeader h on h.Id = b.HeaderId where h.TableNumber = @par1 and h.BillState = 0", null, table).Tables[0].Select();
+        }
+
+        private int kitchenJobs()
+        {
+            return DataService.getInt(fx.Db.getSqlValue("select count(*) from PrintJob where JobType = 1"), 0);
+        }
+
+        [Fact]
+        public void OrderTakenAtATableIsSavedAndSentToTheKitchen()
+        {
+            int jobs = kitchenJobs();
+            try
+            {
+                // The poller's first look at the occupied tables, before the order.
+                TableChecker.isTableOccupied("A1");
+                System.Threading.Thread.Sleep(TableCheckerPoll);
+                OrderView order = openTable("1234", "A1");
+                click(order, "Yemek");
+                click(order, "Köfte");
+                click(order, "Büyük");
+                CheckedListBox options = order.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<CheckedListBox>()).Single();
+                options.SetItemChecked(0, true);
+                click(order, "Tamam");
+                click(order, "Özel Ürün");
+                TextBox[] custom = order.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<TextBox>()).ToArray();
+                custom[0].Text = "Tatlı";
+                custom[1].Text = "35";
+                click(order, "Ekle");
+                BarcodeReadingBuffer barcode = order.Controls.OfType<BarcodeReadingBuffer>().Single();
+                foreach (char c in "8690001") barcode.processKeyPressEvent(new KeyPressEventArgs(c));
+                barcode.ReturnKeyPressed();
+                Assert.Equal(3, grid(order, 0).Rows.Count);
+                click(order, "Kaydet Çık");
+
+                DataRow[] rows = billRows("A1");
+                Assert.Equal(new[] { "Köfte.Büyük", "Özel Ürün.Tatlı", "Çay" }, rows.Select(r => r["ProductName"].ToString()));
+                Assert.Equal("Acılı", rows[0]["Options"]);
+                Assert.Equal(new[] { 120m, 35m, 10m }, rows.Select(r => DataService.getDecimal(r["Price"])));
+                Assert.Equal(jobs + 1, kitchenJobs());
+                // TableChecker polls the occupied tables every 3 seconds and tells table selection.
+                Control a1 = StartTests.find(StartTests.shown<TableSelectionView>(), "A1");
+                for (int i = 0; i < 100 && a1.BackColor != System.Drawing.Color.Orange; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(100); }
+                Assert.Equal(System.Drawing.Color.Orange, a1.BackColor);
+
+                // Reopened, the table shows its saved rows; leaving it with nothing new queues no job.
+                click(StartTests.shown<TableSelectionView>(), "A1");
+                order = StartTests.shown<OrderView>();
+                Assert.Equal(3, grid(order, 1).Rows.Count);
+                click(order, "Kaydet Çık");
+                Assert.Equal(jobs + 1, kitchenJobs());
+                Assert.Equal(3, billRows("A1").Length);
+            }
+            finally
+            {
+                closeForms();
+            }
+        }
+    }
+}
