@@ -6,6 +6,7 @@ cd "$(dirname "$0")"
 PORT="${SQLSERVER_PORT:-1433}"
 
 dotnet build stubs/SqlServer/SqlServer.csproj -c Release -v q -nologo
+mkdir -p stubs/Winspool/bin && gcc -shared -fPIC -o stubs/Winspool/bin/libwinspool.so stubs/Winspool/winspool.c
 dotnet build tests/App.Tests/App.Tests.csproj -v q -nologo
 
 DATA="$(mktemp -d)"

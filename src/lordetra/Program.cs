@@ -15,7 +15,7 @@ namespace lordetra
     static class Program
     {
         [STAThread]
-        static void Main()
+        static void Main(string[] args)
         {
             // The log goes to Logs\Sefim\<date>.log beside the exe; without a Logs folder it is off.
             LogManager.register(new TextLog(TextLog.getLogFileNameFor("Sefim")));
@@ -25,6 +25,13 @@ namespace lordetra
             DataService.set(SqlDataFactory.createSqlData());
 
             CashReg.initCashReg();
+
+            // "App.exe server": the socket/JSON server and the print queue, no window.
+            if (args.Length > 0 && "server".Equals(args[0]))
+            {
+                ServerConsole.run();
+                return;
+            }
 
             // The main window raises NavigateToLogin when shown; the message loop runs until
             // Application.Exit.

@@ -931,9 +931,10 @@ SELECT
     Bill.ReadyDate, Bill.UserK, Bill.ExtOrderNo, Bill.IsSynced, Bill.IsUpdated, Bill.VatRate,
     Bill.Zayi, Bill.Ikram, Bill.MenuName, Bill.MenuSiraNo, Bill.AktarimDurumu, BillHeader.BillState,
     BillHeader.BillType, BillHeader.SubBillNo, BillHeader.PaymentId, BillHeader.Persons, BillHeader.Fisno, BillHeader.DailyBillNumber,
-    BillHeader.TableGroupId
+    BillHeader.TableGroupId, PhoneOrderHeader.DailyNumber
 FROM Bill
 LEFT JOIN BillHeader ON BillHeader.Id = Bill.HeaderId
+LEFT JOIN PhoneOrderHeader ON PhoneOrderHeader.HeaderId = Bill.HeaderId
 GO
 
 -- The same lines, read for the fiscal register.

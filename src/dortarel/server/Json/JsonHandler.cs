@@ -351,7 +351,7 @@ namespace dortarel.server.Json
             String paymentDetail = r["p4"].Value<string>();
             try
             {
-                return closeTable(tableNo,paymentDetail, userKey,paymentType);
+                return closeTable(tableNo, userKey, paymentType, paymentDetail);
 
             }
             catch (Exception x)

@@ -1,0 +1,167 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using dortarel.Printing;
+using lordetra.Data;
+using lordetra.Printing;
+using Xunit;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// Jobs through the PrintJob queue as the server program prints it (PrintJobRunner), read back
+    /// from the files the winspool.drv stand-in writes for each printer.
+    /// </summary>
+    [Collection("database")]
+    public class PrintingTests : IDisposable
+    {
+        private static readonly string printouts = Path.Combine(Path.GetTempPath(), "printouts-" + Guid.NewGuid().ToString("N"));
+        private static bool printersSet;
+        private readonly DatabaseFixture fx;
+
+        public PrintingTests(DatabaseFixture fx)
+        {
+            this.fx = fx;
+            // The layouts are read beside the program (Application.StartupPath); under the test runner that is this folder.
+            typeof(DotMatrixPrintView).GetField("DESIGN_ROOT_PATH", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Design") + "\\");
+            Environment.SetEnvironmentVariable("WINSPOOL_PRINT_DIR", printouts);
+            if (printersSet) return;
+            // Set once, before the adapters read (and keep) the printer settings.
+            fx.Db.executeSql("insert into OrderPrinter (UserName, ProductGroup, ProductName, PrinterName) values ('*', 'Izgara', '*', 'Mutfak')");
+            fx.Db.executeSql("insert into OrderPrinter (UserName, ProductGroup, ProductName, PrinterName) values ('*', 'Soguk', '*', 'Bar')");
+            fx.Db.executeSql("insert into BillPrinter (UserName, ComputerName, PrinterName) values ('*', '*', 'Kasa')");
+            fx.Db.executeSql("insert into FormalBillPrinter (UserName, ComputerName, PrinterName) values ('*', '*', 'Fatura')");
+            printersSet = true;
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(printouts)) Directory.Delete(printouts, true);
+        }
+
+        private int productId(string name, string group, decimal price)
+        {
+            int id = DataService.getInt(fx.Db.getSqlValue("select Id from Product where ProductName=@par1", name), 0);
+            if (id == 0)
+                id = DataService.getInt(fx.Db.getSqlValue("insert into Product (ProductName, ProductGroup, Price, VatRate) values (@par1, @par2, @par3, 8); select @@IDENTITY", name, group, price), 0);
+            return id;
+        }
+
+        /// <summary>An order of 2 Adana Kebap (Izgara, 150) and 1 Salgam (Soguk, 30) on the table, saved as the program saves one.</summary>
+        private int saveOrder(string table)
+        {
+            Order order = new Order();
+            order.setTableNo(table);
+            DataTable lines = order.getData().Tables[0];
+            foreach (object[] l in new[] { new object[] { "Adana Kebap", "Izgara", 150m, 2m }, new object[] { "Salgam", "Soguk", 30m, 1m } })
+            {
+                DataRow line = lines.NewRow();
+                line["Date"] = DateTime.Now;
+                line["UserName"] = "Admin";
+                line["TableNumber"] = table;
+                line["ProductName"] = l[0];
+                line["ProductId"] = productId((string)l[0], (string)l[1], (decimal)l[2]);
+                line["Choice1Id"] = -1;
+                line["Choice2Id"] = -1;
+                line["Options"] = "";
+                line["Price"] = l[2];
+                line["Quantity"] = l[3];
+                line["Comment"] = "";
+                line["OrderState"] = Order.ORDER_STATE_NORMAL;
+                line["Ikram"] = false;
+                lines.Rows.Add(line);
+            }
+            return fx.Db.saveOrder(order, Guid.NewGuid().ToString("N"));
+        }
+
+        private static long length(string printer)
+        {
+            string file = Path.Combine(printouts, printer + ".txt");
+            return File.Exists(file) ? new FileInfo(file).Length : 0;
+        }
+
+        /// <summary>What the printer got since it had the given length.</summary>
+        private static string printed(string printer, long from)
+        {
+            byte[] all = File.ReadAllBytes(Path.Combine(printouts, printer + ".txt"));
+            return Encoding.GetEncoding("ibm857").GetString(all, (int)from, all.Length - (int)from);
+        }
+
+        /// <summary>Runs the queue as the server does; the order number it counts in the registry is restored.</summary>
+        private static void printQueue()
+        {
+            string key = "OrderSerialNumber." + DateTime.Today.ToShortDateString();
+            string orderSerial = DataService.getLocalSettings().getValue(key, null);
+            try
+            {
+                PrintJobRunner.printWaitingJobs();
+            }
+            finally
+            {
+                DataService.getLocalSettings().setValue(key, orderSerial);
+            }
+        }
+
+        private int waiting(int jobType)
+        {
+            return DataService.getInt(fx.Db.getSqlValue("select count(*) from PrintJob where JobType=@par1 and ISNULL(Status,0)=0", jobType), 0);
+        }
+
+        [Fact]
+        public void KitchenOrderGoesToThePrinterItsProductsAreRoutedTo()
+        {
+            int orderId = saveOrder("P1");
+            long kitchen = length("Mutfak"), bar = length("Bar");
+
+            PrintQueue.addOrder(orderId, "Admin");
+            printQueue();
+
+            string kitchenSlip = printed("Mutfak", kitchen);
+            Assert.StartsWith("P1 ", kitchenSlip);
+            Assert.Contains("2 X Adana Kebap", kitchenSlip);
+            Assert.DoesNotContain("Salgam", kitchenSlip);
+            string barSlip = printed("Bar", bar);
+            Assert.Contains("Salgam", barSlip);
+            Assert.DoesNotContain("Adana", barSlip);
+            Assert.Equal(0, waiting(PrintQueue.ORDER));
+        }
+
+        [Fact]
+        public void BillPrintsItsLinesAndTotal()
+        {
+            saveOrder("P2");
+            int headerId = DataService.getInt(fx.Db.getPendingBill("P2").Tables[0].Rows[0]["HeaderId"], 0);
+            long from = length("Kasa");
+
+            PrintQueue.addBill(headerId);
+            printQueue();
+
+            string slip = printed("Kasa", from);
+            Assert.StartsWith("P2 ", slip);
+            Assert.Matches(@"2 X Adana Kebap +" + DataService.Format(300m).Replace(".", @"\.") + "\r\n", slip);
+            Assert.Matches(@"Salgam +" + DataService.Format(30m).Replace(".", @"\.") + "\r\n", slip);
+            Assert.Matches(@"TOPLAM +" + DataService.Format(330m).Replace(".", @"\.") + "\r\n", slip);
+            Assert.Equal(0, waiting(PrintQueue.BILL));
+        }
+
+        [Fact]
+        public void FormalBillPrintsItsLinesAndTotalOnTheFormalBillPrinter()
+        {
+            saveOrder("P3");
+            int headerId = DataService.getInt(fx.Db.getPendingBill("P3").Tables[0].Rows[0]["HeaderId"], 0);
+            long from = length("Fatura");
+
+            PrintQueue.addFormalBillPrint(headerId);
+            printQueue();
+
+            string slip = printed("Fatura", from);
+            Assert.StartsWith("P3 ", slip);
+            Assert.Contains("2 X Adana Kebap", slip);
+            Assert.Matches(@"TOPLAM +" + DataService.Format(330m).Replace(".", @"\.") + "\r\n", slip);
+            Assert.Equal(0, waiting(PrintQueue.FORMAL_BILL));
+        }
+    }
+}
