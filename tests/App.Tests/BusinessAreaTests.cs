@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Reflection;
 using lordetra.Data;
 using lordetra.Model;
 using Xunit;
@@ -59,7 +60,10 @@ namespace App.Tests
         [Fact]
         public void DirectTransactionNeedsAUserAndIsListedForToday()
         {
-            new LoginModel().Authenticate("1234");
+            typeof(LoginModel).GetMethod("logOut", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Assert.Throws<InvalidOperationException>(() => new DirectTransactionModel().Transaction("Tüp gaz", -250m, "", 0));
+
+            Assert.True(new LoginModel().Authenticate("1234"));
             new DirectTransactionModel().Transaction("Tüp gaz", -250m, "", 0);
 
             DataTable today = new DirectTransactionModel().getLastTransactions().Tables[0];
@@ -83,11 +87,15 @@ namespace App.Tests
         public void DailyBillNumberFollowsTodaysHighestNumber()
         {
             int headerId = DataService.getInt(fx.Db.getSqlValue(@"insert into BillHeader (BillType, BillState, TableNumber, DailyBillNumber)
-                values (0, 0, 'A9', 41); select @@IDENTITY"), 0);
+                values (0, 0, 'A9', 9041); select @@IDENTITY"), 0);
             fx.Db.executeSql("insert into Bill (HeaderId, [Date], ProductName, Price, Quantity) values (@par1, @par2, 'Çay', 5, 1)", headerId, DateTime.Now);
+            // A higher number whose lines are from yesterday does not count.
+            int yesterdayId = DataService.getInt(fx.Db.getSqlValue(@"insert into BillHeader (BillType, BillState, TableNumber, DailyBillNumber)
+                values (0, 0, 'A8', 9500); select @@IDENTITY"), 0);
+            fx.Db.executeSql("insert into Bill (HeaderId, [Date], ProductName, Price, Quantity) values (@par1, @par2, 'Çay', 5, 1)", yesterdayId, DateTime.Now.AddDays(-1));
 
-            Assert.Equal(41, fx.Db.getDailyBillNo(headerId));
-            Assert.True(fx.Db.getDailyBillNumber() >= 42);
+            Assert.Equal(9041, fx.Db.getDailyBillNo(headerId));
+            Assert.Equal(9042, fx.Db.getDailyBillNumber());
         }
 
         [Fact]

@@ -43,7 +43,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void SocketRequestCarriesMethodNameAndArguments()
+        public void SocketRequestAndRemoteErrorCrossTheWire()
         {
             SocketRequest req = new SocketRequest();
             req.MethodName = "getSqlValue";
@@ -53,11 +53,7 @@ namespace App.Tests
 
             Assert.Equal("getSqlValue", back.MethodName);
             Assert.Equal(new object[] { "select 1", 42, "x" }, back.Arguments);
-        }
-
-        [Fact]
-        public void RemoteErrorComesBackWithItsMessage()
-        {
+            // An error thrown on the server comes back the same way.
             Assert.Equal("boom", ((RemoteError)roundTrip(new RemoteError("boom"))).Message);
         }
     }

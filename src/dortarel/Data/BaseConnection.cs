@@ -1,15 +1,15 @@
 using System;
 using System.Data.SqlClient;
-using System.Text;
 using lordetra.Data;
 using dortarel.server;
+using lordetra.Production.Utility;
 
 namespace dortarel.Data
 {
     /// <summary>
     /// Connections the models open beside the shared one of the data service: connection to the
-    /// application's own database, vegaConnection to the Vega ERP database (the named value VEGADB,
-    /// a Base64 UTF-8 connection string) and firmaPrefix, the company prefix of the ERP table
+    /// application's own database, vegaConnection to the Vega ERP database (as UserSettings reads it
+    /// from the named value VEGADB) and firmaPrefix, the company prefix of the ERP table
     /// names. The connections are created closed; the callers open and close them.
     /// </summary>
     public class BaseConnection : IDisposable
@@ -48,8 +48,9 @@ namespace dortarel.Data
         }
 
         /// <summary>
-        /// The Vega ERP database, made on first use from the named value VEGADB. Without that value
-        /// the connection has no connection string, and opening it throws.
+        /// The Vega ERP database, made on first use from the server, database, user and password
+        /// that UserSettings reads from the named value VEGADB. Without that value the connection
+        /// has no connection string, and opening it throws.
         /// </summary>
         public SqlConnection vegaConnection
         {
@@ -57,10 +58,19 @@ namespace dortarel.Data
             {
                 if (vega == null)
                 {
-                    string encoded = DataService.get().getNamedValue("VEGADB");
-                    vega = string.IsNullOrEmpty(encoded)
-                        ? new SqlConnection()
-                        : new SqlConnection(Encoding.UTF8.GetString(Convert.FromBase64String(encoded)));
+                    UserSettings settings = UserSettings.Instance;
+                    settings.Initialize();
+                    if (String.IsNullOrEmpty(settings.VegaDB))
+                        vega = new SqlConnection();
+                    else
+                    {
+                        SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
+                        builder.DataSource = settings.LinkedVegaSunucu ?? "";
+                        builder.InitialCatalog = settings.VegaDB;
+                        builder.UserID = settings.LinkedVegaUserId ?? "";
+                        builder.Password = settings.LinkedVegaPassword ?? "";
+                        vega = new SqlConnection(builder.ConnectionString);
+                    }
                 }
                 return vega;
             }

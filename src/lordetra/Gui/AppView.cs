@@ -67,7 +67,7 @@ namespace lordetra.Gui
 
             Controls.Add(panel);
             Name = "AppView";
-            Text = "Şefim";
+            Text = "Restoran Satış";
             StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new Size(520, 240);
             Shown += AppView_Shown;
