@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Text;
 using dortarel.Printing;
 using lordetra.Data;
+using lordetra.Model;
 using lordetra.Printing;
 using Xunit;
 
@@ -28,6 +29,8 @@ namespace App.Tests
             typeof(DotMatrixPrintView).GetField("DESIGN_ROOT_PATH", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Design") + "\\");
             Environment.SetEnvironmentVariable("WINSPOOL_PRINT_DIR", printouts);
+            // PrintQueue queues under the logged-in user, as at the POS program.
+            new LoginModel().Authenticate("1234", "");
             if (printersSet) return;
             // Set once, before the adapters read (and keep) the printer settings.
             fx.Db.executeSql("insert into OrderPrinter (UserName, ProductGroup, ProductName, PrinterName) values ('*', 'Izgara', '*', 'Mutfak')");
@@ -162,6 +165,21 @@ namespace App.Tests
             Assert.Contains("2 X Adana Kebap", slip);
             Assert.Matches(@"TOPLAM +" + DataService.Format(330m).Replace(".", @"\.") + "\r\n", slip);
             Assert.Equal(0, waiting(PrintQueue.FORMAL_BILL));
+        }
+
+        [Fact]
+        public void JobWhoseBillIsGoneLeavesTheQueueAndTheNextJobStillPrints()
+        {
+            saveOrder("P4");
+            int headerId = DataService.getInt(fx.Db.getPendingBill("P4").Tables[0].Rows[0]["HeaderId"], 0);
+            long from = length("Kasa");
+
+            PrintQueue.addBill(999999);
+            PrintQueue.addBill(headerId);
+            printQueue();
+
+            Assert.StartsWith("P4 ", printed("Kasa", from));
+            Assert.Equal(0, waiting(PrintQueue.BILL));
         }
     }
 }

@@ -151,5 +151,18 @@ namespace App.Tests
             Assert.Empty(fx.Db.getPendingBill("S1").Tables[0].Rows);
             Assert.Equal(180m, DataService.getDecimal(fx.Db.getSqlValue("select CashPayment from Payment where HeaderId=@par1", saved["HeaderId"])));
         }
+
+        [Fact]
+        public void InstallerDownloadWithoutTheInstallerIsAnswered404()
+        {
+            Assert.False(File.Exists(DataService.getAppDir() + "Mobile/Sefim.apk"));
+            using (TcpClient client = new TcpClient("127.0.0.1", SocketConnectionHelper.SIMPLE_HTTP_SERVER_ANDROIDCLIENTINSTALLER))
+            {
+                NetworkStream stream = client.GetStream();
+                byte[] request = Encoding.ASCII.GetBytes("GET / HTTP/1.0\r\n\r\n");
+                stream.Write(request, 0, request.Length);
+                Assert.StartsWith("HTTP/1.0 404", new StreamReader(stream).ReadToEnd());
+            }
+        }
     }
 }

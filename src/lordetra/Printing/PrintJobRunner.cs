@@ -70,7 +70,7 @@ namespace lordetra.Printing
                     break;
                 case PrintQueue.SUB_BILL:
                     BillModel parent = billByHeader(headerId);
-                    BillPrintAdapter subBill = new BillPrintAdapter(new SubBillModel(parent, headerId, parent.getData()));
+                    BillPrintAdapter subBill = new BillPrintAdapter(new SubBillModel(parent, headerId));
                     subBill.setUserName(userName);
                     subBill.setComputerName(computerName);
                     subBill.Print();

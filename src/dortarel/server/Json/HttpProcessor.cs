@@ -82,7 +82,7 @@ namespace dortarel.server.Json
                 writeFailure();
             }
 
-            outputStream.Flush();
+            outputStreamWriter.Flush();
             inputStream = null; outputStream = null;
             socket.Close();
         }
