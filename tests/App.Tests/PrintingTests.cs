@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using dortarel.Printing;
@@ -21,6 +22,7 @@ namespace App.Tests
         private static readonly string printouts = Path.Combine(Path.GetTempPath(), "printouts-" + Guid.NewGuid().ToString("N"));
         private static bool printersSet;
         private readonly DatabaseFixture fx;
+        private readonly string[] counters = readCounters();
 
         public PrintingTests(DatabaseFixture fx)
         {
@@ -42,6 +44,7 @@ namespace App.Tests
 
         public void Dispose()
         {
+            restoreCounters(counters);
             if (Directory.Exists(printouts)) Directory.Delete(printouts, true);
         }
 
@@ -93,19 +96,18 @@ namespace App.Tests
             return Encoding.GetEncoding("ibm857").GetString(all, (int)from, all.Length - (int)from);
         }
 
-        /// <summary>Runs the queue as the server does; the order number it counts in the registry is restored.</summary>
-        private static void printQueue()
+        /// <summary>The local settings the code counts bills and slips in (shared registry); each test puts them back.</summary>
+        internal static readonly string[] Counters = { "RestOrderNumber", "RestOrderDate", "OrderSerialNumber." + DateTime.Today.ToShortDateString() };
+
+        internal static string[] readCounters()
         {
-            string key = "OrderSerialNumber." + DateTime.Today.ToShortDateString();
-            string orderSerial = DataService.getLocalSettings().getValue(key, null);
-            try
-            {
-                PrintJobRunner.printWaitingJobs();
-            }
-            finally
-            {
-                DataService.getLocalSettings().setValue(key, orderSerial);
-            }
+            return Counters.Select(k => DataService.getLocalSettings().getValue(k, null)).ToArray();
+        }
+
+        internal static void restoreCounters(string[] values)
+        {
+            for (int i = 0; i < Counters.Length; i++)
+                DataService.getLocalSettings().setValue(Counters[i], values[i]);
         }
 
         private int waiting(int jobType)
@@ -120,7 +122,7 @@ namespace App.Tests
             long kitchen = length("Mutfak"), bar = length("Bar");
 
             PrintQueue.addOrder(orderId, "Admin");
-            printQueue();
+            PrintJobRunner.printWaitingJobs();
 
             string kitchenSlip = printed("Mutfak", kitchen);
             Assert.StartsWith("P1 ", kitchenSlip);
@@ -140,7 +142,7 @@ namespace App.Tests
             long from = length("Kasa");
 
             PrintQueue.addBill(headerId);
-            printQueue();
+            PrintJobRunner.printWaitingJobs();
 
             string slip = printed("Kasa", from);
             Assert.StartsWith("P2 ", slip);
@@ -158,7 +160,7 @@ namespace App.Tests
             long from = length("Fatura");
 
             PrintQueue.addFormalBillPrint(headerId);
-            printQueue();
+            PrintJobRunner.printWaitingJobs();
 
             string slip = printed("Fatura", from);
             Assert.StartsWith("P3 ", slip);
@@ -176,7 +178,7 @@ namespace App.Tests
 
             PrintQueue.addBill(999999);
             PrintQueue.addBill(headerId);
-            printQueue();
+            PrintJobRunner.printWaitingJobs();
 
             Assert.StartsWith("P4 ", printed("Kasa", from));
             Assert.Equal(0, waiting(PrintQueue.BILL));

@@ -49,15 +49,21 @@ namespace App.Tests
     }
 
     [Collection("database")]
-    public class ServerTests : IClassFixture<ServerFixture>
+    public class ServerTests : IClassFixture<ServerFixture>, IDisposable
     {
         private readonly DatabaseFixture fx;
         private readonly ServerFixture server;
+        private readonly string[] counters = PrintingTests.readCounters();
 
         public ServerTests(DatabaseFixture fx, ServerFixture server)
         {
             this.fx = fx;
             this.server = server;
+        }
+
+        public void Dispose()
+        {
+            PrintingTests.restoreCounters(counters);
         }
 
         /// <summary>The user answers "no" to the retry question.</summary>
