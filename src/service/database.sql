@@ -384,7 +384,7 @@ CREATE TABLE [dbo].[Product] (
     [ProductName] nvarchar(250) NULL,
     [ProductGroup] nvarchar(200) NULL,
     [ProductCode] nvarchar(50) NULL,
-    [Order] int NULL,
+    [Order] nvarchar(50) NULL,
     [Price] decimal(18,2) NULL,
     [VatRate] decimal(18,2) NULL,
     [FreeItem] bit NULL DEFAULT 0,
@@ -770,12 +770,12 @@ GO
 
 IF OBJECT_ID('dbo.Permission') IS NULL
 CREATE TABLE [dbo].[Permission] (
-    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [UserName] nvarchar(100) NULL,
     [PermissionName] nvarchar(100) NULL,
     [PermissionValue] nvarchar(50) NULL,
     [IsSynced] bit NULL DEFAULT 0,
-    [IsUpdated] bit NULL DEFAULT 0
+    [IsUpdated] bit NULL DEFAULT 0,
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY
 )
 GO
 
