@@ -127,7 +127,7 @@ namespace lordetra.Gui
             FlowLayoutPanel altPanel = new FlowLayoutPanel();
             altPanel.Dock = DockStyle.Bottom;
             altPanel.Height = 70;
-            addButton(altPanel, "Kaydet ve Çık", (s, e) => raise(SaveAndExit));
+            addButton(altPanel, "Kaydet ve Çık", saveAndExit_Click);
 
             Controls.Add(tabs);
             Controls.Add(altPanel);
@@ -160,6 +160,17 @@ namespace lordetra.Gui
         {
             if (handler != null)
                 handler(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// A cell still being edited is committed to the users first.
+        /// </summary>
+        private void saveAndExit_Click(object sender, EventArgs e)
+        {
+            userGrid.EndEdit();
+            if (userGrid.DataSource != null)
+                BindingContext[userGrid.DataSource].EndCurrentEdit();
+            raise(SaveAndExit);
         }
 
         private void raisePermissions(string userName)
