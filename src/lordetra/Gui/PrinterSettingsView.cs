@@ -109,7 +109,6 @@ namespace lordetra.Gui
             {
                 if (DoSave != null)
                     DoSave(this, EventArgs.Empty);
-                MsgBox.Show(i18n.i18n.t("Kaydedildi."));
             }
             catch (Exception ex)
             {

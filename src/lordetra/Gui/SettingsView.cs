@@ -210,7 +210,6 @@ namespace lordetra.Gui
             for (int i = 0; i < permissionData.Rows.Count; i++)
                 permissionData.Rows[i]["PermissionValue"] = permissionList.GetItemChecked(i).ToString();
             DoSavePermissions(permissionUserName, permissionData);
-            MsgBox.Show(i18n.i18n.t("Kaydedildi."));
         }
 
         private void newTemplate_Click(object sender, EventArgs e)

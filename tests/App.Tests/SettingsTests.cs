@@ -1,0 +1,206 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using lordetra.Controller;
+using lordetra.Data;
+using lordetra.Gui;
+using lordetra.Model;
+using lordetra.Printing;
+using Xunit;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// Settings, printer settings and product editing, through the forms and models as the program
+    /// joins them (the form tests need a display).
+    /// </summary>
+    [Collection("database")]
+    public class SettingsTests : IDisposable
+    {
+        private readonly DatabaseFixture fx;
+        // Local settings written by the jobs (registry, shared): restored after each test.
+        private readonly string posParam = DataService.getLocalSettings().getValue("PosParam", null);
+        private readonly string lastGroup = DataService.getLocalSettings().getValue("lastUrunGroup", null);
+
+        public SettingsTests(DatabaseFixture fx)
+        {
+            this.fx = fx;
+        }
+
+        public void Dispose()
+        {
+            DataService.getLocalSettings().setValue("PosParam", posParam);
+            DataService.getLocalSettings().setValue("lastUrunGroup", lastGroup);
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
+        }
+
+        private static T shown<T>() where T : Form
+        {
+            return Application.OpenForms.OfType<T>().Single(f => f.Visible);
+        }
+
+        private static T find<T>(Control parent, string text = null) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c is T && (text == null || c.Text == text)) return (T)c;
+                T found = find<T>(c, text);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// PerformClick works on a button of the page shown only.
+        /// </summary>
+        private static void click(Form form, string text)
+        {
+            Button b = find<Button>(form, text);
+            TabPage page = b.Parent as TabPage ?? b.Parent.Parent as TabPage;
+            if (page != null) ((TabControl)page.Parent).SelectedTab = page;
+            b.PerformClick();
+        }
+
+        private static SettingsView openSettings()
+        {
+            new SettingsController("").View(true);
+            return shown<SettingsView>();
+        }
+
+        [Fact]
+        public void UserAddedInSettingsLogsInWithTheGrantedPermissionOnly()
+        {
+            Assert.True(new LoginModel().Authenticate("1234", "Sefim"));
+            try
+            {
+                SettingsView settings = openSettings();
+                DataGridView users = find<DataGridView>(settings);
+                ((DataTable)users.DataSource).Rows.Add();
+                users.CurrentCell = users.Rows[users.Rows.Count - 2].Cells["UserName"];
+                DataRowView row = (DataRowView)users.CurrentRow.DataBoundItem;
+                row["UserName"] = "Ayşe";
+                row["Password"] = "5678";
+                click(settings, "Kaydet ve Çık");
+                Assert.False(settings.Visible);
+
+                settings = openSettings();
+                users = find<DataGridView>(settings);
+                users.CurrentCell = users.Rows.Cast<DataGridViewRow>().First(r => "Ayşe".Equals(r.Cells["UserName"].Value)).Cells["UserName"];
+                click(settings, "Yetkileri");
+                CheckedListBox permissions = find<CheckedListBox>(settings);
+                Assert.Equal(PermissionModel.GetEnumValues(typeof(Permissions)).Length, permissions.Items.Count);
+                permissions.SetItemChecked(permissions.Items.IndexOf(i18n.i18n.t(Permissions.KasaIslemiGiderKaydi.ToString())), true);
+                click(settings, "Yetkileri Kaydet");
+                click(settings, "Kaydet ve Çık");
+
+                Assert.True(new LoginModel().Authenticate("5678", "Sefim"));
+                Assert.Equal("Ayşe", LoginModel.getUserName());
+                Assert.True(LoginModel.getPermissonModel().hasPermissonFor(Permissions.KasaIslemiGiderKaydi));
+                Assert.False(LoginModel.getPermissonModel().hasPermissonFor(Permissions.IskontoYapma));
+            }
+            finally
+            {
+                new LoginModel().Authenticate("1234", "Sefim");
+            }
+        }
+
+        [Fact]
+        public void UsersSharingALoginKeyAreNotSaved()
+        {
+            SettingsModel model = new SettingsModel();
+            DataRow row = model.getUsers().Tables[0].Rows.Add();
+            row["UserName"] = "Mehmet";
+            row["Password"] = "1234";
+            try
+            {
+                Assert.Throws<InvalidConstraintException>(() => model.saveUsers());
+                Assert.Equal("Admin", fx.Db.getUserRow("1234")["UserName"]);
+            }
+            finally
+            {
+                row.Table.RejectChanges();
+            }
+        }
+
+        [Fact]
+        public void BarcodePatternsAndPosParameterAreKeptAfterReopening()
+        {
+            SettingsView settings = openSettings();
+            settings.setBarcodePatterns("28BBBBBGGGGGC");
+            settings.setPosParam("COM3");
+            click(settings, "Kaydet ve Çık");
+
+            settings = openSettings();
+            Assert.Equal("28BBBBBGGGGGC", settings.getBarcodePatterns());
+            Assert.Equal("COM3", settings.getPosParam());
+        }
+
+        [Fact]
+        public void ProductSavedEditedAndDeletedIsSeenOnTheOrderScreen()
+        {
+            ProductEditModel model = new ProductEditModel();
+            Product p = ProductEditModel.newProduct();
+            p.ProductName = "Mercimek Çorbası";
+            p.ProductGroup = "Çorbalar";
+            p.Price = 45;
+            model.Save(p);
+            DataRow shown = new OrderModel().getProductsByProductGroup("Çorbalar").Tables[0].Rows.Cast<DataRow>().Single();
+            Assert.Equal("Mercimek Çorbası", shown["ProductName"]);
+            Assert.Equal(45m, shown["Price"]);
+
+            p = DataService.get().getProductById(p.Id);
+            p.Price = 50;
+            model.Save(p);
+            Assert.Equal(50m, new OrderModel().getProductsByProductGroup("Çorbalar").Tables[0].Rows[0]["Price"]);
+
+            model.DeleteProduct(DataService.get().getProductById(p.Id));
+            Assert.Empty(new OrderModel().getProductsByProductGroup("Çorbalar").Tables[0].Rows);
+        }
+
+        [Fact]
+        public void TemplatePriceIsSavedForTheProductAndTheTemplateMadeActive()
+        {
+            Product p = ProductEditModel.newProduct();
+            ProductTemplatesModel.createNew("Yaz");
+            DataSet prices = ProductTemplatesModel.getPrices(p.Id, 0, 0, 0);
+            prices.Tables[0].Select("Name='Yaz'")[0]["Price"] = 60m;
+            ProductTemplatesModel.saveTemplatePrices(prices);
+            ProductTemplatesModel.setActiveProductTemplate("Yaz");
+
+            Assert.Equal(60m, ProductTemplatesModel.getPrices(p.Id, 0, 0, 0).Tables[0].Select("Name='Yaz'")[0]["Price"]);
+            Assert.Equal("Yaz", fx.Db.getNamedValue("ActiveProductTemplate"));
+            Assert.Throws<SefException>(() => ProductTemplatesModel.setActiveProductTemplate("Kış"));
+        }
+
+        [Fact]
+        public void AllProductsRoutedToAKitchenPrinterAreWhatTheKitchenPrintUses()
+        {
+            Product p = ProductEditModel.newProduct();
+            p.ProductName = "Lahmacun";
+            new ProductEditModel().Save(p);
+
+            new PrinterSettingsController().View(true);
+            PrinterSettingsView view = shown<PrinterSettingsView>();
+            find<ComboBox>(view).Text = "Mutfak";
+            click(view, "Tüm Ürünleri Ekle");
+            DataGridView[] grids = { find<DataGridView>(find<TabControl>(view).TabPages[1]), find<DataGridView>(find<TabControl>(view).TabPages[2]) };
+            foreach (DataGridView grid in grids)
+                ((DataTable)grid.DataSource).Rows.Add()["UserName"] = "*";
+            ((DataTable)grids[0].DataSource).Rows[0]["PrinterName"] = "Kasa";
+            ((DataTable)grids[1].DataSource).Rows[0]["PrinterName"] = "Resmi";
+            click(view, "Kaydet");
+            click(view, "Çıkış");
+
+            DataTable saved = fx.Db.getOrderPrinterSetttingsList().Tables[0];
+            Assert.Equal("Mutfak", saved.Select("ProductName='Lahmacun'").Single()["PrinterName"]);
+            // The print adapters read the printers once per process.
+            typeof(OrderPrintAdapter).GetField("printerSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(BillPrintAdapter).GetField("billPrinterSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Assert.Equal("Mutfak", OrderPrintAdapter.getPrinterName("Lahmacun", "Admin", "KASA", "A1", ""));
+            Assert.Equal("Kasa", BillPrintAdapter.getBillPrinter("Admin", "KASA"));
+            Assert.Equal("Resmi", fx.Db.getFormalBillPrinterSettings().Tables[0].Rows[0]["PrinterName"]);
+        }
+    }
+}
