@@ -58,8 +58,8 @@ namespace App.Tests
         private static void click(Form form, string text)
         {
             Button b = find<Button>(form, text);
-            TabPage page = b.Parent as TabPage ?? b.Parent.Parent as TabPage;
-            if (page != null) ((TabControl)page.Parent).SelectedTab = page;
+            for (Control c = b.Parent; c != null; c = c.Parent)
+                if (c is TabPage) ((TabControl)c.Parent).SelectedTab = (TabPage)c;
             b.PerformClick();
         }
 

@@ -102,8 +102,15 @@ namespace lordetra.Gui
             foreach (DataGridView grid in new DataGridView[] { orderPrinterGrid, billPrinterGrid, formalBillPrinterGrid })
             {
                 grid.EndEdit();
-                if (grid.DataSource != null)
-                    BindingContext[grid.DataSource].EndCurrentEdit();
+                if (grid.DataSource == null)
+                    continue;
+                // The row being edited is kept, an empty row begun for adding is dropped.
+                CurrencyManager list = (CurrencyManager)BindingContext[grid.DataSource];
+                DataRowView current = list.Position >= 0 ? list.Current as DataRowView : null;
+                if (current != null && Array.Exists(current.Row.ItemArray, v => v.ToString() != ""))
+                    list.EndCurrentEdit();
+                else
+                    list.CancelCurrentEdit();
             }
             try
             {
@@ -138,6 +145,8 @@ namespace lordetra.Gui
                 row["PrinterName"] = printerCombo.Text;
                 table.Rows.Add(row);
             }
+            // Bound again, so the grid shows the rows added.
+            bind(orderPrinterGrid, orderPrinters);
             if (DoAddAllUrun != null)
                 DoAddAllUrun(this, EventArgs.Empty);
         }
@@ -147,6 +156,8 @@ namespace lordetra.Gui
         /// </summary>
         private void bind(DataGridView grid, DataSet data)
         {
+            grid.DataSource = null;
+            grid.Columns.Clear();
             grid.DataSource = data.Tables[0];
             foreach (DataGridViewColumn column in new System.Collections.ArrayList(grid.Columns))
             {

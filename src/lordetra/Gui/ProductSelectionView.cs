@@ -73,6 +73,10 @@ namespace lordetra.Gui
                 string name = column.DataPropertyName;
                 column.Visible = name == "ProductName" || name == "ProductGroup" || name == "ProductCode" || name == "Price";
                 column.Width = name == "ProductName" ? 250 : 100;
+                if (name == "ProductName") column.HeaderText = i18n.i18n.t("Ürün Adı");
+                if (name == "ProductGroup") column.HeaderText = i18n.i18n.t("Ürün Grubu");
+                if (name == "ProductCode") column.HeaderText = i18n.i18n.t("Ürün Kodu");
+                if (name == "Price") column.HeaderText = i18n.i18n.t("Fiyat");
             }
         }
 

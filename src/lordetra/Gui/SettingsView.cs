@@ -168,7 +168,8 @@ namespace lordetra.Gui
         private void saveAndExit_Click(object sender, EventArgs e)
         {
             userGrid.EndEdit();
-            if (userGrid.DataSource != null)
+            // The empty row for adding is not saved.
+            if (userGrid.DataSource != null && userGrid.CurrentRow != null && !userGrid.CurrentRow.IsNewRow)
                 BindingContext[userGrid.DataSource].EndCurrentEdit();
             raise(SaveAndExit);
         }
