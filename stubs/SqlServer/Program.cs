@@ -81,7 +81,7 @@ public partial class Session
         Db = Path.GetFileNameWithoutExtension(path);
         Exec("CREATE TEMP TABLE sysdatabases(name TEXT COLLATE NOCASE, dbid INTEGER, filename TEXT, crdate TEXT)");
         foreach (var v in new[] {
-            "\"sys.databases\" AS SELECT name, dbid AS database_id, crdate AS create_date, 1 AS is_broker_enabled FROM temp.sysdatabases",
+            "\"sys.databases\" AS SELECT name, dbid AS database_id, crdate AS create_date FROM temp.sysdatabases",
             "\"sys.tables\" AS SELECT name, rowid AS object_id, 'U' AS type, 1 AS schema_id FROM main.sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE '\\_\\_%' ESCAPE '\\'",
             "\"sys.views\" AS SELECT name, rowid AS object_id, 'V' AS type, 1 AS schema_id FROM main.sqlite_master WHERE type='view'",
             "\"sys.objects\" AS SELECT name, rowid AS object_id, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type, CASE type WHEN 'view' THEN 'VIEW' ELSE 'USER_TABLE' END AS type_desc, 1 AS schema_id FROM main.sqlite_master WHERE type IN ('table','view')",

@@ -311,7 +311,7 @@ public class Rewriter
                 { r.Add(s.DbRef(n.T, (nx2.T.Equals("sys", StringComparison.OrdinalIgnoreCase) ? "sys." : "") + l[i + 4].T)); i += 4; continue; }
                 if (n.T.Equals("dbo", StringComparison.OrdinalIgnoreCase) && nx2 != null && nx2.IsName) { i++; continue; }
                 if ((n.T.Equals("sys", StringComparison.OrdinalIgnoreCase) || n.T.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase)) && nx2 != null && nx2.IsName)
-                { if (nx2.T.Equals("databases", StringComparison.OrdinalIgnoreCase)) s.RefreshSysDatabases(); r.Add(new Node('q', n.T.ToLowerInvariant() + "." + nx2.T.ToLowerInvariant())); i += 2; continue; }
+                { r.Add(new Node('q', n.T.ToLowerInvariant() + "." + nx2.T.ToLowerInvariant())); i += 2; continue; }
             }
             if (n.IsP(".") && r.Count > 0 && r[^1].IsP(".")) { continue; }
             if (n.K == 'w' && n.T.Equals("sysdatabases", StringComparison.OrdinalIgnoreCase)) { s.RefreshSysDatabases(); r.Add(new Node('q', "sysdatabases")); continue; }
