@@ -21,7 +21,8 @@ RUNNER="$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472)/xunit
 cd tests/App.Tests/bin/Debug
 set +e
 XVFB=""; [ -z "${DISPLAY:-}" ] && XVFB="xvfb-run -a"
-MONO_IOMAP=all SQLSERVER_PORT="$PORT" $XVFB mono "$RUNNER" App.Tests.dll -noshadow -parallel none | tee "$DATA/tests.log"
+# The serial stand-in (a socat pseudo-terminal) needs libptyserial.so preloaded (README, Stand-ins).
+LD_PRELOAD="$(cd ../../../../src/bin/Debug && pwd)/libptyserial.so" MONO_IOMAP=all SQLSERVER_PORT="$PORT" $XVFB mono "$RUNNER" App.Tests.dll -noshadow -parallel none | tee "$DATA/tests.log"
 STATUS=${PIPESTATUS[0]}
 set -e
 SUMMARY=$(grep -oE "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" "$DATA/tests.log" | tail -1)
