@@ -146,6 +146,26 @@ namespace App.Tests
         }
 
         [Fact]
+        public void CancellingALineVoidsItOnTheRegister()
+        {
+            withSettings(new Dictionary<string, string> { { "IzbirakDevredisi", "1" } }, () =>
+            {
+                BillModel b = bill("DV5", ("Çay", 5m, 3m, "1"));
+                ICashReg cr = new PBT990CashReg();
+                cr.start();
+                CashReg.setCr(cr);
+
+                b.cancelOrder(b.getData(false).Tables[0].Rows[0], "Yanlış sipariş", false);
+
+                FPUReceipt r = FPUFuctions.Instance.Journal.Last();
+                Assert.True(r.Cancelled);
+                Assert.Equal(1m, r.Lines.Single().Quantity);
+                Assert.Contains("Gerekce:Yanlış sipariş", r.Texts.Single());
+                Assert.Equal(2m, DataService.getDecimal(b.getData(false).Tables[0].Rows[0]["Quantity"]));
+            });
+        }
+
+        [Fact]
         public void GenericPosSendsEachSaleLineOnTheSerialPort()
         {
             string dir = Path.Combine(Path.GetTempPath(), "pos" + Guid.NewGuid().ToString("N"));
