@@ -99,15 +99,24 @@ namespace App.Tests
             }
         }
 
-        [Fact]
-        public void Pbt990ReceiptHasTheBillLinesAndTheSplitPayment()
+        /// <summary>The PBT 990 as the register, as FPUPort sets it up (without the open-check timer).</summary>
+        private static void onPbt(Action action)
         {
             withSettings(new Dictionary<string, string> { { "IzbirakDevredisi", "1" } }, () =>
             {
-                BillModel b = bill("DV1", ("Çay", 5m, 2m, "1"), ("Adana Kebap", 120m, 1m, "3"));
                 ICashReg cr = new PBT990CashReg();
                 cr.start();
                 CashReg.setCr(cr);
+                action();
+            });
+        }
+
+        [Fact]
+        public void Pbt990ReceiptHasTheBillLinesAndTheSplitPayment()
+        {
+            onPbt(() =>
+            {
+                BillModel b = bill("DV1", ("Çay", 5m, 2m, "1"), ("Adana Kebap", 120m, 1m, "3"));
                 int before = FPUFuctions.Instance.Journal.Count;
 
                 Assert.True(CashReg.tryToSend(b, payment("DV1", 30m, 100m), false, (dortarel.Gui.BaseForm)null));
@@ -126,12 +135,9 @@ namespace App.Tests
         [Fact]
         public void Pbt990CancelsAReceiptLeftOpenAndRefusesTheSale()
         {
-            withSettings(new Dictionary<string, string> { { "IzbirakDevredisi", "1" } }, () =>
+            onPbt(() =>
             {
                 BillModel b = bill("DV2", ("Ayran", 15m, 1m, "1"));
-                ICashReg cr = new PBT990CashReg();
-                cr.start();
-                CashReg.setCr(cr);
                 // Another sale left a receipt open on the register.
                 FPUFuctions.Instance.OpenFiscalReceipt(1, -1, "0000", "", "", 0);
 
@@ -148,12 +154,9 @@ namespace App.Tests
         [Fact]
         public void CancellingALineVoidsItOnTheRegister()
         {
-            withSettings(new Dictionary<string, string> { { "IzbirakDevredisi", "1" } }, () =>
+            onPbt(() =>
             {
                 BillModel b = bill("DV5", ("Çay", 5m, 3m, "1"));
-                ICashReg cr = new PBT990CashReg();
-                cr.start();
-                CashReg.setCr(cr);
 
                 b.cancelOrder(b.getData(false).Tables[0].Rows[0], "Yanlış sipariş", false);
 
