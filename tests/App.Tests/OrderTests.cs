@@ -26,8 +26,7 @@ namespace App.Tests
         {
             this.fx = fx;
             if (kofteId != 0) return;
-            // Products before the first order screen: the group list and the product list are
-            // cached from then on.
+            // The group list and the product list are cached from their first use.
             string product = "insert into Product (ProductName, ProductGroup, ProductCode, [Order], Price, VatRate, ProductType) values (@par1, @par2, @par3, @par4, @par5, 10, @par6); select @@IDENTITY";
             fx.Db.getSqlValue(product, "Çay", "İçecek", "8690001", 1, 10m, "Normal");
             kofteId = DataService.getInt(fx.Db.getSqlValue(product, "Köfte", "Yemek", "", 2, 100m, "Normal"), 0);
@@ -36,6 +35,9 @@ namespace App.Tests
             fx.Db.executeSql("insert into Choice1 (ProductId, Name, Price, [Order]) values (@par1, 'Büyük', 20, 1)", kofteId);
             fx.Db.executeSql("insert into Options (ProductId, Name, Price, [Order]) values (@par1, 'Acılı', 0, 1)", kofteId);
             fx.Db.killProducts();
+            CacheManager.clear();
+            // The group list is kept from its first use, maybe by an earlier test.
+            typeof(ProductGroups).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         private static void click(Control parent, string text)
