@@ -126,5 +126,66 @@ namespace App.Tests
                 closeForms();
             }
         }
+        [Fact]
+        public void PeopleCountGivesTheCoverChargeLine()
+        {
+            try
+            {
+                OrderView order = openTable("1234", "A2");
+                order.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<NumericUpDown>()).First().Value = 3;
+                click(order, "İçecek");
+                click(order, "Çay");
+                click(order, "Kaydet Çık");
+
+                DataRow kuver = billRows("A2").Single(r => r["ProductName"].ToString() == "KUVER");
+                Assert.Equal(3m, DataService.getDecimal(kuver["Quantity"]));
+                Assert.Equal(15m, DataService.getDecimal(kuver["Price"]));
+            }
+            finally
+            {
+                closeForms();
+            }
+        }
+
+        /// <summary>
+        /// Runs action, answering the message box it shows; returns the message.
+        /// </summary>
+        private static string answerMessage(Action action)
+        {
+            string text = null;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                if (box == null) return;
+                text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                box.Close();
+            };
+            timer.Start();
+            try { action(); }
+            finally { timer.Dispose(); }
+            return text;
+        }
+
+        [Fact]
+        public void TableLockedByAnotherTerminalIsRefused()
+        {
+            fx.Db.executeSql("insert into [User] (UserName, Password, Role, Deleted) values ('Garson', '9137', 'Garson', 0)");
+            int headerId = DataService.getInt(fx.Db.getSqlValue("insert into BillHeader (BillType, BillState, TableNumber, Persons) values (0, 0, 'A3', 0); select @@IDENTITY"), 0);
+            fx.Db.executeSql("insert into Bill (HeaderId, [Date], ProductName, Price, Quantity) values (@par1, @par2, 'Çay', 10, 1)", headerId, DateTime.Now);
+            fx.Db.executeSql("insert into TableLock (TableNumber, UserName, Locked) values ('A3', 'Kasa2', 1)");
+            try
+            {
+                OrderView order = null;
+                string message = answerMessage(() => order = openTable("9137", "A3"));
+                Assert.Equal("Masa 'Kasa2' kullanıcısı tarafından kilitlendi.", message);
+                Assert.Null(order);
+                Assert.True(StartTests.shown<TableSelectionView>().Visible);
+            }
+            finally
+            {
+                closeForms();
+            }
+        }
     }
 }
