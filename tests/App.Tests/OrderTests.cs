@@ -187,5 +187,35 @@ namespace App.Tests
                 closeForms();
             }
         }
+        /// <summary>
+        /// The order screen itself never calls ProcessCampaign; the handheld order (JsonHandler,
+        /// Feature.ShowCampaignPage) runs it on an OrderModel filled as here.
+        /// </summary>
+        [Fact]
+        public void CampaignGivesTheFreeProductOfItsRule()
+        {
+            int campaignId = DataService.getInt(fx.Db.getSqlValue("insert into Campaign (CampaignName, StartDate) values ('Köfteye çay', @par1); select @@IDENTITY", DateTime.Today), 0);
+            int detailId = DataService.getInt(fx.Db.getSqlValue("insert into CampaignDetail (CampaignId, SoldQuantity, FreeQuantity) values (@par1, 1, 1); select @@IDENTITY", campaignId), 0);
+            int cayId = DataService.getInt(fx.Db.getSqlValue("select Id from Product where ProductName='Çay' and ProductCode='8690001'"), 0);
+            fx.Db.executeSql("insert into CampaignProduct (CampaignDetailId, ProductId, IsFree) values (@par1, @par2, 0)", detailId, kofteId);
+            fx.Db.executeSql("insert into CampaignProduct (CampaignDetailId, ProductId, IsFree) values (@par1, @par2, 1)", detailId, cayId);
+            try
+            {
+                OrderModel order = new OrderModel();
+                order.setTableNo("A4");
+                order.Add(0, 0, kofteId, -1, -1, new string[0]);
+                DataRow cay = order.Add(0, 0, cayId, -1, -1, new string[0]);
+                new dortarel.Model.Campaign.CampaignModel().ProcessCampaign(order.getData(false).Tables[0], null, null);
+
+                Assert.True(DataService.getBoolean(cay["CampaignFree"]));
+                Assert.Equal(0m, DataService.getDecimal(cay["Price"]));
+                Assert.Equal(detailId, DataService.getInt(cay["CampaignDetailId"], 0));
+                Assert.Equal(100m, order.getTotal());
+            }
+            finally
+            {
+                fx.Db.executeSql("delete from Campaign where Id=@par1", campaignId);
+            }
+        }
     }
 }
