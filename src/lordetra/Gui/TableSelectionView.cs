@@ -73,7 +73,7 @@ namespace lordetra.Gui
             ClientSize = new Size(800, 600);
         }
 
-        private static Button addButton(FlowLayoutPanel panel, string text, EventHandler click)
+        internal static Button addButton(FlowLayoutPanel panel, string text, EventHandler click)
         {
             Button b = new Button();
             b.Text = text;
