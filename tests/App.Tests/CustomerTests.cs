@@ -64,23 +64,37 @@ namespace App.Tests
         }
 
         /// <summary>
-        /// Runs each step on a timer tick until it returns true, then the next one.
+        /// Runs each step on a timer tick until it returns true, then the next one. After 30
+        /// seconds it closes every form shown, so a dialog nothing closes ends the test, which then fails.
         /// </summary>
-        private static Queue<Func<bool>> drive(params Func<bool>[] steps)
+        private sealed class Driver : IDisposable
         {
-            Queue<Func<bool>> queue = new Queue<Func<bool>>(steps);
-            Timer timer = new Timer { Interval = 100 };
-            DateTime end = DateTime.Now.AddSeconds(30);
-            timer.Tick += (s, e) =>
+            public readonly Queue<Func<bool>> Steps;
+            private readonly Timer timer = new Timer { Interval = 100 };
+
+            public Driver(Func<bool>[] steps)
             {
-                if (queue.Count > 0 && DateTime.Now < end && queue.Peek()()) queue.Dequeue();
-                if (queue.Count == 0 || DateTime.Now >= end) timer.Dispose();
-                // A step that never comes to pass closes the dialogs, so the test ends and fails.
-                if (DateTime.Now >= end)
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) f.Close();
-            };
-            timer.Start();
-            return queue;
+                Steps = new Queue<Func<bool>>(steps);
+                DateTime end = DateTime.Now.AddSeconds(30);
+                timer.Tick += (s, e) =>
+                {
+                    if (Steps.Count > 0 && Steps.Peek()()) Steps.Dequeue();
+                    if (DateTime.Now < end) return;
+                    timer.Stop();
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible).Reverse().ToList()) f.Close();
+                };
+                timer.Start();
+            }
+
+            public void Dispose()
+            {
+                timer.Dispose();
+            }
+        }
+
+        private static Driver drive(params Func<bool>[] steps)
+        {
+            return new Driver(steps);
         }
 
         /// <summary>
@@ -101,7 +115,7 @@ namespace App.Tests
         [Fact]
         public void CustomerIsCreatedFoundAndSelectedForTheBillThenDeleted()
         {
-            Queue<Func<bool>> steps = drive(
+            using (Driver d = drive(
                 onList("Deniz Kaptan", "Yeni Kart"),
                 () =>
                 {
@@ -111,20 +125,22 @@ namespace App.Tests
                     card.Close();
                     return true;
                 },
-                onList("deniz", "Seç"));
-            string name = "";
-            decimal discount = 0;
-            Customer customer = null;
-            Assert.True(CustomersController.selectCustomer(ref name, ref discount, 100m, "A1", ref customer));
-            Assert.Empty(steps);
-            Assert.Equal("Deniz Kaptan", name);
-            Assert.True(customer.Id > 0);
+                onList("deniz", "Seç")))
+            {
+                string name = "";
+                decimal discount = 0;
+                Customer customer = null;
+                Assert.True(CustomersController.selectCustomer(ref name, ref discount, 100m, "A1", ref customer));
+                Assert.Empty(d.Steps);
+                Assert.Equal("Deniz Kaptan", name);
+                Assert.True(customer.Id > 0);
+            }
 
-            steps = drive(
-                onList("Deniz Kaptan", "Sil"),
-                onList(null, "Kapat"));
-            CustomersController.showCustomers();
-            Assert.Empty(steps);
+            using (Driver d = drive(onList("Deniz Kaptan", "Sil"), onList(null, "Kapat")))
+            {
+                CustomersController.showCustomers();
+                Assert.Empty(d.Steps);
+            }
             Assert.Null(new CustomerModel().Get("Deniz Kaptan"));
         }
 
@@ -136,7 +152,7 @@ namespace App.Tests
             customers.saveData();
             fx.Db.executeSql("insert into Payment (TableNo, CustomerName, Debit, Discount, PaymentTime, HeaderId) values ('A4', @par1, 75, 0, @par2, 0)", "Borçlu Bey", DateTime.Now);
 
-            Queue<Func<bool>> steps = drive(
+            using (Driver d = drive(
                 onList("Borçlu Bey", "Sil"),
                 () =>
                 {
@@ -145,9 +161,11 @@ namespace App.Tests
                     m.Close();
                     return true;
                 },
-                onList(null, "Kapat"));
-            CustomersController.showCustomers();
-            Assert.Empty(steps);
+                onList(null, "Kapat")))
+            {
+                CustomersController.showCustomers();
+                Assert.Empty(d.Steps);
+            }
             Assert.NotNull(new CustomerModel().Get("Borçlu Bey"));
         }
 
@@ -184,7 +202,7 @@ namespace App.Tests
                 ((Button)find(login, "Giriş")).PerformClick();
                 TableSelectionView tables = top<TableSelectionView>();
 
-                Queue<Func<bool>> steps = drive(
+                using (Driver d = drive(
                     () =>
                     {
                         DirectTransactionView v = top<DirectTransactionView>();
@@ -209,9 +227,11 @@ namespace App.Tests
                         if (find(v, "tutarText").Text != "") return false;
                         click(v, "Kapat");
                         return true;
-                    });
-                ((Button)find(tables, "Kasa İşlemi")).PerformClick();
-                Assert.Empty(steps);
+                    }))
+                {
+                    ((Button)find(tables, "Kasa İşlemi")).PerformClick();
+                    Assert.Empty(d.Steps);
+                }
 
                 DataTable today = new DirectTransactionModel().getLastTransactions().Tables[0];
                 Assert.Equal(100m, DataService.getDecimal(today.Select("Description='Bozuk para'").Single()["Total"]));
