@@ -19,6 +19,9 @@ done
 
 RUNNER="$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472)/xunit.console.exe"
 cd tests/App.Tests/bin/Debug
+# The runner runs from beside the tests: the program reads connectionstring.txt beside the exe.
+cp "$(dirname "$RUNNER")"/xunit.* .
+RUNNER=xunit.console.exe
 set +e
 XVFB=""; [ -z "${DISPLAY:-}" ] && XVFB="xvfb-run -a"
 # The native stand-ins are built beside App.exe; the serial stand-in (a socat pseudo-terminal) needs
