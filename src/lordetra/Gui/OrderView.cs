@@ -181,7 +181,7 @@ namespace lordetra.Gui
             Name = "OrderView";
             Text = "Sipariş";
             StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(1000, 700);
+            ClientSize = new Size(1100, 700);
         }
 
         private void raise(EventHandler handler)
