@@ -83,7 +83,12 @@ namespace lordetra.Gui
             grid.DataBindingComplete += (s, e) =>
             {
                 foreach (DataGridViewColumn column in grid.Columns)
+                {
                     column.Visible = column.DataPropertyName != "Id";
+                    int i = Array.IndexOf(new string[] { "UserName", "ComputerName", "TablePrefix", "ProductName", "ProductGroup", "PrinterName" }, column.DataPropertyName);
+                    if (i >= 0)
+                        column.HeaderText = i18n.i18n.t(new string[] { "Kullanıcı", "Bilgisayar", "Masa Öneki", "Ürün", "Ürün Grubu", "Yazıcı" }[i]);
+                }
             };
             return grid;
         }

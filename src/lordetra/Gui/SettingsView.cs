@@ -196,7 +196,10 @@ namespace lordetra.Gui
             foreach (DataGridViewColumn column in userGrid.Columns)
             {
                 string name = column.DataPropertyName;
-                column.Visible = name == "UserName" || name == "Password" || name == "Role" || name == "ProductTemplate" || name == "DrawerPort";
+                int shown = Array.IndexOf(new string[] { "UserName", "Password", "Role", "ProductTemplate", "DrawerPort" }, name);
+                column.Visible = shown >= 0;
+                if (shown >= 0)
+                    column.HeaderText = i18n.i18n.t(new string[] { "Kullanıcı", "Şifre", "Rol", "Fiyat Şablonu", "Çekmece Portu" }[shown]);
             }
         }
 
