@@ -180,27 +180,44 @@ namespace App.Tests
             Product p = ProductEditModel.newProduct();
             p.ProductName = "Lahmacun";
             new ProductEditModel().Save(p);
+            try
+            {
+                new PrinterSettingsController().View(true);
+                PrinterSettingsView view = shown<PrinterSettingsView>();
+                find<ComboBox>(view).Text = "Ocak";
+                click(view, "Tüm Ürünleri Ekle");
+                foreach (int page in new[] { 1, 2 })
+                {
+                    DataRow row = ((DataTable)find<DataGridView>(find<TabControl>(view).TabPages[page]).DataSource).Rows.Add();
+                    row["UserName"] = "Ayşe";
+                    row["PrinterName"] = page == 1 ? "Kasa 2" : "Resmi";
+                }
+                click(view, "Kaydet");
+                click(view, "Çıkış");
 
-            new PrinterSettingsController().View(true);
-            PrinterSettingsView view = shown<PrinterSettingsView>();
-            find<ComboBox>(view).Text = "Mutfak";
-            click(view, "Tüm Ürünleri Ekle");
-            DataGridView[] grids = { find<DataGridView>(find<TabControl>(view).TabPages[1]), find<DataGridView>(find<TabControl>(view).TabPages[2]) };
-            foreach (DataGridView grid in grids)
-                ((DataTable)grid.DataSource).Rows.Add()["UserName"] = "*";
-            ((DataTable)grids[0].DataSource).Rows[0]["PrinterName"] = "Kasa";
-            ((DataTable)grids[1].DataSource).Rows[0]["PrinterName"] = "Resmi";
-            click(view, "Kaydet");
-            click(view, "Çıkış");
+                Assert.Equal("Ocak", fx.Db.getOrderPrinterSetttingsList().Tables[0].Select("ProductName='Lahmacun'").Single()["PrinterName"]);
+                resetPrinterCaches();
+                Assert.Equal("Ocak", OrderPrintAdapter.getPrinterName("Lahmacun", "Admin", "KASA", "A1", ""));
+                Assert.Equal("Kasa 2", BillPrintAdapter.getBillPrinter("Ayşe", "KASA"));
+                Assert.Equal("Resmi", fx.Db.getFormalBillPrinterSettings().Tables[0].Select("UserName='Ayşe'").Single()["PrinterName"]);
+            }
+            finally
+            {
+                // The printers the other tests print to stay as they set them.
+                fx.Db.executeSql("delete from OrderPrinter where PrinterName='Ocak'");
+                fx.Db.executeSql("delete from BillPrinter where UserName='Ayşe'");
+                fx.Db.executeSql("delete from FormalBillPrinter where UserName='Ayşe'");
+                resetPrinterCaches();
+            }
+        }
 
-            DataTable saved = fx.Db.getOrderPrinterSetttingsList().Tables[0];
-            Assert.Equal("Mutfak", saved.Select("ProductName='Lahmacun'").Single()["PrinterName"]);
-            // The print adapters read the printers once per process.
+        /// <summary>
+        /// The print adapters read the printers once per process.
+        /// </summary>
+        private static void resetPrinterCaches()
+        {
             typeof(OrderPrintAdapter).GetField("printerSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(BillPrintAdapter).GetField("billPrinterSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Assert.Equal("Mutfak", OrderPrintAdapter.getPrinterName("Lahmacun", "Admin", "KASA", "A1", ""));
-            Assert.Equal("Kasa", BillPrintAdapter.getBillPrinter("Admin", "KASA"));
-            Assert.Equal("Resmi", fx.Db.getFormalBillPrinterSettings().Tables[0].Rows[0]["PrinterName"]);
         }
     }
 }
