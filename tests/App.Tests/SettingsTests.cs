@@ -164,14 +164,22 @@ namespace App.Tests
         {
             Product p = ProductEditModel.newProduct();
             ProductTemplatesModel.createNew("Yaz");
-            DataSet prices = ProductTemplatesModel.getPrices(p.Id, 0, 0, 0);
-            prices.Tables[0].Select("Name='Yaz'")[0]["Price"] = 60m;
-            ProductTemplatesModel.saveTemplatePrices(prices);
-            ProductTemplatesModel.setActiveProductTemplate("Yaz");
+            try
+            {
+                DataSet prices = ProductTemplatesModel.getPrices(p.Id, 0, 0, 0);
+                prices.Tables[0].Select("Name='Yaz'")[0]["Price"] = 60m;
+                ProductTemplatesModel.saveTemplatePrices(prices);
+                ProductTemplatesModel.setActiveProductTemplate("Yaz");
 
-            Assert.Equal(60m, ProductTemplatesModel.getPrices(p.Id, 0, 0, 0).Tables[0].Select("Name='Yaz'")[0]["Price"]);
-            Assert.Equal("Yaz", fx.Db.getNamedValue("ActiveProductTemplate"));
-            Assert.Throws<SefException>(() => ProductTemplatesModel.setActiveProductTemplate("Kış"));
+                Assert.Equal(60m, ProductTemplatesModel.getPrices(p.Id, 0, 0, 0).Tables[0].Select("Name='Yaz'")[0]["Price"]);
+                Assert.Equal("Yaz", fx.Db.getNamedValue("ActiveProductTemplate"));
+                Assert.Throws<SefException>(() => ProductTemplatesModel.setActiveProductTemplate("Kış"));
+            }
+            finally
+            {
+                // The other tests price without an active template.
+                ProductTemplatesModel.setActiveProductTemplate("");
+            }
         }
 
         [Fact]
