@@ -138,6 +138,41 @@ namespace App.Tests
         }
 
         [Fact]
+        public void DesignButtonsOpenTheDotMatrixDesigner()
+        {
+            Product p = ProductEditModel.newProduct();
+            // Opened from the main window, which closes the program when closed.
+            AppView app = new AppView();
+            app.Show();
+            click(app, "Ayarlar");
+            app.Dispose();
+            SettingsView settings = shown<SettingsView>();
+            var opened = new System.Collections.Generic.List<string>();
+            // Each design is a modal dialog: it is noted and closed once shown.
+            Timer closer = new Timer { Interval = 200 };
+            closer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
+                {
+                    opened.Add(f.GetType().Name);
+                    f.Close();
+                }
+            };
+            closer.Start();
+            try
+            {
+                foreach (string design in new[] { "Pusula Tasarımı", "Bozuk Para Tasarımı", "Resmi Adisyon Tasarımı", "e-Adisyon Tasarımı" })
+                    click(settings, design);
+            }
+            finally
+            {
+                closer.Dispose();
+                new ProductEditModel().DeleteProduct(p);
+            }
+            Assert.Equal(Enumerable.Repeat("DotMatrixPrintDesign", 4), opened);
+        }
+
+        [Fact]
         public void ProductSavedEditedAndDeletedIsSeenOnTheOrderScreen()
         {
             ProductEditModel model = new ProductEditModel();

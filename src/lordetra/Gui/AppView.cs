@@ -84,8 +84,9 @@ namespace lordetra.Gui
         {
             try
             {
-                // No table is active on the main window.
-                new SettingsController("").View(true);
+                // No table is active on the main window: the slip designs preview the table
+                // TEST001, as the formal bill and coins designs do (an empty table is refused).
+                new SettingsController("TEST001").View(true);
             }
             catch (Exception ex)
             {
