@@ -138,6 +138,41 @@ namespace App.Tests
         }
 
         [Fact]
+        public void DesignButtonsOpenTheDotMatrixDesigner()
+        {
+            Product p = ProductEditModel.newProduct();
+            // Opened from the main window, which closes the program when closed.
+            AppView app = new AppView();
+            app.Show();
+            click(app, "Ayarlar");
+            app.Dispose();
+            SettingsView settings = shown<SettingsView>();
+            var opened = new System.Collections.Generic.List<string>();
+            // Each design is a modal dialog: it is noted and closed once shown.
+            Timer closer = new Timer { Interval = 200 };
+            closer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
+                {
+                    opened.Add(f.GetType().Name);
+                    f.Close();
+                }
+            };
+            closer.Start();
+            try
+            {
+                foreach (string design in new[] { "Pusula Tasarımı", "Bozuk Para Tasarımı", "Resmi Adisyon Tasarımı", "e-Adisyon Tasarımı" })
+                    click(settings, design);
+            }
+            finally
+            {
+                closer.Dispose();
+                new ProductEditModel().DeleteProduct(p);
+            }
+            Assert.Equal(Enumerable.Repeat("DotMatrixPrintDesign", 4), opened);
+        }
+
+        [Fact]
         public void ProductSavedEditedAndDeletedIsSeenOnTheOrderScreen()
         {
             ProductEditModel model = new ProductEditModel();
@@ -164,14 +199,22 @@ namespace App.Tests
         {
             Product p = ProductEditModel.newProduct();
             ProductTemplatesModel.createNew("Yaz");
-            DataSet prices = ProductTemplatesModel.getPrices(p.Id, 0, 0, 0);
-            prices.Tables[0].Select("Name='Yaz'")[0]["Price"] = 60m;
-            ProductTemplatesModel.saveTemplatePrices(prices);
-            ProductTemplatesModel.setActiveProductTemplate("Yaz");
+            try
+            {
+                DataSet prices = ProductTemplatesModel.getPrices(p.Id, 0, 0, 0);
+                prices.Tables[0].Select("Name='Yaz'")[0]["Price"] = 60m;
+                ProductTemplatesModel.saveTemplatePrices(prices);
+                ProductTemplatesModel.setActiveProductTemplate("Yaz");
 
-            Assert.Equal(60m, ProductTemplatesModel.getPrices(p.Id, 0, 0, 0).Tables[0].Select("Name='Yaz'")[0]["Price"]);
-            Assert.Equal("Yaz", fx.Db.getNamedValue("ActiveProductTemplate"));
-            Assert.Throws<SefException>(() => ProductTemplatesModel.setActiveProductTemplate("Kış"));
+                Assert.Equal(60m, ProductTemplatesModel.getPrices(p.Id, 0, 0, 0).Tables[0].Select("Name='Yaz'")[0]["Price"]);
+                Assert.Equal("Yaz", fx.Db.getNamedValue("ActiveProductTemplate"));
+                Assert.Throws<SefException>(() => ProductTemplatesModel.setActiveProductTemplate("Kış"));
+            }
+            finally
+            {
+                // The other tests price without an active template.
+                ProductTemplatesModel.setActiveProductTemplate("");
+            }
         }
 
         [Fact]
@@ -180,27 +223,44 @@ namespace App.Tests
             Product p = ProductEditModel.newProduct();
             p.ProductName = "Lahmacun";
             new ProductEditModel().Save(p);
+            try
+            {
+                new PrinterSettingsController().View(true);
+                PrinterSettingsView view = shown<PrinterSettingsView>();
+                find<ComboBox>(view).Text = "Ocak";
+                click(view, "Tüm Ürünleri Ekle");
+                foreach (int page in new[] { 1, 2 })
+                {
+                    DataRow row = ((DataTable)find<DataGridView>(find<TabControl>(view).TabPages[page]).DataSource).Rows.Add();
+                    row["UserName"] = "Ayşe";
+                    row["PrinterName"] = page == 1 ? "Kasa 2" : "Resmi";
+                }
+                click(view, "Kaydet");
+                click(view, "Çıkış");
 
-            new PrinterSettingsController().View(true);
-            PrinterSettingsView view = shown<PrinterSettingsView>();
-            find<ComboBox>(view).Text = "Mutfak";
-            click(view, "Tüm Ürünleri Ekle");
-            DataGridView[] grids = { find<DataGridView>(find<TabControl>(view).TabPages[1]), find<DataGridView>(find<TabControl>(view).TabPages[2]) };
-            foreach (DataGridView grid in grids)
-                ((DataTable)grid.DataSource).Rows.Add()["UserName"] = "*";
-            ((DataTable)grids[0].DataSource).Rows[0]["PrinterName"] = "Kasa";
-            ((DataTable)grids[1].DataSource).Rows[0]["PrinterName"] = "Resmi";
-            click(view, "Kaydet");
-            click(view, "Çıkış");
+                Assert.Equal("Ocak", fx.Db.getOrderPrinterSetttingsList().Tables[0].Select("ProductName='Lahmacun'").Single()["PrinterName"]);
+                resetPrinterCaches();
+                Assert.Equal("Ocak", OrderPrintAdapter.getPrinterName("Lahmacun", "Admin", "KASA", "A1", ""));
+                Assert.Equal("Kasa 2", BillPrintAdapter.getBillPrinter("Ayşe", "KASA"));
+                Assert.Equal("Resmi", fx.Db.getFormalBillPrinterSettings().Tables[0].Select("UserName='Ayşe'").Single()["PrinterName"]);
+            }
+            finally
+            {
+                // The printers the other tests print to stay as they set them.
+                fx.Db.executeSql("delete from OrderPrinter where PrinterName='Ocak'");
+                fx.Db.executeSql("delete from BillPrinter where UserName='Ayşe'");
+                fx.Db.executeSql("delete from FormalBillPrinter where UserName='Ayşe'");
+                resetPrinterCaches();
+            }
+        }
 
-            DataTable saved = fx.Db.getOrderPrinterSetttingsList().Tables[0];
-            Assert.Equal("Mutfak", saved.Select("ProductName='Lahmacun'").Single()["PrinterName"]);
-            // The print adapters read the printers once per process.
+        /// <summary>
+        /// The print adapters read the printers once per process.
+        /// </summary>
+        private static void resetPrinterCaches()
+        {
             typeof(OrderPrintAdapter).GetField("printerSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(BillPrintAdapter).GetField("billPrinterSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Assert.Equal("Mutfak", OrderPrintAdapter.getPrinterName("Lahmacun", "Admin", "KASA", "A1", ""));
-            Assert.Equal("Kasa", BillPrintAdapter.getBillPrinter("Admin", "KASA"));
-            Assert.Equal("Resmi", fx.Db.getFormalBillPrinterSettings().Tables[0].Rows[0]["PrinterName"]);
         }
     }
 }
