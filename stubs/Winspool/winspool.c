@@ -3,7 +3,7 @@
  * dortarel/Printing/RawPrinterHelper calls them). Mono reaches it through the <dllmap> in
  * App.exe.config. What a printer is sent is appended to <printer>.txt in the folder named by the
  * environment variable WINSPOOL_PRINT_DIR (else Printouts in the working folder).
- * Build: gcc -shared -fPIC -o stubs/Winspool/bin/libwinspool.so stubs/Winspool/winspool.c */
+ * Built with gcc as libwinspool.so beside App.exe by src/App.csproj. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
