@@ -2,9 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
-using dortarel.Printing;
 using lordetra.Data;
 using lordetra.Model;
 using lordetra.Printing;
@@ -27,9 +25,6 @@ namespace App.Tests
         public PrintingTests(DatabaseFixture fx)
         {
             this.fx = fx;
-            // The layouts are read beside the program (Application.StartupPath); under the test runner that is this folder.
-            typeof(DotMatrixPrintView).GetField("DESIGN_ROOT_PATH", BindingFlags.NonPublic | BindingFlags.Static)
-                .SetValue(null, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Design") + "\\");
             Environment.SetEnvironmentVariable("WINSPOOL_PRINT_DIR", printouts);
             // PrintQueue queues under the logged-in user, as at the POS program.
             new LoginModel().Authenticate("1234", "");
