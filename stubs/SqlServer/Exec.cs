@@ -574,6 +574,8 @@ public partial class Session
                     c.BaseTable = bt; c.BaseColumn = sr["BaseColumnName"] as string;
                     c.Key = sr["IsKey"] is true; c.Identity = sr["IsAutoIncrement"] is true;
                     c.Nullable = !(sr["AllowDBNull"] is false) && !c.Identity;
+                    // an outer join gives NULL in a NOT NULL column of its other table
+                    if (rows.Any(x => x[i] == null || x[i] is DBNull)) c.Nullable = true;
                     if (c.Identity) c.Key = true;
                 }
                 else { c.Expression = true; decl = null; }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System;
 using System.Runtime.InteropServices;
 using System.IO;
+using System.Linq;
 
 namespace dortarel.Gui
 {
@@ -17,8 +18,9 @@ namespace dortarel.Gui
             {
                 Process proc;
                 // Process names carry no extension, so "X.exe" is looked up as "X". Any running
-                // instance counts, whatever folder it was started from.
-                Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exeName));
+                // instance other than this process counts, whatever folder it was started from.
+                Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exeName))
+                    .Where(p => p.Id != Process.GetCurrentProcess().Id).ToArray();
                 if (processes.Length > 0)
                 {
                     proc = processes[0];
