@@ -199,6 +199,8 @@ namespace lordetra.Gui.PhoneOrder
         public void setOrderList(DataTable dataset)
         {
             siparisGrid.DataSource = dataset;
+            foreach (DataGridViewColumn c in siparisGrid.Columns)
+                c.Visible = Array.IndexOf(new[] { "OrderNo", "CustomerName", "PhoneNumber", "Total", "PaymentTime" }, c.Name) >= 0;
         }
 
         public void setDelivererBalance(decimal d)

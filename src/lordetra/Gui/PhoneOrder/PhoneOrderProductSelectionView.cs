@@ -76,7 +76,7 @@ namespace lordetra.Gui.PhoneOrder
             orderGrid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             orderGrid.MultiSelect = false;
             altPanel.Dock = DockStyle.Bottom;
-            altPanel.Height = 70;
+            altPanel.Height = 140;
 
             adetUpDown.Minimum = 1;
             adetUpDown.Maximum = 1000;
@@ -267,6 +267,8 @@ namespace lordetra.Gui.PhoneOrder
         public void setOrderData(DataTable dataTable, bool isChangeQty = false)
         {
             orderGrid.DataSource = dataTable;
+            foreach (DataGridViewColumn c in orderGrid.Columns)
+                c.Visible = c.Name == "ProductName" || c.Name == "Quantity" || c.Name == "Price";
             if (urunler != null)
                 setProductList(urunler, "");
         }

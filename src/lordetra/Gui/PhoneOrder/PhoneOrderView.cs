@@ -137,6 +137,8 @@ namespace lordetra.Gui.PhoneOrder
         public void setOrderList(DataSet dataSet)
         {
             siparisGrid.DataSource = dataSet.Tables[0];
+            foreach (DataGridViewColumn c in siparisGrid.Columns)
+                c.Visible = Array.IndexOf(new[] { "OrderNo", "CustomerName", "PhoneNumber", "Address", "Deliverer", "Total", "PaymentTime" }, c.Name) >= 0;
         }
 
         public void setDeliverersData(DataSet dataSet)
