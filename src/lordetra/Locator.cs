@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Reflection;
 
 namespace lordetra
@@ -10,20 +9,26 @@ namespace lordetra
     public class Locator
     {
         /// <summary>
-        /// Finds the first non-abstract class of this assembly that implements viewType, and not
-        /// only through an interface derived from it, and creates a new instance with its
-        /// parameterless constructor.
+        /// Finds the first non-abstract class of this assembly that implements viewType and
+        /// creates a new instance with its parameterless constructor. A class that implements
+        /// viewType through an interface derived from it (the phone order's product selection
+        /// view is an IOrderView) is taken only when no class implements viewType itself.
         /// </summary>
         public static object CreateInstance(Type viewType)
         {
+            Type derived = null;
             foreach (Type t in Assembly.GetExecutingAssembly().GetTypes())
             {
-                // A class that has the interface only through a derived one (the phone order's
-                // IPhoneOrderProductSelectionOrderView : IOrderView) is that other view's form.
-                if (t.IsClass && !t.IsAbstract && viewType.IsAssignableFrom(t)
-                    && !t.GetInterfaces().Any(i => i != viewType && viewType.IsAssignableFrom(i)))
-                    return Activator.CreateInstance(t);
+                if (t.IsClass && !t.IsAbstract && viewType.IsAssignableFrom(t))
+                {
+                    if (!Array.Exists(t.GetInterfaces(), i => i != viewType && viewType.IsAssignableFrom(i)))
+                        return Activator.CreateInstance(t);
+                    if (derived == null)
+                        derived = t;
+                }
             }
+            if (derived != null)
+                return Activator.CreateInstance(derived);
             throw new ApplicationException(viewType.FullName + " için view bulunamadı.");
         }
     }
