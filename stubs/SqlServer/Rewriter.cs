@@ -374,6 +374,10 @@ public class Rewriter
             if (n.K == 'w' && nx?.K == 'g' && !(o.Count > 0 && o[^1].IsP(".")))
             {
                 string u = n.U; var args = Sql.SplitTop(nx.G);
+                // ISNULL(SUM(x), 0) has the type of the SUM (decimal for the money columns it is used on),
+                // also when there are no rows: the 0 is given as a real so an empty sum is not an int
+                if (u == "ISNULL" && args.Count == 2 && args[0].Count == 2 && args[0][0].Is("SUM") && args[1].Count == 1 && args[1][0].K == 'n' && args[1][0].T == "0")
+                    args[1][0].T = "0.0";
                 if (Rename.TryGetValue(u, out var nn)) { o.Add(new Node('w', nn)); o.Add(nx); i++; continue; }
                 if (u == "DATEADD" || u == "DATEDIFF" || u == "DATEPART" || u == "DATENAME")
                 {

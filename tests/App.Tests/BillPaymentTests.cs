@@ -38,7 +38,9 @@ namespace App.Tests
             public readonly List<string> Messages = new List<string>();
             public string Reason = "Müşteri vazgeçti";
             public int ReasonsAsked;
+            public string InvoiceNo;
             private readonly Timer timer = new Timer { Interval = 50 };
+            private readonly HashSet<Form> answered = new HashSet<Form>();
 
             public Dialogs()
             {
@@ -46,21 +48,43 @@ namespace App.Tests
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        if (!f.Visible || !f.Modal) continue;
+                        if (!f.Visible || !f.Modal || answered.Contains(f)) continue;
+                        answered.Add(f);
                         if (f.GetType().Name == "MessageBoxForm")
                         {
                             Messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
                             f.DialogResult = DialogResult.Yes;
                         }
+                        else if (f is dortarel.Gui.InvoiceView)
+                        {
+                            InvoiceNo = f.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<TextBox>().First().Text;
+                            Button save = (Button)find(f, "Kaydet ve Yazdır");
+                            press(f, save);
+                        }
                         else if (f is ReasonQueryView)
                         {
                             ReasonsAsked++;
                             f.Controls.OfType<TextBox>().Single().Text = Reason;
-                            ((Button)find(f, "Tamam")).PerformClick();
+                            Button ok = (Button)find(f, "Tamam");
+                            press(f, ok);
                         }
                     }
                 };
                 timer.Start();
+            }
+
+            /// <summary>
+            /// Clicks once the handler has returned and the form can take the click; a form that
+            /// stays open after it (the invoice, when its printout fails) is closed.
+            /// </summary>
+            private void press(Form f, Button b)
+            {
+                f.BeginInvoke((Action)(() =>
+                {
+                    if (!b.CanSelect) { answered.Remove(f); return; }
+                    b.PerformClick();
+                    if (f.Visible) f.Close();
+                }));
             }
 
             public void Dispose()
@@ -120,41 +144,289 @@ namespace App.Tests
             return b;
         }
 
+        private static BillView openBill(string tableNo)
+        {
+            BillController c = new BillController(bill(tableNo));
+            c.setTableNumber(new TableNumberEnteredArgs(tableNo, "", "", 0), null);
+            c.View(true);
+            return shown<BillView>();
+        }
+
+        private static DataGridView grid(Control form, int index)
+        {
+            return allControls(form).OfType<DataGridView>().ElementAt(index);
+        }
+
+        private static IEnumerable<Control> allControls(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control d in allControls(c)) yield return d;
+            }
+        }
+
+        private static void select(DataGridView g, string productName)
+        {
+            foreach (DataGridViewRow r in g.Rows)
+                if (((DataRowView)r.DataBoundItem).Row["ProductName"].ToString() == productName)
+                {
+                    g.CurrentCell = r.Cells[0];
+                    return;
+                }
+            throw new InvalidOperationException(productName + " yok");
+        }
+
+        private static string text(Control form, string startsWith)
+        {
+            return allControls(form).OfType<Label>().Select(l => l.Text).First(t => t.StartsWith(startsWith));
+        }
+
         private static TableSelectionView tableSelection()
         {
             new TableSelectionController().View(true);
             return shown<TableSelectionView>();
         }
 
-        private static PaymentView openPayment(string tableNo)
-        {
-            TableSelectionView tables = tableSelection();
-            tables.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<TextBox>()).Single().Text = tableNo;
-            click(tables, "Ödeme");
-            return shown<PaymentView>();
-        }
-
+        /// <summary>
+        /// Types into the payment form's box at index: cash, card, ticket, online, discount,
+        /// open account, customer.
+        /// </summary>
         private static void enter(Control form, int index, string amount)
         {
             form.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<TextBox>().ElementAt(index).Text = amount;
         }
 
-        [Fact]
-        public void CashPaymentFromTableSelectionClosesTheBillAndFreesTheTable()
+        private static PaymentView openPayment(string tableNo)
         {
-            order("A1", "Çay", 15m, "Kahve", 15m);
+            TableSelectionView tables = tableSelection();
+            tableNoBox(tables).Text = tableNo;
+            click(tables, "Ödeme");
+            return shown<PaymentView>();
+        }
+
+        private static TextBox tableNoBox(TableSelectionView tables)
+        {
+            return tables.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<TextBox>()).Single();
+        }
+
+        private static TableSelectionView picker()
+        {
+            return Application.OpenForms.OfType<TableSelectionView>().Last(f => f.Visible && find(f, "VAZGEÇ") != null);
+        }
+
+        private DataRow payment(int headerId)
+        {
+            return fx.Db.getDataTableDirectly("select * from Payment where HeaderId=@par1", headerId).Rows.Cast<DataRow>().Single();
+        }
+
+        private int header(string tableNo, int billType)
+        {
+            return DataService.getInt(fx.Db.getSqlValue("select Id from BillHeader where TableNumber=@par1 and BillType=@par2 and BillState=0", tableNo, billType), 0);
+        }
+
+        [Fact]
+        public void SplitPaymentWithEarlyPaymentAndDiscountClosesTheBillAndFreesTheTable()
+        {
+            order("A1", "Çay", 15m, "Kahve", 25m, "Tost", 40m);
+            int headerId = header("A1", 0);
             using (Dialogs d = new Dialogs())
             try
             {
                 PaymentView pay = openPayment("A1");
-                enter(pay, 0, "30");
+                Assert.Equal(3, grid(pay, 0).Rows.Count);
+                // An early payment for the first row, in cash.
+                grid(pay, 0).Rows[0].Selected = true;
+                enter(pay, 0, "15");
+                click(pay, "Erken Ödeme");
+                click(pay, "Erken Ödemeyi Kaydet");
+                Assert.Equal(15m, fx.Db.getPrePaymentTotal("A1"));
+                // The rest: a discount, cash and card.
+                enter(pay, 4, "5");
+                enter(pay, 0, "35");
+                enter(pay, 1, "25");
+                Assert.Equal("0.00", text(pay, "0.00"));
                 click(pay, "Öde");
+
                 Assert.Empty(d.Messages);
-                DataTable p = fx.Db.getDataTableDirectly("select * from Payment where TableNo='A1'");
-                Assert.Equal(30m, DataService.getDecimal(p.Rows[0]["CashPayment"]));
-                Assert.False(pay.Visible);
-                Assert.Equal(0, bill("A1").getData(false).Tables[0].Rows.Count);
+                DataRow p = payment(headerId);
+                Assert.Equal(50m, p["CashPayment"]);
+                Assert.Equal(25m, p["CreditPayment"]);
+                Assert.Equal(5m, p["Discount"]);
+                Assert.Equal("Kredi Kartı", p["KrediKarti"]);
                 Assert.True(fx.Db.isTableClosed("A1"));
+                Assert.Equal(0, bill("A1").getData(false).Tables[0].Rows.Count);
+            }
+            finally
+            {
+                closeForms();
+            }
+        }
+
+        [Fact]
+        public void AnAmountThatDoesNotCoverTheBillIsRefused()
+        {
+            order("A9", "Pasta", 50m);
+            using (Dialogs d = new Dialogs())
+            try
+            {
+                PaymentView pay = openPayment("A9");
+                enter(pay, 0, "10");
+                click(pay, "Öde");
+                Assert.Equal(new[] { "Ödeme alınmadı. (Eksik ödeme)" }, d.Messages);
+                Assert.Equal(0, fx.Db.getDataTableDirectly("select * from Payment where TableNo='A9'").Rows.Count);
+                Assert.False(fx.Db.isTableClosed("A9"));
+            }
+            finally
+            {
+                closeForms();
+            }
+        }
+
+        [Fact]
+        public void SubBillIsMadeAndPaidOnTheBillScreen()
+        {
+            order("A2", "Çay", 15m, "Kahve", 25m);
+            using (Dialogs d = new Dialogs())
+            try
+            {
+                BillView v = openBill("A2");
+                Assert.Equal(2, grid(v, 0).Rows.Count);
+                Assert.Equal("Toplam: 40.00", text(v, "Toplam"));
+                click(v, "Yeni Alt Pusula");
+                select(grid(v, 0), "Çay");
+                click(v, "Alt Pusulaya >");
+                Assert.Equal("Alt Pusula: 15.00", text(v, "Alt Pusula"));
+                Assert.Equal("Toplam: 25.00", text(v, "Toplam"));
+                int subId = header("A2", 1);
+
+                click(v, "Alt Pusula Öde");
+                Assert.Equal(new[] { "15.00 nakit  ile tahsil edildi." }, d.Messages);
+                Assert.Equal(15m, payment(subId)["CashPayment"]);
+                Assert.Equal(0, header("A2", 1));
+                Assert.Equal(25m, bill("A2").getTotal());
+            }
+            finally
+            {
+                closeForms();
+            }
+        }
+
+        [Fact]
+        public void ItemsAreMadeFreeAndWasteOnTheBillScreen()
+        {
+            order("A10", "Kahve", 25m, "Su", 5m);
+            using (Dialogs d = new Dialogs())
+            try
+            {
+                BillView v = openBill("A10");
+                select(grid(v, 0), "Kahve");
+                click(v, "İkram");
+                select(grid(v, 0), "Su");
+                click(v, "1 Adet Zayi");
+                Assert.Equal("Toplam: 0.02", text(v, "Toplam"));
+                DataRow[] rows = bill("A10").getData(false).Tables[0].Select();
+                Assert.Contains(rows, r => (string)r["ProductName"] == "Kahve" && (bool)r["Ikram"] && (decimal)r["Price"] == 0.01m);
+                Assert.Contains(rows, r => (string)r["ProductName"] == "Su" && (bool)r["Zayi"] && (decimal)r["Quantity"] == 1m);
+                Assert.Contains(rows, r => (string)r["ProductName"] == "Su" && !(bool)r["Zayi"] && (decimal)r["Quantity"] == 0m);
+            }
+            finally
+            {
+                closeForms();
+            }
+        }
+
+        [Fact]
+        public void CancelledLineAsksTheReasonStoresItAndQueuesTheCancelPrint()
+        {
+            order("A11", "Tost", 40m, "Çay", 15m);
+            DataService.getLocalSettings().setValue("Feature.ReasonQuery.Delete", "1");
+            using (Dialogs d = new Dialogs { Reason = "Müşteri vazgeçti" })
+            try
+            {
+                BillView v = openBill("A11");
+                select(grid(v, 0), "Tost");
+                click(v, "İptal");
+                Assert.Equal(1, d.ReasonsAsked);
+                Assert.Equal("Toplam: 15.00", text(v, "Toplam"));
+                Assert.Equal("Müşteri vazgeçti", fx.Db.getSqlValue("select DeleteReason from DeletedBill where ProductName='Tost' and TableNumber='A11'"));
+                Assert.Equal(1, DataService.getInt(fx.Db.getSqlValue("select count(*) from PrintJob where JobType=3"), 0));
+            }
+            finally
+            {
+                DataService.getLocalSettings().setValue("Feature.ReasonQuery.Delete", null);
+                closeForms();
+            }
+        }
+
+        [Fact]
+        public void TableContentAndASubBillMoveToOtherTables()
+        {
+            order("A3", "Çay", 15m, "Kahve", 25m);
+            int headerId = header("A3", 0);
+            using (Dialogs d = new Dialogs())
+            try
+            {
+                BillView v = openBill("A3");
+                click(v, "Yeni Alt Pusula");
+                select(grid(v, 0), "Çay");
+                click(v, "Alt Pusulaya >");
+                click(v, "Alt Pusula Masa Değiştir");
+                click(picker(), "A6");
+                Assert.Equal(15m, DataService.getDecimal(fx.Db.getSqlValue("select Price from BillWithHeader where TableNumber='A6' and BillType=1 and BillState=0")));
+
+                click(v, "Masa Değiştir");
+                click(picker(), "A4");
+                Assert.Equal(headerId, header("A4", 0));
+                Assert.Equal(0, header("A3", 0));
+                Assert.Equal(new[] { "A3 masasından 15.00  tutarında bir alt pusula, A6 nolu masaya aktarıldı.", "A3 masasına ait siparişler A4 masasına aktarıldı." }, d.Messages);
+            }
+            finally
+            {
+                closeForms();
+            }
+        }
+
+        [Fact]
+        public void InvoiceOfAPaidBillTakesItsNumberFromInvoiceNumbers()
+        {
+            order("A7", "Çay", 15m, "Kahve", 25m);
+            int headerId = header("A7", 0);
+            fx.Db.executeSql("insert into Customer (CustomerName, TaxNumber, FullName) values ('Fatura Ltd', '1234567890', 'Fatura Limited')");
+            string number = InvoiceNumbers.newNumber(false);
+            using (Dialogs d = new Dialogs())
+            try
+            {
+                PaymentView pay = openPayment("A7");
+                enter(pay, 0, "40");
+                enter(pay, 6, "Fatura Ltd");
+                click(pay, "Öde");
+                click(pay, "Fatura");
+                Assert.Equal(number, d.InvoiceNo);
+                Assert.Equal(number, payment(headerId)["InvoiceNo"]);
+                Assert.Equal("1234567890", payment(headerId)["IdentificationNo"]);
+                // The number is taken: the next invoice gets the following one.
+                Assert.NotEqual(number, InvoiceNumbers.newNumber(false));
+            }
+            finally
+            {
+                closeForms();
+            }
+        }
+
+        [Fact]
+        public void BillAndFormalBillFromTableSelectionQueueTheirPrintJobs()
+        {
+            order("A8", "Su", 5m);
+            int headerId = header("A8", 0);
+            try
+            {
+                TableSelectionView t = tableSelection();
+                tableNoBox(t).Text = "A8";
+                click(t, "Hesap Pusulası");
+                click(t, "Resmi Adisyon");
+                Assert.Equal(1, DataService.getInt(fx.Db.getSqlValue("select count(*) from PrintJob where JobType=2 and BillHeaderId=@par1", headerId), 0));
+                Assert.Equal(1, DataService.getInt(fx.Db.getSqlValue("select count(*) from PrintJob where JobType=4 and BillHeaderId=@par1", headerId), 0));
             }
             finally
             {

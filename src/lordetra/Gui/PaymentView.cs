@@ -175,14 +175,19 @@ namespace lordetra.Gui
         }
 
         /// <summary>
-        /// The selected rows of the bill shown, in a table of their own.
+        /// The selected rows of the bill shown, in a table of their own; SourceId names the bill
+        /// row each one comes from (the early payment's details are read back by it).
         /// </summary>
         private DataTable selectedRows()
         {
-            DataTable source = detailGrid.DataSource as DataTable;
-            DataTable selection = source.Clone();
+            DataTable selection = ((DataTable)detailGrid.DataSource).Clone();
+            selection.Columns.Add("SourceId", typeof(int));
             foreach (DataGridViewRow r in detailGrid.SelectedRows)
-                selection.ImportRow(((DataRowView)r.DataBoundItem).Row);
+            {
+                DataRow row = ((DataRowView)r.DataBoundItem).Row;
+                selection.ImportRow(row);
+                selection.Rows[selection.Rows.Count - 1]["SourceId"] = row["Id"];
+            }
             return selection;
         }
 
@@ -237,13 +242,13 @@ namespace lordetra.Gui
         public void setRemaining(decimal tutar) { kalanLabel.Text = DataService.Format(tutar); }
 
         /// <summary>
-        /// A closed main bill ends the payment screen; a closed sub-bill leaves the list.
+        /// The closed bill is named in the title (the invoice of it can be issued next); a closed
+        /// sub-bill leaves the list.
         /// </summary>
         public void doPaymentMade(IBillModel model)
         {
-            if (model == billModel)
-                View(false);
-            else if (billModel != null)
+            Text = i18n.i18n.t("Ödeme") + " - " + model.getTableNumber() + " " + i18n.i18n.t("ödendi");
+            if (billModel != null)
                 setSubBills(billModel.getSubBillList());
         }
 
