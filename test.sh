@@ -6,6 +6,7 @@ cd "$(dirname "$0")"
 PORT="${SQLSERVER_PORT:-1433}"
 
 dotnet build stubs/SqlServer/SqlServer.csproj -c Release -v q -nologo
+dotnet build stubs/EFatura/EFatura.csproj -c Release -v q -nologo
 dotnet build tests/App.Tests/App.Tests.csproj -v q -nologo
 
 DATA="$(mktemp -d)"

@@ -333,7 +333,10 @@ public partial class Session
         }
         bool temp = name.StartsWith("#");
         var all = cols.Select(x => new Rewriter(this).Rewrite(x, false)).Concat(outCons).ToList();
-        var sql = $"CREATE {(temp ? "TEMP " : "")}TABLE \"{name}\" (" + Sql.Emit(Sql.Join(all)) + ")";
+        // db.dbo.table / db..table of another database: the table is made in that database
+        string db = t.Count > 5 && t[3].IsP(".") && (t[4].IsP(".") || t[5].IsP(".")) ? t[2].T : null;
+        string into = db != null && !temp && !db.Equals(Db, StringComparison.OrdinalIgnoreCase) ? Attach(db) + "." : "";
+        var sql = $"CREATE {(temp ? "TEMP " : "")}TABLE {into}\"{name}\" (" + Sql.Emit(Sql.Join(all)) + ")";
         Query(FixDefaults(sql), 0);
     }
 

@@ -19,14 +19,24 @@ namespace App.Tests
     /// prompts are answered by a timer (needs a display).
     /// </summary>
     [Collection("database")]
-    public class BillPaymentTests
+    public class BillPaymentTests : IDisposable
     {
         private readonly DatabaseFixture fx;
+        private readonly int lastJob;
 
         public BillPaymentTests(DatabaseFixture fx)
         {
             this.fx = fx;
             new LoginModel().Authenticate("1234", "Sefim");
+            lastJob = DataService.getInt(fx.Db.getSqlValue("select ISNULL(max(Id), 0) from PrintJob"), 0);
+        }
+
+        /// <summary>
+        /// The print jobs a test queued leave the queue (the printing tests print what waits).
+        /// </summary>
+        public void Dispose()
+        {
+            fx.Db.executeSql("delete from PrintJob where Id > @par1", lastJob);
         }
 
         /// <summary>
@@ -430,6 +440,115 @@ namespace App.Tests
             }
             finally
             {
+                closeForms();
+            }
+        }
+    
+        /// <summary>
+        /// Logs in and opens the table's order screen from table selection, then adds the product
+        /// of the breakfast group. The product groups are read once and kept (ProductGroups), so
+        /// they are read again with the new products, and again after the test (forgetGroups).
+        /// </summary>
+        private OrderView orderScreen(string tableNo, string productName)
+        {
+            if (DataService.getInt(fx.Db.getSqlValue("select count(*) from Product where ProductGroup='Kahvaltı'"), 0) == 0)
+            {
+                foreach (object[] p in new[] { new object[] { "Menemen", 60m }, new object[] { "Omlet", 45m } })
+                    fx.Db.executeSql("insert into Product (ProductName, ProductGroup, [Order], Price, VatRate, ProductType) values (@par1, 'Kahvaltı', 1, @par2, 10, 'Normal')", p[0], p[1]);
+                fx.Db.killProducts();
+            }
+            forgetGroups();
+            typeof(LoginModel).GetMethod("logOut", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            new AppController().Login();
+            LoginView login = shown<LoginView>();
+            login.Controls.OfType<TextBox>().Single().Text = "1234";
+            click(login, "Giriş");
+            click(shown<TableSelectionView>(), tableNo);
+            OrderView o = shown<OrderView>();
+            click(o, "Kahvaltı");
+            click(o, productName);
+            return o;
+        }
+
+        private static void forgetGroups()
+        {
+            typeof(ProductGroups).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        [Fact]
+        public void InstantPayFromTheOrderScreenClosesTheTable()
+        {
+            using (Dialogs d = new Dialogs())
+            try
+            {
+                OrderView o = orderScreen("A12", "Menemen");
+                click(o, "Hızlı Ödeme");
+                DataRow p = fx.Db.getDataTableDirectly("select * from Payment where TableNo='A12'").Rows.Cast<DataRow>().Single();
+                Assert.Equal(60m, p["CashPayment"]);
+                Assert.True(fx.Db.isTableClosed("A12"));
+            }
+            finally
+            {
+                forgetGroups();
+                closeForms();
+            }
+        }
+
+        [Fact]
+        public void BillFromTheOrderScreenShowsTheSavedRows()
+        {
+            using (Dialogs d = new Dialogs())
+            try
+            {
+                OrderView o = orderScreen("A13", "Omlet");
+                click(o, "Adisyon");
+                BillView v = shown<BillView>();
+                Assert.Equal("Omlet", ((DataRowView)grid(v, 0).Rows[0].DataBoundItem).Row["ProductName"]);
+                Assert.Equal("Toplam: 45.00", text(v, "Toplam"));
+            }
+            finally
+            {
+                forgetGroups();
+                closeForms();
+            }
+        }
+    
+        [Fact]
+        public void EBillOfThePaymentIsRegisteredAndSentToTheEInvoiceService()
+        {
+            order("A14", "Çay", 15m, "Kahve", 25m);
+            int headerId = header("A14", 0);
+            string repo = System.IO.Path.GetFullPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
+            // The e-invoice service's database, as its installation makes it.
+            foreach (string batch in System.Text.RegularExpressions.Regex.Split(System.IO.File.ReadAllText(repo + "/stubs/EFatura/vePosFatura.sql"), @"^GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline))
+                if (batch.Trim().Length > 0) fx.Db.executeSql(batch);
+            string sent = System.IO.Path.GetTempFileName();
+            var service = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet",
+                "\"" + repo + "/stubs/EFatura/bin/Release/net10.0/EFatura.dll\" --host 127.0.0.1 --port 8787 --out \"" + sent + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            service.StandardOutput.ReadLine();
+            string[] keys = { "Feature.EAdisyonAktifPasif", "Feature.EFaturaServisSaglayiciVega", "Feature.EFaturaSqlServer" };
+            string[] old = keys.Select(k => DataService.getLocalSettings().getValue(k, null)).ToArray();
+            using (Dialogs d = new Dialogs())
+            try
+            {
+                DataService.getLocalSettings().setValue(keys[0], "1");
+                DataService.getLocalSettings().setValue(keys[1], "1");
+                DataService.getLocalSettings().setValue(keys[2], "127.0.0.1");
+                PaymentView pay = openPayment("A14");
+                enter(pay, 0, "40");
+                click(pay, "Öde");
+                int eBillId = DataService.getInt(fx.Db.getSqlValue("select Id from vePosFatura.dbo.BillHeads where IND=@par1", headerId), 0);
+                Assert.True(eBillId > 0);
+                Assert.Equal(40m, DataService.getDecimal(fx.Db.getSqlValue("select Tutar from vePosFatura.dbo.BillHeads where Id=@par1", eBillId)));
+                Assert.Equal(2, DataService.getInt(fx.Db.getSqlValue("select count(*) from vePosFatura.dbo.BillDetails where BillHeadId=@par1", eBillId), 0));
+                for (int i = 0; i < 50 && System.IO.File.ReadAllText(sent) == ""; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(100); }
+                Assert.Equal("TekAdisyonGonder ebillHeadId=" + eBillId, System.IO.File.ReadAllText(sent).Trim());
+            }
+            finally
+            {
+                for (int i = 0; i < keys.Length; i++) DataService.getLocalSettings().setValue(keys[i], old[i]);
+                service.Kill();
+                System.IO.File.Delete(sent);
                 closeForms();
             }
         }
