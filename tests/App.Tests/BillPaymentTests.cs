@@ -105,18 +105,12 @@ namespace App.Tests
 
         private static T shown<T>() where T : Form
         {
-            return Application.OpenForms.OfType<T>().Last(f => f.Visible);
+            return StartTests.shown<T>();
         }
 
         private static Control find(Control parent, string text)
         {
-            foreach (Control c in parent.Controls)
-            {
-                if (c.Text == text) return c;
-                Control found = find(c, text);
-                if (found != null) return found;
-            }
-            return null;
+            return StartTests.find(parent, text);
         }
 
         private static void click(Control form, string text)

@@ -150,7 +150,7 @@ namespace lordetra.Gui
             return g;
         }
 
-        private static DataGridViewTextBoxColumn column(string name, string header, int width)
+        internal static DataGridViewTextBoxColumn column(string name, string header, int width)
         {
             DataGridViewTextBoxColumn c = new DataGridViewTextBoxColumn();
             c.DataPropertyName = name;
@@ -161,11 +161,7 @@ namespace lordetra.Gui
 
         private void addButton(string text, EventHandler click)
         {
-            Button b = new Button();
-            b.Text = text;
-            b.Size = new Size(105, 40);
-            b.Click += click;
-            buttonPanel.Controls.Add(b);
+            TableSelectionView.addButton(buttonPanel, text, click);
         }
 
         private static DataRow selected(DataGridView grid)

@@ -41,9 +41,9 @@ namespace lordetra.Gui
             detailGrid.AllowUserToAddRows = false;
             detailGrid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             detailGrid.AutoGenerateColumns = false;
-            detailGrid.Columns.Add(column("ProductName", "Ürün", 200));
-            detailGrid.Columns.Add(column("Quantity", "Adet", 60));
-            detailGrid.Columns.Add(column("Price", "Fiyat", 80));
+            detailGrid.Columns.Add(BillView.column("ProductName", "Ürün", 200));
+            detailGrid.Columns.Add(BillView.column("Quantity", "Adet", 60));
+            detailGrid.Columns.Add(BillView.column("Price", "Fiyat", 80));
 
             subBillList = new ListBox();
             subBillList.Dock = DockStyle.Top;
@@ -81,7 +81,7 @@ namespace lordetra.Gui
             genelToplamLabel = totalLabel(amounts, "Genel Toplam");
             kalanLabel = totalLabel(amounts, "Kalan");
 
-            buttonPanel = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 110 };
+            buttonPanel = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 130 };
             addButton("Öde", (s, e) => listener.DoPayment(getDebitTotal() != 0, getInvoiceInfo(), method(krediCombo), method(yemekCombo), "", true, true, null, this));
             addButton("Ana Hesap", (s, e) => listener.DoReminderSelected());
             addButton("Tüm Hesaplar", (s, e) => listener.DoAllBillsSelected());
@@ -100,16 +100,7 @@ namespace lordetra.Gui
             Name = "PaymentView";
             Text = "Ödeme";
             StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(900, 620);
-        }
-
-        private static DataGridViewTextBoxColumn column(string name, string header, int width)
-        {
-            DataGridViewTextBoxColumn c = new DataGridViewTextBoxColumn();
-            c.DataPropertyName = name;
-            c.HeaderText = header;
-            c.Width = width;
-            return c;
+            ClientSize = new Size(900, 650);
         }
 
         private TextBox amountBox(TableLayoutPanel panel, string text)
@@ -145,11 +136,7 @@ namespace lordetra.Gui
 
         private void addButton(string text, EventHandler click)
         {
-            Button b = new Button();
-            b.Text = text;
-            b.Size = new Size(105, 45);
-            b.Click += click;
-            buttonPanel.Controls.Add(b);
+            TableSelectionView.addButton(buttonPanel, text, click);
         }
 
         private static string method(ComboBox c)
