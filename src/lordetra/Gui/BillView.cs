@@ -91,7 +91,7 @@ namespace lordetra.Gui
             right.Controls.Add(subBillTotalLabel);
 
             buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.Height = 200;
+            buttonPanel.Height = 260;
             addButton("İptal", (s, e) => { DataRow r = selected(billGrid); if (DoCancelOrder != null && r != null) DoCancelOrder(r, false); });
             addButton("Tümünü İptal", (s, e) => { DataRow r = selected(billGrid); if (DoCancelOrder != null && r != null) DoCancelOrder(r, true); });
             addButton("İkram", (s, e) => raise(DoMakeItFree, billGrid));
@@ -132,7 +132,7 @@ namespace lordetra.Gui
             Name = "BillView";
             Text = "Adisyon";
             StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(900, 650);
+            ClientSize = new Size(900, 760);
         }
 
         private static DataGridView newGrid()
