@@ -4,6 +4,7 @@ using lordetra.Controller;
 using lordetra.Data;
 using lordetra.Log;
 using dortarel.i18ntranslators;
+using dortarel.Model;
 using dortarel.Pos;
 using dortarel.server;
 
@@ -29,6 +30,11 @@ namespace lordetra
             // The main window raises NavigateToLogin when shown; the message loop runs until
             // Application.Exit.
             new AppController().View(true);
+            // The price template schedule; tick() itself switches at most once a minute.
+            Timer sablonTimer = new Timer();
+            sablonTimer.Interval = 10000;
+            sablonTimer.Tick += (s, e) => ProductTemplateAutomation.tick();
+            sablonTimer.Start();
             Application.Run();
         }
     }

@@ -5,12 +5,13 @@ using lordetra.Controller;
 using lordetra.Model;
 using lordetra.View;
 using dortarel.Gui;
+using dortarel.Reports;
 
 namespace lordetra.Gui
 {
     /// <summary>
     /// Main window: asks for login once shown, keeps the working date, and opens the screens that
-    /// nothing else opens (settings, printer settings, phone orders).
+    /// nothing else opens (settings, printer settings, phone orders, the day summary report).
     /// </summary>
     public class AppView : dortarel.Gui.BaseForm, IAppView
     {
@@ -18,6 +19,7 @@ namespace lordetra.Gui
         private Button ayarlarButton;
         private Button yaziciAyarlariButton;
         private Button paketServisButton;
+        private Button gunSonuRaporuButton;
         private Button cikisButton;
 
         public event EventHandler NavigateToLogin;
@@ -36,6 +38,7 @@ namespace lordetra.Gui
             ayarlarButton = new Button();
             yaziciAyarlariButton = new Button();
             paketServisButton = new Button();
+            gunSonuRaporuButton = new Button();
             cikisButton = new Button();
 
             calismaTarihiLabel.Text = "Çalışma Tarihi";
@@ -52,6 +55,8 @@ namespace lordetra.Gui
             yaziciAyarlariButton.Click += yaziciAyarlariButton_Click;
             paketServisButton.Text = "Paket Servis";
             paketServisButton.Click += paketServisButton_Click;
+            gunSonuRaporuButton.Text = "Gün Sonu Raporu";
+            gunSonuRaporuButton.Click += gunSonuRaporuButton_Click;
             cikisButton.Text = "Çıkış";
             cikisButton.Click += cikisButton_Click;
 
@@ -59,7 +64,7 @@ namespace lordetra.Gui
             panel.Padding = new Padding(10);
             panel.Controls.Add(calismaTarihiLabel);
             panel.Controls.Add(calismaTarihiPicker);
-            foreach (Button b in new Button[] { ayarlarButton, yaziciAyarlariButton, paketServisButton, cikisButton })
+            foreach (Button b in new Button[] { ayarlarButton, yaziciAyarlariButton, paketServisButton, gunSonuRaporuButton, cikisButton })
             {
                 b.Size = new Size(150, 60);
                 panel.Controls.Add(b);
@@ -110,6 +115,20 @@ namespace lordetra.Gui
             try
             {
                 GuiUtils.launchPhoneOrder();
+            }
+            catch (Exception ex)
+            {
+                MsgBox.ShowError(ex);
+            }
+        }
+
+        private void gunSonuRaporuButton_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                ReportFilter filter = new ReportFilterForm().getFilter();
+                if (filter.dialogResult == DialogResult.OK)
+                    DaySummaryReporFactory.createReport(filter).Print();
             }
             catch (Exception ex)
             {
