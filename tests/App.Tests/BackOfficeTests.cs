@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using System.Text;
 using dortarel.Model;
+using dortarel.Model.BomBom;
+using dortarel.Model.Cost;
+using dortarel.Model.Count;
 using lordetra.Data;
 using lordetra.Model;
 using Xunit;
@@ -42,6 +48,120 @@ namespace App.Tests
                 fx.Db.executeSql("delete from ProductTemplateAutomation");
                 ProductTemplatesModel.setActiveProductTemplate("");
             }
+        }
+
+        [Fact]
+        public void StockCountIsCreatedItsLinesCountedAndClosed()
+        {
+            UseErpStock();
+            try
+            {
+                var model = new SayimModel();
+                model.CreateCount(new SayimBaslik { SayimTarihi = DateTime.Now, FirmaId = 1, DonemId = 1, DepoId = 1, SubeId = 1, KasaId = 1 });
+                SayimBaslik open = model.GetCount(1, 1, 1, 1, 1);
+                model.AddCountProduct(new List<SayimDetay> {
+                    new SayimDetay { STOKID = 101, BIRIMID = 201, SAYIM = "4", ENVANTER_ORG = "5", ZAYI = "0", ALISFIYATI = "10", KAYNAK = 0 },
+                    new SayimDetay { STOKID = 102, BIRIMID = 202, SAYIM = "2", ENVANTER_ORG = "2", ZAYI = "0", ALISFIYATI = "50", KAYNAK = 0 } }, 1, 1, 1, 1, 1);
+                model.UpdateCountProduct(new SayimDetay { STOKID = 101, SAYIM = "3", ENVANTER_ORG = "5", ZAYI = "1", ALISFIYATI = "10" }, open.Id);
+
+                List<SayimDetay> lines = model.GetCountProduct(open.Id);
+                SayimDetay flour = lines.Single(l => l.STOKID == 101);
+                Assert.Equal(2, lines.Count);
+                Assert.Equal(3m, decimal.Parse(flour.SAYIM));
+                Assert.Equal("Un", flour.MALINCINSI);
+                Assert.Equal("KG", flour.BIRIMADI);
+                Assert.Equal(2m, model.GetInventoryAndCountStatus(open.Id));
+
+                open.SayimSonlandi = true;
+                model.UpdateCount(open);
+                Assert.Null(model.GetCount(1, 1, 1, 1, 1));
+                Assert.Equal(open.Id, model.GetCountClosed(1, 1, 1, 1, 1).Id);
+            }
+            finally
+            {
+                fx.Db.executeSql("delete from SayimDetay");
+                fx.Db.executeSql("delete from SayimBaslik");
+                ForgetErpStock();
+            }
+        }
+
+        [Fact]
+        public void RecipeIsSavedReadBackAndCostedFromTheClosedCount()
+        {
+            UseErpStock();
+            string productName = "Kasarli Pide";
+            fx.Db.executeSql("insert into Product (ProductName, ProductGroup, Price) values (@par1, 'Pide', 60)", productName);
+            int productId = DataService.getInt(fx.Db.getSqlValue("select Id from Product where ProductName=@par1", productName), 0);
+            try
+            {
+                var bomModel = new BomBomModel();
+                bomModel.CreateBom(new List<BomBom> {
+                    new BomBom { MALINCINSI = "Un", Quantity = "0.2", BIRIMADI = "KG", STOKID = 101 },
+                    new BomBom { MALINCINSI = "Peynir", Quantity = "0.1", BIRIMADI = "KG", STOKID = 102 } }, productId, productName);
+                List<BomBom> recipe = bomModel.GetBom(productId, productName);
+                Assert.Equal(new[] { "Peynir", "Un" }, recipe.Select(r => r.MALINCINSI).OrderBy(n => n).ToArray());
+                Assert.Equal(0.2m, decimal.Parse(recipe.Single(r => r.STOKID == 101).Quantity));
+                Assert.Equal(9m, decimal.Parse(recipe.Single(r => r.STOKID == 101).ALISFIYATI));
+
+                var count = new SayimModel();
+                count.CreateCount(new SayimBaslik { SayimTarihi = DateTime.Now, FirmaId = 1, DonemId = 1, DepoId = 1, SubeId = 1, KasaId = 1 });
+                count.AddCountProduct(new List<SayimDetay> {
+                    new SayimDetay { STOKID = 101, BIRIMID = 201, SAYIM = "4", ENVANTER_ORG = "4", ZAYI = "0", ALISFIYATI = "10", MALIYET = 12, KAYNAK = 0 },
+                    new SayimDetay { STOKID = 102, BIRIMID = 202, SAYIM = "2", ENVANTER_ORG = "2", ZAYI = "0", ALISFIYATI = "50", MALIYET = 60, KAYNAK = 0 } }, 1, 1, 1, 1, 1);
+                SayimBaslik closed = count.GetCount(1, 1, 1, 1, 1);
+                closed.SayimSonlandi = true;
+                count.UpdateCount(closed);
+
+                var costModel = new CostModel(null);
+                costModel.CalculateMadeOfProductCost(count.GetCountClosed(1, 1, 1, 1, 1),
+                    new List<SoldProduct> { new SoldProduct { ProductId = productId, ProductName = productName, Quantity = 1 } }, DateTime.Today);
+
+                CostItem cost = costModel.GetCostList(productName).Single();
+                Assert.Equal(8.4m, cost.Cost);      // 0.2 x 12 + 0.1 x 60
+                Assert.Equal(7m, cost.BomCost);     // 0.2 x 10 + 0.1 x 50
+            }
+            finally
+            {
+                fx.Db.executeSql("delete from Cost");
+                fx.Db.executeSql("delete from Bom");
+                fx.Db.executeSql("delete from Product where Id=@par1", productId);
+                fx.Db.executeSql("delete from SayimDetay");
+                fx.Db.executeSql("delete from SayimBaslik");
+                ForgetErpStock();
+            }
+        }
+
+        private static readonly string[] ErpValues = { "FirmaPrefix", "DonemPrefix", "FirmaId", "DonemId", "DepoId", "SubeId", "KasaId", "VEGADB" };
+
+        /// <summary>
+        /// The accounting (ERP) database the count and recipe parts look stock up in: a database of
+        /// its own on the stand-in, named by the VEGADB value as the settings screen stores it.
+        /// </summary>
+        private void UseErpStock()
+        {
+            string erp = "erp" + DateTime.Now.Ticks;
+            fx.Db.executeSql("CREATE DATABASE " + erp);
+            var builder = new System.Data.SqlClient.SqlConnectionStringBuilder(fx.ConnectionString) { InitialCatalog = erp };
+            using (var con = new System.Data.SqlClient.SqlConnection(builder.ConnectionString))
+            {
+                con.Open();
+                foreach (string sql in new[] {
+                    "CREATE TABLE F001TBLSTOKLAR (IND int, STOKKODU nvarchar(50), MALINCINSI nvarchar(100), MALIYET decimal(18,2), STATUS int)",
+                    "CREATE TABLE F001TBLBIRIMLEREX (IND int, STOKNO int, BARCODE nvarchar(50), BIRIMADI nvarchar(20))",
+                    "INSERT INTO F001TBLSTOKLAR VALUES (101, 'UN01', 'Un', 9, 0), (102, 'PY01', 'Peynir', 48, 0)",
+                    "INSERT INTO F001TBLBIRIMLEREX VALUES (201, 101, '8690001', 'KG'), (202, 102, '8690002', 'KG')" })
+                    new System.Data.SqlClient.SqlCommand(sql, con).ExecuteNonQuery();
+            }
+            var values = new[] { "F001", "D01", "1", "1", "1", "1", "1",
+                Convert.ToBase64String(Encoding.UTF8.GetBytes("Data Source=" + builder.DataSource + ";Initial Catalog=" + erp + ";User ID=sa;Password=x")) };
+            for (int i = 0; i < ErpValues.Length; i++)
+                fx.Db.setNamedValue(ErpValues[i], values[i]);
+        }
+
+        private void ForgetErpStock()
+        {
+            foreach (string name in ErpValues)
+                fx.Db.executeSql("delete from [Value] where [name]=@par1", name);
         }
     }
 }
