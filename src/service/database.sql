@@ -476,7 +476,8 @@ CREATE TABLE [dbo].[OptionsEqu] (
     [ProductEquId] int NULL,
     [ProductName] nvarchar(250) NULL,
     [Options] nvarchar(200) NULL,
-    [EquOptions] nvarchar(200) NULL
+    [EquOptions] nvarchar(200) NULL,
+    [EquProduct] nvarchar(250) NULL
 )
 GO
 
@@ -610,6 +611,18 @@ CREATE TABLE [dbo].[MaterialTransaction] (
     [MaterialName] nvarchar(250) NULL,
     [Quantity] decimal(18,3) NULL,
     [Price] decimal(18,2) NULL,
+    [Date] datetime NULL
+)
+GO
+
+IF OBJECT_ID('dbo.Production') IS NULL
+CREATE TABLE [dbo].[Production] (
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ProductName] nvarchar(250) NULL,
+    [Quantity] decimal(18,3) NULL,
+    [Price] decimal(18,4) NULL,
+    [Branch] nvarchar(100) NULL,
+    [Department] nvarchar(100) NULL,
     [Date] datetime NULL
 )
 GO

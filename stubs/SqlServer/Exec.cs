@@ -448,6 +448,9 @@ public partial class Session
             if (body.Count > 0 && body[0].Is("RETURN")) body.RemoveAt(0);
             if (body.Count == 1 && body[0].K == 'g') body = body[0].G;
             fn.Body = Sql.Emit(body);
+            // an inline string split (the schema's SplitString) runs as the split above; its column is the last "AS name FROM"
+            int f = body.FindLastIndex(x => x.Is("FROM"));
+            if (name.Contains("split", StringComparison.OrdinalIgnoreCase) && f >= 2 && body[f - 2].Is("AS")) fn.TableCol = body[f - 1].T;
         }
         else
         {

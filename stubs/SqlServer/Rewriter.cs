@@ -221,6 +221,7 @@ public static class Sql
                     else if (u == "ELSE" && caseDepth == 0) break;
                     else if (u == "VALUES") sawValues = true;
                     else if (StartKw.Contains(u) && !Continues(u, f, prev, ref sawSet, ref sawSelect, sawValues)) break;
+                    else if (u == "INSERT" && f == "WITH") { f = "INSERT"; sawSelect = false; } // WITH ... INSERT INTO t (..) SELECT: the SELECT is the insert's
                 }
                 l.Add(t[p++]);
             }

@@ -7,6 +7,7 @@ using dortarel.Model;
 using dortarel.Model.BomBom;
 using dortarel.Model.Cost;
 using dortarel.Model.Count;
+using lordetra.Production;
 using lordetra.Data;
 using lordetra.Model;
 using Xunit;
@@ -128,6 +129,43 @@ namespace App.Tests
                 fx.Db.executeSql("delete from SayimDetay");
                 fx.Db.executeSql("delete from SayimBaslik");
                 ForgetErpStock();
+            }
+        }
+
+        [Fact]
+        public void DaysProductionRowsAreRebuiltFromTheSalesAndRecipes()
+        {
+            // A day of its own, so that the other tests' bills stay outside it.
+            DateTime day = new DateTime(2002, 6, 6);
+            string line = "insert into Bill ([Date], UserName, ProductName, Price, Quantity, HeaderId, OriginalPrice) values (@par1, 'Admin', 'Kiymali Pide', 60, @par2, @par3, 60)";
+            for (int i = 1; i <= 2; i++)
+            {
+                int headerId = DataService.getInt(fx.Db.getSqlValue("insert into BillHeader (BillType, TableNumber) values (0, 'U1'); select @@IDENTITY"), 0);
+                fx.Db.executeSql(line, day.AddHours(11 + i), (decimal)i, headerId);
+            }
+            fx.Db.executeSql("insert into Bom (ProductName, MaterialName, Quantity, Unit, StokID) values ('Kiymali Pide', 'Un', 0.2, 'KG', 101), ('Kiymali Pide', 'Kiyma', 0.1, 'KG', 103)");
+            string used = "insert into MaterialTransaction (TransactionType, Branch, Department, MaterialName, Quantity, Price, [Date]) values (0, '', '', @par1, 1, @par2, @par3)";
+            fx.Db.executeSql(used, "Un", 10m, day.AddHours(9));
+            fx.Db.executeSql(used, "Kiyma", 50m, day.AddHours(9));
+            try
+            {
+                DataTable sold = new SalesBasedProductionList().getSummarySalesBetween(day, day.AddDays(1), false).Tables[0];
+                Assert.Equal(3m, DataService.getDecimal(sold.Select("ProductName='Kiymali Pide'")[0]["Quantity"]));
+
+                ProductionManager.insertProductionResults(day);
+                ProductionManager.insertProductionResults(day);
+
+                DataTable rows = (DataTable)ProductionManager.getProductionResult(day);
+                Assert.Single(rows.Rows);
+                Assert.Equal("Kiymali Pide", rows.Rows[0]["ProductName"]);
+                Assert.Equal(3m, DataService.getDecimal(rows.Rows[0]["Quantity"]));
+                Assert.Equal(7m, DataService.getDecimal(rows.Rows[0]["Price"]));   // (0.2 x 10 + 0.1 x 50) a piece
+            }
+            finally
+            {
+                fx.Db.executeSql("delete from Production");
+                fx.Db.executeSql("delete from MaterialTransaction");
+                fx.Db.executeSql("delete from Bom");
             }
         }
 
