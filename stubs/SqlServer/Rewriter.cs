@@ -378,6 +378,9 @@ public class Rewriter
             if (n.K == 'w' && nx?.K == 'g' && !(o.Count > 0 && o[^1].IsP(".")))
             {
                 string u = n.U; var args = Sql.SplitTop(nx.G);
+                // ISNULL(x, '0') = 1: SQL Server turns the text into a number to compare it; SQLite finds text and number unequal
+                if (u == "ISNULL" && i + 3 < r.Count && r[i + 2].IsP("=") && r[i + 3].K == 'n')
+                { o.Add(new Node('w', "CAST")); o.Add(Node.Group(new List<Node> { new Node('w', "ifnull"), nx, new Node('w', "AS"), new Node('w', "NUMERIC") })); i++; continue; }
                 if (Rename.TryGetValue(u, out var nn)) { o.Add(new Node('w', nn)); o.Add(nx); i++; continue; }
                 if (u == "DATEADD" || u == "DATEDIFF" || u == "DATEPART" || u == "DATENAME")
                 {

@@ -113,9 +113,15 @@ namespace App.Tests
                 closed.SayimSonlandi = true;
                 count.UpdateCount(closed);
 
+                // Sold on a day of its own, so that the other tests' bills stay outside it.
+                DateTime day = new DateTime(2005, 5, 5);
+                int headerId = DataService.getInt(fx.Db.getSqlValue("insert into BillHeader (BillType, TableNumber) values (0, 'U2'); select @@IDENTITY"), 0);
+                fx.Db.executeSql("insert into Bill ([Date], UserName, ProductName, ProductId, Price, Quantity, HeaderId, OriginalPrice) values (@par1, 'Admin', @par2, @par3, 60, 2, @par4, 60)", day.AddHours(12), productName, productId, headerId);
+
                 var costModel = new CostModel(null);
-                costModel.CalculateMadeOfProductCost(count.GetCountClosed(1, 1, 1, 1, 1),
-                    new List<SoldProduct> { new SoldProduct { ProductId = productId, ProductName = productName, Quantity = 1 } }, DateTime.Today);
+                List<SoldProduct> sold = costModel.GetSoldProductBom(day, day.AddDays(1));
+                Assert.Equal(2m, sold.Single().Quantity);
+                costModel.CalculateMadeOfProductCost(count.GetCountClosed(1, 1, 1, 1, 1), sold, day);
 
                 CostItem cost = costModel.GetCostList(productName).Single();
                 Assert.Equal(8.4m, cost.Cost);      // 0.2 x 12 + 0.1 x 60
