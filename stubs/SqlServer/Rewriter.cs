@@ -221,6 +221,7 @@ public static class Sql
                     else if (u == "ELSE" && caseDepth == 0) break;
                     else if (u == "VALUES") sawValues = true;
                     else if (StartKw.Contains(u) && !Continues(u, f, prev, ref sawSet, ref sawSelect, sawValues)) break;
+                    else if (u == "INSERT" && f == "WITH") { f = "INSERT"; sawSelect = false; } // WITH ... INSERT INTO t (..) SELECT: the SELECT is the insert's
                 }
                 l.Add(t[p++]);
             }
@@ -381,6 +382,9 @@ public class Rewriter
                 // also when there are no rows: the 0 is given as a real so an empty sum is not an int
                 if (u == "ISNULL" && args.Count == 2 && args[0].Count == 2 && args[0][0].Is("SUM") && args[1].Count == 1 && args[1][0].K == 'n' && args[1][0].T == "0")
                     args[1][0].T = "0.0";
+                // ISNULL(x, '0') = 1: SQL Server turns the text into a number to compare it; SQLite finds text and number unequal
+                if (u == "ISNULL" && i + 3 < r.Count && r[i + 2].IsP("=") && r[i + 3].K == 'n')
+                { o.Add(new Node('w', "CAST")); o.Add(Node.Group(new List<Node> { new Node('w', "ifnull"), nx, new Node('w', "AS"), new Node('w', "NUMERIC") })); i++; continue; }
                 if (Rename.TryGetValue(u, out var nn)) { o.Add(new Node('w', nn)); o.Add(nx); i++; continue; }
                 if (u == "DATEADD" || u == "DATEDIFF" || u == "DATEPART" || u == "DATENAME")
                 {
