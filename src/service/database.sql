@@ -932,6 +932,24 @@ CREATE TABLE [dbo].[CampaignProduct] (
 )
 GO
 
+-- Products sold by weight (WeighingModel; Id is given by toggleWeighing) and the TeraPOS scales
+-- (TeraPosUtil.getTeraPosDefs/saveTeraPosDef).
+IF OBJECT_ID('dbo.WeighingProducts') IS NULL
+CREATE TABLE [dbo].[WeighingProducts] (
+    [Id] int NOT NULL PRIMARY KEY,
+    [ProductName] nvarchar(250) NULL
+)
+GO
+
+IF OBJECT_ID('dbo.TeraPosDefs') IS NULL
+CREATE TABLE [dbo].[TeraPosDefs] (
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Name] nvarchar(50) NULL,
+    [IpAddress] nvarchar(250) NULL,
+    [Port] int NULL
+)
+GO
+
 -- Bill lines with their header; the first columns keep the order of Order.cs.
 IF OBJECT_ID('dbo.BillWithHeader') IS NOT NULL DROP VIEW dbo.BillWithHeader
 GO

@@ -9,9 +9,22 @@
  *            the 2728 the amount, with 2 implied decimals) and a check digit (EAN weights 3/1
  *            from the right); a wrong check digit or length is refused.
  *   hugin:   records end "\n\r", a sale is two records: the PLU, then the line total in kurus.
+ * It is also the weighing scale (dortarel.Weighing.WeighingHelper), on the serial stand-in or on
+ * loopback TCP, where it listens itself on PORT (127.0.0.1; the program uses port 1001):
+ *   posdevice scale MODEL NET [CONTAINER [PORT]]
+ *   the load is NET kg of product in a CONTAINER kg dish (default 0). It sends the reading each
+ *   second and at once on a poll ("$", "W"): "S%7.3fkg" + CRLF, S for stable (models 4, 5, 13,
+ *   and the line reader over TCP), for model 7 "S%6.3fKG" + CRLF, for model 12 the bare "%7.3f". A tare command ("T",
+ *   "<TK>", "KEY17", "TARE", on any connection) takes the container off, so it then reads NET.
  */
 #include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
+#include <arpa/inet.h>
+#include <netinet/in.h>
+#include <sys/select.h>
+#include <sys/socket.h>
+#include <unistd.h>
 
 static FILE *out;
 
@@ -29,12 +42,76 @@ static void generic(const char *r)
     fflush(out);
 }
 
+/* The scale's reading, sent to out. */
+static void reading(int out, int model, double load)
+{
+    char frame[32];
+    int n = model == 12 ? snprintf(frame, sizeof frame, "%7.3f\r\n", load)
+          : model == 7  ? snprintf(frame, sizeof frame, "S%6.3fKG\r\n", load)
+                        : snprintf(frame, sizeof frame, "S%7.3fkg\r\n", load);
+    if (write(out, frame, n) < 0) { }
+}
+
+static int scale(int model, double net, double container, int port)
+{
+    int in[16], n = 1, i, lsn = -1;
+    char cmd[16][64];
+    size_t len[16] = { 0 };
+    double tare = 0;
+    in[0] = 0;
+    if (port > 0) {
+        struct sockaddr_in a;
+        int one = 1;
+        memset(&a, 0, sizeof a);
+        a.sin_family = AF_INET;
+        a.sin_port = htons(port);
+        a.sin_addr.s_addr = htonl(INADDR_LOOPBACK);
+        lsn = socket(AF_INET, SOCK_STREAM, 0);
+        setsockopt(lsn, SOL_SOCKET, SO_REUSEADDR, &one, sizeof one);
+        if (bind(lsn, (struct sockaddr *)&a, sizeof a) < 0 || listen(lsn, 8) < 0) { perror("scale"); return 1; }
+        n = 0;
+    }
+    for (;;) {
+        fd_set fds;
+        struct timeval tv = { 1, 0 };
+        int max = lsn;
+        FD_ZERO(&fds);
+        if (lsn >= 0) FD_SET(lsn, &fds);
+        for (i = 0; i < n; i++) { FD_SET(in[i], &fds); if (in[i] > max) max = in[i]; }
+        if (select(max + 1, &fds, NULL, NULL, &tv) == 0) {
+            for (i = 0; i < n; i++) reading(lsn >= 0 ? in[i] : 1, model, net + container - tare);
+            continue;
+        }
+        if (lsn >= 0 && FD_ISSET(lsn, &fds) && n < 16) { in[n] = accept(lsn, NULL, NULL); len[n++] = 0; }
+        for (i = 0; i < n; i++) {
+            char c;
+            if (!FD_ISSET(in[i], &fds)) continue;
+            if (read(in[i], &c, 1) <= 0) {
+                if (lsn < 0) return 0;
+                close(in[i]);
+                in[i] = in[--n];
+                len[i] = len[n];
+                memcpy(cmd[i], cmd[n], sizeof cmd[i]);
+                i--;
+                continue;
+            }
+            if (len[i] < sizeof cmd[i] - 1) cmd[i][len[i]++] = c;
+            cmd[i][len[i]] = 0;
+            if ((c == 'T' && len[i] == 1) || strstr(cmd[i], "<TK>") || strstr(cmd[i], "KEY17") || strstr(cmd[i], "TARE")) tare = container;
+            if (c == '$' || c == 'W') reading(lsn >= 0 ? in[i] : 1, model, net + container - tare);
+            if (c == '$' || c == 'W' || c == '\t' || c == '\n' || c == '\r' || c == '>') len[i] = 0;
+        }
+    }
+}
+
 int main(int argc, char **argv)
 {
     const char *model = argc > 1 ? argv[1] : "generic";
     char rec[256], plu[256] = "";
     size_t len = 0;
     int c, hugin = strcmp(model, "hugin") == 0;
+    if (strcmp(model, "scale") == 0)
+        return argc > 3 ? scale(atoi(argv[2]), atof(argv[3]), argc > 4 ? atof(argv[4]) : 0, argc > 5 ? atoi(argv[5]) : 0) : 2;
     out = argc > 2 ? fopen(argv[2], "a") : stdout;
     if (!out) { perror(argv[2]); return 1; }
     setvbuf(stdin, NULL, _IONBF, 0);

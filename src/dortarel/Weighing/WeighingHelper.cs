@@ -729,7 +729,9 @@ namespace dortarel.Weighing
             if (RegistrySettings.getIPAdresiKullan() == 1)
             {
                 tmrCASIP.Enabled = false;
-                tClient.Close();
+                // tClient is null when Init could not connect to the scale.
+                if (tClient != null)
+                    tClient.Close();
                 tClient = null;
             }
 
@@ -753,7 +755,9 @@ namespace dortarel.Weighing
             if (RegistrySettings.getIPAdresiKullan() == 1)
             {
                 tmrCASIP.Enabled = false;
-                tClient.Close();
+                // tClient is null when Init could not connect to the scale.
+                if (tClient != null)
+                    tClient.Close();
                 tClient = null;
             }
                         

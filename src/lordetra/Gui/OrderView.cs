@@ -146,6 +146,9 @@ namespace lordetra.Gui
             TableSelectionView.addButton(satirPanel, "İade", (s, e) => raiseRow(DoReturnOrder));
             TableSelectionView.addButton(satirPanel, "Temizle", (s, e) => raise(DoClear));
             TableSelectionView.addButton(satirPanel, "Stok Seviye", (s, e) => raise(DoSwitchStockLevelsMode));
+            // The TeraPOS scales' sales are added to this order (TeraPosImport).
+            if (FeatureManager.getInstance().isTeraPosEnabled())
+                TableSelectionView.addButton(satirPanel, "TeraPOS", (s, e) => { using (var f = new dortarel.Weighing.terapos.TeraPosImport(model)) f.ShowDialog(this); });
 
             altPanel.Dock = DockStyle.Bottom;
             altPanel.Height = 66;
@@ -348,9 +351,44 @@ namespace lordetra.Gui
             dataRow.Table.Rows.Remove(dataRow);
         }
 
+        /// <summary>
+        /// A product marked weighed (WeighingModel) is weighed when a scale is set up (WeMachType):
+        /// the quantity is what WeighingHelper reads; Tamam takes it, İptal or no reading adds
+        /// nothing (0).
+        /// </summary>
         public decimal getAddingQuantity(string productName, decimal price)
         {
+            if (FeatureManager.getInstance().isWeighingEnabled() && dortarel.Model.WeighingModel.getInstance().isWeighing(productName))
+                return tart(productName, price);
             return adetNumeric.Value;
+        }
+
+        private decimal tart(string productName, decimal price)
+        {
+            decimal miktar = 0;
+            using (Form form = new Form())
+            using (Timer timer = new Timer())
+            {
+                Label agirlik = new Label { Dock = DockStyle.Fill, Font = new Font("Tahoma", 20F, FontStyle.Bold), TextAlign = ContentAlignment.MiddleCenter };
+                FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 66 };
+                TableSelectionView.addButton(buttons, "Tamam", (s, e) => { dortarel.Weighing.WeighingHelper.Tamam(); if (!dortarel.Weighing.WeighingHelper.iptal) miktar = dortarel.Weighing.WeighingHelper.miktar; form.Close(); });
+                TableSelectionView.addButton(buttons, "İptal", (s, e) => { dortarel.Weighing.WeighingHelper.Iptal(); form.Close(); });
+                form.Controls.Add(agirlik);
+                form.Controls.Add(buttons);
+                form.Text = productName;
+                form.Name = "TeraziForm";
+                form.StartPosition = FormStartPosition.CenterParent;
+                form.ClientSize = new Size(360, 160);
+                timer.Interval = 200;
+                timer.Tick += (s, e) => agirlik.Text = dortarel.Weighing.WeighingHelper.TeraziAgirlik + " kg";
+                dortarel.Weighing.WeighingHelper.SatisFiyati = price;
+                // Over TCP Init keeps reading the scale until Tamam or İptal closes the connection.
+                form.Shown += (s, e) => { timer.Start(); dortarel.Weighing.WeighingHelper.Init(); };
+                form.ShowDialog(this);
+                dortarel.Weighing.WeighingHelper.DisableCasIPTimer();
+                dortarel.Weighing.WeighingHelper.DisableCasPDTimer();
+            }
+            return miktar;
         }
 
         public int getNPeople()

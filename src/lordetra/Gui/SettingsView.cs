@@ -14,7 +14,7 @@ namespace lordetra.Gui
     /// barcode patterns, the POS parameter, the price templates and the buttons of the print
     /// designs. "Kaydet ve Çık" raises SaveAndExit; the controller saves and hides the form.
     /// </summary>
-    public class SettingsView : dortarel.Gui.BaseForm, ISettingsView
+    public partial class SettingsView : dortarel.Gui.BaseForm, ISettingsView
     {
         private DataGridView userGrid;
         private ComboBox permissionUserCombo;
@@ -124,6 +124,8 @@ namespace lordetra.Gui
 
             tabs.Dock = DockStyle.Fill;
             tabs.TabPages.AddRange(new TabPage[] { userPage, permissionPage, generalPage, designPage });
+            if (FeatureManager.getInstance().isTeraPosEnabled())
+                tabs.TabPages.Add(teraPosPage());
             FlowLayoutPanel altPanel = new FlowLayoutPanel();
             altPanel.Dock = DockStyle.Bottom;
             altPanel.Height = 70;

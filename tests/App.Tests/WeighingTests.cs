@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using dortarel.Model;
+using dortarel.Weighing;
+using lordetra.Data;
+using lordetra.Gui;
+using Xunit;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// A weighed product on the order screen (OrderView.getAddingQuantity, WeighingHelper) against
+    /// the scale stand-in (posdevice scale) on the serial stand-in and on loopback TCP, and the
+    /// TeraPOS product push on the TScale_X10 stand-in. Needs socat and libptyserial.so preloaded,
+    /// as test.sh runs the tests.
+    /// </summary>
+    [Collection("database")]
+    public class WeighingTests
+    {
+        private readonly DatabaseFixture fx;
+
+        public WeighingTests(DatabaseFixture fx)
+        {
+            this.fx = fx;
+        }
+
+        private static string appBin()
+        {
+            return (Environment.GetEnvironmentVariable("LD_LIBRARY_PATH") ?? "").Split(':').First(d => File.Exists(Path.Combine(d, "posdevice")));
+        }
+
+        private static Process start(string file, string args)
+        {
+            return Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false });
+        }
+
+        /// <summary>
+        /// The order screen asks the quantity of a product marked weighed with the scale set up by
+        /// the settings; Tamam is pressed once the scale has read something (or after 4 s).
+        /// Returns the quantity and the message boxes shown.
+        /// </summary>
+        private decimal weigh(Dictionary<string, string> settings, out List<string> shown)
+        {
+            string product = "Tartılı " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            settings["WeMachType"] = settings.ContainsKey("WeMachType") ? settings["WeMachType"] : "13";
+            settings["WeMachIPAdres"] = "127.0.0.1";
+            var old = settings.Keys.ToDictionary(k => k, k => DataService.getLocalSettings().getValue(k, null));
+            var list = new List<string>();
+            decimal q = -1;
+            WeighingModel.getInstance().toggleWeighing(product);
+            try
+            {
+                foreach (var v in settings) DataService.getLocalSettings().setValue(v.Key, v.Value);
+                using (var view = new OrderView())
+                using (var timer = new Timer { Interval = 20 })
+                {
+                    var watch = Stopwatch.StartNew();
+                    timer.Tick += (s, e) =>
+                    {
+                        foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                        {
+                            list.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+                            f.Close();
+                        }
+                        Form terazi = Application.OpenForms["TeraziForm"];
+                        if (terazi != null && (WeighingHelper.TeraziAgirlik.Trim().Replace(',', '.') != "0.000" || watch.ElapsedMilliseconds > 4000))
+                        {
+                            System.Threading.Thread.Sleep(300);
+                            terazi.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<Button>()).First(b => b.Text == "Tamam").PerformClick();
+                        }
+                    };
+                    timer.Start();
+                    q = view.getAddingQuantity(product, 20m);
+                }
+            }
+            finally
+            {
+                foreach (var v in old) DataService.getLocalSettings().setValue(v.Key, v.Value);
+                WeighingModel.getInstance().toggleWeighing(product);
+            }
+            shown = list;
+            return q;
+        }
+
+        [Fact]
+        public void AWeighedProductTakesTheWeightOfAModel7ScaleOverTcp()
+        {
+            // Model 7 gives the weight in the culture's decimal separator, as on a Turkish system.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            var scale = start(Path.Combine(appBin(), "posdevice"), "scale 7 1.250 0 1001");
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("tr-TR");
+                System.Threading.Thread.Sleep(300);
+                List<string> shown;
+                decimal q = weigh(new Dictionary<string, string> { { "WeMachType", "7" }, { "WeMachIPAdresiKullan", "1" }, { "WeMachOtomatikDara", "0" } }, out shown);
+                Assert.Empty(shown);
+                Assert.Equal(1.250m, q);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                if (!scale.HasExited) scale.Kill();
+            }
+        }
+
+        [Fact]
+        public void AModel13ScaleOverTcpIsTaredAndGivesTheNetWeight()
+        {
+            // 1.250 kg in a 0.150 kg dish: the tare (WeMachOtomatikDara) leaves 1.250.
+            var scale = start(Path.Combine(appBin(), "posdevice"), "scale 13 1.250 0.150 1001");
+            try
+            {
+                System.Threading.Thread.Sleep(300);
+                List<string> shown;
+                decimal q = weigh(new Dictionary<string, string> { { "WeMachIPAdresiKullan", "1" }, { "WeMachOtomatikDara", "1" } }, out shown);
+                Assert.Empty(shown);
+                Assert.Equal(1.250m, q);
+            }
+            finally
+            {
+                if (!scale.HasExited) scale.Kill();
+            }
+        }
+
+        [Fact]
+        public void ThePushHandsTheChosenProductsToTheScale()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tscale" + Guid.NewGuid().ToString("N"));
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+            int elma = DataService.getInt(fx.Db.getSqlValue("insert into Product (ProductName, Price, ProductGroup) values (@par1, 42.75, @par2); select @@IDENTITY", "Elma" + tag, "Meyve" + tag), 0);
+            fx.Db.executeSql("insert into Product (ProductName, Price, ProductGroup) values (@par1, 7, @par2)", "Su" + tag, "Meyve" + tag);
+            int def = DataService.getInt(fx.Db.getSqlValue("insert into TeraPosDefs (Name, IpAddress, Port) values ('T1', '127.0.0.9', 5001); select @@IDENTITY"), 0);
+            string oldDir = Environment.GetEnvironmentVariable("TSCALE_DIR"), oldTeraPos = DataService.getLocalSettings().getValue("Feature.TeraPos", null);
+            Environment.SetEnvironmentVariable("TSCALE_DIR", dir);
+            DataService.getLocalSettings().setValue("Feature.TeraPos", "1");
+            try
+            {
+                // On the settings' TeraPOS page: the group's products, Elma checked as weighed and
+                // chosen, then sent.
+                using (var view = new SettingsView())
+                {
+                    view.Show();
+                    TabPage page = view.Controls.OfType<TabControl>().Single().TabPages.Cast<TabPage>().Single(t => t.Text == "TeraPOS");
+                    page.Controls.OfType<ComboBox>().Single().SelectedItem = "Meyve" + tag;
+                    ListViewItem item = page.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Single(i => i.Text == "Elma" + tag);
+                    item.Checked = true;
+                    item.Selected = true;
+                    view.Controls.OfType<TabControl>().Single().SelectedTab = page;
+                    page.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Terazilere Gönder").PerformClick();
+                    view.Close();
+                }
+                Assert.True(WeighingModel.getInstance().isWeighing("Elma" + tag));
+                Assert.Equal(new[] { elma + ",Elma" + tag + ",Elma" + tag + ",,Elma" + tag + ",,1,0,0,42.75,,,,,0,1,00006.png,0,1,0,,,,,0" },
+                    File.ReadAllLines(Path.Combine(dir, "127.0.0.9", "product.csv")));
+                Assert.Equal(new[] { "1,Meyve" + tag + "," }, File.ReadAllLines(Path.Combine(dir, "127.0.0.9", "category_c.csv")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TSCALE_DIR", oldDir);
+                DataService.getLocalSettings().setValue("Feature.TeraPos", oldTeraPos);
+                if (WeighingModel.getInstance().isWeighing("Elma" + tag)) WeighingModel.getInstance().toggleWeighing("Elma" + tag);
+                fx.Db.executeSql("delete from TeraPosDefs where Id = @par1", def);
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+        }
+    }
+}
