@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using dortarel.Model;
 using dortarel.Weighing;
+using dortarel.Weighing.terapos;
 using lordetra.Data;
 using lordetra.Gui;
 using Xunit;
@@ -166,6 +168,57 @@ namespace App.Tests
                 DataService.getLocalSettings().setValue("Feature.TeraPos", oldTeraPos);
                 if (WeighingModel.getInstance().isWeighing("Elma" + tag)) WeighingModel.getInstance().toggleWeighing("Elma" + tag);
                 fx.Db.executeSql("delete from TeraPosDefs where Id = @par1", def);
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void TheSalesImportAddsAScalesSaleLinesToTheOpenOrder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tscale" + Guid.NewGuid().ToString("N"));
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+            int peynir = DataService.getInt(fx.Db.getSqlValue("insert into Product (ProductName, Price, ProductGroup) values (@par1, 80, 'Şarküteri'); select @@IDENTITY", "Peynir" + tag), 0);
+            int def = DataService.getInt(fx.Db.getSqlValue("insert into TeraPosDefs (Name, IpAddress, Port) values ('T1', '127.0.0.8', 5002); select @@IDENTITY"), 0);
+            // The scale's sale: ticket 7001, 0.5 of the product.
+            Directory.CreateDirectory(Path.Combine(dir, "127.0.0.8"));
+            File.WriteAllText(Path.Combine(dir, "127.0.0.8", "sales.csv"), "7001," + peynir + ",80,0.5\r\n");
+            string oldDir = Environment.GetEnvironmentVariable("TSCALE_DIR"), oldTeraPos = DataService.getLocalSettings().getValue("Feature.TeraPos", null);
+            Environment.SetEnvironmentVariable("TSCALE_DIR", dir);
+            DataService.getLocalSettings().setValue("Feature.TeraPos", "1");
+            try
+            {
+                typeof(lordetra.Model.LoginModel).GetMethod("logOut", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                new lordetra.Controller.AppController().Login();
+                LoginView login = StartTests.shown<LoginView>();
+                login.Controls.OfType<TextBox>().Single().Text = "1234";
+                ((Button)StartTests.find(login, "Giriş")).PerformClick();
+                ((Button)StartTests.find(StartTests.shown<TableSelectionView>(), "A5")).PerformClick();
+                OrderView order = Application.OpenForms.OfType<OrderView>().Single(f => f.Visible);
+                using (var timer = new Timer { Interval = 100 })
+                {
+                    timer.Tick += (s, e) =>
+                    {
+                        Form import = Application.OpenForms.OfType<TeraPosImport>().FirstOrDefault(f => f.Visible);
+                        Button ticket = import == null ? null : (Button)StartTests.find(import, "7001\r\n0.5 x Peynir" + tag);
+                        if (ticket != null) ticket.PerformClick();
+                    };
+                    timer.Start();
+                    Button teraPos = (Button)StartTests.find(order, "TeraPOS");
+                    Assert.NotNull(teraPos);
+                    teraPos.PerformClick();
+                }
+                var rows = order.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<DataGridView>()).Last().DataSource as DataTable;
+                DataRow row = rows.Select().Single();
+                Assert.Equal("Peynir" + tag, row["ProductName"]);
+                Assert.Equal(0.5m, DataService.getDecimal(row["Quantity"]));
+            }
+            finally
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
+                Environment.SetEnvironmentVariable("TSCALE_DIR", oldDir);
+                DataService.getLocalSettings().setValue("Feature.TeraPos", oldTeraPos);
+                fx.Db.executeSql("delete from TeraPosDefs where Id = @par1", def);
+                File.Delete(Path.Combine(DataService.getAppDir(), "terapossales.csv"));
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
             }
         }

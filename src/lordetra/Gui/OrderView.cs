@@ -148,7 +148,7 @@ namespace lordetra.Gui
             TableSelectionView.addButton(satirPanel, "Stok Seviye", (s, e) => raise(DoSwitchStockLevelsMode));
             // The TeraPOS scales' sales are added to this order (TeraPosImport).
             if (FeatureManager.getInstance().isTeraPosEnabled())
-                TableSelectionView.addButton(satirPanel, "TeraPOS", (s, e) => { using (var f = new dortarel.Weighing.terapos.TeraPosImport(model)) f.ShowDialog(this); });
+                TableSelectionView.addButton(satirPanel, "TeraPOS", (s, e) => { using (var f = new dortarel.Weighing.terapos.TeraPosImport(model)) f.ShowDialog(this); setOrderData(model.getOrderData()); });
 
             altPanel.Dock = DockStyle.Bottom;
             altPanel.Height = 66;
