@@ -131,13 +131,13 @@ namespace App.Tests
         {
             try
             {
-                OrderView order = openTable("1234", "A2");
+                OrderView order = openTable("1234", "A16");
                 order.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<NumericUpDown>()).First().Value = 3;
                 click(order, "İçecek");
                 click(order, "Çay");
                 click(order, "Kaydet Çık");
 
-                DataRow kuver = billRows("A2").Single(r => r["ProductName"].ToString() == "KUVER");
+                DataRow kuver = billRows("A16").Single(r => r["ProductName"].ToString() == "KUVER");
                 Assert.Equal(3m, DataService.getDecimal(kuver["Quantity"]));
                 Assert.Equal(15m, DataService.getDecimal(kuver["Price"]));
             }
