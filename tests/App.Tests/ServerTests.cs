@@ -29,8 +29,14 @@ namespace App.Tests
         {
             Server = new SefimServer(DataService.get(), IPAddress.Loopback, new Monitor(Events));
             Server.start();
-            for (int i = 0; i < 50 && !Events.ToList().Any(e => e.Message == "Dinliyor."); i++)
+            for (int i = 0; i < 50 && !EventList().Any(e => e.Message == "Dinliyor."); i++)
                 System.Threading.Thread.Sleep(100);
+        }
+
+        /// <summary>A copy of the events, taken under the monitor's lock.</summary>
+        public List<ServerMonitorEvent> EventList()
+        {
+            lock (Events) return Events.ToList();
         }
 
         public void Dispose()
@@ -111,7 +117,7 @@ namespace App.Tests
             Assert.Contains("HATA:executeSql", e.Message);
             Assert.Contains("NoSuchTable", e.Message);
 
-            List<ServerMonitorEvent> events = server.Events.ToList();
+            List<ServerMonitorEvent> events = server.EventList();
             Assert.Contains(events, ev => ev.Message != null && ev.Message.StartsWith("Yeni istemci bağlandı: 127.0.0.1"));
             Assert.Contains(events, ev => ev.MethodName == "getTableGroups" && ev.ClientName.StartsWith("127.0.0.1:"));
         }
