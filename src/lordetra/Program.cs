@@ -15,8 +15,15 @@ namespace lordetra
     static class Program
     {
         [STAThread]
-        static void Main()
+        static void Main(string[] args)
         {
+            // "App.exe entegrasyon ...": the accounting integration service instead of the POS.
+            if (args.Length > 0 && args[0] == "entegrasyon")
+            {
+                dortarel.Model.Integration.IntegrationService.Run(args);
+                return;
+            }
+
             // The log goes to Logs\Sefim\<date>.log beside the exe; without a Logs folder it is off.
             LogManager.register(new TextLog(TextLog.getLogFileNameFor("Sefim")));
             RegUtil.regAll();

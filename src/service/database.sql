@@ -202,7 +202,8 @@ CREATE TABLE [dbo].[PaymentMethods] (
     [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [PaymentGroup] nvarchar(100) NULL,
     [PaymentMethod] nvarchar(100) NULL,
-    [VisibleType] int NULL DEFAULT 0
+    [VisibleType] int NULL DEFAULT 0,
+    [PaymentAccount] int NULL
 )
 GO
 

@@ -93,6 +93,7 @@ public partial class Session
                     foreach (var st in new Sql.Parser(Sql.Tokenize(sql)).ParseAll()) Run(st);
                     return;
                 }
+                if (LinkedServerProc(t)) return;
                 throw new SqlError(2812, $"Could not find stored procedure '{(t.Count > 1 ? t[1].T : "")}'.");
             case "CREATE": case "ALTER": Create(t); return;
             case "DROP": Drop(t); return;
@@ -106,6 +107,58 @@ public partial class Session
             default: throw new SqlError(102, $"Incorrect syntax near '{t[0].T}'.");
         }
     }
+
+    /// <summary>
+    /// EXEC [master.dbo.]sp_addlinkedserver / sp_dropserver / sp_addlinkedsrvlogin / sp_serveroption
+    /// with @name=value arguments. A linked server is recorded in master's sysservers with its data
+    /// source; four-part names through it reach the databases of this server (the data source is
+    /// kept, not dialled). Logins and options need only the server to be there.
+    /// </summary>
+    bool LinkedServerProc(List<Node> t)
+    {
+        int a = 1;
+        while (a + 1 < t.Count && t[a + 1].IsP(".")) a += 2;
+        if (a >= t.Count || !t[a].IsName) return false;
+        string proc = t[a].T.ToLowerInvariant();
+        if (proc != "sp_addlinkedserver" && proc != "sp_dropserver" && proc != "sp_addlinkedsrvlogin" && proc != "sp_serveroption") return false;
+        var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        foreach (var arg in Sql.SplitTop(t.GetRange(a + 1, t.Count - a - 1)))
+        {
+            if (arg.Count < 3 || arg[0].K != 'v' || !arg[1].IsP("=")) throw new SqlError(102, $"Incorrect syntax near '{proc}'.");
+            var sel = new List<Node> { new Node('w', "SELECT") }; sel.AddRange(arg.GetRange(2, arg.Count - 2));
+            args[arg[0].T.TrimStart('@')] = Scalar(sel);
+        }
+        string server = Funcs.Str(args.GetValueOrDefault(proc == "sp_addlinkedsrvlogin" ? "rmtsrvname" : "server")) ?? "";
+        bool exists = LinkedServerExists(server);
+        if (proc == "sp_addlinkedserver")
+        {
+            if (exists) throw new SqlError(15028, $"The server '{server}' already exists.");
+            Master(c =>
+            {
+                using var cmd = c.CreateCommand();
+                cmd.CommandText = "INSERT INTO sysservers(srvname, datasource) VALUES ($n, $d)";
+                cmd.Parameters.AddWithValue("$n", server); cmd.Parameters.AddWithValue("$d", Funcs.Str(args.GetValueOrDefault("datasrc")) ?? server);
+                return cmd.ExecuteNonQuery();
+            });
+            return true;
+        }
+        if (!exists) throw new SqlError(15015, $"The server '{server}' does not exist. Use sp_helpserver to show available servers.");
+        if (proc == "sp_dropserver")
+            Master(c =>
+            {
+                using var cmd = c.CreateCommand();
+                cmd.CommandText = "DELETE FROM sysservers WHERE srvname = $n"; cmd.Parameters.AddWithValue("$n", server);
+                return cmd.ExecuteNonQuery();
+            });
+        return true;
+    }
+
+    public static bool LinkedServerExists(string server) => Master(c =>
+    {
+        using var cmd = c.CreateCommand();
+        cmd.CommandText = "SELECT count(*) FROM sysservers WHERE srvname = $n"; cmd.Parameters.AddWithValue("$n", server);
+        return (long)cmd.ExecuteScalar() > 0;
+    });
 
     void SelectStmt(List<Node> t)
     {
@@ -448,6 +501,9 @@ public partial class Session
             if (body.Count > 0 && body[0].Is("RETURN")) body.RemoveAt(0);
             if (body.Count == 1 && body[0].K == 'g') body = body[0].G;
             fn.Body = Sql.Emit(body);
+            // an inline string split (WITH ... SELECT ... AS col FROM ...) is used as the split above
+            int from = body.FindLastIndex(x => x.Is("FROM"));
+            if (name.Contains("split", StringComparison.OrdinalIgnoreCase) && from > 0) fn.TableCol = body[from - 1].T;
         }
         else
         {

@@ -55,6 +55,8 @@ public static class Funcs
             return s[..st] + Str(a[3] ?? "") + s[Math.Min(s.Length, st + len)..];
         });
         F(c, "isnumeric", a => a[0] is long || a[0] is double || (a[0] is string s && double.TryParse(s, NumberStyles.Float, CI, out _)) ? 1L : 0L);
+        F(c, "tquotename", a => a[0] == null ? null : "[" + Str(a[0]).Replace("]", "]]") + "]");
+        F(c, "tobjname", a => a[0] == null ? null : Str(a[0]).Split('.')[^1].Trim('[', ']'));
         F(c, "tisdate", a => a[0] != null && Fmt.TryDate(a[0], out _) ? 1L : 0L);
         F(c, "year", a => a[0] == null ? null : (long)Dt(a[0]).Year);
         F(c, "month", a => a[0] == null ? null : (long)Dt(a[0]).Month);

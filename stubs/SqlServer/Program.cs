@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server: a TCP server speaking the part of TDS 7.4 that Mono's
 // System.Data.SqlClient uses, running the statements on SQLite (one file per database in --dir).
-// Start: dotnet SqlServer.dll --port 1433 --dir DATA
+// Start: dotnet SqlServer.dll --port 1433 --dir DATA [--script DB FILE]
+// (--script creates database DB from the T-SQL file FILE when DB is not there yet)
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -15,14 +16,17 @@ public static class Program
     public static int Main(string[] args)
     {
         int port = 1433;
+        var scripts = new List<(string, string)>();
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--port") port = int.Parse(args[++i]);
             else if (args[i] == "--dir") Dir = args[++i];
+            else if (args[i] == "--script" && i + 2 < args.Length) { scripts.Add((args[i + 1], args[i + 2])); i += 2; }
         }
         Dir = Path.GetFullPath(Dir);
         Directory.CreateDirectory(Dir);
         Session.CreateDbFile("master");
+        foreach (var (db, file) in scripts) Session.RunScript(db, File.ReadAllText(file));
         var l = new TcpListener(IPAddress.Loopback, port);
         l.Start();
         Console.WriteLine($"SQL Server stand-in listening on 127.0.0.1:{port}, data in {Dir}");
@@ -62,6 +66,17 @@ public partial class Session
         return f;
     }
 
+    /// <summary>Creates the database from a script (batches split on GO) unless it exists.</summary>
+    public static void RunScript(string db, string text)
+    {
+        if (DbPath(db) != null) return;
+        CreateDbFile(db);
+        var s = new Session(null);
+        s.OpenDb(db); s.w = new TdsWriter();
+        s.Batch(text, false);
+        if (s.failed) Console.Error.WriteLine($"--script {db}: {s.lastError}");
+    }
+
     public static void CreateDbFile(string name)
     {
         if (DbPath(name) != null) return;
@@ -69,7 +84,45 @@ public partial class Session
         using var c = new SqliteConnection($"Data Source={Path.Combine(Program.Dir, name + ".db")};Pooling=False");
         c.Open();
         using var cmd = c.CreateCommand(); cmd.CommandText = "PRAGMA journal_mode=WAL"; cmd.ExecuteNonQuery();
+        DbIds();
     }
+
+    static readonly object masterLock = new();
+
+    /// <summary>Runs f on master's own tables: the database ids (kept, as SQL Server keeps them,
+    /// when other databases come and go) and the linked servers (sysservers).</summary>
+    public static T Master<T>(Func<SqliteConnection, T> f)
+    {
+        lock (masterLock)
+        {
+            using var c = new SqliteConnection($"Data Source={Path.Combine(Program.Dir, "master.db")};Pooling=False;Default Timeout=30");
+            c.Open();
+            using (var cmd = c.CreateCommand())
+            {
+                cmd.CommandText = "CREATE TABLE IF NOT EXISTS __dbids(name TEXT COLLATE NOCASE PRIMARY KEY, dbid INTEGER);" +
+                    "CREATE TABLE IF NOT EXISTS sysservers(srvid INTEGER PRIMARY KEY AUTOINCREMENT, srvname TEXT COLLATE NOCASE, datasource TEXT)";
+                cmd.ExecuteNonQuery();
+            }
+            return f(c);
+        }
+    }
+
+    /// <summary>Database ids by name; a database file seen for the first time gets the next id
+    /// (master is 1).</summary>
+    public static Dictionary<string, long> DbIds() => Master(c =>
+    {
+        using var cmd = c.CreateCommand();
+        foreach (var f in Directory.GetFiles(Program.Dir, "*.db").OrderBy(x => Path.GetFileNameWithoutExtension(x) == "master" ? "" : x))
+        {
+            cmd.CommandText = "INSERT OR IGNORE INTO __dbids SELECT $n, ifnull(max(dbid), 0) + 1 FROM __dbids";
+            cmd.Parameters.Clear(); cmd.Parameters.AddWithValue("$n", Path.GetFileNameWithoutExtension(f)); cmd.ExecuteNonQuery();
+        }
+        cmd.CommandText = "SELECT name, dbid FROM __dbids"; cmd.Parameters.Clear();
+        var ids = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
+        using var r = cmd.ExecuteReader();
+        while (r.Read()) ids[r.GetString(0)] = r.GetInt64(1);
+        return ids;
+    });
 
     void OpenDb(string name)
     {
@@ -84,7 +137,9 @@ public partial class Session
             "\"sys.databases\" AS SELECT name, dbid AS database_id, crdate AS create_date FROM temp.sysdatabases",
             "\"sys.tables\" AS SELECT name, rowid AS object_id, 'U' AS type, 1 AS schema_id FROM main.sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE '\\_\\_%' ESCAPE '\\'",
             "\"sys.views\" AS SELECT name, rowid AS object_id, 'V' AS type, 1 AS schema_id FROM main.sqlite_master WHERE type='view'",
-            "\"sys.objects\" AS SELECT name, rowid AS object_id, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type, CASE type WHEN 'view' THEN 'VIEW' ELSE 'USER_TABLE' END AS type_desc, 1 AS schema_id FROM main.sqlite_master WHERE type IN ('table','view')",
+            "\"sys.objects\" AS SELECT name, rowid AS object_id, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type, CASE type WHEN 'view' THEN 'VIEW' ELSE 'USER_TABLE' END AS type_desc, 1 AS schema_id FROM main.sqlite_master WHERE type IN ('table','view')" +
+                " UNION ALL SELECT 'PK_' || m.name, m.rowid + 2000000, 'PK', 'PRIMARY_KEY_CONSTRAINT', 1 FROM main.sqlite_master m WHERE m.type = 'table' AND EXISTS (SELECT 1 FROM pragma_table_info(m.name) p WHERE p.pk > 0)",
+            "\"information_schema.key_column_usage\" AS SELECT '" + Db + "' AS CONSTRAINT_CATALOG, 'dbo' AS CONSTRAINT_SCHEMA, 'PK_' || m.name AS CONSTRAINT_NAME, '" + Db + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name AS TABLE_NAME, p.name AS COLUMN_NAME, p.pk AS ORDINAL_POSITION FROM main.sqlite_master m, pragma_table_info(m.name) p WHERE m.type = 'table' AND p.pk > 0",
             "\"sys.columns\" AS SELECT m.rowid AS object_id, p.name AS name, p.cid + 1 AS column_id, CASE p.\"notnull\" WHEN 1 THEN 0 ELSE 1 END AS is_nullable FROM main.sqlite_master m, pragma_table_info(m.name) p WHERE m.type IN ('table','view')",
             "\"sys.indexes\" AS SELECT name, (SELECT t.rowid FROM main.sqlite_master t WHERE t.name = m.tbl_name) AS object_id FROM main.sqlite_master m WHERE type='index'",
             "sysobjects AS SELECT name, rowid AS id, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS xtype, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type FROM main.sqlite_master WHERE type IN ('table','view')",
@@ -125,12 +180,12 @@ public partial class Session
     public void RefreshSysDatabases()
     {
         Exec("DELETE FROM temp.sysdatabases");
-        int id = 1;
+        var ids = DbIds();
         foreach (var f in Directory.GetFiles(Program.Dir, "*.db").OrderBy(x => Path.GetFileNameWithoutExtension(x) == "master" ? "" : x))
         {
             using var cmd = Conn.CreateCommand();
             cmd.CommandText = "INSERT INTO temp.sysdatabases VALUES ($n, $i, $f, $c)";
-            cmd.Parameters.AddWithValue("$n", Path.GetFileNameWithoutExtension(f)); cmd.Parameters.AddWithValue("$i", id++);
+            cmd.Parameters.AddWithValue("$n", Path.GetFileNameWithoutExtension(f)); cmd.Parameters.AddWithValue("$i", ids[Path.GetFileNameWithoutExtension(f)]);
             cmd.Parameters.AddWithValue("$f", f); cmd.Parameters.AddWithValue("$c", Fmt.Dt(File.GetCreationTime(f)));
             cmd.ExecuteNonQuery();
         }
@@ -380,9 +435,10 @@ public partial class Session
         }
     }
 
+    string lastError;
     void Err(SqlError e)
     {
-        failed = true;
+        failed = true; lastError = e.Message;
         w.Error(e.Number, e.Message, e.Class);
         w.Done(DoneTok, 0x03, 0, 0);
     }

@@ -285,7 +285,7 @@ public class Rewriter
         ["UPPER"] = "tupper", ["LOWER"] = "tlower", ["GETUTCDATE"] = "getutcdate", ["SYSDATETIME"] = "getdate", ["CURRENT_TIMESTAMP"] = "getdate",
         ["LTRIM"] = "ltrim", ["RTRIM"] = "rtrim", ["SPACE"] = "tspace", ["REPLICATE"] = "treplicate", ["STR"] = "tstr",
         ["ISNUMERIC"] = "isnumeric", ["POWER"] = "tpower", ["SQUARE"] = "tsquare", ["SQRT"] = "tsqrt", ["STUFF"] = "tstuff", ["REVERSE"] = "treverse",
-        ["EOMONTH"] = "teomonth", ["ISDATE"] = "tisdate",
+        ["EOMONTH"] = "teomonth", ["ISDATE"] = "tisdate", ["QUOTENAME"] = "tquotename",
     };
 
     public List<Node> Rewrite(List<Node> l, bool top = true)
@@ -302,6 +302,12 @@ public class Rewriter
             // multi-part names
             if (n.IsName && nx != null && nx.IsP("."))
             {
+                // server.db.dbo.t through a linked server (sp_addlinkedserver): the database on this server
+                if (nx2 != null && nx2.IsName && i + 6 < l.Count && l[i + 3].IsP(".") && l[i + 4].Is("dbo") && l[i + 5].IsP(".") && l[i + 6].IsName)
+                {
+                    if (!Session.LinkedServerExists(n.T)) throw new SqlError(7202, $"Could not find server '{n.T}' in sys.servers. Verify that the correct server name was specified. If necessary, execute the stored procedure sp_addlinkedserver to add the server to sys.servers.");
+                    r.Add(s.DbRef(nx2.T, l[i + 6].T)); i += 6; continue;
+                }
                 // db..t / db.dbo.t / dbo.t / sys.x / INFORMATION_SCHEMA.x
                 if (nx2 != null && nx2.IsP(".") && i + 3 < l.Count && l[i + 3].IsName)
                 { r.Add(s.DbRef(n.T, l[i + 3].T)); i += 3; continue; }
@@ -351,6 +357,12 @@ public class Rewriter
         for (int i = 0; i < r.Count; i++)
             if (r[i].K == 'g') r[i] = Node.Group(Rewrite(r[i].G, false));
 
+        // CASE ... THEN <int> ELSE SUM(..)/AVG(..): SQL Server types the CASE as the aggregate, so the
+        // literal is given as a decimal
+        for (int i = 0; i + 3 < r.Count; i++)
+            if (r[i].Is("THEN") && r[i + 1].K == 'n' && !r[i + 1].T.Contains('.') && r[i + 2].Is("ELSE") && (r[i + 3].Is("SUM") || r[i + 3].Is("AVG")))
+                r[i + 1] = new Node('n', r[i + 1].T + ".0");
+
         // 3. functions, variables
         var o = new List<Node>();
         for (int i = 0; i < r.Count; i++)
@@ -383,6 +395,10 @@ public class Rewriter
                 if (u == "CONVERT" || u == "TRY_CONVERT")
                 {
                     var typ = new Node('s', Sql.Emit(args[0]).Replace(" ", "").ToLowerInvariant()); args[0] = new List<Node> { typ };
+                    // CONVERT(varchar, d, 23) = @datetime: SQL Server compares as dates, so the
+                    // parameter is given the same style
+                    if (args.Count == 3 && Sql.Emit(args[2]).Trim() == "23" && i + 3 < r.Count && r[i + 2].IsP("=") && r[i + 3].K == 'v')
+                        r[i + 3] = Node.Group(new List<Node> { new Node('w', "tconvert"), Node.Group(new List<Node> { typ, new Node('p', ","), r[i + 3], new Node('p', ","), new Node('n', "23") }) });
                     o.Add(new Node('w', "tconvert")); o.Add(Node.Group(Sql.Join(args))); i++; continue;
                 }
                 if (u == "CAST" || u == "TRY_CAST")
@@ -392,6 +408,21 @@ public class Rewriter
                     var typ = new Node('s', Sql.Emit(nx.G.GetRange(k + 1, nx.G.Count - k - 1)).Replace(" ", "").ToLowerInvariant());
                     var a = new List<Node> { typ, new Node('p', ",") }; a.AddRange(nx.G.GetRange(0, k));
                     o.Add(new Node('w', "tconvert")); o.Add(Node.Group(a)); i++; continue;
+                }
+                if (u == "OBJECT_ID" && !(args[0].Count == 1 && args[0][0].K == 's'))
+                {
+                    // a computed name: the object of that name (schema and brackets dropped) in sys.objects
+                    o.AddRange(Sql.Tokenize("(SELECT object_id FROM \"sys.objects\" WHERE name = tobjname(" + Sql.Emit(args[0]) + "))")); i++; continue;
+                }
+                if (u == "OBJECT_NAME")
+                {
+                    o.AddRange(Sql.Tokenize("(SELECT name FROM \"sys.objects\" WHERE object_id = (" + Sql.Emit(args[0]) + "))")); i++; continue;
+                }
+                if (u == "OBJECTPROPERTY")
+                {
+                    if (args.Count != 2 || !(args[1].Count == 1 && args[1][0].K == 's' && args[1][0].T.Equals("IsPrimaryKey", StringComparison.OrdinalIgnoreCase)))
+                        throw new SqlError(50000, "OBJECTPROPERTY supports only 'IsPrimaryKey' on this server.");
+                    o.AddRange(Sql.Tokenize("(SELECT CASE type WHEN 'PK' THEN 1 ELSE 0 END FROM \"sys.objects\" WHERE object_id = (" + Sql.Emit(args[0]) + "))")); i++; continue;
                 }
                 if (u == "OBJECT_ID")
                 {

@@ -59,7 +59,10 @@ namespace dortarel.Data
                 if (vega == null)
                 {
                     UserSettings settings = UserSettings.Instance;
-                    settings.Initialize();
+                    // Read once: initialising again would undo the linked server name that the
+                    // integration sets after reading the settings.
+                    if (settings.VegaDB == null)
+                        settings.Initialize();
                     if (String.IsNullOrEmpty(settings.VegaDB))
                         vega = new SqlConnection();
                     else

@@ -15,10 +15,22 @@ namespace dortarel.Utils
     /// </summary>
     public static class GetData
     {
+        /// <summary>
+        /// The database with this id on the branch server. When the server cannot be reached the
+        /// name stays unknown (null), so that branch fails when it is opened and the others go on.
+        /// </summary>
         public static Db GetDb(int id, string server, string userName, string password)
         {
             using (SqlConnection con = new SqlConnection("Data Source=" + server + ";Initial Catalog=master;Persist Security Info=True;User ID=" + userName + ";Password=" + password))
             {
+                try
+                {
+                    con.Open();
+                }
+                catch (SqlException)
+                {
+                    return new Db { Id = id };
+                }
                 DataRow row = GetRow(con, "select dbid, name from master..sysdatabases where dbid=@p1", id);
                 if (row == null)
                     return null;

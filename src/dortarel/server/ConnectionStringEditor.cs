@@ -12,6 +12,12 @@ namespace dortarel.server
     public static class ConnectionStringEditor
     {
         /// <summary>
+        /// The answer given beforehand (the integration service's command line): edit returns it
+        /// without showing the dialog. Null asks with the dialog.
+        /// </summary>
+        public static string Answer;
+
+        /// <summary>
         /// Shows a small dialog prefilled with the arguments and returns
         /// "Data Source=..;Initial Catalog=..;User ID=..;Password=..;", or null when the user
         /// cancels. Every part ends with ';', which SqlDatabaseConnector.getDatabaseName needs
@@ -19,6 +25,8 @@ namespace dortarel.server
         /// </summary>
         public static string edit(string server, string db, string user, string pwd)
         {
+            if (Answer != null)
+                return Answer;
             using (var form = new ConnectionStringEditorForm(server, db, user, pwd))
             {
                 if (form.ShowDialog() != DialogResult.OK)

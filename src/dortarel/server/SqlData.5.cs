@@ -125,11 +125,10 @@ namespace dortarel.server
             // does not fail on a duplicate name; re-running replaces the server and its logins.
             DropLinkedServer(bCon, linkedVega);
 
-            // The SQL batch is split on "GO" plus CRLF because GO is a client batch separator, not
-            // T-SQL; sent as one command it would fail. Splitting only works if the literal keeps
-            // CRLF line endings; with LF-only endings nothing splits and the whole text runs as
-            // one command.
-            string[] sArr = { @"GO" + "\r\n" };
+            // The SQL batch is split on "GO" plus the line end (CRLF or LF, as the source file
+            // keeps it) because GO is a client batch separator, not T-SQL; sent as one command it
+            // would fail.
+            string[] sArr = { @"GO" + "\r\n", "GO\n" };
             string[] aSqlCommands = sqlString.Split(sArr, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < aSqlCommands.Length; i++)
             {

@@ -1,0 +1,34 @@
+-- Stand-in for the Vega accounting database (another product): the card tables the integration
+-- reads and writes, for firm 1 (prefix F0001), with the records a branch definition points at:
+-- firm 1, period 1, customer 1, bank 1, store 1, branch 1 (of store 1) and cash desk 1 (of branch 1).
+-- The document tables (<F><D>TBLALFAT..., TBLTAHSILAT..., TBLKASAHAREKET ...) are created by the
+-- Vega.Belge.Wrapper stand-in (stubs/Vega/VegaBelgeWrapper.cs) on first use.
+-- Run into a database named as VEGADB's Initial Catalog, e.g. by the SQL Server stand-in:
+--   dotnet SqlServer.dll --port 1433 --dir DATA --script vega stubs/Vega/vega.sql
+
+CREATE TABLE TBLFIRMALAR (IND int IDENTITY(1,1) PRIMARY KEY, FIRMAADI nvarchar(100))
+GO
+CREATE TABLE TBLDONEMLER (IND int IDENTITY(1,1) PRIMARY KEY, FIRMA int, DONEMADI nvarchar(100))
+GO
+CREATE TABLE F0001TBLCARI (IND int IDENTITY(1,1) PRIMARY KEY, FIRMAKODU nvarchar(50), FIRMAADI nvarchar(250), FIRMATIPI int, PARABIRIMI nvarchar(10), STATUS int, ADRESFATURA nvarchar(250))
+GO
+CREATE TABLE F0001TBLBANKALAR (IND int IDENTITY(1,1) PRIMARY KEY, BANKAADI nvarchar(100))
+GO
+CREATE TABLE F0001TBLDEPOLAR (IND int IDENTITY(1,1) PRIMARY KEY, DEPOADI nvarchar(100))
+GO
+CREATE TABLE F0001TBLSUBELER (IND int IDENTITY(1,1) PRIMARY KEY, SUBEADI nvarchar(100), DEPO int)
+GO
+CREATE TABLE F0001TBLKASALAR (IND int IDENTITY(1,1) PRIMARY KEY, KASAADI nvarchar(100), SUBE int)
+GO
+CREATE TABLE F0001TBLSTOKLAR (IND int IDENTITY(1,1) PRIMARY KEY, MALINCINSI nvarchar(250), STOKKODU nvarchar(100), DEPO int, STOKTIPI int, ALISKDVORANI decimal(18,4), MALIYET decimal(18,4), STATUS int, ANABIRIM int, BIRIMEX int)
+GO
+CREATE TABLE F0001TBLBIRIMLEREX (IND int IDENTITY(1,1) PRIMARY KEY, STOKNO int, BIRIMADI nvarchar(50), CARPAN decimal(18,4), BARCODESTD int, BARCODE nvarchar(50), SATISFIYATI1 decimal(18,4), ACIKLAMA nvarchar(100), KDV decimal(18,4), KDVDAHIL int, PB1 nvarchar(10), PB2 nvarchar(10), PB3 nvarchar(10), ANABIRIM int, VARSAYILAN int)
+GO
+INSERT INTO TBLFIRMALAR (FIRMAADI) VALUES ('FIRMA')
+INSERT INTO TBLDONEMLER (FIRMA, DONEMADI) VALUES (1, 'DONEM')
+INSERT INTO F0001TBLCARI (FIRMAKODU, FIRMAADI, FIRMATIPI, PARABIRIMI, STATUS, ADRESFATURA) VALUES ('SEFIM', 'SEFIM', 1, 'TL', 1, '')
+INSERT INTO F0001TBLBANKALAR (BANKAADI) VALUES ('BANKA')
+INSERT INTO F0001TBLDEPOLAR (DEPOADI) VALUES ('DEPO')
+INSERT INTO F0001TBLSUBELER (SUBEADI, DEPO) VALUES ('SUBE', 1)
+INSERT INTO F0001TBLKASALAR (KASAADI, SUBE) VALUES ('KASA', 1)
+GO
