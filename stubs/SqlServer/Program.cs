@@ -1,7 +1,8 @@
 // Stand-in for Microsoft SQL Server: a TCP server speaking the part of TDS 7.4 that Mono's
 // System.Data.SqlClient uses, running the statements on SQLite (one file per database in --dir).
 // Start: dotnet SqlServer.dll --port 1433 --dir DATA [--script DB FILE]
-// (--script creates database DB from the T-SQL file FILE when DB is not there yet)
+// (--script runs the T-SQL file FILE into database DB, creating it, when DB was not there at the
+// start; several files for one database run in their order)
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -25,8 +26,9 @@ public static class Program
         }
         Dir = Path.GetFullPath(Dir);
         Directory.CreateDirectory(Dir);
+        var existing = scripts.Select(x => x.Item1).Where(db => Session.DbPath(db) != null).ToHashSet(StringComparer.OrdinalIgnoreCase);
         Session.CreateDbFile("master");
-        foreach (var (db, file) in scripts) Session.RunScript(db, File.ReadAllText(file));
+        foreach (var (db, file) in scripts) if (!existing.Contains(db)) Session.RunScript(db, File.ReadAllText(file));
         var l = new TcpListener(IPAddress.Loopback, port);
         l.Start();
         Console.WriteLine($"SQL Server stand-in listening on 127.0.0.1:{port}, data in {Dir}");
@@ -66,10 +68,9 @@ public partial class Session
         return f;
     }
 
-    /// <summary>Creates the database from a script (batches split on GO) unless it exists.</summary>
+    /// <summary>Runs a script (batches split on GO) into the database, creating it if needed.</summary>
     public static void RunScript(string db, string text)
     {
-        if (DbPath(db) != null) return;
         CreateDbFile(db);
         var s = new Session(null);
         s.OpenDb(db); s.w = new TdsWriter();

@@ -36,6 +36,8 @@ namespace dortarel.Model.Integration
             Func<string, bool> flag = name => args.Skip(4).Contains(name);
             ConnectionStringEditor.Answer = args.Skip(4).FirstOrDefault(a => a.Contains("="));
 
+            // A service has no one to answer the database messages.
+            SqlDatabaseConnector.suppressMessages(true);
             BaseConfiguration config = new ConnectionManager().initConnection();
             if (config == null)
                 return;
@@ -43,29 +45,9 @@ namespace dortarel.Model.Integration
             UserSettings.Instance.Initialize();
 
             IntegrationModel model = new IntegrationModel();
-            List<BranchDef> branches = model.GetAllBranchDefService();
-            if (mode == "iptal")
-            {
-                model.CancelIntegratedAllData(branches, start, end, flag("isOkcClosed"));
-                model.WriteToFile(DateTime.Now + ">>>" + branches.Count + " Şube Aktarımı Geri Alındı");
-                return;
-            }
-            if (mode == "liste")
-            {
-                string[] names = { "Satış", "Ödeme", "Sayım", "Üretim Giriş", "Üretim Çıkış", "Kasa", "Satış İade", "Ödeme İade" };
-                List<object> sent = model.GetBranchAllDataSet(true, branches, start, end, flag("isOkcClosed"));
-                List<object> notSent = model.GetBranchAllDataSet(false, branches, start, end, flag("isOkcClosed"));
-                for (int i = 0; i < names.Length; i++)
-                {
-                    string line = DateTime.Now + ">>>" + names[i] + ": Aktarılan " + Count(sent[i]) + ", Aktarılmayan " + Count(notSent[i]);
-                    model.WriteToFile(line);
-                    Console.WriteLine(line);
-                }
-                return;
-            }
-
             List<Thread> threads = new List<Thread>();
-            foreach (BranchDef branch in branches)
+            string[] names = { "Satış", "Ödeme", "Sayım", "Üretim Giriş", "Üretim Çıkış", "Kasa", "Satış İade", "Ödeme İade" };
+            foreach (BranchDef branch in model.GetAllBranchDefService())
             {
                 try
                 {
@@ -87,8 +69,28 @@ namespace dortarel.Model.Integration
                         UserSettings.Instance.LinkedVega = "[" + UserSettings.Instance.LinkedVega + "].";
                     }
 
-                    model.BranchIntegrateAllData(branch, start, end, flag("isOkcClosed"), flag("isCountChecked"), flag("checkCommonCustomer"), flag("checkBatchTransfer"), threads);
-                    model.WriteToFile(DateTime.Now + ">>>" + branch.Server + " " + branch.Db.Name + " Aktarıldı");
+                    List<BranchDef> one = new List<BranchDef> { branch };
+                    if (mode == "iptal")
+                    {
+                        model.CancelIntegratedAllData(one, start, end, flag("isOkcClosed"));
+                        model.WriteToFile(DateTime.Now + ">>>" + branch.Server + " " + branch.Db.Name + " Aktarım Geri Alındı");
+                    }
+                    else if (mode == "liste")
+                    {
+                        List<object> sent = model.GetBranchAllDataSet(true, one, start, end, flag("isOkcClosed"));
+                        List<object> notSent = model.GetBranchAllDataSet(false, one, start, end, flag("isOkcClosed"));
+                        for (int i = 0; i < names.Length; i++)
+                        {
+                            string line = DateTime.Now + ">>>" + branch.Db.Name + " " + names[i] + ": Aktarılan " + Count(sent[i]) + ", Aktarılmayan " + Count(notSent[i]);
+                            model.WriteToFile(line);
+                            Console.WriteLine(line);
+                        }
+                    }
+                    else
+                    {
+                        model.BranchIntegrateAllData(branch, start, end, flag("isOkcClosed"), flag("isCountChecked"), flag("checkCommonCustomer"), flag("checkBatchTransfer"), threads);
+                        model.WriteToFile(DateTime.Now + ">>>" + branch.Server + " " + branch.Db.Name + " Aktarıldı");
+                    }
                 }
                 catch (Exception ex)
                 {
