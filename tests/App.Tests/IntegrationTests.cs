@@ -228,6 +228,19 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ListShowsTheDayUnsentThenSent()
+        {
+            MakeDay();
+            string log = AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\ServiceLog_" + DateTime.Now.Date.ToShortDateString().Replace('/', '_') + ".txt";
+            string line = "sube" + suffix + " Satış: ";
+            Service("liste");
+            Assert.Contains(line + "Aktarılan 0, Aktarılmayan 2", File.ReadAllText(log));
+            Service("gonder");
+            Service("liste");
+            Assert.Contains(line + "Aktarılan 2, Aktarılmayan 0", File.ReadAllText(log));
+        }
+
+        [Fact]
         public void SoldProductGetsItsStockCard()
         {
             MakeDay();
