@@ -33,6 +33,13 @@ namespace lordetra
 
             CashReg.initCashReg();
 
+            // "App.exe server": the socket/JSON server and the print queue, no window.
+            if (args.Length > 0 && "server".Equals(args[0]))
+            {
+                ServerConsole.run();
+                return;
+            }
+
             // The main window raises NavigateToLogin when shown; the message loop runs until
             // Application.Exit.
             new AppController().View(true);

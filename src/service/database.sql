@@ -385,7 +385,7 @@ CREATE TABLE [dbo].[Product] (
     [ProductName] nvarchar(250) NULL,
     [ProductGroup] nvarchar(200) NULL,
     [ProductCode] nvarchar(50) NULL,
-    [Order] int NULL,
+    [Order] nvarchar(50) NULL,
     [Price] decimal(18,2) NULL,
     [VatRate] decimal(18,2) NULL,
     [FreeItem] bit NULL DEFAULT 0,
@@ -771,12 +771,12 @@ GO
 
 IF OBJECT_ID('dbo.Permission') IS NULL
 CREATE TABLE [dbo].[Permission] (
-    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [UserName] nvarchar(100) NULL,
     [PermissionName] nvarchar(100) NULL,
     [PermissionValue] nvarchar(50) NULL,
     [IsSynced] bit NULL DEFAULT 0,
-    [IsUpdated] bit NULL DEFAULT 0
+    [IsUpdated] bit NULL DEFAULT 0,
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY
 )
 GO
 
@@ -932,9 +932,10 @@ SELECT
     Bill.ReadyDate, Bill.UserK, Bill.ExtOrderNo, Bill.IsSynced, Bill.IsUpdated, Bill.VatRate,
     Bill.Zayi, Bill.Ikram, Bill.MenuName, Bill.MenuSiraNo, Bill.AktarimDurumu, BillHeader.BillState,
     BillHeader.BillType, BillHeader.SubBillNo, BillHeader.PaymentId, BillHeader.Persons, BillHeader.Fisno, BillHeader.DailyBillNumber,
-    BillHeader.TableGroupId
+    BillHeader.TableGroupId, PhoneOrderHeader.DailyNumber
 FROM Bill
 LEFT JOIN BillHeader ON BillHeader.Id = Bill.HeaderId
+LEFT JOIN PhoneOrderHeader ON PhoneOrderHeader.HeaderId = Bill.HeaderId
 GO
 
 -- The same lines, read for the fiscal register.
