@@ -30,17 +30,14 @@ namespace App.Tests
         readonly string suffix = DateTime.Now.Ticks.ToString();
         readonly string posConnection, vegaConnection, integrationConnection;
         readonly SqlData pos;
-        readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        readonly string[] counters = PrintingTests.readCounters();
+        decimal cash, card;
         readonly string datFile = DataService.getAppDir() + "entegrasyon.dat";
         readonly string today = DateTime.Today.ToString("yyyy-MM-dd"), tomorrow = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
 
         public IntegrationTests(DatabaseFixture fx)
         {
             this.fx = fx;
-            // The service runs where dates read day.month.year, as its date parsing expects.
-            CultureInfo tr = new CultureInfo("tr-TR");
-            Thread.CurrentThread.CurrentCulture = tr;
-            CultureInfo.DefaultThreadCurrentCulture = tr;
             File.Delete(datFile);
 
             posConnection = Connection("sube" + suffix);
@@ -76,8 +73,8 @@ namespace App.Tests
         {
             DataService.set(fx.Db);
             File.Delete(datFile);
-            Thread.CurrentThread.CurrentCulture = culture;
-            CultureInfo.DefaultThreadCurrentCulture = null;
+            PrintingTests.restoreCounters(counters);
+            CacheManager.setDirty("products");
             dortarel.server.ConnectionStringEditor.Answer = null;
             UserSettings.Instance.Initialize();
         }
@@ -121,22 +118,31 @@ namespace App.Tests
         }
 
         /// <summary>
-        /// An open bill of the table with one line, closed as the payment form closes it. (The
-        /// line is written directly: the order model's price lookup opens the program's own
-        /// connectionstring.txt beside the running exe, which the test runner does not have.)
+        /// One line of the product ordered at the table (a negative quantity as a returned
+        /// product), and the bill closed as the payment form closes it.
         /// </summary>
-        void CloseBill(string table, int productId, int quantity, decimal cash, decimal credit)
+        decimal CloseBill(string table, int productId, int quantity, bool card)
         {
-            int headerId = DataService.getInt(pos.getSqlValue("insert into BillHeader (BillType, BillState, TableNumber) values (0, 0, @par1); select @@IDENTITY", table), 0);
-            pos.executeSql("insert into Bill (HeaderId, [Date], ProductId, ProductName, Price, OriginalPrice, Quantity, UserName) values (@par1, @par2, @par3, N'Adana Kebap', 150, 150, @par4, 'Admin')", headerId, DateTime.Now, productId, quantity);
+            OrderModel order = new OrderModel();
+            order.setTableNo(table);
+            DataRow line = order.Add(0, 0, productId, -1, -1, new string[0]);
+            if (quantity < 0)
+                order.returnProduct(line);
+            order.SaveOrder();
             BillModel bill = new BillModel();
             bill.setTableNumber(table);
             bill.getData();
             Payment payment = new Payment();
-            payment.Cash = cash;
-            payment.Credit = credit;
-            if (credit != 0) payment.KrediKarti = "Kredi Kartı";
+            decimal total = bill.getTotal();
+            if (card)
+            {
+                payment.Credit = total;
+                payment.KrediKarti = "Kredi Kartı";
+            }
+            else
+                payment.Cash = total;
             Assert.True(bill.closeBill(payment) > 0);
+            return total;
         }
 
         void MakeDay()
@@ -144,9 +150,11 @@ namespace App.Tests
             DataService.set(pos);
             Assert.True(new LoginModel().Authenticate("1234"));
             int productId = DataService.getInt(pos.getSqlValue("insert into Product (ProductName, Price, ProductGroup, VatRate) values (N'Adana Kebap', 150, N'Izgara', 10); select @@IDENTITY"), 0);
-            CloseBill("A1", productId, 1, 150, 0);
-            CloseBill("A2", productId, 1, 0, 150);
-            CloseBill("A3", productId, -1, -150, 0);
+            // The product lists are cached for the whole process: read them from this database.
+            CacheManager.setDirty("products");
+            cash = CloseBill("A1", productId, 1, false);
+            card = CloseBill("A2", productId, 1, true);
+            CloseBill("A3", productId, -1, false);
             new DirectTransactionModel().Transaction("Market", -40, "", 0);
             // The card payment's bank account in the accounting system (bank 1 of vega.sql).
             pos.executeSql("update PaymentMethods set PaymentAccount=1 where PaymentMethod=N'Kredi Kartı'");
@@ -155,12 +163,17 @@ namespace App.Tests
 
         void Service(params string[] args)
         {
+            // The service runs where dates read day.month.year, as its date parsing expects.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("tr-TR");
             try
             {
                 IntegrationService.Run(new[] { "entegrasyon" }.Concat(args).Concat(new[] { today, tomorrow, "checkBatchTransfer", integrationConnection }).ToArray());
             }
             finally
             {
+                Thread.CurrentThread.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = null;
                 DataService.set(fx.Db);
             }
         }
@@ -194,8 +207,8 @@ namespace App.Tests
             Assert.Equal(1, Count("select count(*) from F0001D0001TBLALFATBASLIK where BELGETIPI=21 and IADE=0"));
             Assert.Equal(2m, Convert.ToDecimal(Vega("select sum(h.MIKTAR) from F0001D0001TBLALFATHAREKET h join F0001D0001TBLALFATBASLIK b on b.IND=h.EVRAKNO where b.BELGETIPI=21")));
             Assert.Equal(1, Count("select count(*) from F0001D0001TBLALFATBASLIK where BELGETIPI=22 and IADE=1"));
-            Assert.Equal(150m, Convert.ToDecimal(Vega("select sum(AFIYATI) from F0001D0001TBLTAHSILATHAREKET where BANKAID=0")));
-            Assert.Equal(150m, Convert.ToDecimal(Vega("select sum(TUTAR) from F0001D0001TBLVISAGIRIS where BANKAID=1")));
+            Assert.Equal(cash, Convert.ToDecimal(Vega("select sum(AFIYATI) from F0001D0001TBLTAHSILATHAREKET where BANKAID=0")));
+            Assert.Equal(card, Convert.ToDecimal(Vega("select sum(TUTAR) from F0001D0001TBLVISAGIRIS where BANKAID=1")));
             Assert.Equal(40m, Convert.ToDecimal(Vega("select sum(GIDER) from F0001D0001TBLKASAHAREKET")));
         }
 
@@ -231,7 +244,7 @@ namespace App.Tests
         public void ListShowsTheDayUnsentThenSent()
         {
             MakeDay();
-            string log = AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\ServiceLog_" + DateTime.Now.Date.ToShortDateString().Replace('/', '_') + ".txt";
+            string log = AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\ServiceLog_" + DateTime.Now.Date.ToString("d", new CultureInfo("tr-TR")).Replace('/', '_') + ".txt";
             string line = "sube" + suffix + " Satış: ";
             Service("liste");
             Assert.Contains(line + "Aktarılan 0, Aktarılmayan 2", File.ReadAllText(log));
