@@ -21,13 +21,20 @@ namespace App.Tests
     /// libptyserial.so preloaded, as test.sh runs the tests.
     /// </summary>
     [Collection("database")]
-    public class DeviceTests
+    public class DeviceTests : IDisposable
     {
         private readonly DatabaseFixture fx;
 
         public DeviceTests(DatabaseFixture fx)
         {
             this.fx = fx;
+        }
+
+        /// <summary>The products read for the register are read again by the next screen.</summary>
+        public void Dispose()
+        {
+            fx.Db.killProducts();
+            CacheManager.setDirty("products");
         }
 
         /// <summary>A pending bill on the table: each line a product (name, price, quantity, PLU).</summary>
@@ -104,6 +111,8 @@ namespace App.Tests
         {
             withSettings(new Dictionary<string, string> { { "IzbirakDevredisi", "1" } }, () =>
             {
+                // The register's texts name the user logged in.
+                new LoginModel().Authenticate("1234");
                 ICashReg cr = new PBT990CashReg();
                 cr.start();
                 CashReg.setCr(cr);
@@ -119,7 +128,9 @@ namespace App.Tests
                 BillModel b = bill("DV1", ("Çay", 5m, 2m, "1"), ("Adana Kebap", 120m, 1m, "3"));
                 int before = FPUFuctions.Instance.Journal.Count;
 
-                Assert.True(CashReg.tryToSend(b, payment("DV1", 30m, 100m), false, (dortarel.Gui.BaseForm)null));
+                bool sent = false;
+                Assert.Empty(messages(() => sent = CashReg.tryToSend(b, payment("DV1", 30m, 100m), false, (dortarel.Gui.BaseForm)null)));
+                Assert.True(sent);
 
                 FPUReceipt r = FPUFuctions.Instance.Journal.Last();
                 Assert.Equal(before + 1, FPUFuctions.Instance.Journal.Count);
@@ -158,7 +169,7 @@ namespace App.Tests
             {
                 BillModel b = bill("DV5", ("Çay", 5m, 3m, "1"));
 
-                b.cancelOrder(b.getData(false).Tables[0].Rows[0], "Yanlış sipariş", false);
+                Assert.Empty(messages(() => b.cancelOrder(b.getData(false).Tables[0].Rows[0], "Yanlış sipariş", false)));
 
                 FPUReceipt r = FPUFuctions.Instance.Journal.Last();
                 Assert.True(r.Cancelled);
