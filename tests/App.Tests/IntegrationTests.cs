@@ -161,14 +161,14 @@ namespace App.Tests
             DataService.set(fx.Db);
         }
 
-        void Service(params string[] args)
+        void Service(string mode, params string[] flags)
         {
             // The service runs where dates read day.month.year, as its date parsing expects.
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("tr-TR");
             try
             {
-                IntegrationService.Run(new[] { "entegrasyon" }.Concat(args).Concat(new[] { today, tomorrow, "checkBatchTransfer", integrationConnection }).ToArray());
+                IntegrationService.Run(new[] { "entegrasyon", mode, today, tomorrow }.Concat(flags).Concat(new[] { "checkBatchTransfer", integrationConnection }).ToArray());
             }
             finally
             {
@@ -261,6 +261,40 @@ namespace App.Tests
             int card = Count("select IND from F0001TBLSTOKLAR where STOKKODU=N'Adana Kebap' and MALINCINSI=N'Adana Kebap' and ALISKDVORANI=10");
             Assert.Equal("ADET", Vega("select b.BIRIMADI from F0001TBLSTOKLAR s join F0001TBLBIRIMLEREX b on b.IND=s.BIRIMEX and b.STOKNO=s.IND where s.IND=" + card));
             Assert.Equal(card, Count("select distinct STOKNO from F0001D0001TBLALFATHAREKET"));
+        }
+
+        [Fact]
+        public void ClosedCountAndDaysProductionAreSentOnce()
+        {
+            MakeDay();
+            // A raw material in the accounting system, the sold product's recipe, and two closed
+            // counts (with the count check on, production input waits for two).
+            int meat = Convert.ToInt32(Vega("insert into F0001TBLSTOKLAR (MALINCINSI, STOKKODU, STOKTIPI, MALIYET, STATUS) values (N'Kıyma', N'KIYMA', 0, 10, 1); select @@IDENTITY"));
+            int kg = Convert.ToInt32(Vega("insert into F0001TBLBIRIMLEREX (STOKNO, BIRIMADI, CARPAN, ANABIRIM) values (" + meat + ", N'KG', 1, 1); select @@IDENTITY"));
+            DataService.set(pos);
+            int productId = DataService.getInt(pos.getSqlValue("select Id from Product where ProductName=N'Adana Kebap'"), 0);
+            new dortarel.Model.BomBom.BomBomModel().CreateBom(new System.Collections.Generic.List<dortarel.Model.BomBom.BomBom> {
+                new dortarel.Model.BomBom.BomBom { MALINCINSI = "Kıyma", Quantity = "0.2", BIRIMADI = "KG", STOKID = meat } }, productId, "Adana Kebap");
+            var count = new dortarel.Model.Count.SayimModel();
+            foreach (DateTime day in new[] { DateTime.Today.AddDays(-2), DateTime.Now })
+            {
+                count.CreateCount(new dortarel.Model.Count.SayimBaslik { SayimTarihi = day, FirmaId = 1, DonemId = 1, DepoId = 1, SubeId = 1, KasaId = 1 });
+                count.AddCountProduct(new System.Collections.Generic.List<dortarel.Model.Count.SayimDetay> {
+                    new dortarel.Model.Count.SayimDetay { STOKID = meat, BIRIMID = kg, SAYIM = "3", ENVANTER_ORG = "5", ZAYI = "1", ALISFIYATI = "10", MALIYET = 10, KAYNAK = 0 } }, 1, 1, 1, 1, 1);
+                dortarel.Model.Count.SayimBaslik open = count.GetCount(1, 1, 1, 1, 1);
+                open.SayimSonlandi = true;
+                count.UpdateCount(open);
+            }
+            DataService.set(fx.Db);
+
+            for (int run = 0; run < 2; run++)
+            {
+                Service("gonder", "isCountChecked");
+                Assert.Equal(1m, Convert.ToDecimal(Vega("select sum(h.MIKTAR) from F0001D0001TBLSAYIMGIRISHAREKET h join F0001D0001TBLSAYIMGIRISBASLIK b on b.IND=h.EVRAKNO where b.BELGETIPI=94 and b.OZELKOD5=N'ZAYI' and h.STOKNO=" + meat)));
+                // Production in: the kebab sold twice and returned once; out: its meat.
+                Assert.Equal(1m, Convert.ToDecimal(Vega("select sum(h.MIKTAR) from F0001D0001TBLSTKGIRHAREKET h join F0001D0001TBLSTKGIRBASLIK b on b.IND=h.EVRAKNO where b.BELGETIPI=96 and h.MALINCINSI=N'Adana Kebap'")));
+                Assert.Equal(0.2m, Convert.ToDecimal(Vega("select sum(h.MIKTAR) from F0001D0001TBLSTKGIRHAREKET h join F0001D0001TBLSTKGIRBASLIK b on b.IND=h.EVRAKNO where b.BELGETIPI=97 and h.STOKNO=" + meat)));
+            }
         }
     }
 }
