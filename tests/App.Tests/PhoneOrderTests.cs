@@ -68,6 +68,10 @@ namespace App.Tests
             // The phone-order slips queued here leave the queue, so no later test prints them.
             fx.Db.executeSql("delete from PrintJob where JobType=@par1", lordetra.Printing.PrintQueue.PHONE_ORDER);
             resetProductGroups();
+            // The message closer stops with the test, so later tests see their own message boxes.
+            if (messageTimer != null)
+                messageTimer.Dispose();
+            messageTimer = null;
             for (int i = 0; i < settings.Length; i++)
                 DataService.getLocalSettings().setValue(settings[i], savedSettings[i]);
         }
