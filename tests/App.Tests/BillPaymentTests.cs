@@ -489,6 +489,41 @@ namespace App.Tests
         }
 
         [Fact]
+        public void DebitInstantPayFromTheOrderScreenPutsTheBillOnTheChosenCustomer()
+        {
+            CustomerModel customers = new CustomerModel();
+            customers.add(new Customer { CustomerName = "Cari Ali" });
+            customers.saveData();
+            // The customer list opens as a dialog: the customer is searched and chosen there.
+            Timer pick = new Timer { Interval = 50 };
+            pick.Tick += (s, e) =>
+            {
+                CustomersView list = Application.OpenForms.OfType<CustomersView>().LastOrDefault(f => f.Visible);
+                if (list == null) return;
+                pick.Stop();
+                list.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<TextBox>()).First().Text = "Cari Ali";
+                click(list, "Seç");
+            };
+            using (Dialogs d = new Dialogs())
+            try
+            {
+                OrderView o = orderScreen("A15", "Menemen");
+                o.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<ComboBox>()).Single().SelectedItem = PaymentType.debit;
+                pick.Start();
+                click(o, "Hızlı Ödeme");
+                DataRow p = fx.Db.getDataTableDirectly("select * from Payment where TableNo='A15'").Rows.Cast<DataRow>().Single();
+                Assert.Equal("Cari Ali", p["CustomerName"]);
+                Assert.Equal(60m, p["Debit"]);
+            }
+            finally
+            {
+                pick.Dispose();
+                forgetGroups();
+                closeForms();
+            }
+        }
+
+        [Fact]
         public void BillFromTheOrderScreenShowsTheSavedRows()
         {
             using (Dialogs d = new Dialogs())

@@ -30,6 +30,7 @@ namespace lordetra.Gui
         private TextBox customPriceText;
         private NumericUpDown adetNumeric;
         private NumericUpDown kisiNumeric;
+        private ComboBox odemeTipiCombo;
         private DataGridView orderGrid;
         private DataGridView billGrid;
         private SefButton adisyonButton;
@@ -104,6 +105,10 @@ namespace lordetra.Gui
             adetNumeric.Maximum = 9999;
             adetNumeric.Value = 1;
             ustPanel.Controls.Add(adetNumeric);
+            // The payment type of "Hızlı Ödeme"; debit asks for the customer of the bill.
+            ustPanel.Controls.Add(new Label { Text = "Ödeme Tipi", AutoSize = true });
+            odemeTipiCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DataSource = Enum.GetValues(typeof(PaymentType)) };
+            ustPanel.Controls.Add(odemeTipiCombo);
             titleLabel.AutoSize = true;
             ustPanel.Controls.Add(titleLabel);
 
@@ -202,7 +207,7 @@ namespace lordetra.Gui
         private void instantPay()
         {
             if (DoInstantPay == null) return;
-            PaymentType paymentType = PaymentType.cash;
+            PaymentType paymentType = odemeTipiCombo.SelectedItem == null ? PaymentType.cash : (PaymentType)odemeTipiCombo.SelectedItem;
             DoInstantPay(ref paymentType, 0, "", "", "");
         }
 
