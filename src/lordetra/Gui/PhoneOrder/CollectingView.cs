@@ -87,11 +87,11 @@ namespace lordetra.Gui.PhoneOrder
 
             altPanel.Dock = DockStyle.Bottom;
             altPanel.Height = 70;
-            PhoneOrderView.addButton(altPanel, "Tahsil Et", tahsilButton_Click);
-            PhoneOrderView.addButton(altPanel, "Açık Hesap", acikHesapButton_Click);
-            PhoneOrderView.addButton(altPanel, "Siparişi Aç", (s, e) => { DataRow row = seciliSatir(); if (row != null && DoShowOrder != null) DoShowOrder(this, new DataRowSelectedEventArgs { SelectedRow = row }); });
-            PhoneOrderView.addButton(altPanel, "Cari Kart", (s, e) => { DataRow row = seciliSatir(); if (row != null && DoShowDebitCard != null) DoShowDebitCard(row["CustomerName"].ToString()); });
-            PhoneOrderView.addButton(altPanel, "Kapat", (s, e) => Close());
+            TableSelectionView.addButton(altPanel, "Tahsil Et", tahsilButton_Click);
+            TableSelectionView.addButton(altPanel, "Açık Hesap", acikHesapButton_Click);
+            TableSelectionView.addButton(altPanel, "Siparişi Aç", (s, e) => { DataRow row = seciliSatir(); if (row != null && DoShowOrder != null) DoShowOrder(this, new DataRowSelectedEventArgs { SelectedRow = row }); });
+            TableSelectionView.addButton(altPanel, "Cari Kart", (s, e) => { DataRow row = seciliSatir(); if (row != null && DoShowDebitCard != null) DoShowDebitCard(row["CustomerName"].ToString()); });
+            TableSelectionView.addButton(altPanel, "Kapat", (s, e) => Close());
             mesajLabel.AutoSize = true;
             mesajLabel.Font = new Font("Tahoma", 12F);
             altPanel.Controls.Add(mesajLabel);

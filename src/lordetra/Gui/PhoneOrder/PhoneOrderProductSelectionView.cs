@@ -85,13 +85,13 @@ namespace lordetra.Gui.PhoneOrder
             barkodText.Width = 140;
             barkodText.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter && DoBarcodeRead != null) DoBarcodeRead(barkodText.Text); };
             altPanel.Controls.Add(barkodText);
-            PhoneOrderView.addButton(altPanel, "İptal", (s, e) => raise(DoCancelOrder));
-            PhoneOrderView.addButton(altPanel, "İkram", (s, e) => raise(DoMakeItFree));
-            PhoneOrderView.addButton(altPanel, "Seçenekler", (s, e) => raise(DoEditOptions));
-            PhoneOrderView.addButton(altPanel, "+", (s, e) => adetDegistir(1));
-            PhoneOrderView.addButton(altPanel, "-", (s, e) => adetDegistir(-1));
-            PhoneOrderView.addButton(altPanel, "Stok", (s, e) => { if (DoSwitchStockLevelsMode != null) DoSwitchStockLevelsMode(this, EventArgs.Empty); });
-            PhoneOrderView.addButton(altPanel, "Tamam", (s, e) => { if (DoClose != null) DoClose(this, EventArgs.Empty); });
+            TableSelectionView.addButton(altPanel, "İptal", (s, e) => raise(DoCancelOrder));
+            TableSelectionView.addButton(altPanel, "İkram", (s, e) => raise(DoMakeItFree));
+            TableSelectionView.addButton(altPanel, "Seçenekler", (s, e) => raise(DoEditOptions));
+            TableSelectionView.addButton(altPanel, "+", (s, e) => adetDegistir(1));
+            TableSelectionView.addButton(altPanel, "-", (s, e) => adetDegistir(-1));
+            TableSelectionView.addButton(altPanel, "Stok", (s, e) => { if (DoSwitchStockLevelsMode != null) DoSwitchStockLevelsMode(this, EventArgs.Empty); });
+            TableSelectionView.addButton(altPanel, "Tamam", (s, e) => { if (DoClose != null) DoClose(this, EventArgs.Empty); });
 
             Controls.Add(productPanel);
             Controls.Add(orderGrid);
@@ -144,7 +144,7 @@ namespace lordetra.Gui.PhoneOrder
                 ItemSelectedHandlerArgs args = new ItemSelectedHandlerArgs();
                 args.Id = idColumn == null ? 0 : DataService.getInt(r[idColumn], 0);
                 args.Text = r[textColumn].ToString();
-                PhoneOrderView.addButton(panel, args.Text, (s, e) => click(r, args));
+                TableSelectionView.addButton(panel, args.Text, (s, e) => click(r, args));
             }
         }
 

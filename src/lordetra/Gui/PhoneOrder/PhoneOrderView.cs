@@ -59,18 +59,18 @@ namespace lordetra.Gui.PhoneOrder
             telefonText.Font = new Font("Tahoma", 14F);
             telefonText.Width = 180;
             ustPanel.Controls.Add(telefonText);
-            AcceptButton = addButton(ustPanel, "Yeni Sipariş", (s, e) => { if (NavigateToNewPhoneOrder != null) NavigateToNewPhoneOrder(telefonText.Text); });
-            addButton(ustPanel, "Düzenle", (s, e) => raise(NavigateToEditPhoneOrder));
-            addButton(ustPanel, "Sil", (s, e) => raise(DoDeletePhoneOrder));
-            addButton(ustPanel, "Yenile", (s, e) => { if (DoRefresh != null) DoRefresh(); });
+            AcceptButton = TableSelectionView.addButton(ustPanel, "Yeni Sipariş", (s, e) => { if (NavigateToNewPhoneOrder != null) NavigateToNewPhoneOrder(telefonText.Text); });
+            TableSelectionView.addButton(ustPanel, "Düzenle", (s, e) => raise(NavigateToEditPhoneOrder));
+            TableSelectionView.addButton(ustPanel, "Sil", (s, e) => raise(DoDeletePhoneOrder));
+            TableSelectionView.addButton(ustPanel, "Yenile", (s, e) => { if (DoRefresh != null) DoRefresh(); });
 
             paketciCombo.DropDownStyle = ComboBoxStyle.DropDownList;
             paketciCombo.Width = 150;
             altPanel.Controls.Add(paketciCombo);
-            addButton(altPanel, "Paketçi Ata", paketciAtaButton_Click);
-            addButton(altPanel, "Tahsilat", (s, e) => { if (NavigateToCollect != null) NavigateToCollect(this, EventArgs.Empty); });
-            addButton(altPanel, "Otomatik Tahsilat", (s, e) => { if (NavigateToCollect_Authomatic != null) NavigateToCollect_Authomatic(this, EventArgs.Empty); });
-            addButton(altPanel, "Paketçileri Kaydet", (s, e) => { paketciGrid.EndEdit(); if (DoSaveDeliverersData != null) DoSaveDeliverersData(this, EventArgs.Empty); });
+            TableSelectionView.addButton(altPanel, "Paketçi Ata", paketciAtaButton_Click);
+            TableSelectionView.addButton(altPanel, "Tahsilat", (s, e) => { if (NavigateToCollect != null) NavigateToCollect(this, EventArgs.Empty); });
+            TableSelectionView.addButton(altPanel, "Otomatik Tahsilat", (s, e) => { if (NavigateToCollect_Authomatic != null) NavigateToCollect_Authomatic(this, EventArgs.Empty); });
+            TableSelectionView.addButton(altPanel, "Paketçileri Kaydet", (s, e) => { paketciGrid.EndEdit(); if (DoSaveDeliverersData != null) DoSaveDeliverersData(this, EventArgs.Empty); });
 
             siparisGrid.Dock = DockStyle.Fill;
             siparisGrid.ReadOnly = true;
@@ -92,19 +92,6 @@ namespace lordetra.Gui.PhoneOrder
             // The list of the working date is asked for when the window opens.
             Load += (s, e) => { if (DoRefresh != null) DoRefresh(); };
             FormClosed += (s, e) => Application.Exit();
-        }
-
-        /// <summary>
-        /// A touch-sized button at the end of the panel (also for the other phone-order forms).
-        /// </summary>
-        internal static Button addButton(FlowLayoutPanel panel, string text, EventHandler click)
-        {
-            Button b = new Button();
-            b.Text = text;
-            b.Size = new Size(110, 60);
-            b.Click += click;
-            panel.Controls.Add(b);
-            return b;
         }
 
         private int seciliHeaderId()
