@@ -43,7 +43,7 @@ namespace App.Tests
 
         /// <summary>
         /// The order screen asks the quantity of a product marked weighed with the scale set up by
-        /// the settings; Tamam is pressed once the scale has read something (or after 4 s).
+        /// the settings; Tamam is pressed once the scale has read 1.250 (or after 4 s).
         /// Returns the quantity and the message boxes shown.
         /// </summary>
         private decimal weigh(Dictionary<string, string> settings, out List<string> shown)
@@ -70,7 +70,7 @@ namespace App.Tests
                             f.Close();
                         }
                         Form terazi = Application.OpenForms["TeraziForm"];
-                        if (terazi != null && (WeighingHelper.TeraziAgirlik.Trim().Replace(',', '.') != "0.000" || watch.ElapsedMilliseconds > 4000))
+                        if (terazi != null && (WeighingHelper.TeraziAgirlik.Trim().Replace(',', '.') == "1.250" || watch.ElapsedMilliseconds > 4000))
                         {
                             System.Threading.Thread.Sleep(300);
                             terazi.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<Button>()).First(b => b.Text == "Tamam").PerformClick();
@@ -128,6 +128,36 @@ namespace App.Tests
             {
                 if (!scale.HasExited) scale.Kill();
             }
+        }
+
+        [Fact]
+        public void AModel13ScaleOnTheSerialPortIsTaredAndGivesTheNetWeight()
+        {
+            // The scale on the serial stand-in (a socat pseudo-terminal), 1.250 kg in a 0.150 kg dish.
+            string tty = Path.Combine(Path.GetTempPath(), "ttyW" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            var scale = start("socat", "pty,link=" + tty + ",raw,echo=0 EXEC:\"" + Path.Combine(appBin(), "posdevice") + " scale 13 1.250 0.150\"");
+            try
+            {
+                for (int i = 0; i < 50 && !File.Exists(tty); i++) System.Threading.Thread.Sleep(100);
+                List<string> shown;
+                decimal q = weigh(new Dictionary<string, string> { { "WeMachPort", tty }, { "WeMachIPAdresiKullan", "0" }, { "WeMachOtomatikDara", "1" } }, out shown);
+                Assert.Empty(shown);
+                Assert.Equal(1.250m, q);
+            }
+            finally
+            {
+                if (!scale.HasExited) scale.Kill();
+            }
+        }
+
+        [Fact]
+        public void AScaleThatDoesNotAnswerIsReportedAndNothingIsAdded()
+        {
+            // No scale listens on port 1001.
+            List<string> shown;
+            decimal q = weigh(new Dictionary<string, string> { { "WeMachIPAdresiKullan", "1" }, { "WeMachOtomatikDara", "0" } }, out shown);
+            Assert.Contains("Terazi ile bağlantı sağlanamadı...", shown);
+            Assert.Equal(0m, q);
         }
 
         [Fact]

@@ -156,6 +156,10 @@ namespace dortarel.Weighing
                 iptal = false;
                 closeSerialPortFlag = false;
                 sr1.DataReceived += new SerialDataReceivedEventHandler(sr1_DataReceived);
+                // Mono never raises SerialPort.DataReceived: there a thread hands the port's data
+                // to the handler while the port is open.
+                if (Type.GetType("Mono.Runtime") != null)
+                    new System.Threading.Thread(monoDataReceived) { IsBackground = true }.Start(sr1);
             }
 
             if (RegistrySettings.getIPAdresiKullan() == 1)
@@ -267,6 +271,25 @@ namespace dortarel.Weighing
             listView1.Items.Add(text);
             listView1.EnsureVisible(listView1.Items.Count - 1);
         }
+        private static void monoDataReceived(object port)
+        {
+            SerialPort sp = (SerialPort)port;
+            try
+            {
+                while (sp == sr1 && sp.IsOpen)
+                {
+                    if (sp.BytesToRead > 0)
+                        sr1_DataReceived(sp, null);
+                    else
+                        System.Threading.Thread.Sleep(50);
+                }
+            }
+            catch (Exception)
+            {
+                // The port was closed between the check and the read.
+            }
+        }
+
         private static void sr1_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             int say;
