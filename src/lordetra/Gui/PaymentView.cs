@@ -115,12 +115,18 @@ namespace lordetra.Gui
         /// <summary>
         /// The methods of the group (PaymentMethods), the first one chosen.
         /// </summary>
-        private static ComboBox methodCombo(TableLayoutPanel panel, string paymentGroup)
+        internal static ComboBox paymentMethods(string paymentGroup, int width)
         {
-            ComboBox c = new ComboBox { Width = 150, DropDownStyle = ComboBoxStyle.DropDownList };
+            ComboBox c = new ComboBox { Width = width, DropDownStyle = ComboBoxStyle.DropDownList };
             foreach (DataRow row in DataService.get().getPaymentMethods(paymentGroup, 0).Tables[0].Rows)
                 c.Items.Add(DataService.getString(row["PaymentMethod"]));
             if (c.Items.Count > 0) c.SelectedIndex = 0;
+            return c;
+        }
+
+        private static ComboBox methodCombo(TableLayoutPanel panel, string paymentGroup)
+        {
+            ComboBox c = paymentMethods(paymentGroup, 150);
             panel.Controls.Add(new Label());
             panel.Controls.Add(c);
             return c;

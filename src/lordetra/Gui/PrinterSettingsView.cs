@@ -49,9 +49,9 @@ namespace lordetra.Gui
                 printerCombo.Items.Add(printer);
             FlowLayoutPanel orderButtons = new FlowLayoutPanel();
             orderButtons.Dock = DockStyle.Bottom;
-            orderButtons.Height = 60;
+            orderButtons.Height = 70;
             orderButtons.Controls.Add(printerCombo);
-            addButton(orderButtons, "Tüm Ürünleri Ekle", addAll_Click);
+            TableSelectionView.addButton(orderButtons, "Tüm Ürünleri Ekle", addAll_Click);
             orderPage.Controls.Add(orderPrinterGrid);
             orderPage.Controls.Add(orderButtons);
             billPage.Controls.Add(billPrinterGrid);
@@ -62,8 +62,8 @@ namespace lordetra.Gui
             FlowLayoutPanel altPanel = new FlowLayoutPanel();
             altPanel.Dock = DockStyle.Bottom;
             altPanel.Height = 70;
-            addButton(altPanel, "Kaydet", save_Click);
-            addButton(altPanel, "Çıkış", (s, e) => View(false));
+            TableSelectionView.addButton(altPanel, "Kaydet", save_Click);
+            TableSelectionView.addButton(altPanel, "Çıkış", (s, e) => View(false));
 
             Controls.Add(tabs);
             Controls.Add(altPanel);
@@ -91,15 +91,6 @@ namespace lordetra.Gui
                 }
             };
             return grid;
-        }
-
-        private static void addButton(FlowLayoutPanel panel, string text, EventHandler click)
-        {
-            Button b = new Button();
-            b.Text = text;
-            b.Size = new Size(130, 50);
-            b.Click += click;
-            panel.Controls.Add(b);
         }
 
         private void save_Click(object sender, EventArgs e)

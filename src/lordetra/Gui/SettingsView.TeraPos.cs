@@ -41,9 +41,9 @@ namespace lordetra.Gui
                 teraFilling = false;
             };
             teraProductList.ItemChecked += (s, e) => { if (!teraFilling) WeighingModel.getInstance().toggleWeighing(e.Item.Text); };
-            FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 60 };
-            addButton(buttons, "Terazileri Kaydet", (s, e) => TeraPosUtil.saveTeraPosDef((DataTable)teraPosGrid.DataSource));
-            addButton(buttons, "Terazilere Gönder", (s, e) =>
+            FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 70 };
+            TableSelectionView.addButton(buttons, "Terazileri Kaydet", (s, e) => TeraPosUtil.saveTeraPosDef((DataTable)teraPosGrid.DataSource));
+            TableSelectionView.addButton(buttons, "Terazilere Gönder", (s, e) =>
             {
                 List<teraPosModel.teraProduct> secilen = teraProductList.SelectedItems.Cast<ListViewItem>().Select(i => new teraPosModel.teraProduct { ProductName = i.Text }).ToList();
                 if (secilen.Count > 0) TeraPosUtil.sendProducts(new TextLog(teraLogText), secilen);

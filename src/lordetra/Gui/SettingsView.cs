@@ -69,8 +69,8 @@ namespace lordetra.Gui
             userGrid.DataError += (s, e) => { e.ThrowException = false; };
             FlowLayoutPanel userButtons = new FlowLayoutPanel();
             userButtons.Dock = DockStyle.Bottom;
-            userButtons.Height = 60;
-            addButton(userButtons, "Yetkileri", (s, e) => raisePermissions(selectedUserName()));
+            userButtons.Height = 70;
+            TableSelectionView.addButton(userButtons, "Yetkileri", (s, e) => raisePermissions(selectedUserName()));
             userPage.Controls.Add(userGrid);
             userPage.Controls.Add(userButtons);
 
@@ -82,8 +82,8 @@ namespace lordetra.Gui
             permissionList.CheckOnClick = true;
             FlowLayoutPanel permissionButtons = new FlowLayoutPanel();
             permissionButtons.Dock = DockStyle.Bottom;
-            permissionButtons.Height = 60;
-            addButton(permissionButtons, "Yetkileri Kaydet", permissionSave_Click);
+            permissionButtons.Height = 70;
+            TableSelectionView.addButton(permissionButtons, "Yetkileri Kaydet", permissionSave_Click);
             permissionPage.Controls.Add(permissionList);
             permissionPage.Controls.Add(permissionUserCombo);
             permissionPage.Controls.Add(permissionButtons);
@@ -102,8 +102,8 @@ namespace lordetra.Gui
             activeTemplateLabel.AutoSize = true;
             FlowLayoutPanel templateButtons = new FlowLayoutPanel();
             templateButtons.AutoSize = true;
-            addButton(templateButtons, "Yeni Şablon", newTemplate_Click);
-            addButton(templateButtons, "Aktif Yap", activeTemplate_Click);
+            TableSelectionView.addButton(templateButtons, "Yeni Şablon", newTemplate_Click);
+            TableSelectionView.addButton(templateButtons, "Aktif Yap", activeTemplate_Click);
             addRow(general, "Barkod Desenleri", barcodePatternsText);
             addRow(general, "POS Parametresi", posParamText);
             addRow(general, "Fiyat Şablonları", templateList);
@@ -114,12 +114,12 @@ namespace lordetra.Gui
 
             FlowLayoutPanel designs = new FlowLayoutPanel();
             designs.Dock = DockStyle.Fill;
-            addButton(designs, "Pusula Tasarımı", (s, e) => raise(NavigateToPusulaTasarim));
-            addButton(designs, "Fatura Tasarımı", (s, e) => raise(NavigateToFaturaTasarim));
-            addButton(designs, "Mutfak Tasarımı", (s, e) => raise(NavigateToMutfakTasarim));
-            addButton(designs, "Bozuk Para Tasarımı", (s, e) => raise(NavigateToCoinDesign));
-            addButton(designs, "Resmi Adisyon Tasarımı", (s, e) => raise(NavigateToFormalBillDesign));
-            addButton(designs, "e-Adisyon Tasarımı", (s, e) => raise(NavigateToEAdisyonTasarim));
+            TableSelectionView.addButton(designs, "Pusula Tasarımı", (s, e) => raise(NavigateToPusulaTasarim));
+            TableSelectionView.addButton(designs, "Fatura Tasarımı", (s, e) => raise(NavigateToFaturaTasarim));
+            TableSelectionView.addButton(designs, "Mutfak Tasarımı", (s, e) => raise(NavigateToMutfakTasarim));
+            TableSelectionView.addButton(designs, "Bozuk Para Tasarımı", (s, e) => raise(NavigateToCoinDesign));
+            TableSelectionView.addButton(designs, "Resmi Adisyon Tasarımı", (s, e) => raise(NavigateToFormalBillDesign));
+            TableSelectionView.addButton(designs, "e-Adisyon Tasarımı", (s, e) => raise(NavigateToEAdisyonTasarim));
             designPage.Controls.Add(designs);
 
             tabs.Dock = DockStyle.Fill;
@@ -129,7 +129,7 @@ namespace lordetra.Gui
             FlowLayoutPanel altPanel = new FlowLayoutPanel();
             altPanel.Dock = DockStyle.Bottom;
             altPanel.Height = 70;
-            addButton(altPanel, "Kaydet ve Çık", saveAndExit_Click);
+            TableSelectionView.addButton(altPanel, "Kaydet ve Çık", saveAndExit_Click);
 
             Controls.Add(tabs);
             Controls.Add(altPanel);
@@ -137,16 +137,6 @@ namespace lordetra.Gui
             Text = "Ayarlar";
             StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new Size(800, 600);
-        }
-
-        private static Button addButton(FlowLayoutPanel panel, string text, EventHandler click)
-        {
-            Button b = new Button();
-            b.Text = text;
-            b.Size = new Size(120, 50);
-            b.Click += click;
-            panel.Controls.Add(b);
-            return b;
         }
 
         private static void addRow(TableLayoutPanel panel, string label, Control control)

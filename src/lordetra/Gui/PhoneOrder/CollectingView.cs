@@ -120,18 +120,9 @@ namespace lordetra.Gui.PhoneOrder
             return text;
         }
 
-        /// <summary>
-        /// The payment methods of the group (PaymentMethods), as the account card lists them.
-        /// </summary>
         private static ComboBox addCards(FlowLayoutPanel panel, string paymentGroup)
         {
-            ComboBox combo = new ComboBox();
-            combo.DropDownStyle = ComboBoxStyle.DropDownList;
-            combo.Width = 100;
-            foreach (DataRow row in DataService.get().getPaymentMethods(paymentGroup, 0).Tables[0].Rows)
-                combo.Items.Add(row["PaymentMethod"].ToString());
-            if (combo.Items.Count > 0)
-                combo.SelectedIndex = 0;
+            ComboBox combo = PaymentView.paymentMethods(paymentGroup, 100);
             panel.Controls.Add(combo);
             return combo;
         }
