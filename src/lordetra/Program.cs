@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using lordetra.Controller;
 using lordetra.Data;
 using lordetra.Log;
+using lordetra.Model;
 using dortarel.i18ntranslators;
 using dortarel.Model;
 using dortarel.Pos;
@@ -32,7 +33,10 @@ namespace lordetra
             // Reads connectionstring.txt beside the exe, creates or upgrades the database.
             DataService.set(SqlDataFactory.createSqlData());
 
-            CashReg.initCashReg();
+            // A register that did not start (e.g. its licence was refused) ends the program after
+            // its message: nothing is sold through it.
+            if (!CashReg.initCashReg())
+                return;
 
             // "App.exe server": the socket/JSON server and the print queue, no window.
             if (args.Length > 0 && "server".Equals(args[0]))
@@ -41,6 +45,8 @@ namespace lordetra
                 return;
             }
 
+            // An exception that leaves a screen's event handler is the program's message to the user.
+            Application.ThreadException += (s, e) => MsgBox.ShowError(e.Exception);
             // The main window raises NavigateToLogin when shown; the message loop runs until
             // Application.Exit.
             new AppController().View(true);

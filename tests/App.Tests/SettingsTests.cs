@@ -55,7 +55,7 @@ namespace App.Tests
         /// <summary>
         /// PerformClick works on a button of the page shown only.
         /// </summary>
-        private static void click(Form form, string text)
+        internal static void click(Form form, string text)
         {
             Button b = find<Button>(form, text);
             for (Control c = b.Parent; c != null; c = c.Parent)

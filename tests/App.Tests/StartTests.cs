@@ -1,3 +1,5 @@
+using System;
+using System.Configuration;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -5,6 +7,7 @@ using lordetra.Controller;
 using lordetra.Data;
 using lordetra.Gui;
 using lordetra.Model;
+using dortarel.Pos;
 using Xunit;
 
 namespace App.Tests
@@ -15,8 +18,11 @@ namespace App.Tests
     [Collection("database")]
     public class StartTests
     {
+        private readonly DatabaseFixture fx;
+
         public StartTests(DatabaseFixture fx)
         {
+            this.fx = fx;
         }
 
         internal static T shown<T>() where T : Form
@@ -55,12 +61,110 @@ namespace App.Tests
                 ((Button)find(tables, "ÇIKIŞ")).PerformClick();
                 Assert.False(LoginModel.getLoginValid());
                 Assert.True(shown<LoginView>().Visible);
+                Assert.False(tables.Visible);
             }
             finally
             {
                 DataService.getLocalSettings().setValue("ExitMode", null);
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
             }
+        }
+
+        /// <summary>
+        /// Runs the program's Main (the POS window, no arguments) with step called inside its
+        /// message loop until it returns true or 30 seconds have passed; then the program exits.
+        /// </summary>
+        private void runMain(Func<bool> step)
+        {
+            DateTime end = DateTime.Now.AddSeconds(30);
+            using (Timer t = new Timer { Interval = 200 })
+            {
+                t.Tick += (s, e) =>
+                {
+                    if (!step() && DateTime.Now < end) return;
+                    t.Stop();
+                    Application.ExitThread();
+                };
+                t.Start();
+                try
+                {
+                    typeof(AppController).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
+                }
+                finally
+                {
+                    DataService.set(fx.Db);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The text of the message box shown (MsgBox), which is closed; null while none is shown.
+        /// </summary>
+        private static string closeMessage()
+        {
+            Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm");
+            if (box == null) return null;
+            box.Close();
+            return (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+        }
+
+        [Fact]
+        public void RegisterWhoseLicenceIsRefusedEndsTheStart()
+        {
+            // Vera = 1 in the settings the process read (Mono's ConfigurationManager keeps them).
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            KeyValueConfigurationCollection settings = ((Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
+            settings.Add("Vera", "1");
+            string message = null;
+            bool wentOn = false;
+            try
+            {
+                runMain(() =>
+                {
+                    message = message ?? closeMessage();
+                    wentOn = Application.OpenForms.OfType<LoginView>().Any(f => f.Visible);
+                    return wentOn;
+                });
+            }
+            finally
+            {
+                settings.Remove("Vera");
+                CashReg.setCr(null);
+            }
+            Assert.StartsWith("ÖKC Lisans:", message);
+            Assert.False(wentOn);
+        }
+
+        [Fact]
+        public void RefusalOfAScreenIsShownAndTheProgramGoesOn()
+        {
+            typeof(LoginModel).GetMethod("logOut", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            string message = null;
+            bool raised = false, runs = false;
+            runMain(() =>
+            {
+                if (message != null)
+                {
+                    runs = Application.OpenForms.OfType<LoginView>().Any(f => f.Visible);
+                    return true;
+                }
+                message = closeMessage();
+                SettingsView settings = Application.OpenForms.OfType<SettingsView>().FirstOrDefault(f => f.Visible);
+                AppView app = Application.OpenForms.OfType<AppView>().FirstOrDefault(f => f.Visible);
+                if (settings == null && app != null)
+                    ((Button)find(app, "Ayarlar")).PerformClick();
+                else if (settings != null && !raised)
+                    // Posted, as a click is: what the handler throws goes where the message loop hands it.
+                    settings.BeginInvoke((Action)(() =>
+                    {
+                        raised = true;
+                        try { SettingsTests.click(settings, "Pusula Tasarımı"); }
+                        catch (Exception ex) { Application.OnThreadException(ex); }
+                    }));
+                return false;
+            });
+            Assert.Equal("username boş olamaz.", message);
+            Assert.True(runs);
         }
     }
 }

@@ -65,11 +65,12 @@ namespace lordetra.Controller
 
         private void tableSelectionController_DoExit(object sender, EventArgs e)
         {
-            // With logout-on-exit, the session ends and the login screen returns instead of
-            // closing the application.
+            // With logout-on-exit, the session ends and the login screen returns in place of table
+            // selection instead of closing the application.
             if (FeatureManager.getInstance().getExitMode()==FeatureManager.ExitMode.ExitWithLogout)
             {
                 LoginModel.logOut();
+                tableSelectionController.View(false);
                 Login();
             }
             else
