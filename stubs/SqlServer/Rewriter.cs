@@ -221,7 +221,7 @@ public static class Sql
                     else if (u == "ELSE" && caseDepth == 0) break;
                     else if (u == "VALUES") sawValues = true;
                     else if (StartKw.Contains(u) && !Continues(u, f, prev, ref sawSet, ref sawSelect, sawValues)) break;
-                    else if (u == "INSERT" && f == "WITH") { f = "INSERT"; sawSelect = false; } // WITH ... INSERT INTO t (..) SELECT: the SELECT is the insert's
+                    else if ((u == "INSERT" || u == "UPDATE") && f == "WITH") { f = u; sawSelect = false; } // WITH ... INSERT INTO t (..) SELECT: the SELECT is the insert's; WITH ... UPDATE t SET
                 }
                 l.Add(t[p++]);
             }
@@ -479,7 +479,9 @@ public class Rewriter
     }
 
     /// <summary>CROSS/OUTER APPLY (SELECT e AS n ... FROM ...) alias: each reference to alias.n (or n)
-    /// becomes the correlated scalar subquery (SELECT e FROM ...).</summary>
+    /// becomes the correlated scalar subquery (SELECT e FROM ...). A subquery of rows (no TOP, no
+    /// aggregate) from one table, (SELECT e AS n ... FROM t [s] [WHERE c]) alias, becomes
+    /// [LEFT] JOIN t AS alias ON (c), s.x read as alias.x, and alias.n (or n) as e.</summary>
     List<Node> Apply(List<Node> l)
     {
         for (int i = 0; i + 2 < l.Count; i++)
@@ -492,6 +494,12 @@ public class Rewriter
             int st = 1; var head = new List<Node> { g[0] };
             if (st < g.Count && g[st].Is("TOP")) { head.Add(g[st]); head.Add(g[st + 1]); st += 2; }
             var rest = from < 0 ? new List<Node>() : g.GetRange(from, g.Count - from);
+            int wh = g.FindIndex(x => x.Is("WHERE"));
+            var src = from < 0 ? new List<Node>() : g.GetRange(from + 1, (wh < 0 ? g.Count : wh) - from - 1);
+            bool rows = alias != null && st == 1 && !g[1].Is("DISTINCT") && src.Count > 0 && src[0].IsName
+                && (src.Count == 1 || (src.Count == 2 && src[1].IsName && !Stop.Contains(src[1].T)) || (src.Count == 3 && src[1].Is("AS") && src[2].IsName))
+                && !g.Take(from).Any(x => x.K == 'w' && Aggregates.Contains(x.T)) && !g.Skip(wh + 1).Any(x => x.Is("GROUP") || x.Is("ORDER"));
+            string inner = rows ? src[^1].T : null;
             var map = new Dictionary<string, List<Node>>(StringComparer.OrdinalIgnoreCase);
             foreach (var it in Sql.SplitTop(g.GetRange(st, (from < 0 ? g.Count : from) - st)))
             {
@@ -500,15 +508,27 @@ public class Rewriter
                 if (it.Count >= 3 && it[^2].Is("AS")) { name = it[^1].T; e = it.Take(it.Count - 2).ToList(); }
                 else if (it.Count >= 2 && it[^1].IsName && !it[^2].IsP(".")) { name = it[^1].T; e = it.Take(it.Count - 1).ToList(); }
                 else { name = it[^1].T; e = it; }
+                if (rows) { if (!(e[^1].T.Equals(name, StringComparison.OrdinalIgnoreCase) && (e.Count == 1 || (e.Count == 3 && e[0].Is(inner))))) map[name] = Qualify(e, inner, alias); continue; }
                 if (e.Count == 1 && e[0].IsP("*")) throw new SqlError(50000, "CROSS APPLY with SELECT * is not supported by this server.");
                 var q = new List<Node>(head); q.AddRange(e); q.AddRange(rest);
                 map[name] = q;
             }
-            var o = l.Take(i).Concat(l.Skip(end)).ToList();
+            var o = l.Take(i).ToList();
+            if (rows)
+                o.AddRange(new List<Node> { new Node('w', l[i].Is("OUTER") ? "LEFT JOIN" : "JOIN"), src[0], new Node('w', "AS"), l[end - 1], new Node('w', "ON"),
+                    Node.Group(wh < 0 ? new List<Node> { new Node('n', "1") } : Qualify(g.GetRange(wh + 1, g.Count - wh - 1), inner, alias)) });
+            o.AddRange(l.Skip(end));
             return Apply(Refs(o, alias, map, true));
         }
         return l;
     }
+
+    static readonly HashSet<string> Aggregates = new(StringComparer.OrdinalIgnoreCase) { "SUM", "COUNT", "COUNT_BIG", "AVG", "MIN", "MAX" };
+
+    /// <summary>from.x read as to.x.</summary>
+    static List<Node> Qualify(List<Node> l, string from, string to) =>
+        l.Select((n, k) => n.K == 'g' ? Node.Group(Qualify(n.G, from, to))
+            : n.IsName && n.T.Equals(from, StringComparison.OrdinalIgnoreCase) && k + 1 < l.Count && l[k + 1].IsP(".") && !(k > 0 && l[k - 1].IsP(".")) ? new Node('q', to) : n).ToList();
 
     static List<Node> Refs(List<Node> l, string alias, Dictionary<string, List<Node>> map, bool top)
     {

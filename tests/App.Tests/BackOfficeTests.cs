@@ -175,6 +175,39 @@ namespace App.Tests
             }
         }
 
+        [Fact]
+        public void ProductionPriceIsTheFifoCostOfTheMaterialUsed()
+        {
+            // Kiyma bought 4 at 10, then 10 at 13; the day's 3 Kofte of 2 Kiyma each use 6.
+            DateTime day = new DateTime(2003, 3, 3);
+            foreach (var lot in new[] { new { Date = day.AddDays(-2), Qty = 4m, Price = 10m }, new { Date = day.AddDays(-1), Qty = 10m, Price = 13m } })
+            {
+                var bought = new Procurements(lot.Date);
+                bought.add("Kiyma", lot.Qty);
+                bought.Tables[0].Rows[0]["Price"] = lot.Price;
+                bought.save(lot.Date);
+            }
+            int headerId = DataService.getInt(fx.Db.getSqlValue("insert into BillHeader (BillType, TableNumber) values (0, 'U3'); select @@IDENTITY"), 0);
+            fx.Db.executeSql("insert into Bill ([Date], UserName, ProductName, Price, Quantity, HeaderId, OriginalPrice) values (@par1, 'Admin', 'Kofte', 40, 3, @par2, 40)", day.AddHours(12), headerId);
+            fx.Db.executeSql("insert into Bom (ProductName, MaterialName, Quantity, Unit, StokID) values ('Kofte', 'Kiyma', 2, 'KG', 103)");
+            try
+            {
+                ProductionManager.insertIntoFinalMaterialUse(day);
+                ProductionManager.updateFifoCostsForMaterialUsage();
+                ProductionManager.insertProductionResults(day);
+
+                DataRow row = ((DataTable)ProductionManager.getProductionResult(day)).Rows[0];
+                Assert.Equal(3m, DataService.getDecimal(row["Quantity"]));
+                Assert.Equal(22m, DataService.getDecimal(row["Price"]));   // 2 x (4 x 10 + 2 x 13) / 6 a piece
+            }
+            finally
+            {
+                fx.Db.executeSql("delete from Production");
+                fx.Db.executeSql("delete from MaterialTransaction");
+                fx.Db.executeSql("delete from Bom");
+            }
+        }
+
         private static readonly string[] ErpValues = { "FirmaPrefix", "DonemPrefix", "FirmaId", "DonemId", "DepoId", "SubeId", "KasaId", "VEGADB" };
 
         /// <summary>
