@@ -257,7 +257,8 @@ namespace App.Tests
                 click(list, "Tahsilat");
                 throwFailure();
 
-                Assert.True(totals.cashTotal >= 130 && totals.creditTotal >= 130);
+                Assert.Equal(130m, totals.cashTotal);
+                Assert.Equal(130m, totals.creditTotal);
                 CollectingModel model = new CollectingModel(DateTime.Today, DateTime.Today.AddDays(1));
                 CollectingModel.CollectTotals stored = model.getCollectInfoForDeliverer(new DelivererQueryArgs("Ali"));
                 Assert.Equal(totals.cashTotal, stored.cashTotal);
