@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using dortarel.Model.Integration;
 using dortarel.server;
@@ -223,6 +224,26 @@ namespace App.Tests
             Service("gonder");
             AssertDaySent();
             Assert.Equal(sent, Sent());
+        }
+
+        [Fact]
+        public void UnknownModeOrOptionEndsWithTheUsageAndSendsNothing()
+        {
+            MakeDay();
+            StringWriter output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Service("lsite");
+                Service("gonder", "checkBachTransfer");
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Equal(2, Regex.Matches(output.ToString(), "Kullanım: App.exe entegrasyon gonder[|]iptal[|]liste").Count);
+            Assert.Equal(0, Sent());
         }
 
         [Fact]

@@ -31,6 +31,11 @@ namespace dortarel.Model.Integration
         public static void Run(string[] args)
         {
             string mode = args[1];
+            if (!new[] { "gonder", "iptal", "liste" }.Contains(mode) || args.Skip(4).Any(a => !a.Contains("=") && !new[] { "isOkcClosed", "isCountChecked", "checkCommonCustomer", "checkBatchTransfer" }.Contains(a)))
+            {
+                Console.WriteLine("Kullanım: App.exe entegrasyon gonder|iptal|liste yyyy-MM-dd yyyy-MM-dd [isOkcClosed] [isCountChecked] [checkCommonCustomer] [checkBatchTransfer] [\"Data Source=..;Initial Catalog=..;User ID=..;Password=..;\"]");
+                return;
+            }
             DateTime start = DateTime.ParseExact(args[2], "yyyy-MM-dd", CultureInfo.InvariantCulture);
             DateTime end = DateTime.ParseExact(args[3], "yyyy-MM-dd", CultureInfo.InvariantCulture);
             Func<string, bool> flag = name => args.Skip(4).Contains(name);
