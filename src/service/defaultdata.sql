@@ -7,10 +7,11 @@ INSERT INTO [User] (UserName, Password, Role, Deleted, Aktarildi, IsSynced, IsUp
 VALUES (N'Admin', N'1234', N'Admin', 0, 0, 0, 0)
 GO
 
--- The card groups the payment screen asks for (DebitCardView: "Kredi Kartı", "Yemek Kartı").
-INSERT INTO PaymentMethods (PaymentGroup, PaymentMethod, VisibleType) VALUES (N'Kredi Kartı', N'Kredi Kartı', 0)
+-- The card groups the payment screen asks for (DebitCardView: "Kredi Kartı", "Yemek Kartı");
+-- PaymentAccount 0: the integration sends their card payments to the branch's bank.
+INSERT INTO PaymentMethods (PaymentGroup, PaymentMethod, VisibleType, PaymentAccount) VALUES (N'Kredi Kartı', N'Kredi Kartı', 0, 0)
 GO
-INSERT INTO PaymentMethods (PaymentGroup, PaymentMethod, VisibleType) VALUES (N'Yemek Kartı', N'Yemek Kartı', 0)
+INSERT INTO PaymentMethods (PaymentGroup, PaymentMethod, VisibleType, PaymentAccount) VALUES (N'Yemek Kartı', N'Yemek Kartı', 0, 0)
 GO
 
 -- One table group: tables A1 .. A20 (TableSelectionModel: Prefix + number, TableCount tables).

@@ -146,7 +146,7 @@ namespace App.Tests
             return total;
         }
 
-        void MakeDay()
+        void MakeDay(bool paymentAccount = true)
         {
             DataService.set(pos);
             Assert.True(new LoginModel().Authenticate("1234"));
@@ -158,7 +158,8 @@ namespace App.Tests
             CloseBill("A3", productId, -1, false);
             new DirectTransactionModel().Transaction("Market", -40, "", 0);
             // The card payment's bank account in the accounting system (bank 1 of vega.sql).
-            pos.executeSql("update PaymentMethods set PaymentAccount=1 where PaymentMethod=N'Kredi Kartı'");
+            if (paymentAccount)
+                pos.executeSql("update PaymentMethods set PaymentAccount=1 where PaymentMethod=N'Kredi Kartı'");
             DataService.set(fx.Db);
         }
 
@@ -244,6 +245,14 @@ namespace App.Tests
             }
             Assert.Equal(2, Regex.Matches(output.ToString(), "Kullanım: App.exe entegrasyon gonder[|]iptal[|]liste").Count);
             Assert.Equal(0, Sent());
+        }
+
+        [Fact]
+        public void CardPaymentOfTheShippedMethodGoesToTheBranchBank()
+        {
+            MakeDay(false);
+            Service("gonder");
+            AssertDaySent();
         }
 
         [Fact]
