@@ -226,6 +226,27 @@ namespace App.Tests
         }
 
         [Fact]
+        public void PrintBoxAndDiscountButtonAreBothVisible()
+        {
+            try
+            {
+                PhoneOrderView list = openList();
+                field<TextBox>(list, "telefonText").Text = "5320000005";
+                whenShown<NewPhoneOrderView>(order =>
+                {
+                    foreach (Control c in new[] { field<CheckBox>(order, "yazdirCheck"), StartTests.find(order, "İndirim Uygula") })
+                        Assert.DoesNotContain(order.Controls.Cast<Control>(), o => o != c && o.Bounds.IntersectsWith(c.Bounds));
+                });
+                click(list, "Yeni Sipariş");
+            }
+            finally
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
+            }
+            throwFailure();
+        }
+
+        [Fact]
         public void CollectingFromTheDelivererTotalsCashAndCard()
         {
             try

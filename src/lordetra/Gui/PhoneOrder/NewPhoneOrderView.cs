@@ -60,6 +60,8 @@ namespace lordetra.Gui.PhoneOrder
 
             addButton("Ara", 440, 10, (s, e) => raise(DoSearchByPhoneNumber));
             addButton("İndirim Uygula", 440, indirimText.Top, indirimButton_Click);
+            // The total and the Yazdır box go below the İndirim Uygula button.
+            y += 20;
 
             toplamLabel = new Label();
             toplamLabel.Font = new Font("Tahoma", 14F, FontStyle.Bold);
