@@ -191,6 +191,65 @@ namespace App.Tests
         }
 
         [Fact]
+        public void AccountCardPrintsThePaymentSlipTheStatementAndTheBill()
+        {
+            CustomerModel customers = new CustomerModel();
+            customers.add(new Customer { CustomerName = "Yazıcı Bey" });
+            customers.saveData();
+            int headerId = DataService.getInt(fx.Db.getSqlValue("insert into BillHeader (BillType, BillState, TableNumber) values (0, 1, 'A5'); select @@IDENTITY"), 0);
+            fx.Db.executeSql("insert into Bill (HeaderId, [Date], ProductName, Price, Quantity, UserName) values (@par1, @par2, 'Simit', 12, 2, 'Admin')", headerId, DateTime.Now);
+            fx.Db.executeSql("insert into Payment (TableNo, CustomerName, Debit, Discount, PaymentTime, HeaderId) values ('A5', @par1, 24, 0, @par2, @par3)", "Yazıcı Bey", DateTime.Now, headerId);
+            fx.Db.executeSql("insert into DebitPayment (CustomerName, [Date], CashPayment, Description) values (@par1, @par2, 10, 'Kapora')", "Yazıcı Bey", DateTime.Now);
+            string printout = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Printouts", "KartYazici.txt");
+            System.IO.File.Delete(printout);
+            // A step: presses a button of the card once no dialog is over it; then one that answers the print dialog.
+            Func<string, Func<bool>> onCard = button => () =>
+            {
+                DebitCardView card = top<DebitCardView>();
+                if (card == null || top<dortarel.Printing.PrintDialog>() != null || top<dortarel.Gui.ReportFilterForm>() != null) return false;
+                click(card, button);
+                return true;
+            };
+            Func<bool> onPrint = () =>
+            {
+                dortarel.Printing.PrintDialog p = top<dortarel.Printing.PrintDialog>();
+                if (p == null) return false;
+                p.Controls[0].Controls.OfType<ComboBox>().Last().Text = "KartYazici";
+                click(p, "Tamam");
+                return true;
+            };
+            using (Driver d = drive(
+                onList("Yazıcı Bey", "Hesap Kartı"), onCard("Ödeme Fişi Yazdır"), onPrint,
+                onCard("Müşteri Kartını Yazdır"), () => { dortarel.Gui.ReportFilterForm f = top<dortarel.Gui.ReportFilterForm>(); if (f != null) click(f, "Tamam"); return f != null; }, onPrint,
+                () =>
+                {
+                    // The sale is clicked, which shows its lines, then they are printed.
+                    DebitCardView card = top<DebitCardView>();
+                    if (card == null || top<dortarel.Printing.PrintDialog>() != null) return false;
+                    typeof(DataGridView).GetMethod("OnCellMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(find(card, "gridDebit"), new object[] { new DataGridViewCellMouseEventArgs(0, 0, 1, 1, new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0)) });
+                    return onCard("Yazdır")();
+                },
+                onPrint, () =>
+                {
+                    DebitCardView card = top<DebitCardView>();
+                    if (card == null || top<dortarel.Printing.PrintDialog>() != null) return false;
+                    card.Close();
+                    return true;
+                },
+                onList(null, "Kapat")))
+            {
+                CustomersController.showCustomers();
+                Assert.Empty(d.Steps);
+            }
+            string text = System.IO.File.ReadAllText(printout);
+            Assert.Contains("Report: DebitCardPaymentTicket (default.frx)", text);
+            Assert.Contains("Report: DebitCard (default.frx)", text);
+            Assert.Contains("Report: DebitCardBill (default.frx)", text);
+            Assert.Contains("Kapora", text);
+            Assert.Contains("Simit", text);
+        }
+
+        [Fact]
         public void CashIncomeAndExpenseFromTableSelectionAreSavedAndListed()
         {
             typeof(LoginModel).GetMethod("logOut", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
