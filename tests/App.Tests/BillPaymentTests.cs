@@ -542,11 +542,13 @@ namespace App.Tests
             }
         }
     
-        [Fact]
-        public void EBillOfThePaymentIsRegisteredAndSentToTheEInvoiceService()
+        /// <summary>
+        /// Runs act with the e-bill on (Feature.EAdisyonAktifPasif), the e-invoice service's database
+        /// made and its stand-in started on port 8787; act gets the file where the stand-in writes
+        /// what it was sent.
+        /// </summary>
+        private void withEInvoiceService(Action<string> act)
         {
-            order("A14", "Çay", 15m, "Kahve", 25m);
-            int headerId = header("A14", 0);
             string repo = System.IO.Path.GetFullPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
             // The e-invoice service's database, as its installation makes it.
             foreach (string batch in System.Text.RegularExpressions.Regex.Split(System.IO.File.ReadAllText(repo + "/stubs/EFatura/vePosFatura.sql"), @"^GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline))
@@ -557,12 +559,30 @@ namespace App.Tests
             service.StandardOutput.ReadLine();
             string[] keys = { "Feature.EAdisyonAktifPasif", "Feature.EFaturaServisSaglayiciVega", "Feature.EFaturaSqlServer" };
             string[] old = keys.Select(k => DataService.getLocalSettings().getValue(k, null)).ToArray();
-            using (Dialogs d = new Dialogs())
+            using (new Dialogs())
             try
             {
                 DataService.getLocalSettings().setValue(keys[0], "1");
                 DataService.getLocalSettings().setValue(keys[1], "1");
                 DataService.getLocalSettings().setValue(keys[2], "127.0.0.1");
+                act(sent);
+            }
+            finally
+            {
+                for (int i = 0; i < keys.Length; i++) DataService.getLocalSettings().setValue(keys[i], old[i]);
+                service.Kill();
+                System.IO.File.Delete(sent);
+                closeForms();
+            }
+        }
+
+        [Fact]
+        public void EBillOfThePaymentIsRegisteredAndSentToTheEInvoiceService()
+        {
+            order("A14", "Çay", 15m, "Kahve", 25m);
+            int headerId = header("A14", 0);
+            withEInvoiceService(sent =>
+            {
                 PaymentView pay = openPayment("A14");
                 enter(pay, 0, "40");
                 click(pay, "Öde");
@@ -572,14 +592,35 @@ namespace App.Tests
                 Assert.Equal(2, DataService.getInt(fx.Db.getSqlValue("select count(*) from vePosFatura.dbo.BillDetails where BillHeadId=@par1", eBillId), 0));
                 for (int i = 0; i < 50 && System.IO.File.ReadAllText(sent) == ""; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(100); }
                 Assert.Equal("TekAdisyonGonder ebillHeadId=" + eBillId, System.IO.File.ReadAllText(sent).Trim());
-            }
-            finally
+            });
+        }
+
+        [Fact]
+        public void EBillIsRegisteredOnlyForTheSubBillThatWasPaid()
+        {
+            order("A16", "Çay", 15m, "Kahve", 25m);
+            int headerId = header("A16", 0);
+            withEInvoiceService(sent =>
             {
-                for (int i = 0; i < keys.Length; i++) DataService.getLocalSettings().setValue(keys[i], old[i]);
-                service.Kill();
-                System.IO.File.Delete(sent);
-                closeForms();
-            }
+                BillView v = openBill("A16");
+                click(v, "Yeni Alt Pusula");
+                select(grid(v, 0), "Çay");
+                click(v, "Alt Pusulaya >");
+                int subId = header("A16", 1);
+                v.Close();
+                PaymentView pay = openPayment("A16");
+                // Refused: 10 does not cover the main bill's 25.
+                enter(pay, 0, "10");
+                click(pay, "Öde");
+                ListBox subBills = allControls(pay).OfType<ListBox>().Single();
+                subBills.SelectedIndex = 0;
+                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(subBills, new object[] { EventArgs.Empty });
+                enter(pay, 0, "15");
+                click(pay, "Öde");
+                Assert.Equal(15m, payment(subId)["CashPayment"]);
+                Assert.Equal(0, DataService.getInt(fx.Db.getSqlValue("select count(*) from vePosFatura.dbo.BillHeads where IND=@par1", headerId), 0));
+                Assert.Equal(15m, DataService.getDecimal(fx.Db.getSqlValue("select Tutar from vePosFatura.dbo.BillHeads where IND=@par1", subId)));
+            });
         }
     }
 }

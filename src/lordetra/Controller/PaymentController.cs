@@ -423,6 +423,9 @@ namespace lordetra.Controller
                 }
             }
 
+            // The e-bill is that of the bill paid here, registered only when this payment closed it.
+            IBillModel paidBill = paymentMod == PaymentController.PaymentMods.SubBill ? m_activeSubBills : m_model;
+            bool paidBillWasClosed = paidBill.isClosed();
             if (paymentMod == PaymentController.PaymentMods.SubBill)
             {
                 payBill(m_activeSubBills, inInf, paymentMethodKredi, paymentMethodYemek, paymentMethodOnline,
@@ -439,12 +442,10 @@ namespace lordetra.Controller
                     bKasayaGit, bFis, form);
             }
 
-            // The e-bill is registered after the payment branches even if they returned early or
-            // showed an error.
             bEAdisyonAktif = lordetra.Model.FeatureManager.getInstance().isEAdisyonAktif();
 
             // e-Adisyon gonderme
-            if (bEAdisyonAktif == true)
+            if (bEAdisyonAktif == true && !paidBillWasClosed && paidBill.isClosed())
             {
                 if (bFis == false)
                 {
@@ -480,7 +481,7 @@ namespace lordetra.Controller
                     DataService.get().vePosFaturaCariKontrol(Int32.Parse(preCustId));                           
 
                 // A positive result is the new e-bill record id; only then is it sent.
-                int result = DataService.get().vePosEAdisyonKaydet(m_model.getHeaderId(), m_model.getTotal(), okcSeriNo, inInf.customerName, eFaturaEttnNo, preCustId);
+                int result = DataService.get().vePosEAdisyonKaydet(paidBill.getHeaderId(), paidBill.getTotal(), okcSeriNo, inInf.customerName, eFaturaEttnNo, preCustId);
                 if (result > 0)
                 {
                     eAdisyonGonder(result);
