@@ -598,17 +598,17 @@ namespace App.Tests
         [Fact]
         public void EBillIsRegisteredOnlyForTheSubBillThatWasPaid()
         {
-            order("A16", "Çay", 15m, "Kahve", 25m);
-            int headerId = header("A16", 0);
+            order("A19", "Çay", 15m, "Kahve", 25m);
+            int headerId = header("A19", 0);
             withEInvoiceService(sent =>
             {
-                BillView v = openBill("A16");
+                BillView v = openBill("A19");
                 click(v, "Yeni Alt Pusula");
                 select(grid(v, 0), "Çay");
                 click(v, "Alt Pusulaya >");
-                int subId = header("A16", 1);
+                int subId = header("A19", 1);
                 v.Close();
-                PaymentView pay = openPayment("A16");
+                PaymentView pay = openPayment("A19");
                 // Refused: 10 does not cover the main bill's 25.
                 enter(pay, 0, "10");
                 click(pay, "Öde");
