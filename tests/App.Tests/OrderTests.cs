@@ -147,6 +147,27 @@ namespace App.Tests
             }
         }
 
+        [Fact]
+        public void PeopleCountTypedWithoutEnterIsSaved()
+        {
+            try
+            {
+                OrderView order = openTable("1234", "A17");
+                NumericUpDown kisi = order.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<NumericUpDown>()).First();
+                kisi.Controls.OfType<TextBox>().Single().Text = "2";
+                click(order, "İçecek");
+                click(order, "Çay");
+                click(order, "Kaydet Çık");
+
+                Assert.Equal(2, DataService.getInt(fx.Db.getSqlValue("select Persons from BillHeader where TableNumber='A17' and BillState=0"), 0));
+                Assert.Equal(2m, DataService.getDecimal(billRows("A17").Single(r => r["ProductName"].ToString() == "KUVER")["Quantity"]));
+            }
+            finally
+            {
+                closeForms();
+            }
+        }
+
         /// <summary>
         /// Runs action, answering the message box it shows; returns the message.
         /// </summary>

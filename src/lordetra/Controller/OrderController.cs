@@ -440,6 +440,7 @@ namespace lordetra.Controller
             // whether the table is occupied, and saving the order makes it occupied.
             updatePrintFormalBillFlag();
             
+            m_model.setPeople(getView().getNPeople());
             m_model.SaveOrder();
 
 

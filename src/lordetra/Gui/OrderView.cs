@@ -398,7 +398,8 @@ namespace lordetra.Gui
 
         public int getNPeople()
         {
-            return (int)kisiNumeric.Value;
+            // The count shown: under Mono a typed count reaches Value only with Enter.
+            return DataService.getInt(kisiNumeric.Text, 0);
         }
 
         public void setBillData(DataSet dataSet)
