@@ -195,6 +195,47 @@ namespace App.Tests
         }
 
         [Fact]
+        public void EachProductTypeOfferedInTheEditorIsOneTheProgramReads()
+        {
+            int id = 0;
+            var read = new System.Collections.Generic.List<string>();
+            // The editor is a modal dialog: once shown, a new product gets each type of the list in
+            // turn and is saved ("Kaydedildi." answered by the closer), then the editor is closed.
+            Timer closer = new Timer { Interval = 100 }, editing = new Timer { Interval = 100 };
+            closer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList()) f.Close(); };
+            editing.Tick += (s, e) =>
+            {
+                ProductEditView editor = Application.OpenForms.OfType<ProductEditView>().SingleOrDefault(f => f.Visible);
+                if (editor == null) return;
+                editing.Stop();
+                ToolStrip bar = find<ToolStrip>(editor, "Tools");
+                bar.Items["barButtonItem1"].PerformClick();
+                id = DataService.getInt(fx.Db.getSqlValue("select max(Id) from Product"), 0);
+                ComboBox type = (ComboBox)editor.Controls.Find("productTypeCombo", true).Single();
+                for (int i = 0; i < type.Items.Count; i++)
+                {
+                    type.SelectedIndex = i;
+                    bar.Items["barButtonItem2"].PerformClick();
+                    read.Add(DataService.get().getProductById(id).getProductType().ToString());
+                }
+                editor.Close();
+            };
+            closer.Start();
+            editing.Start();
+            try
+            {
+                new ProductEditController().View(true);
+            }
+            finally
+            {
+                closer.Dispose();
+                editing.Dispose();
+                new ProductEditModel().DeleteProduct(DataService.get().getProductById(id));
+            }
+            Assert.Equal(new[] { "Normal", "Custom", "OransalKuver", "SabitFiyatliKuver" }, read);
+        }
+
+        [Fact]
         public void TemplatePriceIsSavedForTheProductAndTheTemplateMadeActive()
         {
             Product p = ProductEditModel.newProduct();

@@ -409,7 +409,7 @@ namespace lordetra.Gui
             this.layoutControlItem28.Text = "Özel Matrah Kodu";
             this.layoutControlItem28.TextSize = new System.Drawing.Size(110, 13);
             this.ikramComboBox.Properties.Items.AddRange(new object[] { "True", "False" });
-            this.productTypeCombo.Properties.Items.AddRange(new object[] { "Normal", "Custom", "OransalKuver", "SabitFiyatliKuver" });
+            this.productTypeCombo.Properties.Items.AddRange(new object[] { "Normal", "Joker", "OransalKuver", "Kuver" });
             this.cbIstisnaKodu.Properties.Items.AddRange(new object[] { "301 - 11/1-a Mal ihracatı", "350 - Diğerleri" });
             this.cbOzelMatrahKodu.Properties.Items.AddRange(new object[] { "801 - Milli Piyango, Spor Toto vb.", "812 - Gümüş, altın" });
             this.fiyatText2.Properties.Appearance.TextOptions.HAlignment = DevExpress.Utils.HorzAlignment.Far;
