@@ -49,6 +49,8 @@ namespace App.Tests
             public string Reason = "Müşteri vazgeçti";
             public int ReasonsAsked;
             public string InvoiceNo;
+            // What is typed into the invoice's number, customer and identity boxes, when set.
+            public string[] Typed;
             private readonly Timer timer = new Timer { Interval = 50 };
             private readonly HashSet<Form> answered = new HashSet<Form>();
 
@@ -67,7 +69,9 @@ namespace App.Tests
                         }
                         else if (f is dortarel.Gui.InvoiceView)
                         {
-                            InvoiceNo = f.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<TextBox>().First().Text;
+                            TextBox[] boxes = f.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<TextBox>().ToArray();
+                            for (int i = 0; Typed != null && i < Typed.Length; i++) boxes[i].Text = Typed[i];
+                            InvoiceNo = boxes[0].Text;
                             Button save = (Button)find(f, "Kaydet ve Yazdır");
                             press(f, save);
                         }
@@ -414,6 +418,45 @@ namespace App.Tests
             }
             finally
             {
+                closeForms();
+            }
+        }
+
+        [Fact]
+        public void RefusedInvoiceNumberWritesNothingAndTheInvoicePrintsWhatIsTypedAndSaved()
+        {
+            order("A18", "Çorba", 30m);
+            int headerId = header("A18", 0);
+            string printer = DataService.getLocalSettings().getValue("FaturaYazicisi", null);
+            DataService.getLocalSettings().setValue("FaturaYazicisi", "Resmi Fatura");
+            // Where the winspool.drv stand-in writes the invoice printer's output.
+            string printout = System.IO.Path.Combine(Environment.GetEnvironmentVariable("WINSPOOL_PRINT_DIR") ?? "Printouts", "Resmi Fatura.txt");
+            using (Dialogs d = new Dialogs())
+            try
+            {
+                PaymentView pay = openPayment("A18");
+                enter(pay, 0, "30");
+                click(pay, "Öde");
+                // No customer: the number shown is refused on saving, and nothing is written.
+                d.Typed = new[] { "GECERSIZ VERGI NO", "Ali Veli", "12345678901" };
+                click(pay, "Fatura");
+                Assert.Contains("Gecersiz fatura no:GECERSIZ VERGI NO", d.Messages);
+                Assert.Equal("", DataService.getString(payment(headerId)["InvoiceNo"]));
+                Assert.Equal("", DataService.getString(payment(headerId)["CustomerName"]));
+
+                string number = InvoiceNumbers.newNumber(false);
+                d.Typed[0] = number;
+                int from = System.IO.File.Exists(printout) ? System.IO.File.ReadAllText(printout).Length : 0;
+                click(pay, "Fatura");
+                Assert.Equal(number, payment(headerId)["InvoiceNo"]);
+                string printed = System.IO.File.ReadAllText(printout).Substring(from);
+                Assert.Contains(number, printed);
+                Assert.Contains("Ali Veli", printed);
+                Assert.Contains("12345678901", printed);
+            }
+            finally
+            {
+                DataService.getLocalSettings().setValue("FaturaYazicisi", printer);
                 closeForms();
             }
         }

@@ -55,8 +55,8 @@ namespace dortarel.Gui
         {
             try
             {
-                model.updateInvoiceInfo(invoiceNo.Text, customerName.Text, identificationNo.Text, false, false, "", "");
                 InvoiceNumbers.consume(invoiceNo.Text);
+                model.updateInvoiceInfo(invoiceNo.Text, customerName.Text, identificationNo.Text, false, false, "", "");
                 new InvoicePrintAdapter(model).Print();
                 DialogResult = DialogResult.OK;
             }

@@ -172,6 +172,11 @@ namespace lordetra.Model {
                     payment.Rows[0]["InvoiceNo"] = invoiceNo;
                     payment.Rows[0]["CustomerName"] = custName;
                     payment.Rows[0]["IdentificationNo"] = identNo;
+                    // The printout carries what is saved (the designs print FullName as the customer).
+                    DataRow header = getInvoiceData().Tables["header"].Rows[0];
+                    header["InvoiceNo"] = invoiceNo;
+                    header["CustomerName"] = header["FullName"] = custName;
+                    header["TaxNumber"] = identNo;
                     if (!eFaturaUsed) {
                         DataService.get().executeSql(@"UPDATE Payment SET InvoiceNo=@par1, CustomerName=@par3, 
                     IdentificationNo=@par4 where Id=@par2",
