@@ -26,9 +26,10 @@ RUNNER=xunit.console.exe
 set +e
 XVFB=""; [ -z "${DISPLAY:-}" ] && XVFB="xvfb-run -a"
 # The native stand-ins are built beside App.exe; the serial stand-in (a socat pseudo-terminal) needs
-# libptyserial.so preloaded (README, Stand-ins).
+# libptyserial.so preloaded (README, Stand-ins). The tests run in the Turkish culture the program is
+# written for, with local settings (Mono's registry under HOME) of their own.
 APPBIN="$(cd ../../../../src/bin/Debug && pwd)"
-LD_LIBRARY_PATH="$APPBIN" LD_PRELOAD="$APPBIN/libptyserial.so" MONO_IOMAP=all SQLSERVER_PORT="$PORT" $XVFB mono "$RUNNER" App.Tests.dll -noshadow -parallel none | tee "$DATA/tests.log"
+HOME="$DATA" LANG=tr_TR.UTF-8 LD_LIBRARY_PATH="$APPBIN" LD_PRELOAD="$APPBIN/libptyserial.so" MONO_IOMAP=all SQLSERVER_PORT="$PORT" $XVFB mono "$RUNNER" App.Tests.dll -noshadow -parallel none | tee "$DATA/tests.log"
 STATUS=${PIPESTATUS[0]}
 set -e
 SUMMARY=$(grep -oE "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" "$DATA/tests.log" | tail -1)

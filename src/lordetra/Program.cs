@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using lordetra.Controller;
 using lordetra.Data;
+using lordetra.Data.Checks;
 using lordetra.Log;
 using lordetra.Model;
 using dortarel.i18ntranslators;
@@ -32,6 +33,17 @@ namespace lordetra
 
             // Reads connectionstring.txt beside the exe, creates or upgrades the database.
             DataService.set(SqlDataFactory.createSqlData());
+
+            // The validity checks (the server's clock, the Turkish formats): a failed one ends the
+            // program after its message; a warning is shown and the start goes on.
+            CheckManager checks = new CheckManager();
+            if (!checks.IsValid())
+            {
+                MsgBox.ShowError(checks.getMessage());
+                return;
+            }
+            if (!string.IsNullOrEmpty(checks.getWarnings()))
+                MsgBox.Show(checks.getWarnings());
 
             // A register that did not start (e.g. its licence was refused) ends the program after
             // its message: nothing is sold through it.

@@ -1,8 +1,11 @@
 // Stand-in for the e-invoice service (vePosFatura) that vePosFaturaController calls over HTTP at
-// http://<Feature.EFaturaSqlServer>:8787/api/Home/...: the calls the program makes (Index,
-// TekAdisyonGonder, TekFaturaGonder) are answered from what they send, each document sent is
-// written as one line to the --out file.
+// http://<Feature.EFaturaSqlServer>:8787/api/Home/...: Index says it runs; TekAdisyonGonder sends
+// the e-bill of vePosFatura.dbo.BillHeads (read with its BillDetails from the database that --db
+// names), writes the document to the --out file and marks it sent (SENTSTATUS 0), and refuses an
+// id with no e-bill; TekFaturaGonder, which nothing in the program calls, answers from the id sent.
 // Start: dotnet EFatura.dll --host 127.0.0.1 --port 8787 --out sent.txt
+//   --db "Data Source=127.0.0.1,1433;Initial Catalog=vePosFatura;User ID=sa;Password=x;"
+using System.Data.SqlClient;
 using System.Net;
 using System.Text;
 using System.Text.Json;
@@ -13,13 +16,14 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        string host = "127.0.0.1", outFile = "sent.txt";
+        string host = "127.0.0.1", outFile = "sent.txt", db = null;
         int port = 8787;
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--host") host = args[++i];
             else if (args[i] == "--port") port = int.Parse(args[++i]);
             else if (args[i] == "--out") outFile = args[++i];
+            else if (args[i] == "--db") db = args[++i];
         }
         var listener = new HttpListener();
         listener.Prefixes.Add("http://" + host + ":" + port + "/api/Home/");
@@ -28,17 +32,17 @@ public static class Program
         while (true)
         {
             var ctx = listener.GetContext();
-            try { Answer(ctx, outFile); }
+            try { Answer(ctx, outFile, db); }
             catch (Exception e) { Console.Error.WriteLine(e); }
             finally { ctx.Response.Close(); }
         }
     }
 
     /// <summary>
-    /// Index says the service runs; TekAdisyonGonder (ebillHeadId) and TekFaturaGonder
-    /// (invoiceHeadId) send the document of that id: ResultCode 1 for a positive id, else 0.
+    /// Index says the service runs; TekAdisyonGonder (ebillHeadId) sends the e-bill of that id
+    /// (SendBill), TekFaturaGonder (invoiceHeadId) answers ResultCode 1 for a positive id, else 0.
     /// </summary>
-    static void Answer(HttpListenerContext ctx, string outFile)
+    static void Answer(HttpListenerContext ctx, string outFile, string db)
     {
         string action = ctx.Request.Url.AbsolutePath.Substring("/api/Home/".Length);
         string idName = action == "TekAdisyonGonder" ? "ebillHeadId" : action == "TekFaturaGonder" ? "invoiceHeadId" : null;
@@ -48,10 +52,12 @@ public static class Program
         else if (idName != null)
         {
             string value = ctx.Request.QueryString[idName];
-            if (int.TryParse(value, out int id) && id > 0)
+            if (idName == "ebillHeadId" && int.TryParse(value, out int billId))
+                reply = SendBill(billId, db, outFile);
+            else if (int.TryParse(value, out int id) && id > 0)
             {
                 File.AppendAllText(outFile, action + " " + idName + "=" + id + Environment.NewLine);
-                reply = new { ResultCode = 1, Message = (idName == "ebillHeadId" ? "Adisyon " : "Fatura ") + id + " gönderildi", DataJSON = (object)new { Id = id } };
+                reply = new { ResultCode = 1, Message = "Fatura " + id + " gönderildi", DataJSON = (object)new { Id = id } };
             }
             else
                 reply = new { ResultCode = 0, Message = idName + " geçersiz: " + value, DataJSON = (object)null };
@@ -65,5 +71,43 @@ public static class Program
         byte[] body = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(reply));
         ctx.Response.ContentType = "application/json; charset=utf-8";
         ctx.Response.OutputStream.Write(body, 0, body.Length);
+    }
+
+    /// <summary>
+    /// The e-bill Id of vePosFatura.dbo.BillHeads with its BillDetails: number, date, table,
+    /// customer with VKN/TCKN, each line's name, quantity and amount, and the total go to the out
+    /// file, and the e-bill is marked sent (SENTSTATUS 0). An id with no e-bill gets ResultCode 0.
+    /// </summary>
+    static object SendBill(int id, string db, string outFile)
+    {
+        using var con = new SqlConnection(db);
+        con.Open();
+        var doc = new StringBuilder("TekAdisyonGonder ebillHeadId=" + id + Environment.NewLine);
+        string total;
+        using (var head = new SqlCommand("SELECT Evrakno, Tarih, SaticiMasaNo, FirmaAdi, VKN, TCKN, Tutar FROM BillHeads WHERE Id=@id", con))
+        {
+            head.Parameters.AddWithValue("@id", id);
+            using var r = head.ExecuteReader();
+            if (!r.Read())
+                return new { ResultCode = 0, Message = "Adisyon " + id + " bulunamadı", DataJSON = (object)null };
+            doc.AppendLine("Evrakno: " + r["Evrakno"] + " Tarih: " + (r["Tarih"] as DateTime?)?.ToString("yyyy-MM-dd HH:mm") + " Masa: " + r["SaticiMasaNo"]);
+            doc.AppendLine("Müşteri: " + r["FirmaAdi"] + " VKN: " + r["VKN"] + " TCKN: " + r["TCKN"]);
+            total = "Toplam: " + (r["Tutar"] as decimal?)?.ToString("0.00");
+        }
+        using (var details = new SqlCommand("SELECT Malincinsi, Miktar, Tutar FROM BillDetails WHERE BillHeadId=@id ORDER BY Id", con))
+        {
+            details.Parameters.AddWithValue("@id", id);
+            using var r = details.ExecuteReader();
+            while (r.Read())
+                doc.AppendLine("  " + r["Malincinsi"] + " " + (r["Miktar"] as decimal?)?.ToString("0.###") + " " + (r["Tutar"] as decimal?)?.ToString("0.00"));
+        }
+        doc.AppendLine(total);
+        using (var sent = new SqlCommand("UPDATE BillHeads SET SENTSTATUS=0 WHERE Id=@id", con))
+        {
+            sent.Parameters.AddWithValue("@id", id);
+            sent.ExecuteNonQuery();
+        }
+        File.AppendAllText(outFile, doc.ToString());
+        return new { ResultCode = 1, Message = "Adisyon " + id + " gönderildi", DataJSON = (object)new { Id = id } };
     }
 }

@@ -1,6 +1,6 @@
 -- The e-invoice service's own database (vePosFatura), which the service's installation makes on
 -- the SQL Server: the tables and columns the program reads and writes there (SqlData
--- vePosEAdisyon*, vePosFaturaCariKontrol, getEFaturaFirma, InvoiceModel).
+-- vePosEAdisyon*, vePosFaturaCariKontrol, getEFaturaFirma, getBillHeaders, InvoiceModel).
 IF NOT EXISTS (SELECT 1 FROM sys.databases WHERE [name] = 'vePosFatura')
 CREATE DATABASE vePosFatura
 GO
@@ -92,6 +92,15 @@ CREATE TABLE vePosFatura.dbo.BillDetails (
     [StokOzelKod8] nvarchar(100) NULL,
     [StokOzelKod9] nvarchar(100) NULL,
     [StokOzelKod10] nvarchar(100) NULL
+)
+GO
+
+IF OBJECT_ID('vePosFatura.dbo.InvoiceHeads') IS NULL
+CREATE TABLE vePosFatura.dbo.InvoiceHeads (
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [IND] int NULL,
+    [InvoiceType] int NULL,
+    [STATUS] int NULL
 )
 GO
 

@@ -97,8 +97,8 @@ namespace App.Tests
             {
                 var bomModel = new BomBomModel();
                 bomModel.CreateBom(new List<BomBom> {
-                    new BomBom { MALINCINSI = "Un", Quantity = "0.2", BIRIMADI = "KG", STOKID = 101 },
-                    new BomBom { MALINCINSI = "Peynir", Quantity = "0.1", BIRIMADI = "KG", STOKID = 102 } }, productId, productName);
+                    new BomBom { MALINCINSI = "Un", Quantity = "0,2", BIRIMADI = "KG", STOKID = 101 },
+                    new BomBom { MALINCINSI = "Peynir", Quantity = "0,1", BIRIMADI = "KG", STOKID = 102 } }, productId, productName);
                 List<BomBom> recipe = bomModel.GetBom(productId, productName);
                 Assert.Equal(new[] { "Peynir", "Un" }, recipe.Select(r => r.MALINCINSI).OrderBy(n => n).ToArray());
                 Assert.Equal(0.2m, decimal.Parse(recipe.Single(r => r.STOKID == 101).Quantity));

@@ -253,7 +253,7 @@ namespace App.Tests
                 enter(pay, 4, "5");
                 enter(pay, 0, "35");
                 enter(pay, 1, "25");
-                Assert.Equal("0.00", text(pay, "0.00"));
+                Assert.Equal("0,00", text(pay, "0,00"));
                 click(pay, "Öde");
 
                 Assert.Empty(d.Messages);
@@ -300,16 +300,16 @@ namespace App.Tests
             {
                 BillView v = openBill("A2");
                 Assert.Equal(2, grid(v, 0).Rows.Count);
-                Assert.Equal("Toplam: 40.00", text(v, "Toplam"));
+                Assert.Equal("Toplam: 40,00", text(v, "Toplam"));
                 click(v, "Yeni Alt Pusula");
                 select(grid(v, 0), "Çay");
                 click(v, "Alt Pusulaya >");
-                Assert.Equal("Alt Pusula: 15.00", text(v, "Alt Pusula"));
-                Assert.Equal("Toplam: 25.00", text(v, "Toplam"));
+                Assert.Equal("Alt Pusula: 15,00", text(v, "Alt Pusula"));
+                Assert.Equal("Toplam: 25,00", text(v, "Toplam"));
                 int subId = header("A2", 1);
 
                 click(v, "Alt Pusula Öde");
-                Assert.Equal(new[] { "15.00 nakit  ile tahsil edildi." }, d.Messages);
+                Assert.Equal(new[] { "15,00 nakit  ile tahsil edildi." }, d.Messages);
                 Assert.Equal(15m, payment(subId)["CashPayment"]);
                 Assert.Equal(0, header("A2", 1));
                 Assert.Equal(25m, bill("A2").getTotal());
@@ -332,7 +332,7 @@ namespace App.Tests
                 click(v, "İkram");
                 select(grid(v, 0), "Su");
                 click(v, "1 Adet Zayi");
-                Assert.Equal("Toplam: 0.02", text(v, "Toplam"));
+                Assert.Equal("Toplam: 0,02", text(v, "Toplam"));
                 DataRow[] rows = bill("A10").getData(false).Tables[0].Select();
                 Assert.Contains(rows, r => (string)r["ProductName"] == "Kahve" && (bool)r["Ikram"] && (decimal)r["Price"] == 0.01m);
                 Assert.Contains(rows, r => (string)r["ProductName"] == "Su" && (bool)r["Zayi"] && (decimal)r["Quantity"] == 1m);
@@ -356,7 +356,7 @@ namespace App.Tests
                 select(grid(v, 0), "Tost");
                 click(v, "İptal");
                 Assert.Equal(1, d.ReasonsAsked);
-                Assert.Equal("Toplam: 15.00", text(v, "Toplam"));
+                Assert.Equal("Toplam: 15,00", text(v, "Toplam"));
                 Assert.Equal("Müşteri vazgeçti", fx.Db.getSqlValue("select DeleteReason from DeletedBill where ProductName='Tost' and TableNumber='A11'"));
                 Assert.Equal(1, DataService.getInt(fx.Db.getSqlValue("select count(*) from PrintJob where JobType=3"), 0));
             }
@@ -387,7 +387,7 @@ namespace App.Tests
                 click(picker(), "A4");
                 Assert.Equal(headerId, header("A4", 0));
                 Assert.Equal(0, header("A3", 0));
-                Assert.Equal(new[] { "A3 masasından 15.00  tutarında bir alt pusula, A6 nolu masaya aktarıldı.", "A3 masasına ait siparişler A4 masasına aktarıldı." }, d.Messages);
+                Assert.Equal(new[] { "A3 masasından 15,00  tutarında bir alt pusula, A6 nolu masaya aktarıldı.", "A3 masasına ait siparişler A4 masasına aktarıldı." }, d.Messages);
             }
             finally
             {
@@ -576,7 +576,7 @@ namespace App.Tests
                 click(o, "Adisyon");
                 BillView v = shown<BillView>();
                 Assert.Equal("Omlet", ((DataRowView)grid(v, 0).Rows[0].DataBoundItem).Row["ProductName"]);
-                Assert.Equal("Toplam: 45.00", text(v, "Toplam"));
+                Assert.Equal("Toplam: 45,00", text(v, "Toplam"));
             }
             finally
             {
@@ -597,8 +597,9 @@ namespace App.Tests
             foreach (string batch in System.Text.RegularExpressions.Regex.Split(System.IO.File.ReadAllText(repo + "/stubs/EFatura/vePosFatura.sql"), @"^GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline))
                 if (batch.Trim().Length > 0) fx.Db.executeSql(batch);
             string sent = System.IO.Path.GetTempFileName();
+            string db = new System.Data.SqlClient.SqlConnectionStringBuilder(fx.ConnectionString) { InitialCatalog = "vePosFatura" }.ConnectionString;
             var service = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet",
-                "\"" + repo + "/stubs/EFatura/bin/Release/net10.0/EFatura.dll\" --host 127.0.0.1 --port 8787 --out \"" + sent + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+                "\"" + repo + "/stubs/EFatura/bin/Release/net10.0/EFatura.dll\" --host 127.0.0.1 --port 8787 --out \"" + sent + "\" --db \"" + db + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
             service.StandardOutput.ReadLine();
             string[] keys = { "Feature.EAdisyonAktifPasif", "Feature.EFaturaServisSaglayiciVega", "Feature.EFaturaSqlServer" };
             string[] old = keys.Select(k => DataService.getLocalSettings().getValue(k, null)).ToArray();
@@ -634,7 +635,15 @@ namespace App.Tests
                 Assert.Equal(40m, DataService.getDecimal(fx.Db.getSqlValue("select Tutar from vePosFatura.dbo.BillHeads where Id=@par1", eBillId)));
                 Assert.Equal(2, DataService.getInt(fx.Db.getSqlValue("select count(*) from vePosFatura.dbo.BillDetails where BillHeadId=@par1", eBillId), 0));
                 for (int i = 0; i < 50 && System.IO.File.ReadAllText(sent) == ""; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(100); }
-                Assert.Equal("TekAdisyonGonder ebillHeadId=" + eBillId, System.IO.File.ReadAllText(sent).Trim());
+                string[] document = System.IO.File.ReadAllLines(sent);
+                Assert.Equal("TekAdisyonGonder ebillHeadId=" + eBillId, document[0]);
+                Assert.EndsWith("Masa: A14", document[1]);
+                Assert.Equal(new[] { "Çay", "Kahve" }, document.Skip(3).Take(2).Select(l => l.Trim().Split(' ')[0]));
+                Assert.Equal("Toplam: 40.00", document.Last());
+                // The bill list shows it sent; an id with no e-bill is refused.
+                DataRow listed = new BillBrowserModel().getBills(DateTime.Today, DateTime.Now.AddMinutes(1)).Tables[0].Select("Id=" + headerId)[0];
+                Assert.Equal("Gönderildi", listed["AdisyonStatusDurum"]);
+                Assert.Equal(0, System.Threading.Tasks.Task.Run(() => new vePosFaturaController().eAdisyonGonder(eBillId + 1000)).Result);
             });
         }
 

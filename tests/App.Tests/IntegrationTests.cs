@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using dortarel.Model.Integration;
 using dortarel.server;
 using lordetra;
@@ -165,17 +164,12 @@ namespace App.Tests
 
         void Service(string mode, params string[] flags)
         {
-            // The service runs where dates read day.month.year, as its date parsing expects.
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("tr-TR");
             try
             {
                 IntegrationService.Run(new[] { "entegrasyon", mode, today, tomorrow }.Concat(flags).Concat(new[] { "checkBatchTransfer", integrationConnection }).ToArray());
             }
             finally
             {
-                Thread.CurrentThread.CurrentCulture = culture;
-                CultureInfo.DefaultThreadCurrentCulture = null;
                 DataService.set(fx.Db);
             }
         }
@@ -238,12 +232,16 @@ namespace App.Tests
             {
                 Service("lsite");
                 Service("gonder", "checkBachTransfer");
+                // No mode, one date, a date not written yyyy-MM-dd.
+                IntegrationService.Run(new[] { "entegrasyon" });
+                IntegrationService.Run(new[] { "entegrasyon", "gonder", today });
+                IntegrationService.Run(new[] { "entegrasyon", "gonder", today, DateTime.Today.ToString("dd.MM.yyyy") });
             }
             finally
             {
                 Console.SetOut(console);
             }
-            Assert.Equal(2, Regex.Matches(output.ToString(), "Kullanım: App.exe entegrasyon gonder[|]iptal[|]liste").Count);
+            Assert.Equal(5, Regex.Matches(output.ToString(), "Kullanım: App.exe entegrasyon gonder[|]iptal[|]liste").Count);
             Assert.Equal(0, Sent());
         }
 
@@ -304,7 +302,7 @@ namespace App.Tests
             DataService.set(pos);
             int productId = DataService.getInt(pos.getSqlValue("select Id from Product where ProductName=N'Adana Kebap'"), 0);
             new dortarel.Model.BomBom.BomBomModel().CreateBom(new System.Collections.Generic.List<dortarel.Model.BomBom.BomBom> {
-                new dortarel.Model.BomBom.BomBom { MALINCINSI = "Kıyma", Quantity = "0.2", BIRIMADI = "KG", STOKID = meat } }, productId, "Adana Kebap");
+                new dortarel.Model.BomBom.BomBom { MALINCINSI = "Kıyma", Quantity = "0,2", BIRIMADI = "KG", STOKID = meat } }, productId, "Adana Kebap");
             var count = new dortarel.Model.Count.SayimModel();
             foreach (DateTime day in new[] { DateTime.Today.AddDays(-2), DateTime.Now })
             {

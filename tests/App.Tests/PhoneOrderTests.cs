@@ -247,6 +247,24 @@ namespace App.Tests
         }
 
         [Fact]
+        public void DelivererSavedInTheListIsOfferedForAssignment()
+        {
+            try
+            {
+                PhoneOrderView list = openList();
+                ((DataTable)field<DataGridView>(list, "paketciGrid").DataSource).Rows.Add(0, "Veli");
+                click(list, "Paketçileri Kaydet");
+                Assert.Contains("Veli", field<ComboBox>(list, "paketciCombo").Items.Cast<string>());
+                Assert.Equal(1, DataService.getInt(fx.Db.getSqlValue("select count(*) from Deliverer where Name=@par1", "Veli"), 0));
+            }
+            finally
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
+            }
+            throwFailure();
+        }
+
+        [Fact]
         public void CollectingFromTheDelivererTotalsCashAndCard()
         {
             try

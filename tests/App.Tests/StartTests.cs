@@ -76,6 +76,9 @@ namespace App.Tests
         /// </summary>
         private void runMain(Func<bool> step)
         {
+            // A quit that an earlier test's Application.Exit left posted is taken first: a new
+            // process has none, and it would end the first message box at once.
+            Application.DoEvents();
             DateTime end = DateTime.Now.AddSeconds(30);
             using (Timer t = new Timer { Interval = 200 })
             {
@@ -115,16 +118,11 @@ namespace App.Tests
             object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             KeyValueConfigurationCollection settings = ((Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
             settings.Add("Vera", "1");
-            string message = null;
-            bool wentOn = false;
+            bool wentOn;
+            string message;
             try
             {
-                runMain(() =>
-                {
-                    message = message ?? closeMessage();
-                    wentOn = Application.OpenForms.OfType<LoginView>().Any(f => f.Visible);
-                    return wentOn;
-                });
+                message = startMessage(out wentOn);
             }
             finally
             {
@@ -132,6 +130,43 @@ namespace App.Tests
                 CashReg.setCr(null);
             }
             Assert.StartsWith("ÖKC Lisans:", message);
+            Assert.False(wentOn);
+        }
+
+        /// <summary>
+        /// Runs Main until the login shows; returns the first message box's text, and whether the
+        /// start went on to the login.
+        /// </summary>
+        private string startMessage(out bool wentOn)
+        {
+            string message = null;
+            bool login = false;
+            runMain(() =>
+            {
+                message = message ?? closeMessage();
+                login = Application.OpenForms.OfType<LoginView>().Any(f => f.Visible);
+                return login;
+            });
+            wentOn = login;
+            return message;
+        }
+
+        [Fact]
+        public void StartInAnotherCultureShowsTheFormatsMessageAndEnds()
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            bool wentOn;
+            string message;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+                message = startMessage(out wentOn);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.StartsWith("1- Uluslararası seçenekleriniz doğru ayarlanmamış.", message);
             Assert.False(wentOn);
         }
 

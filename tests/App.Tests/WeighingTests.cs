@@ -93,11 +93,9 @@ namespace App.Tests
         public void AWeighedProductTakesTheWeightOfAModel7ScaleOverTcp()
         {
             // Model 7 gives the weight in the culture's decimal separator, as on a Turkish system.
-            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
             var scale = start(Path.Combine(appBin(), "posdevice"), "scale 7 1.250 0 1001");
             try
             {
-                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("tr-TR");
                 System.Threading.Thread.Sleep(300);
                 List<string> shown;
                 decimal q = weigh(new Dictionary<string, string> { { "WeMachType", "7" }, { "WeMachIPAdresiKullan", "1" }, { "WeMachOtomatikDara", "0" } }, out shown);
@@ -106,21 +104,20 @@ namespace App.Tests
             }
             finally
             {
-                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
                 if (!scale.HasExited) scale.Kill();
             }
         }
 
         [Fact]
-        public void AModel13ScaleOverTcpIsTaredAndGivesTheNetWeight()
+        public void AModel4ScaleOverTcpIsTaredAndGivesTheNetWeight()
         {
             // 1.250 kg in a 0.150 kg dish: the tare (WeMachOtomatikDara) leaves 1.250.
-            var scale = start(Path.Combine(appBin(), "posdevice"), "scale 13 1.250 0.150 1001");
+            var scale = start(Path.Combine(appBin(), "posdevice"), "scale 4 1.250 0.150 1001");
             try
             {
                 System.Threading.Thread.Sleep(300);
                 List<string> shown;
-                decimal q = weigh(new Dictionary<string, string> { { "WeMachIPAdresiKullan", "1" }, { "WeMachOtomatikDara", "1" } }, out shown);
+                decimal q = weigh(new Dictionary<string, string> { { "WeMachType", "4" }, { "WeMachIPAdresiKullan", "1" }, { "WeMachOtomatikDara", "1" } }, out shown);
                 Assert.Empty(shown);
                 Assert.Equal(1.250m, q);
             }
@@ -131,16 +128,16 @@ namespace App.Tests
         }
 
         [Fact]
-        public void AModel13ScaleOnTheSerialPortIsTaredAndGivesTheNetWeight()
+        public void AModel5ScaleOnTheSerialPortIsTaredAndGivesTheNetWeight()
         {
             // The scale on the serial stand-in (a socat pseudo-terminal), 1.250 kg in a 0.150 kg dish.
             string tty = Path.Combine(Path.GetTempPath(), "ttyW" + Guid.NewGuid().ToString("N").Substring(0, 6));
-            var scale = start("socat", "pty,link=" + tty + ",raw,echo=0 EXEC:\"" + Path.Combine(appBin(), "posdevice") + " scale 13 1.250 0.150\"");
+            var scale = start("socat", "pty,link=" + tty + ",raw,echo=0 EXEC:\"" + Path.Combine(appBin(), "posdevice") + " scale 5 1.250 0.150\"");
             try
             {
                 for (int i = 0; i < 50 && !File.Exists(tty); i++) System.Threading.Thread.Sleep(100);
                 List<string> shown;
-                decimal q = weigh(new Dictionary<string, string> { { "WeMachPort", tty }, { "WeMachIPAdresiKullan", "0" }, { "WeMachOtomatikDara", "1" } }, out shown);
+                decimal q = weigh(new Dictionary<string, string> { { "WeMachType", "5" }, { "WeMachPort", tty }, { "WeMachIPAdresiKullan", "0" }, { "WeMachOtomatikDara", "1" } }, out shown);
                 Assert.Empty(shown);
                 Assert.Equal(1.250m, q);
             }

@@ -30,14 +30,15 @@ namespace dortarel.Model.Integration
         /// </summary>
         public static void Run(string[] args)
         {
-            string mode = args[1];
-            if (!new[] { "gonder", "iptal", "liste" }.Contains(mode) || args.Skip(4).Any(a => !a.Contains("=") && !new[] { "isOkcClosed", "isCountChecked", "checkCommonCustomer", "checkBatchTransfer" }.Contains(a)))
+            string mode = args.Length > 1 ? args[1] : null;
+            DateTime start, end;
+            if (args.Length < 4 || !new[] { "gonder", "iptal", "liste" }.Contains(mode) || args.Skip(4).Any(a => !a.Contains("=") && !new[] { "isOkcClosed", "isCountChecked", "checkCommonCustomer", "checkBatchTransfer" }.Contains(a))
+                || !DateTime.TryParseExact(args[2], "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out start)
+                || !DateTime.TryParseExact(args[3], "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out end))
             {
                 Console.WriteLine("Kullanım: App.exe entegrasyon gonder|iptal|liste yyyy-MM-dd yyyy-MM-dd [isOkcClosed] [isCountChecked] [checkCommonCustomer] [checkBatchTransfer] [\"Data Source=..;Initial Catalog=..;User ID=..;Password=..;\"]");
                 return;
             }
-            DateTime start = DateTime.ParseExact(args[2], "yyyy-MM-dd", CultureInfo.InvariantCulture);
-            DateTime end = DateTime.ParseExact(args[3], "yyyy-MM-dd", CultureInfo.InvariantCulture);
             Func<string, bool> flag = name => args.Skip(4).Contains(name);
             ConnectionStringEditor.Answer = args.Skip(4).FirstOrDefault(a => a.Contains("="));
 

@@ -70,7 +70,7 @@ namespace lordetra.Gui.PhoneOrder
             TableSelectionView.addButton(altPanel, "Paketçi Ata", paketciAtaButton_Click);
             TableSelectionView.addButton(altPanel, "Tahsilat", (s, e) => { if (NavigateToCollect != null) NavigateToCollect(this, EventArgs.Empty); });
             TableSelectionView.addButton(altPanel, "Otomatik Tahsilat", (s, e) => { if (NavigateToCollect_Authomatic != null) NavigateToCollect_Authomatic(this, EventArgs.Empty); });
-            TableSelectionView.addButton(altPanel, "Paketçileri Kaydet", (s, e) => { paketciGrid.EndEdit(); if (DoSaveDeliverersData != null) DoSaveDeliverersData(this, EventArgs.Empty); });
+            TableSelectionView.addButton(altPanel, "Paketçileri Kaydet", (s, e) => { paketciGrid.EndEdit(); if (DoSaveDeliverersData != null) DoSaveDeliverersData(this, EventArgs.Empty); paketcileriListele(); });
 
             siparisGrid.Dock = DockStyle.Fill;
             siparisGrid.ReadOnly = true;
@@ -131,8 +131,14 @@ namespace lordetra.Gui.PhoneOrder
         public void setDeliverersData(DataSet dataSet)
         {
             paketciGrid.DataSource = dataSet.Tables[0];
+            paketcileriListele();
+        }
+
+        // The box beside "Paketçi Ata" offers the deliverers of the list beside it as saved.
+        private void paketcileriListele()
+        {
             paketciCombo.Items.Clear();
-            foreach (DataRow row in dataSet.Tables[0].Rows)
+            foreach (DataRow row in ((DataTable)paketciGrid.DataSource).Rows)
                 paketciCombo.Items.Add(row["Name"].ToString());
         }
 
