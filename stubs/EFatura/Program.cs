@@ -82,11 +82,16 @@ public static class Program
     {
         using var con = new SqlConnection(db);
         con.Open();
+        SqlCommand command(string sql)
+        {
+            var c = new SqlCommand(sql, con);
+            c.Parameters.AddWithValue("@id", id);
+            return c;
+        }
         var doc = new StringBuilder("TekAdisyonGonder ebillHeadId=" + id + Environment.NewLine);
         string total;
-        using (var head = new SqlCommand("SELECT Evrakno, Tarih, SaticiMasaNo, FirmaAdi, VKN, TCKN, Tutar FROM BillHeads WHERE Id=@id", con))
+        using (var head = command("SELECT Evrakno, Tarih, SaticiMasaNo, FirmaAdi, VKN, TCKN, Tutar FROM BillHeads WHERE Id=@id"))
         {
-            head.Parameters.AddWithValue("@id", id);
             using var r = head.ExecuteReader();
             if (!r.Read())
                 return new { ResultCode = 0, Message = "Adisyon " + id + " bulunamadı", DataJSON = (object)null };
@@ -94,19 +99,15 @@ public static class Program
             doc.AppendLine("Müşteri: " + r["FirmaAdi"] + " VKN: " + r["VKN"] + " TCKN: " + r["TCKN"]);
             total = "Toplam: " + (r["Tutar"] as decimal?)?.ToString("0.00");
         }
-        using (var details = new SqlCommand("SELECT Malincinsi, Miktar, Tutar FROM BillDetails WHERE BillHeadId=@id ORDER BY Id", con))
+        using (var details = command("SELECT Malincinsi, Miktar, Tutar FROM BillDetails WHERE BillHeadId=@id ORDER BY Id"))
         {
-            details.Parameters.AddWithValue("@id", id);
             using var r = details.ExecuteReader();
             while (r.Read())
                 doc.AppendLine("  " + r["Malincinsi"] + " " + (r["Miktar"] as decimal?)?.ToString("0.###") + " " + (r["Tutar"] as decimal?)?.ToString("0.00"));
         }
         doc.AppendLine(total);
-        using (var sent = new SqlCommand("UPDATE BillHeads SET SENTSTATUS=0 WHERE Id=@id", con))
-        {
-            sent.Parameters.AddWithValue("@id", id);
+        using (var sent = command("UPDATE BillHeads SET SENTSTATUS=0 WHERE Id=@id"))
             sent.ExecuteNonQuery();
-        }
         File.AppendAllText(outFile, doc.ToString());
         return new { ResultCode = 1, Message = "Adisyon " + id + " gönderildi", DataJSON = (object)new { Id = id } };
     }
