@@ -5,6 +5,7 @@ using lordetra.Controller;
 using lordetra.Controller.PhoneOrder;
 using lordetra.Data;
 using lordetra.Log;
+using lordetra.Model;
 using lordetra.Model.PhoneOrder;
 using dortarel.Gui;
 using dortarel.i18ntranslators;
@@ -34,6 +35,8 @@ namespace lordetra
             LogManager.register(new TextLog(TextLog.getLogFileNameFor("PaketServisi")));
             RegUtil.regAll();
             DataService.set(SqlDataFactory.createSqlData());
+            // An exception that leaves a screen's event handler is the program's message to the user.
+            Application.ThreadException += (s, e) => MsgBox.ShowError(e.Exception);
 
             // The list needs a user (permissions, the user on deleted lines): it opens after the login.
             LoginController login = new LoginController();

@@ -44,9 +44,12 @@ namespace App.Tests
         /// <summary>
         /// The order screen asks the quantity of a product marked weighed with the scale set up by
         /// the settings; Tamam is pressed once the scale has read 1.250 (or after 4 s).
-        /// Returns the quantity and the message boxes shown.
+        /// Returns the quantity and the message boxes shown; the scale window's text as Tamam is
+        /// pressed is kept in windowText.
         /// </summary>
-        private decimal weigh(Dictionary<string, string> settings, out List<string> shown)
+        private string windowText;
+
+        private decimal weigh(Dictionary<string, string> settings, out List<string> shown, decimal price = 20m)
         {
             string product = "Tartılı " + Guid.NewGuid().ToString("N").Substring(0, 6);
             settings["WeMachType"] = settings.ContainsKey("WeMachType") ? settings["WeMachType"] : "13";
@@ -73,11 +76,13 @@ namespace App.Tests
                         if (terazi != null && (WeighingHelper.TeraziAgirlik.Trim().Replace(',', '.') == "1.250" || watch.ElapsedMilliseconds > 4000))
                         {
                             System.Threading.Thread.Sleep(300);
+                            Application.DoEvents();
+                            windowText = terazi.Controls.OfType<Label>().Single().Text;
                             terazi.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<Button>()).First(b => b.Text == "Tamam").PerformClick();
                         }
                     };
                     timer.Start();
-                    q = view.getAddingQuantity(product, 20m);
+                    q = view.getAddingQuantity(product, price);
                 }
             }
             finally
@@ -101,6 +106,26 @@ namespace App.Tests
                 decimal q = weigh(new Dictionary<string, string> { { "WeMachType", "7" }, { "WeMachIPAdresiKullan", "1" }, { "WeMachOtomatikDara", "0" } }, out shown);
                 Assert.Empty(shown);
                 Assert.Equal(1.250m, q);
+            }
+            finally
+            {
+                if (!scale.HasExited) scale.Kill();
+            }
+        }
+
+        [Fact]
+        public void AModel13ScaleOverTcpGivesTheQuantityAndThePriceOfTheAmount()
+        {
+            // Model 13 keeps the scale's dot: 1.250 kg at 240,00 a kg is 1,25 and 300,00.
+            var scale = start(Path.Combine(appBin(), "posdevice"), "scale 13 1.250 0 1001");
+            try
+            {
+                System.Threading.Thread.Sleep(300);
+                List<string> shown;
+                decimal q = weigh(new Dictionary<string, string> { { "WeMachType", "13" }, { "WeMachIPAdresiKullan", "1" }, { "WeMachOtomatikDara", "0" } }, out shown, 240m);
+                Assert.Empty(shown);
+                Assert.Equal(1.25m, q);
+                Assert.Equal("1.250 kg" + Environment.NewLine + "300,00", windowText.Trim());
             }
             finally
             {

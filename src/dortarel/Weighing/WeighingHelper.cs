@@ -509,8 +509,8 @@ namespace dortarel.Weighing
             {
                 decimal res;
                 // Parsed with tr-TR so the comma is the decimal separator; a dotted weight such as
-                // "1.235" from models 12 and 13 is read under tr-TR grouping rules.
-                if (decimal.TryParse(TeraziAgirlik, System.Globalization.NumberStyles.Any, new System.Globalization.CultureInfo("tr-TR"), out res))
+                // "1.235" from models 12 and 13 or over TCP is read with its dot as the comma.
+                if (decimal.TryParse(TeraziAgirlik.Replace('.', ','), System.Globalization.NumberStyles.Any, new System.Globalization.CultureInfo("tr-TR"), out res))
                 {
                     rslt = Math.Round(res * SatisFiyati * 100) / 100;
                     rslt = decimal.Round(rslt, 2, MidpointRounding.AwayFromZero);
@@ -735,10 +735,10 @@ namespace dortarel.Weighing
                 sr1.Close();
             }
             
-            // Model 13 keeps a dot; the other models are converted with a comma, so the result
-            // depends on the current culture's decimal separator.
+            // Model 13 keeps a dot and is read with it; the other models are converted with a
+            // comma, so their result depends on the current culture's decimal separator.
             if (teraziModeli == 13)
-                miktar = miktar > 0 ? miktar : Convert.ToDecimal(TeraziAgirlik.Replace(',', '.'));
+                miktar = miktar > 0 ? miktar : Convert.ToDecimal(TeraziAgirlik.Replace(',', '.'), CultureInfo.InvariantCulture);
             else
                 miktar = miktar > 0 ? miktar : Convert.ToDecimal(TeraziAgirlik.Replace('.', ','));
 

@@ -385,7 +385,12 @@ namespace lordetra.Gui
                 form.StartPosition = FormStartPosition.CenterParent;
                 form.ClientSize = new Size(360, 160);
                 timer.Interval = 200;
-                timer.Tick += (s, e) => agirlik.Text = dortarel.Weighing.WeighingHelper.TeraziAgirlik + " kg";
+                // The weight read and the price of that amount at the product's price (KgFiyat).
+                timer.Tick += (s, e) =>
+                {
+                    dortarel.Weighing.WeighingHelper.SetKgToplamTutar();
+                    agirlik.Text = dortarel.Weighing.WeighingHelper.TeraziAgirlik + " kg" + Environment.NewLine + dortarel.Weighing.WeighingHelper.KgFiyat.ToString("N2");
+                };
                 dortarel.Weighing.WeighingHelper.SatisFiyati = price;
                 // Over TCP Init keeps reading the scale until Tamam or İptal closes the connection.
                 form.Shown += (s, e) => { timer.Start(); dortarel.Weighing.WeighingHelper.Init(); };
