@@ -252,10 +252,18 @@ namespace App.Tests
             try
             {
                 PhoneOrderView list = openList();
-                ((DataTable)field<DataGridView>(list, "paketciGrid").DataSource).Rows.Add(0, "Veli");
-                click(list, "Paketçileri Kaydet");
-                Assert.Contains("Veli", field<ComboBox>(list, "paketciCombo").Items.Cast<string>());
-                Assert.Equal(1, DataService.getInt(fx.Db.getSqlValue("select count(*) from Deliverer where Name=@par1", "Veli"), 0));
+                DataGridView grid = field<DataGridView>(list, "paketciGrid");
+                // Each name is typed into the list's new row, then saved.
+                foreach (string name in new[] { "Veli", "Can" })
+                {
+                    grid.CurrentCell = grid.Rows[grid.NewRowIndex].Cells[0];
+                    grid.BeginEdit(true);
+                    grid.EditingControl.Text = name;
+                    click(list, "Paketçileri Kaydet");
+                    Assert.Contains(name, field<ComboBox>(list, "paketciCombo").Items.Cast<string>());
+                    Assert.Equal(1, DataService.getInt(fx.Db.getSqlValue("select count(*) from Deliverer where Name=@par1", name), 0));
+                }
+                Assert.Equal(0, DataService.getInt(fx.Db.getSqlValue("select count(*) from Deliverer where Name is null"), 0));
             }
             finally
             {

@@ -19,6 +19,7 @@ namespace lordetra.Gui.PhoneOrder
         private DataGridView siparisGrid;
         private ComboBox paketciCombo;
         private DataGridView paketciGrid;
+        private DataTable paketciler;
         private bool tarihAyarlaniyor;
 
         public event EventHandler NavigateToCollect;
@@ -70,7 +71,7 @@ namespace lordetra.Gui.PhoneOrder
             TableSelectionView.addButton(altPanel, "Paketçi Ata", paketciAtaButton_Click);
             TableSelectionView.addButton(altPanel, "Tahsilat", (s, e) => { if (NavigateToCollect != null) NavigateToCollect(this, EventArgs.Empty); });
             TableSelectionView.addButton(altPanel, "Otomatik Tahsilat", (s, e) => { if (NavigateToCollect_Authomatic != null) NavigateToCollect_Authomatic(this, EventArgs.Empty); });
-            TableSelectionView.addButton(altPanel, "Paketçileri Kaydet", (s, e) => { paketciGrid.EndEdit(); if (DoSaveDeliverersData != null) DoSaveDeliverersData(this, EventArgs.Empty); paketcileriListele(); });
+            TableSelectionView.addButton(altPanel, "Paketçileri Kaydet", (s, e) => { paketciGrid.EndEdit(); paketcileriAktar(); if (DoSaveDeliverersData != null) DoSaveDeliverersData(this, EventArgs.Empty); paketcileriListele(); });
 
             siparisGrid.Dock = DockStyle.Fill;
             siparisGrid.ReadOnly = true;
@@ -80,6 +81,10 @@ namespace lordetra.Gui.PhoneOrder
             siparisGrid.CellDoubleClick += (s, e) => raise(NavigateToEditPhoneOrder);
             paketciGrid.Dock = DockStyle.Right;
             paketciGrid.Width = 200;
+            // The grid keeps its own rows, each holding its deliverer's row (Tag): Mono's grid bound
+            // to the table adds two rows for its new row and leaves the typed one pending.
+            paketciGrid.Columns.Add("Name", "Paketçi");
+            paketciGrid.UserDeletingRow += (s, e) => { if (e.Row.Tag != null) ((DataRow)e.Row.Tag).Delete(); };
 
             Controls.Add(siparisGrid);
             Controls.Add(paketciGrid);
@@ -130,15 +135,31 @@ namespace lordetra.Gui.PhoneOrder
 
         public void setDeliverersData(DataSet dataSet)
         {
-            paketciGrid.DataSource = dataSet.Tables[0];
+            paketciler = dataSet.Tables[0];
+            paketciGrid.Rows.Clear();
+            foreach (DataRow row in paketciler.Rows)
+                paketciGrid.Rows[paketciGrid.Rows.Add(row["Name"])].Tag = row;
             paketcileriListele();
+        }
+
+        // The names in the grid go into the deliverers' table: a new row as a new deliverer.
+        private void paketcileriAktar()
+        {
+            foreach (DataGridViewRow row in paketciGrid.Rows)
+            {
+                if (row.IsNewRow)
+                    continue;
+                if (row.Tag == null)
+                    row.Tag = paketciler.Rows.Add();
+                ((DataRow)row.Tag)["Name"] = row.Cells[0].Value;
+            }
         }
 
         // The box beside "Paketçi Ata" offers the deliverers of the list beside it as saved.
         private void paketcileriListele()
         {
             paketciCombo.Items.Clear();
-            foreach (DataRow row in ((DataTable)paketciGrid.DataSource).Rows)
+            foreach (DataRow row in paketciler.Rows)
                 paketciCombo.Items.Add(row["Name"].ToString());
         }
 
