@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
@@ -84,7 +85,6 @@ namespace lordetra.Gui.PhoneOrder
             // The grid keeps its own rows, each holding its deliverer's row (Tag): Mono's grid bound
             // to the table adds two rows for its new row and leaves the typed one pending.
             paketciGrid.Columns.Add("Name", "Paketçi");
-            paketciGrid.UserDeletingRow += (s, e) => { if (e.Row.Tag != null) ((DataRow)e.Row.Tag).Delete(); };
 
             Controls.Add(siparisGrid);
             Controls.Add(paketciGrid);
@@ -142,9 +142,11 @@ namespace lordetra.Gui.PhoneOrder
             paketcileriListele();
         }
 
-        // The names in the grid go into the deliverers' table: a new row as a new deliverer.
+        // The names in the grid go into the deliverers' table: a new row as a new deliverer, a row
+        // deleted from the grid (Mono raises no UserDeletingRow) as a deleted one.
         private void paketcileriAktar()
         {
+            List<DataRow> listede = new List<DataRow>();
             foreach (DataGridViewRow row in paketciGrid.Rows)
             {
                 if (row.IsNewRow)
@@ -152,7 +154,11 @@ namespace lordetra.Gui.PhoneOrder
                 if (row.Tag == null)
                     row.Tag = paketciler.Rows.Add();
                 ((DataRow)row.Tag)["Name"] = row.Cells[0].Value;
+                listede.Add((DataRow)row.Tag);
             }
+            foreach (DataRow row in paketciler.Select())
+                if (!listede.Contains(row))
+                    row.Delete();
         }
 
         // The box beside "Paketçi Ata" offers the deliverers of the list beside it as saved.
