@@ -153,8 +153,11 @@ namespace lordetra.Gui.PhoneOrder
                     continue;
                 if (row.Tag == null)
                     row.Tag = paketciler.Rows.Add();
-                ((DataRow)row.Tag)["Name"] = row.Cells[0].Value;
-                listede.Add((DataRow)row.Tag);
+                DataRow paketci = (DataRow)row.Tag;
+                // Only a changed name is written, so a save updates no deliverer left as it was.
+                if (!Equals(paketci["Name"], row.Cells[0].Value))
+                    paketci["Name"] = row.Cells[0].Value;
+                listede.Add(paketci);
             }
             foreach (DataRow row in paketciler.Select())
                 if (!listede.Contains(row))
