@@ -410,18 +410,20 @@ namespace dortarel.Gui
                 if (ds == null)
                     return null;
 
+                DataTable table = (gridControl1.DataSource as DataTable) ?? ds.Tables[0];
+
                 GridView mainView = gridControl1.Views[0] as GridView;
                 
                 // The grid's filter string is given to the DataView as it is, so it must be an
                 // expression the DataView accepts.
-                ds.Tables[0].DefaultView.RowFilter = mainView.RowFilter;      
+                table.DefaultView.RowFilter = mainView.RowFilter;      
                  if (mainView.SortedColumns.Count > 0)
-                    ds.Tables[0].DefaultView.Sort = mainView.SortedColumns[0].FieldName;
+                    table.DefaultView.Sort = mainView.SortedColumns[0].FieldName;
 
                 DataSet resultDs = new DataSet();
                 // ToTable copies only the rows that pass the filter, in view order, into a new
                 // DataSet. The source table keeps the filter and sort set above.
-                resultDs.Tables.Add(ds.Tables[0].DefaultView.ToTable(ds.Tables[0].TableName));
+                resultDs.Tables.Add(table.DefaultView.ToTable(table.TableName));
                 return resultDs;
             }
 
