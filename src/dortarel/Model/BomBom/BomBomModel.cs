@@ -79,11 +79,11 @@ namespace dortarel.Model.BomBom
         public void UpdateBom(BomBom recete)
         {
             if (conn.connection.State != ConnectionState.Open) conn.connection.Open();
-            // Quantity is sent as the model's string and left for SQL Server to convert.
+            // Quantity is parsed with the current culture before it is sent, as in CreateBom.
             string QueryLimit = "update Bom set MaterialName=@p1,Quantity=@p2,Unit=@p3 where Id=" + recete.Id;
             SqlCommand cmdQuery = new SqlCommand(QueryLimit, conn.connection);
             cmdQuery.Parameters.AddWithValue("@p1", recete.MALINCINSI);
-            cmdQuery.Parameters.AddWithValue("@p2", recete.Quantity);
+            cmdQuery.Parameters.AddWithValue("@p2", decimal.Parse(recete.Quantity));
             cmdQuery.Parameters.AddWithValue("@p3", recete.BIRIMADI);
             cmdQuery.ExecuteNonQuery();
             conn.connection.Close();
@@ -178,7 +178,7 @@ namespace dortarel.Model.BomBom
             daParent.Fill(dtParent);
             
             //Aktarılacak reçete gerçekten var mı?
-            SqlDataAdapter daChild = new SqlDataAdapter(@"select O.Id,O.[name], Case WHEN c1.[name] is not null then  P.ProductName +'.'+c1.[name] + CASE WHEN c2.[name] is not null then  P.ProductName +'.'+c1.[name] + '.'+c2.[name]  ELSE '' END  ELSE P.ProductName END _ProductName from Options O
+            SqlDataAdapter daChild = new SqlDataAdapter(@"select O.Id,O.[name], Case WHEN c1.[name] is not null then  P.ProductName +'.'+c1.[name] + CASE WHEN c2.[name] is not null then '.'+c2.[name]  ELSE '' END  ELSE P.ProductName END _ProductName from Options O
                                                     Inner join Product P on P.Id = O.ProductId 
                                                     left join Choice1 c1 on c1.ProductId = P.Id
                                                     left join Choice2 c2 on c2.ProductId = P.Id and c2.Choice1Id = c1.Id where O.Id<>" + optionsId + " and O.[name]=@optionsName", conn.connection);
@@ -188,6 +188,7 @@ namespace dortarel.Model.BomBom
 
             // Delete comes before insert so that copying twice replaces the target recipe instead
             // of doubling it.
+            var deletedIds = new HashSet<int>();
             foreach (DataRow rowChild in dtChild.Rows)
             {
                 //Önce nihai reçeteyi sil
@@ -198,7 +199,7 @@ namespace dortarel.Model.BomBom
                 deleteCmd.Parameters.AddWithValue("@p1", rowChild["Name"].ToString());
                 // returnId ends up holding the row count of the last statement run, and stays 0
                 // when no target option exists.
-                returnId = deleteCmd.ExecuteNonQuery();
+                if (deletedIds.Add(Convert.ToInt32(rowChild["Id"]))) returnId = deleteCmd.ExecuteNonQuery();
 
                 //Ardından nihai reçeteyi insert et
                 foreach (DataRow rowParent in dtParent.Rows)
