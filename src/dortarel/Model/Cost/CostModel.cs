@@ -69,10 +69,10 @@ namespace dortarel.Model.Cost
                     getSoldProductListFromBom = GetSoldProductBom(start, end);
                     List<AafItem> gelenUrunler = new List<AafItem>();
                     foreach (var lastItem in lastCountList) {
-                        // The item must also appear in the previous count, otherwise Find returns
-                        // null. SAYIM and ALISFIYATI are strings here; ALISFIYATI already holds
+                        // An item missing from the previous count is taken as 0 there.
+                        // SAYIM and ALISFIYATI are strings here; ALISFIYATI already holds
                         // the weighted average price from GetCountProduct.
-                        var quantity =Convert.ToDecimal( previousCountList.Find(x=>x.STOKID==lastItem.STOKID).SAYIM)-Convert.ToDecimal( lastItem.SAYIM);
+                        var quantity =Convert.ToDecimal( previousCountList.Find(x=>x.STOKID==lastItem.STOKID)?.SAYIM)-Convert.ToDecimal( lastItem.SAYIM);
                         gelenUrunler.Add(new AafItem { STOKIND=lastItem.STOKID,Quantity= quantity,AAF= Convert.ToDecimal( lastItem.ALISFIYATI) });
                     }
                     foreach (var incomeProduct in gelenUrunler)
@@ -95,7 +95,7 @@ namespace dortarel.Model.Cost
                         foreach (var optionItem in optionsItems)
                         {
                             var getSoldProductListFromBomWithOptions = getSoldProductListFromBom.Where(x =>
-                                x.ProductName == optionItem.ProductName && x.Options == optionItem.OptionsName);
+                                x.ProductName == optionItem.ProductName && x.Options.Split(',').Select(o => o.Trim()).Contains(optionItem.OptionsName));
                             foreach (var item in getSoldProductListFromBomWithOptions)
                             {
                                 countProductSoldInBom = countProductSoldInBom +
