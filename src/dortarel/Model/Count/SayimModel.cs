@@ -332,11 +332,12 @@ namespace dortarel.Model.Count
                                 lastTime = DateTime.Now.Date;
 
                             var usedQ = IntegrationModel.GetUsedBomAndBomOptionsQuantity(connection, item.STOKID, (DateTime)lastTime, DateTime.Now);
+                            connection.Close();
 
                             // The inventory table name is built from the firm and period prefixes.
                             // GROUP BY gives one row per product and depot, and ExecuteScalar
-                            // takes its sum. With no inventory row it returns null, and the
-                            // decimal cast throws NullReferenceException.
+                            // takes its sum. With no inventory row it returns null, which is
+                            // taken as 0.
                             string env = @"SELECT SUM(ENVANTER) as ENV FROM [" + UserSettings.Instance.FirmaPrefix + UserSettings.Instance.DonemPrefix + "TBLDEPOENVANTER]";
                             env += " Where STOKNO IN ({0}) AND DEPO={1} GROUP BY STOKNO,DEPO";
                             env = string.Format(env, item.STOKID, UserSettings.Instance.DepoId);
@@ -344,7 +345,8 @@ namespace dortarel.Model.Count
                             SqlCommand cenv = new SqlCommand(env, conn.vegaConnection);
                             // The value is stored as text in the current culture, and
                             // AddCountProduct parses it back with the same culture.
-                            var countedVal = (decimal)cenv.ExecuteScalar() - usedQ;
+                            var envVal = cenv.ExecuteScalar();
+                            var countedVal = (envVal == null || envVal == DBNull.Value ? 0m : (decimal)envVal) - usedQ;
                             item.ENVANTER_ORG = countedVal.ToString();
                         }
                         else
@@ -467,7 +469,7 @@ namespace dortarel.Model.Count
 
             string qu = @"select Count(Id) from SayimBaslik " +
             " where SayimSonlandi=1 and SayimGonderildi=0 and FirmaId=" + firma + " and DonemId=" + donem + " and DepoId=" + depo + " and SubeId=" + sube + " and KasaId=" + kasa + idCondition;
-            SqlCommand clo = new SqlCommand(qu, conn.connection);
+            SqlCommand clo = new SqlCommand(qu, vegaServerCon);
 
             var s = (int?)clo.ExecuteScalar() ?? 0;
             return s;
@@ -483,7 +485,7 @@ namespace dortarel.Model.Count
 
             SqlConnection vegaServerCon = new SqlConnection(vegaBDecrypt);
             if (vegaServerCon.State != ConnectionState.Open) vegaServerCon.Open();
-            var cmd = new SqlCommand("select SayimGonderildi from SayimBaslik where Id=" + Id, conn.connection);
+            var cmd = new SqlCommand("select SayimGonderildi from SayimBaslik where Id=" + Id, vegaServerCon);
             return (int)cmd.ExecuteScalar();
         }
 
