@@ -432,9 +432,7 @@ namespace dortarel.Model.Integration
                         ent.BirimId = Convert.ToInt32(item["BIRIMID"]);
                         ent.Miktar = Math.Abs(miktar);
                         ent.Sayim = Convert.ToDecimal(item["SAYIM"]);
-                        // MALIYET is converted without a NULL check here, unlike in the product
-                        // loaders. A NULL cost throws, and the wastage pass for this count fails.
-                        ent.Maliyet = Convert.ToDecimal(item["MALIYET"]);
+                        ent.Maliyet = item["MALIYET"] == DBNull.Value ? 0 : Convert.ToDecimal(item["MALIYET"]);
                         ent.Envanter = Convert.ToDecimal(item["ENVANTER_ORG"]);
                         list.Add(ent);
                     }
@@ -477,7 +475,7 @@ namespace dortarel.Model.Integration
                         ent.BirimId = Convert.ToInt32(item["BIRIMID"]);
                         ent.Miktar = Math.Abs(miktar);
                         ent.Sayim = Convert.ToDecimal(item["SAYIM"]);
-                        ent.Maliyet = Convert.ToDecimal(item["MALIYET"]);
+                        ent.Maliyet = item["MALIYET"] == DBNull.Value ? 0 : Convert.ToDecimal(item["MALIYET"]);
                         ent.Envanter = Convert.ToDecimal(item["ENVANTER_ORG"]);
                         list.Add(ent);
                     }
@@ -503,7 +501,7 @@ namespace dortarel.Model.Integration
                 DataTable table = new DataTable();
                 adap1.Fill(table);
 
-                var list = table.Rows.Cast<DataRow>().Select(x => new EntDifference { StokId = Convert.ToInt32(x["STOKIND"]), BirimId = Convert.ToInt32(x["BIRIMID"]), Miktar = Convert.ToDecimal(x["ZAYI"]), Sayim = Convert.ToDecimal(x["SAYIM"]), Maliyet = Convert.ToDecimal(x["MALIYET"]), Envanter = Convert.ToDecimal(x["ENVANTER_ORG"]) }).ToList();
+                var list = table.Rows.Cast<DataRow>().Select(x => new EntDifference { StokId = Convert.ToInt32(x["STOKIND"]), BirimId = Convert.ToInt32(x["BIRIMID"]), Miktar = Convert.ToDecimal(x["ZAYI"]), Sayim = Convert.ToDecimal(x["SAYIM"]), Maliyet = x["MALIYET"] == DBNull.Value ? 0 : Convert.ToDecimal(x["MALIYET"]), Envanter = Convert.ToDecimal(x["ENVANTER_ORG"]) }).ToList();
                 return list;
             }
             catch (Exception ex)
