@@ -103,12 +103,12 @@ namespace dortarel.Model.Integration
                 foreach (string optName in options)
                 {
                     // The LIKE match means an option whose name contains another's is counted
-                    // under both names, and the bills are not filtered by option here.
+                    // under both names, and only bills whose options contain the name are summed.
                     string sqlOption = "SELECT SUM(BomOptions.Quantity*Bill.Quantity) FROM Bill " +
                         " left join BomOptions on BomOptions.ProductName=Bill.ProductName" +
                         " WHERE " +
                             " Bill.Date>=@p1 and Bill.Date<@p2 and " +
-                            " BomOptions.StokId=@p3 and BomOptions.OptionsName like '%'+@p4+'%'" +
+                            " BomOptions.StokId=@p3 and BomOptions.OptionsName like '%'+@p4+'%' and Bill.Options like '%'+@p4+'%'" +
                             " and Bill.HeaderId not in (Select Distinct pKeyValue from "+dbEntegrasyon+".dbo.Integration where TableName='BillHeader' and pKeyName= 'Id')";
 
                     SqlCommand cmdOption = new SqlCommand(sqlOption, bCon);
@@ -268,8 +268,8 @@ namespace dortarel.Model.Integration
                                     // An option written as "2x Name" means two portions: the text
                                     // before the first x or X is taken as the count and the rest
                                     // as the option name. If the prefix is not an integer, the
-                                    // catch restores the whole trimmed option (with # and * still
-                                    // in it) and clears the count.
+                                    // catch keeps the whole trimmed option (with # and * removed)
+                                    // and clears the count.
                                     if (tOpt > -1)
                                     {
                                         totalOpt = optN.Substring(0, tOpt);
@@ -281,11 +281,10 @@ namespace dortarel.Model.Integration
                                         catch (Exception)
                                         {
                                             totalOpt = "";
-                                            optN = optName.Trim();
                                         }
                                     }
                
-                                    if (dsOptionEqu.Tables[0].Rows.Count !=0)
+                                    if (dsOptionEqu.Tables[0].Rows.Count !=0 && dsOptionEqu.Tables[0].Select("Options='" + optN.Replace("'", "''") + "'").Length != 0)
                                     {
                                         // Apostrophes in the option name are doubled so the
                                         // DataTable.Select filter stays a valid string literal;
@@ -330,12 +329,12 @@ namespace dortarel.Model.Integration
                                                     vHareket1.DepoNo = branchItem.Store.IND;
 
                                                     // With a count prefix the line quantity is count
-                                                    // times the equivalent's Miktar, and the bill
-                                                    // quantity is not used. Example: "2xCheese" with
-                                                    // Miktar 0.5 gives 1; with no prefix and qty 3 it
+                                                    // times the bill quantity times the equivalent's
+                                                    // Miktar. Example: "2xCheese" with Miktar 0.5 and
+                                                    // qty 1 gives 1; with no prefix and qty 3 it
                                                     // gives 3*0.5 = 1.5.
                                                     if (totalOpt != "")
-                                                        vHareket1.Miktar = Convert.ToDecimal((decimal)(int.Parse(totalOpt) * q) * multi);
+                                                        vHareket1.Miktar = Convert.ToDecimal((decimal)(int.Parse(totalOpt) * q) * qty * multi);
                                                     else
                                                         vHareket1.Miktar = Convert.ToDecimal(qty * q * multi);
 
@@ -377,7 +376,7 @@ namespace dortarel.Model.Integration
                                                         vHareket1.DepoNo = branchItem.Store.IND;
 
                                                         if (totalOpt != "")
-                                                            vHareket1.Miktar = Convert.ToDecimal((decimal)(int.Parse(totalOpt) * q) * multi);
+                                                            vHareket1.Miktar = Convert.ToDecimal((decimal)(int.Parse(totalOpt) * q) * qty * multi);
                                                         else
                                                             vHareket1.Miktar = Convert.ToDecimal(qty * q * multi);
 
@@ -630,13 +629,12 @@ namespace dortarel.Model.Integration
                     bCon.Open();
                 var sss = GetDataIntegrationStatus(dbName, "ProductionInput", startDate, endDate);
                 // Only bills with a Payment row for their header are counted, so unpaid bills
-                // produce no input. Because one header can have several Payment rows, its
-                // quantities can be summed more than once.
+                // produce no input. A header with several Payment rows is still counted once.
                 string sqlCount = BranchManager.getFullCTEs() + @",
                 pb as (select* from BillWithHeaderx bwh where bwh.Date >= @p1 AND bwh.Date < @p2),
                 base as (SELECT PaidBill.ProductName,PaidBill.Id,PaidBill.Date,PaidBill.Quantity,'' Opt,PaidBill.ProductId,PaidBill.Options,PaidBill.Price,PaidBill.VatRate, PaidBill.HeaderId FROM pb PaidBill WHERE ISNULL(PaidBill.Options,'')<> ''),
                 base_with_optqty as (SELECT base.ProductName, base.Id as BillId,base.Date,base.Quantity,base.ProductId as OptId,base.Options as bOpt,CASE WHEN CHARINDEX('x', base.Opt) > 0 THEN SUBSTRING(base.Opt,1,CHARINDEX('x', base.Opt) - 1) ELSE    '1' END AS OptQty,CASE WHEN CHARINDEX('x', base.Opt) > 0 THEN SUBSTRING(base.Opt,CHARINDEX('x', base.Opt) + 1,100)	ELSE base.Opt END AS Opt,base.Price as Prc,base.VatRate as VatR, base.HeaderId FROM base),
-                satislar as (SELECT PaidBill.Id BillId,Date,Quantity,ProductName,ProductId,Options,Price,VatRate, PaidBill.HeaderId FROM pb PaidBill Inner join Payment on Payment.HeaderId = PaidBill.HeaderId),
+                satislar as (SELECT PaidBill.Id BillId,Date,Quantity,ProductName,ProductId,Options,Price,VatRate, PaidBill.HeaderId FROM pb PaidBill WHERE EXISTS (SELECT 1 FROM Payment WHERE Payment.HeaderId = PaidBill.HeaderId)),
                 birlitkestislar as (SELECT satislar.BillId,satislar.ProductName,satislar.ProductId,satislar.Options,SUM(satislar.Quantity) AS Quantity, satislar.Price,satislar.VatRate,satislar.Date, satislar.HeaderId FROM satislar GROUP BY satislar.ProductName,satislar.ProductId,satislar.Options,satislar.Price,satislar.VatRate,satislar.BillId,satislar.Date, satislar.HeaderId )
 
 			    SELECT ROW_NUMBER() over(order by satislar.ProductName) as Id, satislar.ProductName, SUM(satislar.Quantity) as Quantity, case when AVG(Cost1.Price)!= 0 then ISNULL(AVG(Cost1.Price), AVG(satislar.Price)) else ISNULL(AVG(Cost.Price), AVG(satislar.Price))end as Price  ,satislar.VatRate,Convert(varchar(10), satislar.Date, 126) as Date, satislar.HeaderId, satislar.Options FROM birlitkestislar satislar
