@@ -76,6 +76,7 @@ namespace dortarel.Model.Integration
                                 int secenek3no = 0;
                                 // Product equivalents and option equivalents are looked up by the
                                 // name as recorded, before that name is replaced below.
+                                String productName = item.ProductName;
                                 EquProduct equProduct = sefim.getEquProductByName(item.ProductName);
                                 DataSet ds = sefim.getOptionEqu(item.ProductName);
                                 DataSet dsMalzemeIlave = null;
@@ -176,11 +177,8 @@ namespace dortarel.Model.Integration
                                             foreach (GetirOrder.Product product in pac.products)
                                             {
                                                 // Only platform products whose Turkish name equals
-                                                // the item's product name are used. By this point
-                                                // that name may already have been replaced by the
-                                                // equivalent product name, so a platform order that
-                                                // carries the original name will not match.
-                                                if (product.name.tr == item.ProductName)
+                                                // the item's product name as recorded are used.
+                                                if (product.name.tr == productName)
                                                 {
                                                     foreach (GetirOrder.OptionCategory optCat in product.optionCategories)
                                                     {
@@ -222,7 +220,7 @@ namespace dortarel.Model.Integration
                                                                         {
                                                                             equProductName = "";
                                                                             //Menü var mı kontrol et
-                                                                            DataRow[] drowOptions = ds.Tables[0].Select("Options='" + options1 + "'");
+                                                                            DataRow[] drowOptions = ds.Tables[0].Select("Options='" + options1.Replace("'", "''") + "'");
                                                                             if (drowOptions.Length != 0)
                                                                             {
                                                                                 equProductName = drowOptions[0]["EquProduct"].ToString();
@@ -273,10 +271,10 @@ namespace dortarel.Model.Integration
                                                                                     DataRow[] drownBom = null;
                                                                                     //var
                                                                                     if ((!String.IsNullOrWhiteSpace(options1)) && (!string.IsNullOrWhiteSpace(options2)) && (!string.IsNullOrWhiteSpace(options3)))
-                                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1 + "' and OptionsName ='" + options2 + "' and OptionsName2='" + options3 + "'");
+                                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1.Replace("'", "''") + "' and OptionsName ='" + options2.Replace("'", "''") + "' and OptionsName2='" + options3.Replace("'", "''") + "'");
                                                                                     else
                                                                                         if ((!String.IsNullOrWhiteSpace(options1)) && (!string.IsNullOrWhiteSpace(options2)))
-                                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1 + "' and OptionsName ='" + options2 + "'");
+                                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1.Replace("'", "''") + "' and OptionsName ='" + options2.Replace("'", "''") + "'");
                                                                                     if (drownBom != null && drownBom.Length != 0)
                                                                                     {
                                                                                         foreach (DataRow dr in drownBom)
@@ -370,7 +368,7 @@ namespace dortarel.Model.Integration
                                                                     {
                                                                         equProductName = "";
                                                                         //Menü var mı kontrol et
-                                                                        DataRow[] drowOptions = ds.Tables[0].Select("Options='" + option.name.tr + "'");
+                                                                        DataRow[] drowOptions = ds.Tables[0].Select("Options='" + option.name.tr.Replace("'", "''") + "'");
                                                                         if (drowOptions.Length != 0)
                                                                         {
                                                                             equProductName = drowOptions[0]["EquProduct"].ToString();
@@ -418,10 +416,10 @@ namespace dortarel.Model.Integration
                                                                                 DataRow[] drownBom = null;
                                                                                 //var
                                                                                 if ((!String.IsNullOrWhiteSpace(options1)) && (!string.IsNullOrWhiteSpace(options2)) && (!string.IsNullOrWhiteSpace(options3)))
-                                                                                    drownBom = dsceekle.Tables[0].Select("Menu='" + options1 + "' and OptionsName ='" + options2 + "' and OptionsName2='" + options3 + "'");
+                                                                                    drownBom = dsceekle.Tables[0].Select("Menu='" + options1.Replace("'", "''") + "' and OptionsName ='" + options2.Replace("'", "''") + "' and OptionsName2='" + options3.Replace("'", "''") + "'");
                                                                                 else
                                                                                     if ((!String.IsNullOrWhiteSpace(options1)) && (!string.IsNullOrWhiteSpace(options2)))
-                                                                                    drownBom = dsceekle.Tables[0].Select("Menu='" + options1 + "' and OptionsName ='" + options2 + "'");
+                                                                                    drownBom = dsceekle.Tables[0].Select("Menu='" + options1.Replace("'", "''") + "' and OptionsName ='" + options2.Replace("'", "''") + "'");
                                                                                 if (drownBom != null && drownBom.Length != 0)
                                                                                 {
                                                                                     foreach (DataRow dr in drownBom)
@@ -514,7 +512,7 @@ namespace dortarel.Model.Integration
                                             MigrosOrder.PendingOrderDetailsDTO pac = Newtonsoft.Json.JsonConvert.DeserializeObject<MigrosOrder.PendingOrderDetailsDTO>(theInput.Rows[0]["Json"].ToString());
                                             foreach (MigrosOrder.Product product in pac.products)
                                             {
-                                                if (product.name == item.ProductName)
+                                                if (product.name == productName)
                                                 {
                                                     foreach (MigrosOrder.Option option in product.options)
                                                     {
@@ -552,20 +550,20 @@ namespace dortarel.Model.Integration
                                                         }
 
                                                         //Menu'un bom ilavesi tamam
-                                                        if (ds.Tables[0].Rows.Count != 0)
+                                                        if (ds.Tables[0].Rows.Count != 0 && option.optionType == "PRODUCT" && option.excluded == false && option.subOptions.Count > 0)
                                                         {
                                                             equProductName = "";
                                                             //Menü var mı kontrol et
-                                                            DataRow[] drowOptions = ds.Tables[0].Select("Options='" + options1 + "'");
+                                                            DataRow[] drowOptions = ds.Tables[0].Select("Options='" + options1.Replace("'", "''") + "'");
                                                             if (drowOptions.Length != 0)
                                                             {
                                                                 equProductName = drowOptions[0]["EquProduct"].ToString();
                                                                 // secenek1no and option.quantity both hold the
-                                                                // ordered option count. Here carpan already includes
-                                                                // option.quantity, and the line at 524 multiplies by
-                                                                // it again. For example, Miktar 1, count 2 and
-                                                                // recipe total 0.5 give 0.5 * 2 * 2 = 2.
-                                                                carpan = Decimal.Parse(drowOptions[0]["Miktar"].ToString()) * option.quantity;
+                                                                // ordered option count. carpan holds only the menu
+                                                                // row's Miktar, and the line below multiplies by
+                                                                // option.quantity once. For example, Miktar 1, count 2
+                                                                // and recipe total 0.5 give 0.5 * 1 * 2 = 1.
+                                                                carpan = Decimal.Parse(drowOptions[0]["Miktar"].ToString()) * 1;
                                                                 dsMalzemeIlave = sefim.getBomCikis(equProductName, UserSettings.Instance.VegaDB, UserSettings.Instance.FirmaPrefix);
                                                                 if (dsMalzemeIlave != null && dsMalzemeIlave.Tables[0].Rows.Count > 0)
                                                                 {
@@ -609,10 +607,10 @@ namespace dortarel.Model.Integration
                                                                     DataRow[] drownBom = null;
                                                                     //var
                                                                     if ((!String.IsNullOrWhiteSpace(options1)) && (!string.IsNullOrWhiteSpace(options2)) && (!string.IsNullOrWhiteSpace(options3)))
-                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1 + "' and OptionsName ='" + options2 + "' and OptionsName2='" + options3 + "'");
+                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1.Replace("'", "''") + "' and OptionsName ='" + options2.Replace("'", "''") + "' and OptionsName2='" + options3.Replace("'", "''") + "'");
                                                                     else
                                                                         if ((!String.IsNullOrWhiteSpace(options1)) && (!string.IsNullOrWhiteSpace(options2)))
-                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1 + "' and OptionsName ='" + options2 + "'");
+                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1.Replace("'", "''") + "' and OptionsName ='" + options2.Replace("'", "''") + "'");
                                                                     if (drownBom != null && drownBom.Length != 0)
                                                                     {
                                                                         foreach (DataRow dr in drownBom)
@@ -703,7 +701,7 @@ namespace dortarel.Model.Integration
                                             YemeksepetiOrder.Order pac = Newtonsoft.Json.JsonConvert.DeserializeObject<YemeksepetiOrder.Order>(theInput.Rows[0]["Json"].ToString());
                                             foreach (YemeksepetiOrder.Product product in pac.products)
                                             {
-                                                if (product.name == item.ProductName)
+                                                if (product.name == productName)
                                                 {
                                                     foreach (YemeksepetiOrder.SelectedTopping option in product.selectedToppings)
                                                     {
@@ -739,14 +737,14 @@ namespace dortarel.Model.Integration
                                                         {
                                                             equProductName = "";
                                                             //Menü var mı kontrol et
-                                                            DataRow[] drowOptions = ds.Tables[0].Select("Options='" + option.name + "'");
+                                                            DataRow[] drowOptions = ds.Tables[0].Select("Options='" + option.name.Replace("'", "''") + "'");
                                                             if (drowOptions.Length != 0)
                                                             {
                                                                 equProductName = drowOptions[0]["EquProduct"].ToString();
-                                                                // As with Migros, the topping quantity is already
-                                                                // part of carpan and is applied again on the line at
-                                                                // 697.
-                                                                carpan = Decimal.Parse(drowOptions[0]["Miktar"].ToString()) * option.quantity;
+                                                                // As with Migros, carpan holds only the menu row's
+                                                                // Miktar and the topping quantity is applied once on
+                                                                // the line below.
+                                                                carpan = Decimal.Parse(drowOptions[0]["Miktar"].ToString()) * 1;
                                                                 dsMalzemeIlave = sefim.getBomCikis(equProductName, UserSettings.Instance.VegaDB, UserSettings.Instance.FirmaPrefix);
                                                                 if (dsMalzemeIlave != null && dsMalzemeIlave.Tables[0].Rows.Count > 0)
                                                                 {
@@ -790,10 +788,10 @@ namespace dortarel.Model.Integration
                                                                     DataRow[] drownBom = null;
                                                                     //var
                                                                     if ((!String.IsNullOrWhiteSpace(options1)) && (!string.IsNullOrWhiteSpace(options2)) && (!string.IsNullOrWhiteSpace(options3)))
-                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1 + "' and OptionsName ='" + options2 + "' and OptionsName2='" + options3 + "'");
+                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1.Replace("'", "''") + "' and OptionsName ='" + options2.Replace("'", "''") + "' and OptionsName2='" + options3.Replace("'", "''") + "'");
                                                                     else
                                                                         if ((!String.IsNullOrWhiteSpace(options1)) && (!string.IsNullOrWhiteSpace(options2)))
-                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1 + "' and OptionsName ='" + options2 + "'");
+                                                                        drownBom = dsceekle.Tables[0].Select("Menu='" + options1.Replace("'", "''") + "' and OptionsName ='" + options2.Replace("'", "''") + "'");
                                                                     if (drownBom != null && drownBom.Length != 0)
                                                                     {
                                                                         foreach (DataRow dr in drownBom)
@@ -925,7 +923,7 @@ namespace dortarel.Model.Integration
                                             {
                                                 equProductName = "";
                                                 //Menü var mı kontrol et
-                                                DataRow[] drowOptions = ds.Tables[0].Select("Options='" + optionsfinal1 + "'");
+                                                DataRow[] drowOptions = ds.Tables[0].Select("Options='" + optionsfinal1.Replace("'", "''") + "'");
                                                 if (drowOptions.Length != 0)
                                                 {
                                                     equProductName = drowOptions[0]["EquProduct"].ToString();
@@ -1069,10 +1067,11 @@ namespace dortarel.Model.Integration
                                                 dsMalzemeIlave = sefim.getBomCikis(optionsfinal1, UserSettings.Instance.VegaDB, UserSettings.Instance.FirmaPrefix);
                                                 // A single hareket object is created before the
                                                 // loop, and every row sets its fields again and adds
-                                                // it. Each SatirEkle or options.Add therefore
-                                                // receives the same instance. Whether the lines stay
-                                                // separate depends on whether the wrapper copies the
-                                                // object, which is not shown here.
+                                                // it. Each SatirEkle therefore receives the same
+                                                // instance. Whether the lines stay separate depends
+                                                // on whether the wrapper copies the object, which is
+                                                // not shown here. Each option recipe row gets a new
+                                                // instance.
                                                 VegaBelgeHareket hareket = new VegaBelgeHareket();
                                                 //Ürünün siparişte ihtiyacı olan malzemeler bom kısmındadır aktarım yapılacaksa bu aktarılacak ve malzemeler üretimden çıktı edilecek
                                                 if (equProduct != null && dsMalzemeIlave != null && dsMalzemeIlave.Tables[0].Rows.Count > 0)
@@ -1130,6 +1129,7 @@ namespace dortarel.Model.Integration
                                                                     String theProduct = SaveOrGetProductMaliyet(item.MaterialName, item.StokId, 0, false, branchItem);
                                                                     String[] theProductList = theProduct.Split(';');
 
+                                                                    hareket = new VegaBelgeHareket();
                                                                     {
                                                                         hareket.StokNo = item.StokId;
                                                                         hareket.DepoNo = branchItem.Store.IND;
@@ -1161,6 +1161,7 @@ namespace dortarel.Model.Integration
                                                                     String theProduct = SaveOrGetProductMaliyet(item.MaterialName, item.StokId, 0, false, branchItem);
                                                                     String[] theProductList = theProduct.Split(';');
 
+                                                                    hareket = new VegaBelgeHareket();
                                                                     {
                                                                         hareket.StokNo = item.StokId;
                                                                         hareket.DepoNo = branchItem.Store.IND;
