@@ -64,7 +64,7 @@ namespace dortarel.Model.Integration
                                     cmd.Parameters.AddWithValue("@dbName", (object)dbName ?? "");
                                     cmd.Parameters.AddWithValue("@tableName", table);
                                     cmd.Parameters.AddWithValue("@pKeyName", pKeyName);
-                                    cmd.Parameters.AddWithValue("@pkeyValue", idList);
+                                    cmd.Parameters.AddWithValue("@pkeyValue", pkeyValue);
                                     cmd.Parameters.AddWithValue("@docNum", docNum.ToString());
                                     cmd.Parameters.AddWithValue("@izahat", MALIYET.ToString());
 
@@ -136,10 +136,10 @@ namespace dortarel.Model.Integration
 
                 DataTable dt = new DataTable();
                 // A product with no matching rows in either average yields a DBNull Cost, and
-                // Convert.ToDecimal on DBNull throws inside the mapping below.
+                // such a product is left out below.
                 da.Fill(dt);
 
-                List<EntCost> costList = dt.Rows.Cast<DataRow>().Select(f => new EntCost
+                List<EntCost> costList = dt.Rows.Cast<DataRow>().Where(f => f["Cost"] != DBNull.Value).Select(f => new EntCost
                 {
                     Id = Convert.ToInt32(f["Id"]),
                     Cost = Convert.ToDecimal(f["Cost"]),
