@@ -251,11 +251,10 @@ namespace dortarel.Model.Integration
             sefim.setConnection(branchCon);
             string SetStartDay = "";
             string SetEndDay = "";
-            // The date text is rebuilt by splitting the culture-dependent ToString output. '/'
-            // cultures are treated as day/month/year, and others as dot-separated with the first
-            // field taken as month. Either way the result must match the dd.MM.yyyy pattern below.
-            var startSplit = start.ToString().Split('/');
-            var endSplit = end.ToString().Split('/');
+            // The date text is rebuilt by splitting the invariant ToString output, month/day/year,
+            // so the result matches the dd.MM.yyyy pattern below whatever the process culture.
+            var startSplit = start.ToString(System.Globalization.CultureInfo.InvariantCulture).Split('/');
+            var endSplit = end.ToString(System.Globalization.CultureInfo.InvariantCulture).Split('/');
             if (startSplit.Count() > 1)
             {
                 string month = "";
@@ -301,10 +300,9 @@ namespace dortarel.Model.Integration
                 SetEndDay = month + "." + day + "." + enddates[2].Substring(0, 4);
             }
             // Both bounds take the branch's end-of-day time, so a business day runs from that time
-            // on the start date to the same time on the end date. The end pattern allows
-            // fractional seconds from TimeOfDay.ToString, but the start pattern does not, so a
-            // start time with fractional seconds fails to parse.
-            var startDate = DateTime.ParseExact(SetStartDay + " " + branchItem.EndTime.TimeOfDay.ToString(), "dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+            // on the start date to the same time on the end date. Both patterns allow fractional
+            // seconds from TimeOfDay.ToString.
+            var startDate = DateTime.ParseExact(SetStartDay + " " + branchItem.EndTime.TimeOfDay.ToString(), "dd.MM.yyyy HH:mm:ss.FFFFFFF", System.Globalization.CultureInfo.InvariantCulture);
             var endDate = DateTime.ParseExact(SetEndDay + " " + branchItem.EndTime.TimeOfDay.ToString(), "dd.MM.yyyy HH:mm:ss.FFFFFFF", System.Globalization.CultureInfo.InvariantCulture);
             // When the computed start is still in the future, which happens when the day-end time
             // has not yet passed today, the whole range shifts back one day.
@@ -364,9 +362,10 @@ namespace dortarel.Model.Integration
             };
             Thread thPayment = new Thread(thsPayment);
             thPayment.IsBackground = true;
-            // Payment runs in parallel with the following steps and is joined only at the end of
-            // the method.
+            // Payment is joined before the following steps start, since every step shares
+            // branchCon.
             thPayment.Start();
+            thPayment.Join();
 
             List<string> boolCount = null;
             ThreadStart thsCount = new ThreadStart(delegate ()
@@ -377,8 +376,8 @@ namespace dortarel.Model.Integration
             {
                 countList.Add(boolCount);
             };
-            // The count thread is started only from inside the production-output delegate. If
-            // production output is disabled by setting, stock counts are never sent.
+            // The count thread is started from inside the production-output delegate, or on its
+            // own when production output is disabled by setting.
             Thread thCount = new Thread(thsCount);
             thCount.IsBackground = true;
             if (!uretimGirisAktarilmasin)
@@ -448,6 +447,11 @@ namespace dortarel.Model.Integration
                 thProductionOutput.Start();
                 thProductionOutput.Join();
             }
+            else
+            {
+                thCount.Start();
+                thCount.Join();
+            }
             List<string> boolCase = null;
 
             ThreadStart thsCase = new ThreadStart(delegate ()
@@ -461,6 +465,7 @@ namespace dortarel.Model.Integration
             Thread thCase = new Thread(thsCase);
             thCase.IsBackground = true;
             thCase.Start();
+            thCase.Join();
 
             List<string> boolCost = null;
             ThreadStart thsCost = new ThreadStart(delegate ()
@@ -474,6 +479,7 @@ namespace dortarel.Model.Integration
             Thread thCost = new Thread(thsCost);
             thCost.IsBackground = true;
             thCost.Start();
+            thCost.Join();
 
             List<string> boolReturnedSold = null;
             ThreadStart thsReturnedSold = new ThreadStart(delegate ()
@@ -482,13 +488,14 @@ namespace dortarel.Model.Integration
             });
             thsReturnedSold += delegate ()
             {
-                // Returned sales and returned payments append to the same list from two concurrent
-                // threads; List<T> is not thread-safe.
+                // Returned sales and returned payments append to the same list; their threads run
+                // one after the other.
                 returnedList.Add(boolReturnedSold);
             };
             Thread thReturnedSold = new Thread(thsReturnedSold);
             thReturnedSold.IsBackground = true;
             thReturnedSold.Start();
+            thReturnedSold.Join();
 
             List<string> boolReturnedPayment = null;
             ThreadStart thsReturnedPayment = new ThreadStart(delegate ()
@@ -503,9 +510,10 @@ namespace dortarel.Model.Integration
             Thread thReturnedPayment = new Thread(thsReturnedPayment);
             thReturnedPayment.IsBackground = true;
             thReturnedPayment.Start();
+            thReturnedPayment.Join();
 
-            // All threads still running are joined here, so the method returns only after every
-            // send has finished.
+            // All threads are joined again here, so the method returns only after every send has
+            // finished.
             thPayment.Join();
             thCase.Join();
             thCost.Join();
