@@ -114,10 +114,9 @@ namespace dortarel.Model.Integration
                     // Payments and refunds check the same "Payment" integration status, so one
                     // transfer mark covers both lists.
                     var diStatus = GetDataIntegrationStatus(dbName, "Payment", start, end);
-                    // Refunds are non-debit payments with at least one negative amount. These
-                    // columns are not wrapped in ISNULL, so a null amount on a matching row makes
-                    // Convert.ToDecimal throw.
-                    SqlDataAdapter da = new SqlDataAdapter($@"select Id,CashPayment,CreditPayment,TicketPayment,OnlinePayment,Discount,PaymentTime from Payment P where Debit=0 AND (P.CashPayment<0 OR P.CreditPayment<0 OR P.TicketPayment<0 OR P.OnlinePayment<0) and PaymentTime>=@p1 AND PaymentTime<@p2 {diStatus} ", bCon);
+                    // Refunds are non-debit payments with at least one negative amount. ISNULL
+                    // turns missing amounts into 0 so the conversions below never see DBNull.
+                    SqlDataAdapter da = new SqlDataAdapter($@"select Id,ISNULL(CashPayment,0) as CashPayment,ISNULL(CreditPayment,0) as CreditPayment,ISNULL(TicketPayment,0) as TicketPayment,ISNULL(OnlinePayment,0) as OnlinePayment,ISNULL(Discount,0) as Discount,PaymentTime from Payment P where Debit=0 AND (P.CashPayment<0 OR P.CreditPayment<0 OR P.TicketPayment<0 OR P.OnlinePayment<0) and PaymentTime>=@p1 AND PaymentTime<@p2 {diStatus} ", bCon);
                     da.SelectCommand.Parameters.AddWithValue("@p1", start);
                     da.SelectCommand.Parameters.AddWithValue("@p2", end);
                     DataTable dtHeaders = new DataTable();
@@ -200,7 +199,7 @@ namespace dortarel.Model.Integration
                     // "2xCheese, Olive" adds 6 Cheese and 3 Olive.
                     var query = $@"{BranchManager.getFullCTEs()},pb as (select * from BillWithHeaderx bwh where bwh.Date>=@p1 AND bwh.Date < @p2),
                 base as (SELECT PaidBill.HeaderId,	PaidBill.Id,PaidBill.Date,PaidBill.Quantity,LTRIM(RTRIM(split.s)) AS Opt,PaidBill.ProductId,PaidBill.Options,PaidBill.Price,PaidBill.VatRate FROM pb PaidBill CROSS APPLY dbo.SplitString(',',PaidBill.Options)  as split WHERE ISNULL(PaidBill.Options,'')<>''),
-                base_with_optqty as (SELECT	base.HeaderId, base.Id as BillId,base.Date,base.Quantity,base.ProductId as OptId,base.Options as bOpt,CASE WHEN CHARINDEX('x',base.Opt) > 0 THEN SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1) ELSE	'1'	END AS OptQty,CASE	WHEN CHARINDEX('x',base.Opt) > 0 THEN SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)	ELSE base.Opt END AS Opt,base.Price as Prc,base.VatRate as VatR FROM base),
+                base_with_optqty as (SELECT	base.HeaderId, base.Id as BillId,base.Date,base.Quantity,base.ProductId as OptId,base.Options as bOpt,CASE WHEN CHARINDEX('x',base.Opt) > 0 THEN SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1) ELSE	'1'	END AS OptQty,CASE	WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)	ELSE base.Opt END AS Opt,base.Price as Prc,base.VatRate as VatR FROM base),
                 satislar as (SELECT base_with_optqty.HeaderId, BillId,Date,Quantity * (CASE WHEN ISNUMERIC(OptQty) = 1 THEN CAST(OptQty AS INT) ELSE 1 END ) AS Quantity,	Opt as ProductName, OptId as ProductId, bOpt as Options,Prc as Price,VatR as VatRate from base_with_optqty Inner join Payment on Payment.HeaderId  = base_with_optqty.HeaderId where 1=1 UNION ALL SELECT PaidBill.HeaderId, PaidBill.Id,Date,Quantity,ProductName,ProductId,Options,Price,VatRate FROM pb PaidBill Inner join Payment on Payment.HeaderId  = PaidBill.HeaderId),
                 birlitkestislar as (SELECT satislar.HeaderId, satislar.BillId,satislar.ProductName,satislar.ProductId,satislar.Options,SUM(satislar.Quantity) AS Quantity, satislar.Price,satislar.VatRate FROM satislar GROUP BY satislar.ProductName,satislar.ProductId,satislar.Options,satislar.Price,satislar.VatRate,satislar.BillId, satislar.HeaderId)
                 SELECT ROW_NUMBER() over (order by satislar.ProductName) as Id, satislar.HeaderId, satislar.ProductName, SUM(satislar.Quantity)as Quantity, case when AVG(Cost1.Price)!=0 then ISNULL(AVG(Cost1.Price),AVG(satislar.Price)) else ISNULL(AVG(Cost.Price),AVG(satislar.Price))end as Price  ,satislar.VatRate FROM birlitkestislar satislar
