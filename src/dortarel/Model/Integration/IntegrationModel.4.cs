@@ -380,12 +380,8 @@ namespace dortarel.Model.Integration
                                             string[] quantities = lItem.Options.Split('|');
                                             foreach (var quantity in quantities)
                                             {
-                                                // The second trim starts again from the untrimmed
-                                                // entry, so only trailing spaces are removed. A
-                                                // leading space then makes IndexOf('x') greater than
-                                                // 0 and is carried into the option name.
                                                 var str = quantity.TrimStart(' ');
-                                                str = quantity.TrimEnd(' ');
+                                                str = str.TrimEnd(' ');
 
                                                 // An "x" at position 0 does not count as a prefix;
                                                 // the count defaults to 1.
@@ -557,7 +553,7 @@ namespace dortarel.Model.Integration
                                         foreach (var quantity in quantities)
                                         {
                                             var str = quantity.TrimStart(' ');
-                                            str = quantity.TrimEnd(' ');
+                                            str = str.TrimEnd(' ');
 
                                             if (Convert.ToInt32(str.IndexOf('x')) > 0)
                                             {
