@@ -446,12 +446,12 @@ namespace dortarel.Model.Integration
                 // dropping out as NULL.
                 var sql = @"select B.ProductName, '' Options, B.Price,Sum(Quantity) as Quantity,P.VatRate,ISNULL(Convert(varchar,Pay.PaymentTime,23),Convert(varchar,B.Date,23)) as PaymentTime from Bill B 
                        left join Product P on B.ProductId=P.Id
-                       left join Payment Pay on Pay.HeaderId = B.HeaderId
+                       left join (select HeaderId, max(PaymentTime) PaymentTime from Payment group by HeaderId) Pay on Pay.HeaderId = B.HeaderId
                        where B.HeaderId in (" + headerId + @") group by B.ProductName,B.Price,P.VatRate,ISNULL(Convert(varchar,Pay.PaymentTime,23),Convert(varchar,B.Date,23)) 
                        UNION ALL
                        select '' ProductName,  B.Options, 0 Price,Sum(Quantity) as Quantity,0 VatRate,ISNULL(Convert(varchar,Pay.PaymentTime,23),Convert(varchar,B.Date,23)) as PaymentTime from Bill B
                        left join Product P on B.ProductId=P.Id
-                       left join Payment Pay on Pay.HeaderId = B.HeaderId
+                       left join (select HeaderId, max(PaymentTime) PaymentTime from Payment group by HeaderId) Pay on Pay.HeaderId = B.HeaderId
                        where B.HeaderId in (" + headerId + @") and ISNULL(B.Options,'') <> ''  group by B.Options,B.Price,P.VatRate,ISNULL(Convert(varchar,Pay.PaymentTime,23),Convert(varchar,B.Date,23)) ";
 
                 SqlDataAdapter da = new SqlDataAdapter(sql, bCon);
@@ -517,7 +517,7 @@ namespace dortarel.Model.Integration
                 var sql = @"select B.ProductName, '' Options, B.Price,Sum(Quantity) as Quantity,P.VatRate,ISNULL(Convert(varchar,Pay.PaymentTime,23),Convert(varchar,B.Date,23)) as PaymentTime from Bill B 
                        left join Product P on B.ProductId=P.Id
                        left join BillHeader bh on bh.Id=b.HeaderId
-                       left join Payment Pay on Pay.HeaderId = B.HeaderId
+                       left join (select HeaderId, max(PaymentTime) PaymentTime from Payment group by HeaderId) Pay on Pay.HeaderId = B.HeaderId
                        where (bh.BillState = 1) and b.Quantity >= 0 
                        " + billDateQuery + @" 
                        " + getTotalQuantity + @" 
@@ -527,7 +527,7 @@ namespace dortarel.Model.Integration
                        select '' ProductName,  B.Options, 0 Price,Sum(Quantity) as Quantity,0 VatRate,ISNULL(Convert(varchar,Pay.PaymentTime,23),Convert(varchar,B.Date,23)) as PaymentTime from Bill B
                        left join Product P on B.ProductId=P.Id
                        left join BillHeader bh on bh.Id=b.HeaderId
-                       left join Payment Pay on Pay.HeaderId = B.HeaderId
+                       left join (select HeaderId, max(PaymentTime) PaymentTime from Payment group by HeaderId) Pay on Pay.HeaderId = B.HeaderId
                        where (bh.BillState = 1) and b.Quantity >= 0 
                        " + billDateQuery + @"
                        " + getTotalQuantity + @"
