@@ -351,7 +351,7 @@ namespace dortarel.Model.Integration
                 // example, two rows of 2 and 3 become one row of 5.
                 SqlDataAdapter sda = new SqlDataAdapter(@"select B.ProductName,Options,B.Price,Sum(Quantity) as Quantity,P.VatRate,ISNULL(Convert(varchar,Pay.PaymentTime,23),Convert(varchar,B.Date,23)) as PaymentTime from Bill B 
                      left join Product P on B.ProductId=P.Id
-                     left join Payment Pay on Pay.HeaderId = B.HeaderId
+                     left join (select HeaderId, Min(PaymentTime) as PaymentTime from Payment group by HeaderId) Pay on Pay.HeaderId = B.HeaderId
                      where B.HeaderId = @headerId group by B.ProductName,Options,B.Price,P.VatRate,ISNULL(Convert(varchar,Pay.PaymentTime,23),Convert(varchar,B.Date,23))", bCon);
                 sda.SelectCommand.Parameters.AddWithValue("@headerId", headerId);
                 DataTable dt = new DataTable();
