@@ -261,7 +261,7 @@ namespace dortarel.Model.Integration
                     Id = Convert.ToInt32(f["Id"]),
                     CustomerName = f["Customer"].ToString(),
                     CustomerAddress = f["Address"].ToString(),
-                    Discount = Convert.ToDecimal(f["Discount"]),
+                    Discount = f["Discount"] == DBNull.Value ? 0 : Convert.ToDecimal(f["Discount"]),
                     BillType = Convert.ToInt32(f["BillType"])
                 }).ToList();
             }
@@ -276,9 +276,9 @@ namespace dortarel.Model.Integration
             {
                 if (bCon.State != ConnectionState.Open)
                     bCon.Open();
-                // This reads every line of the bill, not only the negative ones. Price and
-                // quantity are made positive below, so every line is posted as a return amount.
-                SqlDataAdapter sqlda = new SqlDataAdapter("select B.Id,B.ProductName,Options,B.Price,Quantity,P.VatRate,B.Date from Bill B left join Product P on B.ProductId=P.Id where B.HeaderId= @HeaderId ", bCon);
+                // This reads only the negative lines of the bill. Price and quantity are made
+                // positive below, so each returned line is posted as a return amount.
+                SqlDataAdapter sqlda = new SqlDataAdapter("select B.Id,B.ProductName,Options,B.Price,Quantity,P.VatRate,B.Date from Bill B left join Product P on B.ProductId=P.Id where B.HeaderId= @HeaderId and B.Quantity<0 ", bCon);
                 sqlda.SelectCommand.Parameters.AddWithValue("@HeaderId", HeaderId);
                 DataTable dt = new DataTable();
                 sqlda.Fill(dt);
@@ -305,9 +305,9 @@ namespace dortarel.Model.Integration
             {
                 if (bCon.State != ConnectionState.Open)
                     bCon.Open();
-                // This takes the date of the lowest-id line. ExecuteScalar returns null when the
-                // bill has no lines, and then the cast throws.
-                SqlCommand cmd = new SqlCommand("select Date from Bill  where HeaderId= @HeaderId order by Id asc ", bCon);
+                // This takes the date of the lowest-id returned line. ExecuteScalar returns null
+                // when the bill has no such line, and then the cast throws.
+                SqlCommand cmd = new SqlCommand("select Date from Bill  where HeaderId= @HeaderId and Quantity<0 order by Id asc ", bCon);
                 cmd.Parameters.AddWithValue("@HeaderId", HeaderId);
                 return (DateTime)cmd.ExecuteScalar();
             }
