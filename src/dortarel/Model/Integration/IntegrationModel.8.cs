@@ -750,10 +750,8 @@ namespace dortarel.Model.Integration
                                 int tpw = 0;
                                 foreach (var nakitKpn in nakitFastSaleKPnList)
                                 {
-                                    // Each payment's Id is collected before its row is judged. An
-                                    // Id whose row the Izahat check drops is still recorded below
-                                    // whenever another row made the document save.
-                                    kpnIdList = kpnIdList + nakitKpn.Id + ",";
+                                    // Each payment's Id is collected only when its row is added,
+                                    // so an Id whose row the Izahat check drops is not recorded.
 
                                     VegaBelgeHareket vegaHareket = new VegaBelgeHareket();
                                     vegaHareket.Aciklama = nakitKpn.PaymentDetail ?? "YOK";
@@ -812,6 +810,7 @@ namespace dortarel.Model.Integration
                                     if (vegaHareket.Izahat != 0)
                                     {
                                         ga.SatirEkle(vegaHareket);
+                                        kpnIdList = kpnIdList + nakitKpn.Id + ",";
                                         calisti = true;
                                     }
 
@@ -862,7 +861,7 @@ namespace dortarel.Model.Integration
                 }
 
                 // Each debit customer from GetDebitPaymentCustomer gets its own pass. Every list
-                // below is re-read and filtered to that name and, except the Online list, to DEBIT
+                // below is re-read and filtered to that name and to DEBIT
                 // rows.
                 var debitCustomers = GetDebitPaymentCustomer(bCon, startDate, endDate, branchItem, dbName);
 
@@ -1816,11 +1815,11 @@ namespace dortarel.Model.Integration
 
                     #region onlineFastSale
 
-                    // This list keeps non-DEBIT Online rows, unlike the DEBIT filters of the other
+                    // This list keeps DEBIT Online rows, like the DEBIT filters of the other
                     // lists in this loop. It is re-read for each debit customer and filtered to
                     // that name.
                     var onlineFastSaleKPnList = GetPaymentList(bCon, startDate, endDate, branchItem, dbName ,false ).
-                        Where(x => x.FastSale == 1 && x.PaymentMethod == "Online" && x.TableNo != "DEBIT" && x.CustomerName == customer && x.PaymentTime.Date <= endDate.Date).ToList();
+                        Where(x => x.FastSale == 1 && x.PaymentMethod == "Online" && x.TableNo == "DEBIT" && x.CustomerName == customer && x.PaymentTime.Date <= endDate.Date).ToList();
 
                     if (onlineFastSaleKPnList.Count() > 0)
                     {
