@@ -590,9 +590,8 @@ namespace dortarel.Model.Integration
             {
                 if (bCon.State != ConnectionState.Open) bCon.Open();
                 string dataIntegrationStatus = GetDataIntegrationStatus(dbName, "Payment", startDate, endDate);
-                // The amount columns are read without ISNULL here. A NULL in any of them makes
-                // Convert.ToDecimal throw for that row.
-                SqlDataAdapter adapter = new SqlDataAdapter(@"select P.Id,P.CashPayment,P.CreditPayment,P.TicketPayment,P.OnlinePayment,P.Discount,P.PaymentTime,
+                // The amount columns are read with ISNULL here, so a NULL amount is read as 0.
+                SqlDataAdapter adapter = new SqlDataAdapter(@"select P.Id,ISNULL(P.CashPayment,0) as CashPayment,ISNULL(P.CreditPayment,0) as CreditPayment,ISNULL(P.TicketPayment,0) as TicketPayment,ISNULL(P.OnlinePayment,0) as OnlinePayment,ISNULL(P.Discount,0) as Discount,P.PaymentTime,
                                                     case when P.FastSale=1 then P.CustomerName else PO.CustomerName end as CustomerName,
                                                     case when P.FastSale=1 then C.Address1 else PO.Address end as CustomerAddress from Payment P 
                                                     left join PhoneOrderHeader PO on PO.HeaderId=P.HeaderId
