@@ -238,7 +238,7 @@ namespace dortarel.Model.Integration
             foreach (BranchDef branchItem in branchList)
             {
                 // A new connection is opened for each branch and shared by all of that day's
-                // threads. It is not closed in this method.
+                // threads. It is closed when the branch is done.
                 var branchCon = new SqlConnection("Data Source=" + branchItem.Server + ";Initial Catalog=" + branchItem.Db.Name + ";Persist Security Info=True;User ID=" + branchItem.UserName + ";Password=" + branchItem.Password + ";Connect Timeout=500");
 
                 branchCon.Open();
@@ -266,6 +266,8 @@ namespace dortarel.Model.Integration
                 lordetra.Data.DataService.get().setNamedValue("DonemId", donemIdStr, true);
 
                 lordetra.Production.Utility.UserSettings.Instance.Initialize();
+                companyPrefix = lordetra.Production.Utility.UserSettings.Instance.FirmaPrefix;
+                periodPrefix = lordetra.Production.Utility.UserSettings.Instance.DonemPrefix;
 
 
                 // Only the date part of start and end is kept; the branch's EndTime supplies the
@@ -273,51 +275,52 @@ namespace dortarel.Model.Integration
                 string[] startSplitDatas = start.ToString().Split(' ');
                 string[] endSplitDatas = end.ToString().Split(' ');
 
-                DateTime startDate = DateTime.ParseExact(startSplitDatas[0] + " " + branchItem.EndTime.TimeOfDay.ToString(), "d.M.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                DateTime startDate = DateTime.ParseExact(startSplitDatas[0] + " " + branchItem.EndTime.TimeOfDay.ToString(), "d.M.yyyy HH:mm:ss.FFFFFFF", System.Globalization.CultureInfo.InvariantCulture);
                 // ParseExact needs the culture's short date to be d.M.yyyy and
-                // TimeOfDay.ToString() to give HH:mm:ss; on other cultures or with fractional
-                // seconds the start parse throws, while the end format also accepts up to seven
+                // TimeOfDay.ToString() to give HH:mm:ss; on other cultures the parse throws,
+                // while both formats also accept up to seven
                 // fractional digits.
                 DateTime endDate = DateTime.ParseExact(endSplitDatas[0] + " " + branchItem.EndTime.TimeOfDay.ToString(), "d.M.yyyy HH:mm:ss.FFFFFFF", System.Globalization.CultureInfo.InvariantCulture );
 
                 // If a branch database has no BillHeader table, a message is shown and break stops
                 // the whole loop, so no later branch is collected either.
                 if (!checkDatabase(branchCon))
-                { System.Windows.Forms.MessageBox.Show( branchItem.Db.Name+" Veritabanında Tablolar Bulunamadı.", "", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.None, System.Windows.Forms.MessageBoxDefaultButton.Button1, (System.Windows.Forms.MessageBoxOptions)MB_TOPMOST); break;}
+                { System.Windows.Forms.MessageBox.Show( branchItem.Db.Name+" Veritabanında Tablolar Bulunamadı.", "", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.None, System.Windows.Forms.MessageBoxDefaultButton.Button1, (System.Windows.Forms.MessageBoxOptions)MB_TOPMOST); branchCon.Close(); break;}
 
                 // Each pass covers one day, from startDate plus i-1 days to startDate plus i days.
                 // A range shorter than one day runs no pass, and a trailing part-day is skipped:
                 // 2.5 days gives two passes.
                 for (int i = 1; i <= (endDate - startDate).TotalDays; i++)
                 {
+                    List<Exception> threadErrors = new List<Exception>();
                     List<EntSold> soldsList = null;
                     // The lambdas capture the loop variable i. They still see the right day
                     // because every thread started in this pass is joined before i moves on.
                     ThreadStart varGetSoldProducts = () => { soldsList = GetSoldProducts(branchItem.Db.Name, branchCon, startDate.AddDays(i - 1), startDate.AddDays(i), isOkcClosed); };
                     // The second delegate runs on the same thread after the query, so the list is
-                    // added only after it is filled. If the query throws, the thread ends before
-                    // the add, and that day is left out of soldList.
+                    // added only after it is filled. If the query throws, the add is skipped and
+                    // the error is rethrown on the calling thread after the joins.
                     varGetSoldProducts += () => { soldList.Add(soldsList); };
-                    Thread T1 = new Thread(varGetSoldProducts) { IsBackground = true };
+                    Thread T1 = new Thread(CatchInto(varGetSoldProducts, threadErrors)) { IsBackground = true };
                     T1.Start();
 
                     List<EntPaymentHeader> paymentsList = null;
                     ThreadStart varGetPayments = () => { paymentsList = GetPayments(branchItem.Db.Name, branchCon, startDate.AddDays(i - 1), startDate.AddDays(i)); };
                     varGetPayments += () => { paymentList.Add(paymentsList); };
-                    Thread T2 = new Thread(varGetPayments) { IsBackground = true };
+                    Thread T2 = new Thread(CatchInto(varGetPayments, threadErrors)) { IsBackground = true };
                     T2.Start();
 
                     List<EntCount> countsList = null;
                     ThreadStart varGetCount = () => { countsList = GetCount(branchItem.Db.Name, branchItem, branchCon, startDate.AddDays(i - 1), startDate.AddDays(i)); };
                     varGetCount += () => { countList.Add(countsList); };
-                    Thread T3 = new Thread(varGetCount) { IsBackground = true };
+                    Thread T3 = new Thread(CatchInto(varGetCount, threadErrors)) { IsBackground = true };
                     T3.Start();
                     if (!ckh_uretim_giris_aktarilmasin)
                     {
                         List<EntProductionInput> prdInputsLst = null;
                         ThreadStart varGetProductionInput = () => { prdInputsLst = GetProductionInput(branchItem.Db.Name, branchCon, startDate.AddDays(i - 1), startDate.AddDays(i)); };
                         varGetProductionInput += () => { productionInputList.Add(prdInputsLst); };
-                        Thread T4 = new Thread(varGetProductionInput) { IsBackground = true };
+                        Thread T4 = new Thread(CatchInto(varGetProductionInput, threadErrors)) { IsBackground = true };
                         T4.Start();
                         // Production input and output are joined at once, so they never run
                         // alongside each other. The other queries still start at the same time,
@@ -329,25 +332,25 @@ namespace dortarel.Model.Integration
                         List<EntProductionOutput> prdOutputsLst = null;
                         ThreadStart varGetProductionOutput = () => { prdOutputsLst = GetProductionOutput(branchItem.Db.Name, branchCon, startDate.AddDays(i - 1), startDate.AddDays(i)); };
                         varGetProductionOutput += () => { productionOutputList.Add(prdOutputsLst); };
-                        Thread T5 = new Thread(varGetProductionOutput) { IsBackground = true };
+                        Thread T5 = new Thread(CatchInto(varGetProductionOutput, threadErrors)) { IsBackground = true };
                         T5.Start();
                         T5.Join();
                     }
                     List<EntCase> casesList = null;
                     ThreadStart varGetCaseRevenueAndExpense = () => { casesList = GetCaseRevenueAndExpense(branchItem.Db.Name, branchCon, startDate.AddDays(i - 1), startDate.AddDays(i)); };
                     varGetCaseRevenueAndExpense += () => { caseList.Add(casesList); };
-                    Thread T6 = new Thread(varGetCaseRevenueAndExpense) { IsBackground = true };
+                    Thread T6 = new Thread(CatchInto(varGetCaseRevenueAndExpense, threadErrors)) { IsBackground = true };
                     T6.Start();
                     List<EntSold> soldsReturnedList = null;
                     ThreadStart varGetReturnedProducts = () => { soldsReturnedList = GetReturnedProducts(branchItem.Db.Name, branchCon, startDate.AddDays(i - 1), startDate.AddDays(i)); };
                     varGetReturnedProducts += () => { soldReturnedList.Add(soldsReturnedList); };
-                    Thread T7 = new Thread(varGetReturnedProducts) { IsBackground = true };
+                    Thread T7 = new Thread(CatchInto(varGetReturnedProducts, threadErrors)) { IsBackground = true };
                     T7.Start();
 
                     List<EntPaymentHeader> paymentsReturnedList = null;
                     ThreadStart varGetPaymentReturn = () => { paymentsReturnedList = GetPaymentReturn(branchItem.Db.Name, branchCon, startDate.AddDays(i - 1), startDate.AddDays(i)); };
                     varGetPaymentReturn += () => { paymentReturnedList.Add(paymentsReturnedList); };
-                    Thread T8 = new Thread(varGetPaymentReturn) { IsBackground = true };
+                    Thread T8 = new Thread(CatchInto(varGetPaymentReturn, threadErrors)) { IsBackground = true };
                     T8.Start();
 
                     // Every thread must finish before the next day starts, because they all share
@@ -358,7 +361,13 @@ namespace dortarel.Model.Integration
                     T6.Join();
                     T7.Join();
                     T8.Join();
+                    if (threadErrors.Count > 0)
+                    {
+                        branchCon.Close();
+                        throw threadErrors[0];
+                    }
                 }
+                branchCon.Close();
             }
             // The order here is the contract with callers, who read the result by index: sales,
             // payments, counts, production input, production output, case, returned sales,
@@ -376,15 +385,24 @@ namespace dortarel.Model.Integration
             return dataList;
         }
 
+        private static ThreadStart CatchInto(ThreadStart body, List<Exception> errors)
+        {
+            return () =>
+            {
+                try { body(); }
+                catch (Exception e) { lock (errors) errors.Add(e); }
+            };
+        }
+
         bool checkDatabase(SqlConnection bCon)
         {
 
             // The query returns 1 only when a BillHeader table exists and 0 otherwise. With no
-            // tables at all, MAX gives NULL, which DBNull cannot convert to bool.
+            // tables at all, MAX gives NULL, which is treated as false.
             SqlCommand cmd = new SqlCommand("select max(case when table_name = 'BillHeader' then 1 else 0 end) as TableExists from INFORMATION_SCHEMA.TABLES;",bCon);
             object ob = cmd.ExecuteScalar();
 
-            if (ob != null)
+            if (ob != null && ob != DBNull.Value)
                 return Convert.ToBoolean(ob);
             return false;
         }
@@ -470,12 +488,12 @@ namespace dortarel.Model.Integration
 
                     // A bill counts when it is closed (BillState=1), or when it is an open
                     // delivery order of BillType 2 that has a deliverer. Its lines are dated by
-                    // payment time, so a bill with several payments returns each line once per
-                    // payment.
+                    // its latest payment time, so each line is returned once even when the bill
+                    // has several payments.
                     string sqlCommand = @" select bh.Id,b.Id as SoldId,b.ProductName,b.Options,b.Price,b.Quantity,P.PaymentTime,Pr.VatRate from BillHeader bh 
                         left join Bill b on b.HeaderId=bh.Id
                         left join Product Pr on Pr.Id=b.ProductId
-                        left join Payment P on P.HeaderId = bh.Id 
+                        outer apply (select top 1 PaymentTime, CustomerName from Payment where HeaderId = bh.Id order by PaymentTime desc) P 
                         left join Customer C on C.CustomerName = P.CustomerName 
                         left join PhoneOrderHeader PO on PO.HeaderId=bh.Id
                         where (bh.BillState=1 OR (bh.BillState=0 AND bh.BillType=2 AND ISNULL(PO.Deliverer,'')<>'')) and b.Quantity>=0 and P.PaymentTime>=@p1 AND P.PaymentTime<@p2 " + filter;
