@@ -87,7 +87,7 @@ namespace dortarel.Model
                         catch (Exception ex)
                         {
 
-                            WriteToFile(DateTime.Now + ">>>Üretim Options Giriş Belgesi Oluşturulamadı");
+                            WriteToFile(DateTime.Now + ">>>Üretim Options Giriş Belgesi Oluşturulamadı " + ex);
 
                         }
                     }
