@@ -31,7 +31,7 @@ namespace dortarel.Model
         {
             // Saves the cached table, so any change made to the rows returned by getData is
             // written back.
-            DataService.get().saveDataTable("ProductTemplateAutomation", getData());
+            DataService.get().saveDataTable("ProductTemplateAutomation", data ?? getData());
         }
 
         /// <summary>
