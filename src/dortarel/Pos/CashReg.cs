@@ -253,15 +253,20 @@ namespace dortarel.Pos
         private static bool isGiderPusulasi(IBillModel bm)
         {
             var giderPusulasi = false;
+            var satis = false;
             foreach (DataRow row in ((HasOrderData) bm).getData(false).Tables[0].Rows)
             {
                 var qantite = DataService.getDecimal(row["Quantity"]);
                 var price = DataService.getDecimal(row["Price"]);
 
+                if (qantite*price < 0 && satis)
+                    throw new SefException("Pusulada ayni anda hem iade hem satış bulunamaz.");
                 if(qantite*price < 0)
                     giderPusulasi = true;
                 else if (giderPusulasi && qantite*price>0)
                     throw new SefException("Pusulada ayni anda hem iade hem satış bulunamaz.");
+                else if (qantite*price > 0)
+                    satis = true;
             }
             return giderPusulasi;
 
