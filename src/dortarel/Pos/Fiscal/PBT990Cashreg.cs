@@ -509,11 +509,17 @@ namespace dortarel.Pos.Fiscal
                 string table = DataService.getString(row["name"]);
                 // Names of 7 characters or fewer are deleted without calling izBirak. The tag
                 // alone is 7 characters.
-                if (table.Length > 5)
+                try
                 {
-                    izBirak(table.Substring(IZBIRAK_TAG.Length), DataService.getDecimal(row["value"]));
+                    if (table.Length > 5)
+                    {
+                        izBirak(table.Substring(IZBIRAK_TAG.Length), DataService.getDecimal(row["value"]));
+                    }
                 }
-                s.executeSql("delete from [value] where name=@par1", table);
+                finally
+                {
+                    s.executeSql("delete from [value] where name=@par1", table);
+                }
                 count++;
                 if(count>2)break;
             }
