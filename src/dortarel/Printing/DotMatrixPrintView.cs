@@ -315,7 +315,7 @@ namespace dortarel.Printing
             // text. This is how static labels work.
             string itemText = pi.m_columnName;
 
-            if (srcDataRow.Table.Columns.IndexOf(pi.m_columnName) > -1)
+            if (srcDataRow != null && srcDataRow.Table.Columns.IndexOf(pi.m_columnName) > -1)
                 itemText = srcDataRow[pi.m_columnName].ToString();
 
             itemText = formatItem(itemText, pi);
@@ -374,7 +374,7 @@ namespace dortarel.Printing
             // Text is cut or padded to exactly m_length characters. The escape prefix comes on top
             // of that, so it adds 3 characters to the line width.
             if (ret.Length > printInfo.m_length)
-                ret = font + ret.Substring(0, printInfo.m_length);
+                ret = ret.Substring(0, printInfo.m_length);
 
             if (printInfo.m_alignRight)
                 ret = font + ret.PadLeft(printInfo.m_length);
@@ -492,7 +492,7 @@ namespace dortarel.Printing
             }
 
             Encoding enc = Encoding.GetEncoding(DataService.getLocalSettings().getValue("DotMatrixEncoding", "ibm857"));
-            byte[] buffer = enc.GetBytes(TurkceKarakterDuzelt(text));
+            byte[] buffer = enc.GetBytes(TurkceKarakterDuzelt(text).Replace('\u0080', enc.GetString(new byte[] { 0x80 })[0]).Replace('\u0081', enc.GetString(new byte[] { 0x81 })[0]));
 
             // A page with only whitespace is never sent and gets no delay.
             if (String.IsNullOrEmpty(text.Trim()))
