@@ -102,12 +102,12 @@ namespace dortarel.Printing
             }
             if (printInfo.m_font == 5)
             {
-                cridiSeritFontDegeriSet = new string(new char[] { Convert.ToChar(0x1B), Convert.ToChar(0x21), Convert.ToChar(FONT_NORMAL | FONT_ALTI_CIZIK) });                
+                cridiSeritFontDegeriSet = new string(new char[] { Convert.ToChar(0x1B), Convert.ToChar(0x21), fontChar(FONT_NORMAL | FONT_ALTI_CIZIK) });
                 fontsAreInUse = true;
             }
             if (printInfo.m_font == 6)
             {
-                cridiSeritFontDegeriSet = new string(new char[] { Convert.ToChar(0x1B), Convert.ToChar(0x21), Convert.ToChar(FONT_ORTA | FONT_ALTI_CIZIK) });
+                cridiSeritFontDegeriSet = new string(new char[] { Convert.ToChar(0x1B), Convert.ToChar(0x21), fontChar(FONT_ORTA | FONT_ALTI_CIZIK) });
                 fontsAreInUse = true;
             }
             // font cizim bitis
@@ -119,12 +119,19 @@ namespace dortarel.Printing
             // Text longer than the field is cut to m_length. Shorter text is padded to m_length,
             // to the left or right.
             if (resultAsStr.Length > printInfo.m_length)
-                resultAsStr = cridiSeritFontDegeriSet + resultAsStr.Substring(0, printInfo.m_length);
+                resultAsStr = resultAsStr.Substring(0, printInfo.m_length);
             if (printInfo.m_alignRight)
                 resultAsStr = cridiSeritFontDegeriSet + resultAsStr.PadLeft(printInfo.m_length);
             else
                 resultAsStr = cridiSeritFontDegeriSet + resultAsStr.PadRight(printInfo.m_length);
             return resultAsStr;
+        }
+
+        private char fontChar(int value)
+        {
+            // The char that the printer encoding turns back into this byte.
+            Encoding encoding = Encoding.GetEncoding(DataService.getLocalSettings().getValue("DotMatrixEncoding", "ibm850"));
+            return encoding.GetString(new byte[] { (byte)value })[0];
         }
 
         private void GenerateDesignData(DataTable sourceData, DataTable designData)
@@ -363,7 +370,7 @@ namespace dortarel.Printing
             // If the row has no column of this name, the name itself is printed as fixed text.
             // This is how layout labels are printed.
             string aktar = pi.m_columnName;            
-            if (srcDataRow.Table.Columns.IndexOf(pi.m_columnName) > -1)
+            if (srcDataRow != null && srcDataRow.Table.Columns.IndexOf(pi.m_columnName) > -1)
                 aktar = srcDataRow[pi.m_columnName].ToString();
             aktar = formatItem(aktar, pi);
             Put(aktar, pi);
