@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using dortarel.server;
 
 namespace dortarel.Reports
@@ -33,7 +34,7 @@ namespace dortarel.Reports
         {
             // Seconds and anything smaller are dropped; the value is written straight into the SQL
             // text.
-            String startDateString = startDate.ToString("yyyy-MM-dd HH:mm");
+            String startDateString = startDate.ToString("yyyy-MM-dd'T'HH:mm':00'", CultureInfo.InvariantCulture);
 
             // Counts whole days, truncated: a range of 2 days 23 hours gives 2 rows. An end before
             // the start gives a negative TOP, which SQL Server rejects.
