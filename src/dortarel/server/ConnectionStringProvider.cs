@@ -18,6 +18,8 @@ namespace dortarel.server
                 string[] connectionstringarray = System.IO.File.ReadAllText(getConnectionStringFileName()).Split(';');
                 string connectionstring = connectionstringarray.Aggregate("", (current, item) => current + item + ";");
                 connectionstring = connectionstring.Substring(0, connectionstring.Length - 1);
+                if (!connectionstring.EndsWith(";"))
+                    connectionstring += ";";
                 connectionstring += "Connection Timeout=1200;";
                 return connectionstring;
             }
