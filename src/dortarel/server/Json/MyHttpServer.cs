@@ -23,7 +23,7 @@ namespace dortarel.server.Json
             string FileName = FilePath.Substring(FilePath.LastIndexOf('\\') + 1);
 
             byte[] bytes;
-            using (FileStream fs = new FileStream(FilePath, FileMode.Open))
+            using (FileStream fs = new FileStream(FilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 // The whole file is held in memory and its length is cast to int, so this only
                 // serves files under 2 GB.
