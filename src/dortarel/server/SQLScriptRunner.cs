@@ -34,8 +34,10 @@ namespace dortarel.server
                 {
                     iLogOutput.log(e.Message);
                     iLogOutput.log(e.StackTrace);
-                    MessageBox.Show(e.GetType() + "\n\n" + e.Message + "\n\n" + e.StackTrace, "Error",
+                    DialogResult choice = MessageBox.Show(e.GetType() + "\n\n" + e.Message + "\n\n" + e.StackTrace, "Error",
                         MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Error);
+                    if (choice == DialogResult.Abort)
+                        throw;
                 }
             }
 
