@@ -93,12 +93,16 @@ namespace dortarel.server
                     state.serverEvent.ClientName = handler.RemoteEndPoint.ToString();
                     state.serverEvent.MethodName = methodName;
                     monitor.printLog(state.serverEvent);
+                    if (bytesRead == 0)
+                        handler.Close();
 
                 }
                 else
                 {
                     if (bytesRead > 0)
                     handler.BeginReceive(state.buffer, state.totalBytesRead, state.getRemainingBufferSize(), 0, new AsyncCallback(ReadCallback), state);
+                    else
+                    handler.Close();
                 }
             }
             catch (ObjectDisposedException e)
@@ -108,6 +112,7 @@ namespace dortarel.server
             catch (SocketException e)
             {
                 monitor.printLog(new ServerMonitorEvent("SocketException: " + e.Message + " Error Code: " + e.ErrorCode.ToString()));
+                handler.Close();
             }
             catch (Exception e)
             {
@@ -176,6 +181,7 @@ namespace dortarel.server
             catch (Exception e)
             {
                 monitor.printLog(new ServerMonitorEvent(e));
+                handler.Close();
             }
         }
 
@@ -213,6 +219,11 @@ namespace dortarel.server
         {
             serverActive = true;
             monitor.printLog(new ServerMonitorEvent(i18n.i18n.t("Server başlatılıyor...")));
+            if (listenerThread.ThreadState != ThreadState.Unstarted)
+            {
+                listenerThread = new Thread(listen);
+                listenerThread.IsBackground = true;
+            }
             listenerThread.Start();
             SimpleHttpServerStarter.setMonitor(monitor);
             SimpleHttpServerStarter.start(listeningIp,81);
