@@ -22,7 +22,7 @@ namespace dortarel.server
         public lordetra.Data.EquProduct getEquProductByName(string pProductName)
         {
             DataSet productsAll = getProductsEqu();
-            DataRow[] rows = productsAll.Tables[0].Select("ProductName='" + pProductName + "'");
+            DataRow[] rows = productsAll.Tables[0].Select("ProductName='" + escapeFilterValue(pProductName) + "'");
 
             if (rows.Length == 0) return null;
 
@@ -83,7 +83,7 @@ namespace dortarel.server
         private lordetra.Data.Product internalGetProductsByName(string urunName)
         {
             DataSet productsAll = getProductsAll();
-            DataRow[] rows = productsAll.Tables[0].Select("ProductName='" + urunName + "'");
+            DataRow[] rows = productsAll.Tables[0].Select("ProductName='" + escapeFilterValue(urunName) + "'");
             if (rows.Length != 0)
             {
                 Product product = new Product(rows[0]);
@@ -222,14 +222,14 @@ SELECT
 	base.Id,
 	base.Quantity * 
 	CASE 
-		WHEN CHARINDEX('x',base.Opt) > 0 THEN
+		WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN
 		SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)
 	ELSE
 		'1'
 	END AS Quantity,
 	
 	CASE 
-		WHEN CHARINDEX('x',base.Opt) > 0 THEN
+		WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN
 		SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)
 	ELSE
 		base.Opt
