@@ -239,6 +239,9 @@ namespace dortarel.server
 
                 // An ETTN passed in wins; otherwise the e-invoice ETTN is used when the customer
                 // is flagged as an e-invoice user, else the e-archive one.
+                var eFaturaUser = !String.IsNullOrEmpty(customerId)
+                    ? getInt(getSqlValue(@"select TOP 1 Case ISNULL(EFaturaUser,0) When 1 then 1 else 0 end from Customer where Id = @par1", customerId)) == 1
+                    : getInt(getSqlValue(@"select TOP 1 Case ISNULL(EFaturaUser,0) When 1 then 1 else 0 end from Customer where CustomerName = @par1", customerName)) == 1;
                 if (sETTN!="")
                 {
                     eEttn = sETTN;
@@ -276,7 +279,7 @@ namespace dortarel.server
                 dr["AraToplam"],
                 dr["Discount"],
                 yaziylaTutar,
-                dr["PaymentTime"], eEttn, eEttn, dr["PaymentTime"], dr["AdisyonBaslangicTarihi"], oKCSeriNo, billId.ToString());
+                dr["PaymentTime"], eFaturaUser ? (object)eEttn : DBNull.Value, eFaturaUser ? DBNull.Value : (object)eEttn, dr["PaymentTime"], dr["AdisyonBaslangicTarihi"], oKCSeriNo, billId.ToString());
             }
             else
             {
