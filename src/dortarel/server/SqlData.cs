@@ -470,8 +470,8 @@ LEFT JOIN dbo.BillHeader  WITH (NOLOCK)  ON dbo.Bill.HeaderId = dbo.BillHeader.I
 
         public void deleteSubBill(int headerId)
         {
-            executeSql("delete from Bills where HeaderId=@par1", new object[] { headerId });
-            executeSql("delete from BillHeaders where Id=@par1", new object[] { headerId });
+            executeSql("delete from Bill where HeaderId=@par1", new object[] { headerId });
+            executeSql("delete from BillHeader where Id=@par1", new object[] { headerId });
         }
 
         public String getPreAssignedCust(String tableNumberp)
