@@ -52,9 +52,17 @@ namespace dortarel.server
             {
                 throw;
             }
-            masterSql = SqlDataFactory.createSqlData(mascon);
-            // Checked against the master database, since the target database may not exist yet.
-            object result = masterSql.getSqlValue("select COUNT(*) from sysdatabases where [name]=@par1", getDatabaseName(con.ConnectionString));
+            object result;
+            try
+            {
+                masterSql = SqlDataFactory.createSqlData(mascon);
+                // Checked against the master database, since the target database may not exist yet.
+                result = masterSql.getSqlValue("select COUNT(*) from sysdatabases where [name]=@par1", getDatabaseName(con.ConnectionString));
+            }
+            finally
+            {
+                mascon.Dispose();
+            }
             return DataService.getInt(result, 0) == 1;
         }
 
@@ -117,7 +125,7 @@ LOG ON (NAME={2}, FILENAME='D:\{3}.ldf')", quoteName(dbName), quoteName(dbName +
             }
 
             dbMaster.executeSql(createSql);
-
+            mascon.Dispose();
         }
 
         public static string getDatabaseVersion(SqlConnection con)
@@ -137,7 +145,7 @@ LOG ON (NAME={2}, FILENAME='D:\{3}.ldf')", quoteName(dbName), quoteName(dbName +
         public static string getDatabaseScript(bool isIntegration = false)
         {
             // Cached in a static field: after the first load the isIntegration flag is ignored.
-            // getDatabaseContinueScript overwrites the same field.
+            // getDatabaseContinueScript does not use this field.
             if (string.IsNullOrEmpty(embeddedScript))
             {
                 if (isIntegration)
@@ -155,9 +163,9 @@ LOG ON (NAME={2}, FILENAME='D:\{3}.ldf')", quoteName(dbName), quoteName(dbName +
 
         public static string getDatabaseContinueScript()
         {
-            embeddedScript = File.ReadAllText(DataService.getAppDir() + "service\\databasecontinue.sql");
+            string continueScript = File.ReadAllText(DataService.getAppDir() + "service\\databasecontinue.sql");
 
-            return embeddedScript;
+            return continueScript;
         }
 
 
