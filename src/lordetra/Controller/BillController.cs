@@ -222,8 +222,8 @@ namespace lordetra.Controller
 
             if (checkIsLocked()) return;
 
-            // This dereferences m_activeSubBill with no null check, so it assumes a sub-bill is
-            // open.
+            // Nothing is moved when no sub-bill is open.
+            if (m_activeSubBill == null) return;
             if (DataService.get().isHeaderPaymentReceived(this.m_activeSubBill.getHeaderId()))
             {
                 MsgBox.Show("Pusulanın ödemesi alınmıştır.Taşıma yapamazsınız.");
@@ -360,6 +360,7 @@ namespace lordetra.Controller
 
         private void BillController_DoAltPusulaYazdir(object sender, EventArgs e)
         {
+            if (m_activeSubBill == null) return;
             PrintQueue.addSubBill(m_activeSubBill,this.m_model);
             getView().setSubBillList(this.m_model.getSubBillList());
         }
