@@ -15,6 +15,7 @@ namespace lordetra.Controller
         readonly private OrderController orderController;
         private string m_sourceTable;
         private string m_targetTable;
+        private bool m_changed;
         /// <summary>
         /// Replaced by the constructors' argument; reservationId 0 means a plain table move.
         /// </summary>
@@ -38,6 +39,7 @@ namespace lordetra.Controller
 
         private void changeTable(TableNumberEnteredArgs ev, int reservationId)
         {
+            m_changed = false;
             if (String.IsNullOrEmpty(this.m_targetTable)) return;
             if (String.IsNullOrEmpty(this.m_sourceTable)) return;
             if (this.m_sourceTable.Equals(this.m_targetTable))
@@ -59,11 +61,10 @@ namespace lordetra.Controller
             try
             {
                 // The changer reports failure by returning a message instead of throwing; the
-                // transaction is committed before that message is checked, so rollback on that
-                // path happens after commit.
+                // message is checked before the transaction is committed, so that path rolls back.
                 string e = TableChanger.execute();
-                lordetra.Data.DataService.get().CommitTransaction();
                 if (e != null) throw new SefException(e);
+                lordetra.Data.DataService.get().CommitTransaction();
                 if (reservationId > 0)
                     MsgBox.Show(String.Format(i18n.i18n.t("{0} rezervasyonu {1} masasına aktarıldı."), m_sourceTable, m_targetTable));
                 else
@@ -72,6 +73,7 @@ namespace lordetra.Controller
                 // Both tables are unlocked only after a successful move.
                 lordetra.Model.LockManager.getInstance().setUnLock(m_sourceTable);
                 lordetra.Model.LockManager.getInstance().setUnLock(m_targetTable);
+                m_changed = true;
             }
             catch (SefException e)
             {
@@ -139,6 +141,7 @@ namespace lordetra.Controller
             getTableSelectionController().View(false);
             m_targetTable = ev.tableNo;
             changeTable(ev, args.reservationId);
+            if (!m_changed) return;
 
             // For reservations the order (and bill) screens are reopened on the new table and the
             // reservation is deleted, then linked to the new table's bill header.
