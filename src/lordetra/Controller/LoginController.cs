@@ -30,7 +30,11 @@ namespace lordetra.Controller
                 return;
             }
 
-            m_model.Authenticate(LoginModel.getCurrentUserKey(), "Sefim");
+            if (!m_model.Authenticate(LoginModel.getCurrentUserKey(), "Sefim"))
+            {
+                View(true);
+                return;
+            }
             // The event is raised with no null check, so a subscriber must be attached before this
             // call.
             Authenticated(LoginModel.getCurrentUserKey(), "Sefim");
