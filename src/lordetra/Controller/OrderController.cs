@@ -737,9 +737,8 @@ namespace lordetra.Controller
             DataSet ds = m_model.getChoice1(pid);
             if (ds.Tables[0].Rows.Count == 0)
             {//Choice olmadan URunu sip.ekle
-                // Add2 only adds the automatic cover; it does not add the chosen product, and it
-                // returns early when auto person cover is off.
-                Add2(0);
+                // Without choices the chosen product is added directly.
+                Add();
             }
             else
             {//Choice1 secenegi sordur.
