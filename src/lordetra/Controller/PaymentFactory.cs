@@ -71,6 +71,11 @@ namespace lordetra.Controller
             }
             if (Math.Abs(total - (p2.getTotal() + p2.getDiscountTotal())) >= (decimal)0.01)
             {
+                p.Cash += p2.Cash;
+                p.Credit += p2.Credit;
+                p.Ticket += p2.Ticket;
+                p.Debit += p2.Debit;
+                p.Discount += p2.Discount;
                 MsgBox.Show(i18n.i18n.t("Cut fonksiyonu başarısız. Yetersiz ödeme") );
                 return null;
             }
