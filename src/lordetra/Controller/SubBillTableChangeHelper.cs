@@ -70,13 +70,14 @@ namespace lordetra.Controller
                 OnComplete.Invoke(null, null);
                 DataService.get().CommitTransaction();
                 MsgBox.Show(String.Format(i18n.i18n.t("{0} masasından {1}  tutarında bir alt pusula, {2} nolu masaya aktarıldı."), sourceBill.getTableNumber(), DataService.Format(alttoplam), m_targetTable));
-                // Only the target lock is released; on failure it is not, and the error is
+                // Only the target lock is released, on success and on failure; the error is
                 // rethrown with the original message attached.
                 lordetra.Model.LockManager.getInstance().setUnLock(m_targetTable);
             }
             catch (Exception e)
             {
                 lordetra.Data.DataService.get().RollbackTransaction();
+                lordetra.Model.LockManager.getInstance().setUnLock(m_targetTable);
                 throw new SefException("Masa taşıma işlemi tamamlanamadı:" + e.Message);
             }
         }
