@@ -118,6 +118,7 @@ namespace lordetra.Data
         public void clear(bool clearPrePayments)
         {
             m_cash = 0;
+            m_online = 0;
             m_credit = 0;
             m_credit1 = 0;
             m_credit2 = 0;
