@@ -35,10 +35,10 @@ namespace lordetra.Data
 
         private void parse()
         {
-            // Each rule is one line of the form pattern, tab, colour. The text is split on CR with
-            // LF trimmed, so both CRLF and LF line endings work; a line without exactly two
+            // Each rule is one line of the form pattern, tab, colour. The text is split on CR and
+            // LF as separators, so both CRLF and LF line endings work; a line without exactly two
             // tab-separated fields is skipped.
-            string[] lines = data.Split(new char[] { '\r' });
+            string[] lines = data.Split(new char[] { '\r', '\n' });
             foreach (String line in lines)
             {
                 ColorInfo ci = parseColorInfo(line.Trim(new char[] { '\n' }));
