@@ -24,18 +24,19 @@ namespace lordetra.Data
 			foreach(System.Reflection.PropertyInfo pi in pinfos)
 			{	
 				//some property of obj1 may not be found in obj2. so skip
-				if(obj2.GetType().GetProperty(pi.Name) == null){
+				System.Reflection.PropertyInfo pi2 = obj2.GetType().GetProperty(pi.Name);
+				if(pi2 == null){
 					continue;
 				}
 				//get all value types
 				if(pi.PropertyType.IsValueType)
 				{
-					if(!object.Equals(pi.GetValue(obj1, null), pi.GetValue(obj2, null))) return false;
+					if(!object.Equals(pi.GetValue(obj1, null), pi2.GetValue(obj2, null))) return false;
 				}
 				//get all string types
 				else if(pi.PropertyType == typeof(string))
 				{
-					if(!pi.GetValue(obj1, null).ToString().Equals(pi.GetValue(obj2, null).ToString()))
+					if(!pi.GetValue(obj1, null).ToString().Equals(pi2.GetValue(obj2, null).ToString()))
 						return false;
 				}
 				
