@@ -209,11 +209,11 @@ namespace lordetra.Data.Searializer
             if (arraySize < 0 || arraySize > array.Length - startIndex)
                 throw new ApplicationException("Geçersiz byte dizisi, dizi uzunlugu hatali: " + arraySize);
 
-            object[] result = new Object[arraySize];
+            Array result = Array.CreateInstance(t.GetElementType(), arraySize);
 
             for (int i = 0; i < arraySize; i++)
             {
-                result[i] = deserialize(array, ref startIndex);
+                result.SetValue(deserialize(array, ref startIndex), i);
             }
 
             return result;
@@ -260,6 +260,11 @@ namespace lordetra.Data.Searializer
             {
                 startIndex += 4;
                 return BitConverter.ToInt32(array, startIndex - 4);
+            }
+            else if (t == typeof(long))
+            {
+                startIndex += 8;
+                return BitConverter.ToInt64(array, startIndex - 8);
             }
             else if (t == typeof(bool))
             {

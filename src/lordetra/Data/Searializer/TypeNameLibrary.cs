@@ -41,7 +41,8 @@ namespace lordetra.Data.Searializer
             {"~?$?~", typeof(PrintJobInfo)}, 
             {"~?a?~", typeof(float)}, 
             {"~?b?~", typeof(double)}, 
-            {"~?c?~", typeof(RemoteError)}};
+            {"~?c?~", typeof(RemoteError)},
+            {"System.Int64", typeof(long)}};
 
         /// <summary>
         /// Linear search by type. Unregistered types fall back to FullName, which getType will
