@@ -211,6 +211,15 @@ namespace lordetra.Data.SocketData
                 socket.Close();
                 throw new ApplicationException("Bağlantı zaman aşımına uğradı.");
             }
+            try
+            {
+                socket.EndConnect(asyncResult);
+            }
+            catch (Exception)
+            {
+                socket.Close();
+                throw;
+            }
             tempSocket = socket;
             return socket;
         }
