@@ -60,7 +60,7 @@ namespace lordetra.Data.SocketData
                     else
                         throw;
                 }
-            } while (!hasEndOfDataFlag(buffer, received));
+            } while (received < END_OF_DATA_FLAG.Length || !hasEndOfDataFlag(buffer, offset + received));
 
             return received;
         }
