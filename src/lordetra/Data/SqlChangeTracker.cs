@@ -48,7 +48,8 @@ namespace lordetra.Data
             if (e.Type == SqlNotificationType.Subscribe)
             {
                 lordetra.Log.LogManager.log("subscribe olamadik!!! sql=" + sql);
-                throw new Exception("SQL Change subscrube olunamadi. Bir sorun var :" + e.Info);
+                lordetra.Log.LogManager.log("SQL Change subscrube olunamadi. Bir sorun var :" + e.Info);
+                return;
             }
             // Called with null sender and args on the SqlDependency callback thread, not on the UI
             // thread.
