@@ -63,6 +63,7 @@ namespace lordetra.Gui
 
             textEdit1.Text = "";
             hideTimer.Enabled = false;
+            cancelTimer.Enabled = false;
             this.Hide();
         }
 
