@@ -316,7 +316,10 @@ namespace lordetra.Gui.Debit
         private void simpleButton4_Click(object sender, EventArgs e)
         {
             if (this.customer == null)
+            {
                 MsgBox.Show(i18n.i18n.t("Lütfen Müşteriyi Kaydediniz."));
+                return;
+            }
 
             if ((this.calcEditCash.Value != 0 || this.calcEditCredit.Value != 0 || this.calcEditTicket.Value != 0) || this.calcEditDiscount.Value != 0)
             {
