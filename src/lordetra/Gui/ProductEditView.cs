@@ -531,12 +531,12 @@ namespace lordetra.Gui
             urun.SkipOptionSelection = skipOptions.Checked;
             urun.Favorites = cbFavorties.Text;
             // Only the first three characters are kept as the code, so "301 ..." stores "301".
-            // Text shorter than three characters throws. Empty text leaves the product's previous
+            // Text shorter than three characters is kept whole. Empty text leaves the product's previous
             // code unchanged.
             if (!string.IsNullOrEmpty(cbIstisnaKodu.Text))
-                urun.IstisnaKodu = cbIstisnaKodu.Text.Substring(0, 3);
+                urun.IstisnaKodu = cbIstisnaKodu.Text.Substring(0, Math.Min(3, cbIstisnaKodu.Text.Length));
             if (!string.IsNullOrEmpty(cbOzelMatrahKodu.Text))
-                urun.OzelMatrahKodu = cbOzelMatrahKodu.Text.Substring(0, 3);
+                urun.OzelMatrahKodu = cbOzelMatrahKodu.Text.Substring(0, Math.Min(3, cbOzelMatrahKodu.Text.Length));
         }
 
         /// <summary>
