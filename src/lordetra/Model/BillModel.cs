@@ -43,8 +43,7 @@ namespace lordetra.Model
                         // A short payment shows a message and returns -1 instead of throwing.
                         MsgBox.Show(i18n.i18n.t("Bu Pusulanın Ödemesi Alınamadı."));
                         m_Closed = false;
-                        m_headerId=-1;
-                        return m_headerId;
+                        return -1;
                     }
                 }
                 else
@@ -120,9 +119,12 @@ namespace lordetra.Model
                 {
                     return;
                 }
-                // Assumes the bill has at least one row; the first row's user is taken as the
-                // waitress.
-                string waitressName = DataService.getString(getData(false).Tables[0].Rows[0]["UserName"]);
+                // The first row's user is taken as the waitress; when the main bill is empty the
+                // open sub-bills' rows are used.
+                DataTable orders = getData(false).Tables[0].Rows.Count > 0 ? getData(false).Tables[0] : getAllDataExcludeClosedBills().Tables[0];
+                if (orders.Rows.Count == 0)
+                    return;
+                string waitressName = DataService.getString(orders.Rows[0]["UserName"]);
                 if(!LoginModel.getUserName().Equals(waitressName))
                 {
                     throw new SefException("Bu masanın ödemesini sadece şu garson alabilir: "+waitressName);
@@ -336,8 +338,8 @@ namespace lordetra.Model
                         if (discount.Contains('%'))
                         {
                             discountMods = DiscountMods.byRatio;
-                            // Assumes '%' is the first character; e.g. "%10" gives 10.
-                            amount = DataService.getDecimal(discount.Substring(1), 0);
+                            // The '%' sign may stand before or after the number; e.g. "%10" gives 10.
+                            amount = DataService.getDecimal(discount.Replace("%", ""), 0);
                         }
                         else
                             amount = DataService.getDecimal(discount, 0);
