@@ -145,7 +145,7 @@ drop table #bheader ");
                             
                             t.reserved = row["isReserved"] == DBNull.Value ? 0 : (int)row["isReserved"];
 
-                            infos.Add(DataService.getString(row["tableNo"]), t);
+                            infos[DataService.getString(row["tableNo"])] = t;
                         }
                     }
 
