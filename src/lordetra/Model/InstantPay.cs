@@ -207,12 +207,13 @@ namespace lordetra.Model {
 
                 if (FeatureManager.getInstance().isEFaturaServisSaglayiciVega() == false) {
                     eFaturaNo = FeatureManager.getInstance().GetTableEFaturaETTNNumber(orderModel.getTableNumber().tableNo);
-                    // If the input box is cancelled, only a warning is shown and the returned text
-                    // is still stored as the ETTN.
+                    // If the input box is cancelled, a warning is shown and the e-receipt is not
+                    // recorded.
                     if (eFaturaNo == "") {
                         dortarel.Model.InputBoxResult ret = dortarel.Model.InputBox.Show(i18n.i18n.t("EFatura/EArşiv ETTN numarası girmelisiniz"), null);
                         if (ret.ReturnCode != DialogResult.OK) {
                             MessageBox.Show("EFatura/EArşiv ETTN numarası girmeden EAdisyon tamamlanamaz.");
+                            isEADisyonAktif = false;
                         }
                         eFaturaNo = ret.Text;
                         FeatureManager.getInstance().SetTableEFaturaETTNNumber(orderModel.getTableNumber().tableNo, eFaturaNo);
