@@ -103,12 +103,12 @@ namespace lordetra.Model {
             decimal lRowDiscTotal = 0;
             decimal lVatRate = 0;
 
-            // With no discount recorded, any shortfall of payments against the line total is
-            // treated as discount.
+            // With a payment row and no discount recorded, any shortfall of payments against the
+            // line total is treated as discount.
             decimal lDiscTotal = DataService.getDecimal(this.payment.Rows.Count > 0 ? this.payment.Rows[0]["Discount"] : 0, 0);
             decimal lPayTotal = DataService.getDecimal(this.payment.Rows.Count > 0 ? (((decimal)this.payment.Rows[0]["CashPayment"] + (decimal)this.payment.Rows[0]["CreditPayment"] + (decimal)this.payment.Rows[0]["TicketPayment"] + (decimal)this.payment.Rows[0]["OnlinePayment"]) + (decimal)this.payment.Rows[0]["Debit"]) : 0, 0);
             lTotal = new DataRowSummaryCalculator(detailTable, "Total").getTotal();
-            if ((lPayTotal < lTotal) && lDiscTotal == 0) {
+            if (this.payment.Rows.Count > 0 && (lPayTotal < lTotal) && lDiscTotal == 0) {
                 lDiscTotal = lTotal - lPayTotal;
             }
             foreach (DataRow row in detailTable.Rows) {
