@@ -71,10 +71,16 @@ namespace lordetra.Model.PhoneOrder
         {
 
             lockMutex.WaitOne();
-            var returnVal = OrderNoGenerator.getNext();
-            setLastOrderNo(returnVal);
-            lockMutex.ReleaseMutex();
-            return returnVal;
+            try
+            {
+                var returnVal = OrderNoGenerator.getNext();
+                setLastOrderNo(returnVal);
+                return returnVal;
+            }
+            finally
+            {
+                lockMutex.ReleaseMutex();
+            }
         }
     }
 }
