@@ -136,8 +136,20 @@ namespace lordetra.Model.PhoneOrder
             var row = find(phone);
             if (row == null)
                 return;
+            var storedPhone = row["PhoneNumber"].ToString();
             row.Delete();
-            DataService.get().savePhoneDictionary(getDataSet());
+            var dataset = getDataSet();
+            foreach (DataTable table in dataset.Tables)
+            {
+                if (!table.Columns.Contains("PhoneNumber"))
+                    continue;
+                foreach (DataRow r in table.Select())
+                {
+                    if (r["PhoneNumber"].ToString() == storedPhone)
+                        r.Delete();
+                }
+            }
+            DataService.get().savePhoneDictionary(dataset);
         }
 
         /// <summary>
