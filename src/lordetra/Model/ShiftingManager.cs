@@ -39,12 +39,14 @@ namespace lordetra.Model {
             if(data == null) {
                 data = DataService.get().getShifts();
                 if(data == null) {
-                    // Falls back to an empty table with only Starts and Ends. begin() also writes
-                    // IsSynced and IsUpdated, which this table does not have.
+                    // Falls back to an empty table with the Starts, Ends, IsSynced and IsUpdated
+                    // columns that begin() writes.
                     data = new DataSet();
                     data.Tables.Add(new DataTable());
                     data.Tables[0].Columns.Add("Starts", typeof(DateTime));
                     data.Tables[0].Columns.Add("Ends", typeof(DateTime));
+                    data.Tables[0].Columns.Add("IsSynced", typeof(bool));
+                    data.Tables[0].Columns.Add("IsUpdated", typeof(bool));
                 }
             }
             return data;
