@@ -195,7 +195,7 @@ namespace lordetra.Printing {
             DateTime orderDate = DateTime.Now;
 			// Unlike the detail table above, this reads the unstripped model data, so hidden
 			// products still count here.
-			if(m_model.getData(false).Tables[0].Rows.Count > 0)
+			if(m_model.getData(false) != null && m_model.getData(false).Tables[0].Rows.Count > 0)
 				orderDate = DataService.getDateTime(m_model.getData(false).Tables[0].Rows[0]["Date"],DateTime.Now);
 
 			DataRow headerRow = headerTable.NewRow();
@@ -206,7 +206,7 @@ namespace lordetra.Printing {
 			headerRow["FirstOrderUserName"] = firstOrderUserName;
 			headerRow["LastOrderUserName"] = lastOrderUserName;
 			headerRow["DailyBillNo"] = getDailyBillNo(headerId);
-			if(m_model.getData(false).Tables[0].Rows.Count > 0) {
+			if(m_model.getData(false) != null && m_model.getData(false).Tables[0].Rows.Count > 0) {
 				headerRow["DailyBillNumber"] = m_model.getData(false).Tables[0].Rows[0]["DailyBillNumber"];
 				headerRow["DailyNumber"] = m_model.getData(false).Tables[0].Rows[0]["DailyNumber"];
 			}
