@@ -227,9 +227,8 @@ namespace lordetra.Printing
             headerTable.Columns.Add("DailyNumber", typeof(int));
             
             DateTime date = DateTime.Now;
-            // Calls getData again without the null check used above, so a null order dataset
-            // throws here.
-            if(((HasOrderData)m_model).getData(false).Tables[0].Rows.Count > 0)
+            // Calls getData again, with the same null check used above.
+            if(((HasOrderData)m_model).getData(false) != null && ((HasOrderData)m_model).getData(false).Tables[0].Rows.Count > 0)
                 date=DataService.getDateTime(((HasOrderData)m_model).getData(false).Tables[0].Rows[0]["Date"],DateTime.Now);
 
             DataRow headerRow = headerTable.NewRow();
@@ -241,7 +240,7 @@ namespace lordetra.Printing
             headerRow["FirstOrderUserName"] = Operator1;
             headerRow["LastOrderUserName"] = Operator2;
             headerRow["DailyBillNo"] = getDailyBillNo(BillId);
-            if (((HasOrderData)m_model).getData(false).Tables[0].Rows.Count > 0)
+            if (((HasOrderData)m_model).getData(false) != null && ((HasOrderData)m_model).getData(false).Tables[0].Rows.Count > 0)
             {
                 headerRow["DailyBillNumber"] = ((HasOrderData)m_model).getData(false).Tables[0].Rows[0]["DailyBillNumber"];
                 headerRow["DailyNumber"] = ((HasOrderData)m_model).getData(false).Tables[0].Rows[0]["DailyNumber"];
