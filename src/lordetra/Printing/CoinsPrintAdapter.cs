@@ -33,8 +33,8 @@ namespace lordetra.Printing
             foreach (DataRow row in m_liste.Rows)
             {
                 // Each ticket gets its own copy of the row. The header, including the serial
-                // number, is cached after the first row, so all tickets from one adapter share one
-                // serial.
+                // number, is rebuilt for every row, so each ticket gets its own serial.
+                headerTable_ = null;
                 SetParameters(controller, row);
                 controller.Print();
                 LogManager.log(i18n.i18n.t("{0} marka basıldı.", row["ProductName"].ToString()));
@@ -73,9 +73,8 @@ namespace lordetra.Printing
                 {
                 
                     string text = FileOperations.readStringFromFile(path);
-                    // Splitting on '\r' and then trimming '\n' handles both CRLF and CR line
-                    // endings; a file that uses only LF becomes a single entry.
-                    string[] lines = text.Split('\r');
+                    // Splitting on '\r' and '\n' handles CRLF, CR and LF line endings.
+                    string[] lines = text.Split('\r', '\n');
                     foreach (string line in lines)
                     {
                         ignoreList.Add(line.Trim('\n', ' ', '\t','\r'));
