@@ -84,7 +84,7 @@ namespace lordetra.Printing
             controller.setDetailTable(detail);
 
 
-            DataTable dt = this.totals;
+            DataTable dt = this.totals.Copy();
             dt.Columns.Add(new DataColumn("GrandTotalText", typeof(string)));
             // Only the first totals row gets the text, so the totals table must have at least one
             // row.
@@ -94,7 +94,7 @@ namespace lordetra.Printing
 
 
 
-            DataTable dth = this.header;
+            DataTable dth = this.header.Copy();
             dth.Columns.Add("Hour", typeof(string));
             dth.Columns.Add("Date", typeof(string));
             // Hour and Date show the time of printing, not the order time. "d" uses the current
