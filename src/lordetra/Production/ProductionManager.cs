@@ -285,7 +285,7 @@ har AS (
 		Id IND,
 		MaterialName AS stok,
 		--ROW_NUMBER() OVER(ORDER BY Date,Id ASC) AS tarih, --aşağıdakı kod eklendi
-		Date as tarih,
+		ROW_NUMBER() OVER(ORDER BY Date, CASE WHEN TransactionType=1 THEN 0 ELSE 1 END, Id ASC) as tarih,
         CASE WHEN TransactionType=1 THEN Quantity ELSE 0.0 END as giren,
 		CASE WHEN TransactionType=1 THEN 0.0 ELSE Quantity END as cikan,
 		Price AS fiyat,
@@ -652,10 +652,10 @@ where v.IND = MaterialTransaction.Id ;
                 "SELECT\r\n" +
                 "	bOM.MaterialName,\r\n" +
                 "	SUM(satislar.Quantity * Bom.Quantity) Production,\r\n" +
-                "	isnull(SUM(Losses.Quantity),0) Losses,\r\n" +
-                "	isnull(SUM(Procurement.Quantity),0) Procurements,\r\n" +
-                "	isnull(SUM(PrevInv.Quantity),0) PreviousInventory,\r\n" +
-                "	isnull(SUM(PrevInv.Quantity),0) + isnull(SUM(Procurement.Quantity),0) - isnull(SUM(Losses.Quantity),0) - SUM(satislar.Quantity * Bom.Quantity) Inventory\r\n" +
+                "	isnull(MAX(Losses.Quantity),0) Losses,\r\n" +
+                "	isnull(MAX(Procurement.Quantity),0) Procurements,\r\n" +
+                "	isnull(MAX(PrevInv.Quantity),0) PreviousInventory,\r\n" +
+                "	isnull(MAX(PrevInv.Quantity),0) + isnull(MAX(Procurement.Quantity),0) - isnull(MAX(Losses.Quantity),0) - SUM(satislar.Quantity * Bom.Quantity) Inventory\r\n" +
                 "FROM\r\n" +
                 "	birlitkestislar satislar\r\n" +
                 "JOIN Bom ON Bom.ProductName = satislar.ProductName\r\n" +
