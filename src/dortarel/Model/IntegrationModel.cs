@@ -284,7 +284,7 @@ namespace dortarel.Model
                  FROM pb PaidBill
 				 CROSS APPLY dbo.SplitString(',',PaidBill.Options)  as split
                 WHERE ISNULL(PaidBill.Options,'')<>''),
-            base_with_optqty as (SELECT	base.HeaderId, base.Id as BillId,base.Options,base.Price,base.VatRate,base.Date,base.Quantity,CASE WHEN CHARINDEX('x',base.Opt) > 0 THEN SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1) ELSE '1' END AS OptQty,CASE WHEN CHARINDEX('x',base.Opt) > 0 THEN SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)ELSE base.Opt END AS Opt FROM base),
+            base_with_optqty as (SELECT	base.HeaderId, base.Id as BillId,base.Options,base.Price,base.VatRate,base.Date,base.Quantity,CASE WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1) ELSE '1' END AS OptQty,CASE WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)ELSE base.Opt END AS Opt FROM base),
             satislar as (SELECT  HeaderId, BillId,Options,Price,VatRate,Date,Quantity * (CASE WHEN ISNUMERIC(OptQty) = 1 THEN CAST(OptQty AS INT) ELSE 1 END ) AS Quantity,	Opt as ProductName from base_with_optqty where 1=1 UNION ALL SELECT HeaderId, Id,Options,Price,VatRate,Date,Quantity,ProductName FROM pb PaidBill),
             birlitkestislar as (SELECT satislar.HeaderId, satislar.BillId,satislar.Options,satislar.Price,satislar.VatRate,satislar.ProductName,SUM(satislar.Quantity) AS Quantity FROM	satislar
                 GROUP BY satislar.ProductName,satislar.BillId,satislar.Options,satislar.Price,satislar.VatRate, satislar.HeaderId),
@@ -352,7 +352,7 @@ namespace dortarel.Model
                  FROM pb PaidBill
 				 CROSS APPLY dbo.SplitString(',',PaidBill.Options)  as split
                 WHERE ISNULL(PaidBill.Options,'')<>''),
-            base_with_optqty as (SELECT	base.HeaderId, base.Id as BillId,base.Options,base.Price,base.VatRate,base.Date,base.Quantity,CASE WHEN CHARINDEX('x',base.Opt) > 0 THEN SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1) ELSE '1' END AS OptQty,CASE WHEN CHARINDEX('x',base.Opt) > 0 THEN SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)ELSE base.Opt END AS Opt FROM base),
+            base_with_optqty as (SELECT	base.HeaderId, base.Id as BillId,base.Options,base.Price,base.VatRate,base.Date,base.Quantity,CASE WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1) ELSE '1' END AS OptQty,CASE WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)ELSE base.Opt END AS Opt FROM base),
             satislar as (SELECT  HeaderId, BillId,Options,Price,VatRate,Date,Quantity * (CASE WHEN ISNUMERIC(OptQty) = 1 THEN CAST(OptQty AS INT) ELSE 1 END ) AS Quantity,	Opt as ProductName from base_with_optqty where 1=1 UNION ALL SELECT HeaderId, Id,Options,Price,VatRate,Date,Quantity,ProductName FROM pb PaidBill),
             birlitkestislar as (SELECT satislar.HeaderId, satislar.BillId,satislar.Options,satislar.Price,satislar.VatRate,satislar.ProductName,SUM(satislar.Quantity) AS Quantity,satislar.Date FROM	satislar
                 GROUP BY satislar.ProductName,satislar.BillId,satislar.Options,satislar.Price,satislar.VatRate,satislar.Date, satislar.HeaderId),
@@ -419,7 +419,7 @@ namespace dortarel.Model
                  FROM pb PaidBill
 				 CROSS APPLY dbo.SplitString(',',PaidBill.Options)  as split
                 WHERE ISNULL(PaidBill.Options,'')<>''),
-            base_with_optqty as (SELECT	base.HeaderId, base.Id as BillId,base.Options,base.Price,base.VatRate,base.Date,base.Quantity,CASE WHEN CHARINDEX('x',base.Opt) > 0 THEN SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1) ELSE '1' END AS OptQty,CASE WHEN CHARINDEX('x',base.Opt) > 0 THEN SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)ELSE base.Opt END AS Opt FROM base),
+            base_with_optqty as (SELECT	base.HeaderId, base.Id as BillId,base.Options,base.Price,base.VatRate,base.Date,base.Quantity,CASE WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1) ELSE '1' END AS OptQty,CASE WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)ELSE base.Opt END AS Opt FROM base),
             satislar as (SELECT  HeaderId, BillId,Options,Price,VatRate,Date,Quantity * (CASE WHEN ISNUMERIC(OptQty) = 1 THEN CAST(OptQty AS INT) ELSE 1 END ) AS Quantity,	Opt as ProductName from base_with_optqty where 1=1 UNION ALL SELECT HeaderId, Id,Options,Price,VatRate,Date,Quantity,ProductName FROM pb PaidBill),
             birlitkestislar as (SELECT satislar.HeaderId, satislar.Date,satislar.BillId,satislar.Options,satislar.Price,satislar.VatRate,satislar.ProductName,SUM(satislar.Quantity) AS Quantity FROM	satislar
                 GROUP BY satislar.ProductName,satislar.BillId,satislar.Options,satislar.Price,satislar.VatRate,satislar.Date, satislar.HeaderId),

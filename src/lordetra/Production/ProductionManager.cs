@@ -39,14 +39,14 @@ SELECT
 	base.Date,
 	base.Quantity,
 	CASE
-		WHEN CHARINDEX('x',base.Opt) > 0 THEN
+		WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN
 		SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)
 	ELSE
 		'1'
 	END AS OptQty,
 
 	CASE
-		WHEN CHARINDEX('x',base.Opt) > 0 THEN
+		WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN
 		SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)
 	ELSE
 		base.Opt
@@ -183,14 +183,14 @@ LEFT JOIN buguneaittuketim on
                 "	base.Date,\r\n" +
                 "	base.Quantity,\r\n" +
                 "	CASE\r\n" +
-                "		WHEN CHARINDEX('x',base.Opt) > 0 THEN\r\n" +
+                "		WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN\r\n" +
                 "		SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)\r\n" +
                 "	ELSE\r\n" +
                 "		'1'\r\n" +
                 "	END AS OptQty,\r\n" +
 
                 "	CASE\r\n" +
-                "		WHEN CHARINDEX('x',base.Opt) > 0 THEN\r\n" +
+                "		WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN\r\n" +
                 "		SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)\r\n" +
                 "	ELSE\r\n" +
                 "		base.Opt\r\n" +
@@ -480,14 +480,14 @@ where v.IND = MaterialTransaction.Id ;
                 "	base.Date,\r\n"+
                 "	base.Quantity,\r\n"+
                 "	CASE\r\n"+
-                "		WHEN CHARINDEX('x',base.Opt) > 0 THEN\r\n"+
+                "		WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN\r\n"+
                 "		SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)\r\n"+
                 "	ELSE\r\n"+
                 "		'1'\r\n"+
                 "	END AS OptQty,\r\n"+
 
                 "	CASE\r\n"+
-                "		WHEN CHARINDEX('x',base.Opt) > 0 THEN\r\n"+
+                "		WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN\r\n"+
                 "		SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)\r\n"+
                 "	ELSE\r\n"+
                 "		base.Opt\r\n"+
@@ -580,14 +580,14 @@ where v.IND = MaterialTransaction.Id ;
                 "	base.PaymentTime,\r\n" +
                 "	base.Quantity,\r\n" +
                 "	CASE\r\n" +
-                "		WHEN CHARINDEX('x',base.Opt) > 0 THEN\r\n" +
+                "		WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN\r\n" +
                 "		SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)\r\n" +
                 "	ELSE\r\n" +
                 "		'1'\r\n" +
                 "	END AS OptQty,\r\n" +
 
                 "	CASE\r\n" +
-                "		WHEN CHARINDEX('x',base.Opt) > 0 THEN\r\n" +
+                "		WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN\r\n" +
                 "		SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)\r\n" +
                 "	ELSE\r\n" +
                 "		base.Opt\r\n" +

@@ -511,7 +511,7 @@ namespace dortarel.Model.Cost
 
             string sql = $@"{BranchManager.getFullCTEs()},pb as (select * from BillWithHeaderx bwh where bwh.Date>=@par1 AND bwh.Date <= @par2),
 base as (SELECT	PaidBill.Date,PaidBill.Quantity,LTRIM(RTRIM(split.s)) AS Opt,PaidBill.ProductId,PaidBill.Options FROM pb PaidBill CROSS APPLY dbo.SplitString(',',PaidBill.Options)  as split WHERE ISNULL(PaidBill.Options,'')<>''),
-base_with_optqty as (SELECT	base.Date,base.Quantity,base.ProductId as OptId,base.Options as bOpt,CASE WHEN CHARINDEX('x',base.Opt) > 0 THEN SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1) ELSE	'1'	END AS OptQty,CASE	WHEN CHARINDEX('x',base.Opt) > 0 THEN SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)	ELSE base.Opt END AS Opt FROM base),
+base_with_optqty as (SELECT	base.Date,base.Quantity,base.ProductId as OptId,base.Options as bOpt,CASE WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1) ELSE	'1'	END AS OptQty,CASE	WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)	ELSE base.Opt END AS Opt FROM base),
 satislar as (SELECT Date,Quantity * (CASE WHEN ISNUMERIC(OptQty) = 1 THEN CAST(OptQty AS INT) ELSE 1 END ) AS Quantity,	Opt as ProductName, OptId as ProductId, bOpt as Options from base_with_optqty where 1=@par3 UNION ALL SELECT	Date,Quantity,ProductName,ProductId,Options FROM pb PaidBill),
 birlitkestislar as (SELECT	satislar.ProductName,satislar.ProductId,satislar.Options,SUM(satislar.Quantity) AS Quantity FROM satislar GROUP BY satislar.ProductName,satislar.ProductId,satislar.Options)
 

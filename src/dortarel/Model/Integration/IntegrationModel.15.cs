@@ -88,14 +88,14 @@ namespace dortarel.Model.Integration
 	                        ProductId,
 	                        ProductNAme,
 	                        CASE 
-		                        WHEN CHARINDEX('x',base.Opt) > 0 THEN
+		                        WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN
 		                        SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)
 	                        ELSE
 		                        '1'
 	                        END AS OptQty,
 	
 	                        CASE 
-		                        WHEN CHARINDEX('x',base.Opt) > 0 THEN
+		                        WHEN CHARINDEX('x',base.Opt) > 0 AND ISNUMERIC(SUBSTRING(base.Opt,1,CHARINDEX('x',base.Opt)-1)) = 1 THEN
 		                        SUBSTRING(base.Opt,CHARINDEX('x',base.Opt)+1,100)
 	                        ELSE
 		                        base.Opt
