@@ -145,11 +145,11 @@ namespace App.Tests
             return total;
         }
 
-        void MakeDay(bool paymentAccount = true)
+        void MakeDay(bool paymentAccount = true, string productName = "Adana Kebap")
         {
             DataService.set(pos);
             Assert.True(new LoginModel().Authenticate("1234"));
-            int productId = DataService.getInt(pos.getSqlValue("insert into Product (ProductName, Price, ProductGroup, VatRate) values (N'Adana Kebap', 150, N'Izgara', 10); select @@IDENTITY"), 0);
+            int productId = DataService.getInt(pos.getSqlValue("insert into Product (ProductName, Price, ProductGroup, VatRate) values (@par1, 150, N'Izgara', 10); select @@IDENTITY", productName), 0);
             // The product lists are cached for the whole process: read them from this database.
             CacheManager.setDirty("products");
             cash = CloseBill("A1", productId, 1, false);
@@ -219,6 +219,18 @@ namespace App.Tests
             Service("gonder");
             AssertDaySent();
             Assert.Equal(sent, Sent());
+        }
+
+        [Fact]
+        public void ABillPaidInTwoPaymentsIsSentOnceWithItsProductNamed()
+        {
+            MakeDay(true, "Kuzu'nun Şişi");
+            // The first table's cash taken in two payments: 100 and the rest.
+            string columns = "TableNo, CreditPayment, TicketPayment, OnlinePayment, Discount, Debit, CustomerName, PaymentTime, ReceivedByUserName, HeaderId, KrediKarti, FastSale";
+            pos.executeSql("insert into Payment (CashPayment, " + columns + ") select CashPayment - 100, " + columns + " from Payment where TableNo='A1'");
+            pos.executeSql("update Payment set CashPayment=100 where TableNo='A1' and Id=(select min(Id) from Payment where TableNo='A1')");
+            Service("gonder");
+            Assert.Equal(2m, Convert.ToDecimal(Vega("select sum(h.MIKTAR) from F0001D0001TBLALFATHAREKET h join F0001D0001TBLALFATBASLIK b on b.IND=h.EVRAKNO where b.BELGETIPI=21")));
         }
 
         [Fact]

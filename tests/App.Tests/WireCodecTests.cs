@@ -21,13 +21,14 @@ namespace App.Tests
             t.Columns.Add("Id", typeof(int));
             t.Columns.Add("ProductName", typeof(string));
             t.Columns.Add("Price", typeof(decimal));
-            t.Rows.Add(1, "Çay", 5.5m);
-            t.Rows.Add(2, "Kahve", 20m);
-            t.Rows.Add(3, "Su", 3m);
+            t.Columns.Add("Barcode", typeof(long));
+            t.Rows.Add(1, "Çay", 5.5m, 8690000000001L);
+            t.Rows.Add(2, "Kahve", 20m, 8690000000002L);
+            t.Rows.Add(3, "Su", 3m, 8690000000003L);
             ds.AcceptChanges();
             t.Rows[0]["Price"] = 6.25m;
             t.Rows[2].Delete();
-            t.Rows.Add(4, "Ayran", 12m);
+            t.Rows.Add(4, "Ayran", 12m, 8690000000004L);
 
             DataTable back = ((DataSet)roundTrip(ds)).Tables["Bill"];
 
@@ -36,6 +37,7 @@ namespace App.Tests
             Assert.Equal(6.25m, back.Rows[0]["Price"]);
             Assert.Equal(5.5m, back.Rows[0]["Price", DataRowVersion.Original]);
             Assert.Equal(DataRowState.Unchanged, back.Rows[1].RowState);
+            Assert.Equal(8690000000002L, back.Rows[1]["Barcode"]);
             Assert.Equal(DataRowState.Deleted, back.Rows[2].RowState);
             Assert.Equal("Su", back.Rows[2]["ProductName", DataRowVersion.Original]);
             Assert.Equal(DataRowState.Added, back.Rows[3].RowState);
