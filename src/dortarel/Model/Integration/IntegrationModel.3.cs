@@ -57,9 +57,9 @@ namespace dortarel.Model.Integration
                 // branch's end time. This relies on DateTime.ToString() in the current culture
                 // printing the date as day.month.year before a space. Any other layout makes
                 // ParseExact throw a FormatException.
-                DateTime startDate = DateTime.ParseExact(sSplit[0] + " " + branch.EndTime.TimeOfDay.ToString(), "d.M.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                // The end format also accepts fractional seconds (FFFFFFF), so an end time stored
-                // with sub-second precision still parses. The start format does not accept them.
+                DateTime startDate = DateTime.ParseExact(sSplit[0] + " " + branch.EndTime.TimeOfDay.ToString(), "d.M.yyyy HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
+                // Both formats also accept fractional seconds (FFFFFFF), so an end time stored
+                // with sub-second precision still parses.
                 DateTime endDate = DateTime.ParseExact(eSplit[0] + " " + branch.EndTime.TimeOfDay.ToString(), "d.M.yyyy HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
                 sGunSonuSaati = branch.EndTime.TimeOfDay.ToString();
                 bool checkUretimGirisAktarilmasin = DataService.getBoolean(DataService.get().getNamedValue("checkUretimGirisAktarilmasin"));
@@ -217,7 +217,7 @@ namespace dortarel.Model.Integration
                 if (branchCon.State != ConnectionState.Open) branchCon.Open();
                 var sSplit = start.ToString().Split(' ');
                 var eSplit = end.ToString().Split(' ');
-                DateTime startDate = DateTime.ParseExact(sSplit[0] + " " + branch.EndTime.TimeOfDay.ToString(), "d.M.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                DateTime startDate = DateTime.ParseExact(sSplit[0] + " " + branch.EndTime.TimeOfDay.ToString(), "d.M.yyyy HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
                 DateTime endDate = DateTime.ParseExact(eSplit[0] + " " + branch.EndTime.TimeOfDay.ToString(), "d.M.yyyy HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
                 // Same day windows as in IntegrateAllData, but here all nine reversals for a day
                 // run in parallel. They are joined together before the next day starts.
