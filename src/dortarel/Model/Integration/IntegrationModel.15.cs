@@ -312,6 +312,8 @@ namespace dortarel.Model.Integration
                 endDate = endDate.AddDays(-1);
             }
             sGunSonuSaati = branchItem.EndTime.TimeOfDay.ToString();
+            // What a send throws on its thread is thrown again here once every thread has ended.
+            List<Exception> threadErrors = new List<Exception>();
             if (checkBatchTransfer)
             {
 
@@ -326,7 +328,7 @@ namespace dortarel.Model.Integration
                 {
                     soldList.Add(boolSold);
                 };
-                Thread thSold = new Thread(thsSold);
+                Thread thSold = new Thread(CatchInto(thsSold, threadErrors));
                 thSold.IsBackground = true;
                 thSold.Start();
                 // Sales are joined before anything else starts, so every later step runs only
@@ -345,7 +347,7 @@ namespace dortarel.Model.Integration
                 {
                     soldList.Add(boolSold);
                 };
-                Thread thSold = new Thread(thsSold);
+                Thread thSold = new Thread(CatchInto(thsSold, threadErrors));
                 thSold.IsBackground = true;
                 thSold.Start();
                 thSold.Join();
@@ -360,7 +362,7 @@ namespace dortarel.Model.Integration
             {
                 paymentList.Add(boolPayment);
             };
-            Thread thPayment = new Thread(thsPayment);
+            Thread thPayment = new Thread(CatchInto(thsPayment, threadErrors));
             thPayment.IsBackground = true;
             // Payment is joined before the following steps start, since every step shares
             // branchCon.
@@ -378,7 +380,7 @@ namespace dortarel.Model.Integration
             };
             // The count thread is started from inside the production-output delegate, or on its
             // own when production output is disabled by setting.
-            Thread thCount = new Thread(thsCount);
+            Thread thCount = new Thread(CatchInto(thsCount, threadErrors));
             thCount.IsBackground = true;
             if (!uretimGirisAktarilmasin)
             {
@@ -399,7 +401,7 @@ namespace dortarel.Model.Integration
                         {
                             productionInputList.Add(boolProductionInput);
                         };
-                        Thread thProductionInput = new Thread(thsProductionInput);
+                        Thread thProductionInput = new Thread(CatchInto(thsProductionInput, threadErrors));
                         thProductionInput.IsBackground = true;
                         thProductionInput.Start();
                         thProductionInput.Join();
@@ -420,7 +422,7 @@ namespace dortarel.Model.Integration
                     {
                         productionInputList.Add(boolProductionInput);
                     };
-                    Thread thProductionInput = new Thread(thsProductionInput);
+                    Thread thProductionInput = new Thread(CatchInto(thsProductionInput, threadErrors));
                     thProductionInput.IsBackground = true;
                     thProductionInput.Start();
                     thProductionInput.Join();
@@ -442,7 +444,7 @@ namespace dortarel.Model.Integration
                     thCount.Start();
                     thCount.Join();
                 };
-                Thread thProductionOutput = new Thread(thsProductionOutput);
+                Thread thProductionOutput = new Thread(CatchInto(thsProductionOutput, threadErrors));
                 thProductionOutput.IsBackground = true;
                 thProductionOutput.Start();
                 thProductionOutput.Join();
@@ -462,7 +464,7 @@ namespace dortarel.Model.Integration
             {
                 caseList.Add(boolCase);
             };
-            Thread thCase = new Thread(thsCase);
+            Thread thCase = new Thread(CatchInto(thsCase, threadErrors));
             thCase.IsBackground = true;
             thCase.Start();
             thCase.Join();
@@ -476,7 +478,7 @@ namespace dortarel.Model.Integration
             {
                 costList.Add(boolCost);
             };
-            Thread thCost = new Thread(thsCost);
+            Thread thCost = new Thread(CatchInto(thsCost, threadErrors));
             thCost.IsBackground = true;
             thCost.Start();
             thCost.Join();
@@ -492,7 +494,7 @@ namespace dortarel.Model.Integration
                 // one after the other.
                 returnedList.Add(boolReturnedSold);
             };
-            Thread thReturnedSold = new Thread(thsReturnedSold);
+            Thread thReturnedSold = new Thread(CatchInto(thsReturnedSold, threadErrors));
             thReturnedSold.IsBackground = true;
             thReturnedSold.Start();
             thReturnedSold.Join();
@@ -507,7 +509,7 @@ namespace dortarel.Model.Integration
                 returnedList.Add(boolReturnedPayment);
             };
 
-            Thread thReturnedPayment = new Thread(thsReturnedPayment);
+            Thread thReturnedPayment = new Thread(CatchInto(thsReturnedPayment, threadErrors));
             thReturnedPayment.IsBackground = true;
             thReturnedPayment.Start();
             thReturnedPayment.Join();
@@ -519,6 +521,8 @@ namespace dortarel.Model.Integration
             thCost.Join();
             thReturnedSold.Join();
             thReturnedPayment.Join();
+            if (threadErrors.Count > 0)
+                throw threadErrors[0];
             return null;
         }
     }

@@ -220,55 +220,59 @@ namespace dortarel.Model.Integration
                 DateTime startDate = DateTime.ParseExact(sSplit[0] + " " + branch.EndTime.TimeOfDay.ToString(), "d.M.yyyy HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
                 DateTime endDate = DateTime.ParseExact(eSplit[0] + " " + branch.EndTime.TimeOfDay.ToString(), "d.M.yyyy HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
                 // Same day windows as in IntegrateAllData, but here all nine reversals for a day
-                // run in parallel. They are joined together before the next day starts.
+                // run in parallel. They are joined together before the next day starts, and what
+                // one of them throws is thrown again here.
+                List<Exception> threadErrors = new List<Exception>();
                 for (int st = 1; st <= (endDate - startDate).TotalDays; st++)
                 {
                     string sResult1 = null;
                     ThreadStart cancelSoldStarter = delegate { sResult1 = CancelSentSold(branchCon, startDate.AddDays(st - 1), startDate.AddDays(st), branch, branch.Db.Name, branch.EndTime, isOkcClosed); }; cancelSoldStarter += delegate { soldList.Add(sResult1); };
-                    Thread t1 = new Thread(cancelSoldStarter) { IsBackground = true };
+                    Thread t1 = new Thread(CatchInto(cancelSoldStarter, threadErrors)) { IsBackground = true };
                     t1.Start();
                     string sResult2 = null;
                     ThreadStart cancelPaymentStarter = delegate { sResult2 = CancelSentPayment(branchCon, startDate.AddDays(st - 1), startDate.AddDays(st), branch, branch.Db.Name, branch.EndTime); }; cancelPaymentStarter += delegate { paymentList.Add(sResult2); };
-                    Thread t2 = new Thread(cancelPaymentStarter) { IsBackground = true };
+                    Thread t2 = new Thread(CatchInto(cancelPaymentStarter, threadErrors)) { IsBackground = true };
                     t2.Start();
 
                     string sResult3 = null;
                     ThreadStart cancelSentCountStarter = delegate { sResult3 = CancelSentCount(branchCon, startDate.AddDays(st - 1), startDate.AddDays(st), branch, branch.Db.Name); }; cancelSentCountStarter += delegate { countList.Add(sResult3); };
-                    Thread t3 = new Thread(cancelSentCountStarter) { IsBackground = true };
+                    Thread t3 = new Thread(CatchInto(cancelSentCountStarter, threadErrors)) { IsBackground = true };
                     t3.Start();
 
                     string sResult4 = null;
                     ThreadStart cancelSentInputProductionStarter = delegate { sResult4 = CancelSentInputProduction(branchCon, startDate.AddDays(st - 1), startDate.AddDays(st), branch, branch.Db.Name, branch.EndTime); }; cancelSentInputProductionStarter += delegate { productionInputList.Add(sResult4); };
-                    Thread t4 = new Thread(cancelSentInputProductionStarter) { IsBackground = true };
+                    Thread t4 = new Thread(CatchInto(cancelSentInputProductionStarter, threadErrors)) { IsBackground = true };
                     t4.Start();
 
                     string sResult5 = null;
                     ThreadStart cancelSentOutputProductionStarter = delegate { sResult5 = CancelSentOutputProduction(branchCon, startDate.AddDays(st - 1), startDate.AddDays(st), branch, branch.Db.Name, branch.EndTime); }; cancelSentOutputProductionStarter += delegate { productionOutputList.Add(sResult5); };
-                    Thread t5 = new Thread(cancelSentOutputProductionStarter) { IsBackground = true };
+                    Thread t5 = new Thread(CatchInto(cancelSentOutputProductionStarter, threadErrors)) { IsBackground = true };
                     t5.Start();
 
                     string sResult6 = null;
                     ThreadStart cancelSentCaseRevenueStarter = delegate { sResult6 = CancelSentCaseRevenueAndExpense(branchCon, startDate.AddDays(st - 1), startDate.AddDays(st), branch, branch.Db.Name, branch.EndTime); }; cancelSentCaseRevenueStarter += delegate { caseList.Add(sResult6); };
-                    Thread t6 = new Thread(cancelSentCaseRevenueStarter) { IsBackground = true };
+                    Thread t6 = new Thread(CatchInto(cancelSentCaseRevenueStarter, threadErrors)) { IsBackground = true };
                     t6.Start();
 
                     string sResult7 = null;
                     ThreadStart cancelSentCostStarter = delegate { sResult7 = CancelSentCost(branchCon, startDate.AddDays(st - 1), startDate.AddDays(st), branch, branch.Db.Name, branch.EndTime); }; cancelSentCostStarter += delegate { costList.Add(sResult7); };
-                    Thread t7 = new Thread(cancelSentCostStarter) { IsBackground = true };
+                    Thread t7 = new Thread(CatchInto(cancelSentCostStarter, threadErrors)) { IsBackground = true };
                     t7.Start();
 
                     string sResult8 = null;
                     ThreadStart cancelSentReturnedSoldStarter = delegate { sResult8 = CancelSentReturnedSold(branchCon, startDate.AddDays(st - 1), startDate.AddDays(st), branch, branch.Db.Name, branch.EndTime); }; cancelSentReturnedSoldStarter += delegate { returnedList.Add(sResult8); };
-                    Thread t8 = new Thread(cancelSentReturnedSoldStarter) { IsBackground = true };
+                    Thread t8 = new Thread(CatchInto(cancelSentReturnedSoldStarter, threadErrors)) { IsBackground = true };
                     t8.Start();
 
                     string sResult9 = null;
                     ThreadStart cancelSentReturnedPaymentStarter = delegate { sResult9 = CancelSentReturnedPayment(branchCon, startDate.AddDays(st - 1), startDate.AddDays(st), branch, branch.Db.Name, branch.EndTime); }; cancelSentReturnedPaymentStarter += delegate { returnedList.Add(sResult9); };
-                    Thread t9 = new Thread(cancelSentReturnedPaymentStarter) { IsBackground = true };
+                    Thread t9 = new Thread(CatchInto(cancelSentReturnedPaymentStarter, threadErrors)) { IsBackground = true };
                     t9.Start();
 
                     // Waits for every reversal of this day before moving to the next one.
                     t1.Join(); t2.Join(); t3.Join(); t4.Join(); t5.Join(); t6.Join(); t7.Join(); t8.Join(); t9.Join();
+                    if (threadErrors.Count > 0)
+                        throw threadErrors[0];
                 }
 
             }
