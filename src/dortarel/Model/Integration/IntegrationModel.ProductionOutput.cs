@@ -127,7 +127,7 @@ namespace dortarel.Model.Integration
                                                     hareket.DepoNo = branchItem.Store.IND;
                                                     hareket.Miktar = Convert.ToDecimal(item.Quantity) * carpan;
                                                     hareket.BirimMiktar = Convert.ToDecimal(drm["CARPAN"].ToString());
-                                                    hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                    hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                     hareket.Tarih = item.Date;
                                                     hareket.MalinCinsi = item.MaterialName;
                                                     hareket.StokKodu = item.StokKodu;
@@ -252,7 +252,7 @@ namespace dortarel.Model.Integration
                                                                                                     hareket1.BirimNo = item.BirimEX;
                                                                                                     hareket1.DepoNo = branchItem.Store.IND;
                                                                                                     hareket1.Miktar = Convert.ToDecimal(item.Quantity) * carpan * 1;
-                                                                                                    hareket1.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                                    hareket1.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                                     hareket1.BirimMiktar = Decimal.Parse(drm["CARPAN"].ToString());
                                                                                                     hareket1.Tarih = item.Date;
                                                                                                     hareket1.MalinCinsi = item.MaterialName;
@@ -306,7 +306,7 @@ namespace dortarel.Model.Integration
                                                                                                             hareket.BirimNo = item.BirimEX;
                                                                                                             hareket.DepoNo = branchItem.Store.IND;
                                                                                                             hareket.Miktar = Convert.ToDecimal(item.Quantity);
-                                                                                                            hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                                            hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                                             hareket.BirimMiktar = Decimal.Parse(dr["CARPAN"].ToString());
                                                                                                             hareket.Tarih = item.Date;
                                                                                                             hareket.MalinCinsi = item.MaterialName;
@@ -339,7 +339,7 @@ namespace dortarel.Model.Integration
                                                                                                             hareket.BirimNo = item.BirimEX;
                                                                                                             hareket.DepoNo = branchItem.Store.IND;
                                                                                                             hareket.Miktar = Convert.ToDecimal(item.Quantity) * 1;
-                                                                                                            hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                                            hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                                             hareket.BirimMiktar = Decimal.Parse(dr["CARPAN"].ToString());
                                                                                                             hareket.Tarih = item.Date;
                                                                                                             hareket.MalinCinsi = item.MaterialName;
@@ -397,7 +397,7 @@ namespace dortarel.Model.Integration
                                                                                                 hareket1.BirimNo = item.BirimEX;
                                                                                                 hareket1.DepoNo = branchItem.Store.IND;
                                                                                                 hareket1.Miktar = Convert.ToDecimal(item.Quantity) * carpan * 1;
-                                                                                                hareket1.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                                hareket1.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                                 hareket1.BirimMiktar = Decimal.Parse(drm["CARPAN"].ToString());
                                                                                                 hareket1.Tarih = item.Date;
                                                                                                 hareket1.MalinCinsi = item.MaterialName;
@@ -445,7 +445,7 @@ namespace dortarel.Model.Integration
                                                                                                         hareket.BirimNo = item.BirimEX;
                                                                                                         hareket.DepoNo = branchItem.Store.IND;
                                                                                                         hareket.Miktar = Convert.ToDecimal(item.Quantity) * 1;
-                                                                                                        hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                                        hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                                         hareket.BirimMiktar = Decimal.Parse(dr["CARPAN"].ToString());
                                                                                                         hareket.Tarih = item.Date;
                                                                                                         hareket.MalinCinsi = item.MaterialName;
@@ -478,7 +478,7 @@ namespace dortarel.Model.Integration
                                                                                                         hareket.BirimNo = item.BirimEX;
                                                                                                         hareket.DepoNo = branchItem.Store.IND;
                                                                                                         hareket.Miktar = Convert.ToDecimal(item.Quantity) * 1;
-                                                                                                        hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                                        hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                                         hareket.BirimMiktar = Decimal.Parse(dr["CARPAN"].ToString());
                                                                                                         hareket.Tarih = item.Date;
                                                                                                         hareket.MalinCinsi = item.MaterialName;
@@ -588,7 +588,7 @@ namespace dortarel.Model.Integration
                                                                                     hareket1.BirimNo = item.BirimEX;
                                                                                     hareket1.DepoNo = branchItem.Store.IND;
                                                                                     hareket1.Miktar = Convert.ToDecimal(item.Quantity) * carpan * option.quantity;
-                                                                                    hareket1.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                    hareket1.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                     hareket1.BirimMiktar = Decimal.Parse(drm["CARPAN"].ToString());
                                                                                     hareket1.Tarih = item.Date;
                                                                                     hareket1.MalinCinsi = item.MaterialName;
@@ -641,7 +641,7 @@ namespace dortarel.Model.Integration
                                                                                             // option was seen, it is still 0, and that makes the
                                                                                             // line quantity 0.
                                                                                             hareket.Miktar = Convert.ToDecimal(item.Quantity) * secenek1no;
-                                                                                            hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                            hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                             hareket.BirimMiktar = Decimal.Parse(dr["CARPAN"].ToString());
                                                                                             hareket.Tarih = item.Date;
                                                                                             hareket.MalinCinsi = item.MaterialName;
@@ -674,7 +674,7 @@ namespace dortarel.Model.Integration
                                                                                             hareket.BirimNo = item.BirimEX;
                                                                                             hareket.DepoNo = branchItem.Store.IND;
                                                                                             hareket.Miktar = Convert.ToDecimal(item.Quantity) * secenek1no;
-                                                                                            hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                            hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                             hareket.BirimMiktar = Decimal.Parse(dr["CARPAN"].ToString());
                                                                                             hareket.Tarih = item.Date;
                                                                                             hareket.MalinCinsi = item.MaterialName;
@@ -769,7 +769,7 @@ namespace dortarel.Model.Integration
                                                                                     hareket1.BirimNo = item.BirimEX;
                                                                                     hareket1.DepoNo = branchItem.Store.IND;
                                                                                     hareket1.Miktar = Convert.ToDecimal(item.Quantity) * carpan * option.quantity;
-                                                                                    hareket1.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                    hareket1.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                     hareket1.BirimMiktar = Decimal.Parse(drm["CARPAN"].ToString());
                                                                                     hareket1.Tarih = item.Date;
                                                                                     hareket1.MalinCinsi = item.MaterialName;
@@ -821,7 +821,7 @@ namespace dortarel.Model.Integration
                                                                                             // differ only when the current topping is not the
                                                                                             // last PRODUCT topping.
                                                                                             hareket.Miktar = Convert.ToDecimal(item.Quantity) * secenek1no;
-                                                                                            hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                            hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                             hareket.BirimMiktar = Decimal.Parse(dr["CARPAN"].ToString());
                                                                                             hareket.Tarih = item.Date;
                                                                                             hareket.MalinCinsi = item.MaterialName;
@@ -854,7 +854,7 @@ namespace dortarel.Model.Integration
                                                                                             hareket.BirimNo = item.BirimEX;
                                                                                             hareket.DepoNo = branchItem.Store.IND;
                                                                                             hareket.Miktar = Convert.ToDecimal(item.Quantity) * option.quantity;
-                                                                                            hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                            hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                             hareket.BirimMiktar = Decimal.Parse(dr["CARPAN"].ToString());
                                                                                             hareket.Tarih = item.Date;
                                                                                             hareket.MalinCinsi = item.MaterialName;
@@ -960,7 +960,7 @@ namespace dortarel.Model.Integration
                                                                         // example, 2 sold, recipe 0.1, Miktar 1 and "3x"
                                                                         // give 0.6.
                                                                         hareket1.Miktar = Convert.ToDecimal(item.Quantity) * carpan * Int32.Parse(miktar);
-                                                                        hareket1.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                        hareket1.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                         hareket1.BirimMiktar = Decimal.Parse(drm["CARPAN"].ToString());
                                                                         hareket1.Tarih = item.Date;
                                                                         hareket1.MalinCinsi = item.MaterialName;
@@ -1010,7 +1010,7 @@ namespace dortarel.Model.Integration
                                                                                 hareket.BirimNo = item.BirimEX;
                                                                                 hareket.DepoNo = branchItem.Store.IND;
                                                                                 hareket.Miktar = Convert.ToDecimal(item.Quantity) * Convert.ToInt32(miktar);
-                                                                                hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                 hareket.BirimMiktar = Decimal.Parse(dr["CARPAN"].ToString());
                                                                                 hareket.Tarih = item.Date;
                                                                                 hareket.MalinCinsi = item.MaterialName;
@@ -1043,7 +1043,7 @@ namespace dortarel.Model.Integration
                                                                                 hareket.BirimNo = item.BirimEX;
                                                                                 hareket.DepoNo = branchItem.Store.IND;
                                                                                 hareket.Miktar = Convert.ToDecimal(item.Quantity) * Convert.ToInt32(miktar);
-                                                                                hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                                hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                                 hareket.BirimMiktar = Decimal.Parse(dr["CARPAN"].ToString());
                                                                                 hareket.Tarih = item.Date;
                                                                                 hareket.MalinCinsi = item.MaterialName;
@@ -1091,7 +1091,7 @@ namespace dortarel.Model.Integration
                                                                 hareket.StokNo = item.StokId;
                                                                 hareket.DepoNo = branchItem.Store.IND;
                                                                 hareket.Miktar = Convert.ToDecimal(item.Quantity) * Int32.Parse(miktar);
-                                                                hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                 hareket.MalinCinsi = item.MaterialName;
                                                                 hareket.StokKodu = item.StokKodu;
                                                                 hareket.BirimNo = item.BirimEX;
@@ -1139,7 +1139,7 @@ namespace dortarel.Model.Integration
                                                                         // value the last recipe row gave it. For example,
                                                                         // quantity 3, birMik 0.2 and miktar "2" give 1.2.
                                                                         hareket.Miktar = Convert.ToDecimal(quantity * (birMik * Convert.ToInt32(miktar)));
-                                                                        hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                        hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                         hareket.MalinCinsi = item.MaterialName;
                                                                         hareket.StokKodu = item.StokKodu;
                                                                         hareket.BirimNo = item.BirimEX;
@@ -1166,7 +1166,7 @@ namespace dortarel.Model.Integration
                                                                         hareket.StokNo = item.StokId;
                                                                         hareket.DepoNo = branchItem.Store.IND;
                                                                         hareket.Miktar = Convert.ToDecimal(quantity * (birMik * Convert.ToInt32(miktar)));
-                                                                        hareket.Fiyat = Convert.ToDecimal(Convert.ToDecimal(theProductList[2]));
+                                                                        hareket.Fiyat = Convert.ToDecimal(theProductList[2]);
                                                                         hareket.MalinCinsi = item.MaterialName;
                                                                         hareket.StokKodu = item.StokKodu;
                                                                         hareket.BirimNo = item.BirimEX;

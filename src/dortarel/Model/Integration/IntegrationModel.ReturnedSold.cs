@@ -117,11 +117,11 @@ namespace dortarel.Model.Integration
                                                 // trimmed, then split into a count of 2 and the name
                                                 // " Ketchup". Any other form counts as 1 and keeps
                                                 // the whole text as the name.
-                                                if (Convert.ToInt32(proName.IndexOf('x')) > 0)
+                                                if (proName.IndexOf('x') > 0)
                                                 {
-                                                    if (IsNumeric(proName.Substring(0, Convert.ToInt32(proName.IndexOf('x'))).Trim()))
+                                                    if (IsNumeric(proName.Substring(0, proName.IndexOf('x')).Trim()))
                                                     {
-                                                        string qVal = proName.Substring(0, Convert.ToInt32(proName.IndexOf('x')));
+                                                        string qVal = proName.Substring(0, proName.IndexOf('x'));
                                                         proName = proName.Substring(qVal.Length + 1);
                                                         optCount = Convert.ToInt32(qVal);
                                                     }

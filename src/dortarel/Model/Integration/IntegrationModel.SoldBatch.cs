@@ -385,12 +385,12 @@ namespace dortarel.Model.Integration
 
                                                 // An "x" at position 0 does not count as a prefix;
                                                 // the count defaults to 1.
-                                                if (Convert.ToInt32(str.IndexOf('x')) > 0)
+                                                if (str.IndexOf('x') > 0)
                                                 {
-                                                    string p = str.Substring(0, Convert.ToInt32(str.IndexOf('x')));
-                                                    if (IsNumeric(str.Substring(0, Convert.ToInt32(str.IndexOf('x'))).Trim()))
+                                                    string p = str.Substring(0, str.IndexOf('x'));
+                                                    if (IsNumeric(str.Substring(0, str.IndexOf('x')).Trim()))
                                                     {
-                                                        var bValue = str.Substring(0, Convert.ToInt32(str.IndexOf('x')));
+                                                        var bValue = str.Substring(0, str.IndexOf('x'));
                                                         str = str.Substring((bValue).Length + 1);
                                                         bId = Convert.ToInt32(bValue);
                                                     }
@@ -555,12 +555,12 @@ namespace dortarel.Model.Integration
                                             var str = quantity.TrimStart(' ');
                                             str = str.TrimEnd(' ');
 
-                                            if (Convert.ToInt32(str.IndexOf('x')) > 0)
+                                            if (str.IndexOf('x') > 0)
                                             {
-                                                string p = str.Substring(0, Convert.ToInt32(str.IndexOf('x')));
-                                                if (IsNumeric(str.Substring(0, Convert.ToInt32(str.IndexOf('x'))).Trim()))
+                                                string p = str.Substring(0, str.IndexOf('x'));
+                                                if (IsNumeric(str.Substring(0, str.IndexOf('x')).Trim()))
                                                 {
-                                                    var bValue = str.Substring(0, Convert.ToInt32(str.IndexOf('x')));
+                                                    var bValue = str.Substring(0, str.IndexOf('x'));
                                                     str = str.Substring((bValue).Length + 1);
                                                     bId = Convert.ToInt32(bValue);
                                                 }
