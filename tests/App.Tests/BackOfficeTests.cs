@@ -175,12 +175,15 @@ namespace App.Tests
             }
         }
 
-        [Fact]
-        public void ProductionPriceIsTheFifoCostOfTheMaterialUsed()
+        [Theory]
+        [InlineData(-1)]
+        [InlineData(0)]
+        public void ProductionPriceIsTheFifoCostOfTheMaterialUsed(int secondLotDay)
         {
-            // Kiyma bought 4 at 10, then 10 at 13; the day's 3 Kofte of 2 Kiyma each use 6.
-            DateTime day = new DateTime(2003, 3, 3);
-            foreach (var lot in new[] { new { Date = day.AddDays(-2), Qty = 4m, Price = 10m }, new { Date = day.AddDays(-1), Qty = 10m, Price = 13m } })
+            // Kiyma bought 4 at 10, then 10 at 13 the day before or on the day itself; the day's
+            // 3 Kofte of 2 Kiyma each use 6. Each case sells on a day of its own.
+            DateTime day = new DateTime(2003, 3, 4 + secondLotDay);
+            foreach (var lot in new[] { new { Date = day.AddDays(-2), Qty = 4m, Price = 10m }, new { Date = day.AddDays(secondLotDay), Qty = 10m, Price = 13m } })
             {
                 var bought = new Procurements(lot.Date);
                 bought.add("Kiyma", lot.Qty);
