@@ -514,13 +514,6 @@ namespace dortarel.Model.Integration
             thReturnedPayment.Start();
             thReturnedPayment.Join();
 
-            // All threads are joined again here, so the method returns only after every send has
-            // finished.
-            thPayment.Join();
-            thCase.Join();
-            thCost.Join();
-            thReturnedSold.Join();
-            thReturnedPayment.Join();
             if (threadErrors.Count > 0)
                 throw threadErrors[0];
             return null;
