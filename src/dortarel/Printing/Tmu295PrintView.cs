@@ -102,12 +102,12 @@ namespace dortarel.Printing
             }
             if (printInfo.m_font == 5)
             {
-                cridiSeritFontDegeriSet = new string(new char[] { Convert.ToChar(0x1B), Convert.ToChar(0x21), fontChar(FONT_NORMAL | FONT_ALTI_CIZIK) });
+                cridiSeritFontDegeriSet = new string(new char[] { Convert.ToChar(0x1B), Convert.ToChar(0x21), Convert.ToChar(FONT_NORMAL | FONT_ALTI_CIZIK) });                
                 fontsAreInUse = true;
             }
             if (printInfo.m_font == 6)
             {
-                cridiSeritFontDegeriSet = new string(new char[] { Convert.ToChar(0x1B), Convert.ToChar(0x21), fontChar(FONT_ORTA | FONT_ALTI_CIZIK) });
+                cridiSeritFontDegeriSet = new string(new char[] { Convert.ToChar(0x1B), Convert.ToChar(0x21), Convert.ToChar(FONT_ORTA | FONT_ALTI_CIZIK) });
                 fontsAreInUse = true;
             }
             // font cizim bitis
@@ -125,13 +125,6 @@ namespace dortarel.Printing
             else
                 resultAsStr = cridiSeritFontDegeriSet + resultAsStr.PadRight(printInfo.m_length);
             return resultAsStr;
-        }
-
-        private char fontChar(int value)
-        {
-            // The char that the printer encoding turns back into this byte.
-            Encoding encoding = Encoding.GetEncoding(DataService.getLocalSettings().getValue("DotMatrixEncoding", "ibm850"));
-            return encoding.GetString(new byte[] { (byte)value })[0];
         }
 
         private void GenerateDesignData(DataTable sourceData, DataTable designData)
@@ -417,7 +410,9 @@ namespace dortarel.Printing
             str += "\x001B\x004B\xFF\x001B\x0071"; // CUTTER
             // The encoding comes from local settings and must match the code table selected above.
             encoding = Encoding.GetEncoding(DataService.getLocalSettings().getValue("DotMatrixEncoding", "ibm850"));
-            buffer = encoding.GetBytes(str);
+            // The underline print modes 0x80 and 0x81 are sent as the chars that the encoding turns
+            // back into those bytes.
+            buffer = encoding.GetBytes(str.Replace('\u0080', encoding.GetString(new byte[] { 0x80 })[0]).Replace('\u0081', encoding.GetString(new byte[] { 0x81 })[0]));
             // Nothing is sent when the text is only whitespace.
             if (string.IsNullOrEmpty(str.Trim()))
                 return;
