@@ -139,15 +139,10 @@ namespace lordetra.Model.PhoneOrder
             var storedPhone = row["PhoneNumber"].ToString();
             row.Delete();
             var dataset = getDataSet();
-            foreach (DataTable table in dataset.Tables)
+            foreach (DataRow r in dataset.Tables[0].Select())
             {
-                if (!table.Columns.Contains("PhoneNumber"))
-                    continue;
-                foreach (DataRow r in table.Select())
-                {
-                    if (r["PhoneNumber"].ToString() == storedPhone)
-                        r.Delete();
-                }
+                if (r["PhoneNumber"].ToString() == storedPhone)
+                    r.Delete();
             }
             DataService.get().savePhoneDictionary(dataset);
         }
