@@ -273,6 +273,47 @@ namespace App.Tests
         }
 
         [Fact]
+        public void WithoutTheRegisterOptionTheCollectionIsRecordedOnItsOrder()
+        {
+            // A deliverer of its own: the collection counts in the deliverer's totals of the day.
+            fx.Db.executeSql("insert into Deliverer (Name) values ('Oya')");
+            DataService.getLocalSettings().setValue("Feature.PaketServisOKC", "0");
+            try
+            {
+                PhoneOrderView list = openList();
+                newOrder(list, "5320000005", "Ece");
+                DataGridView orders = field<DataGridView>(list, "siparisGrid");
+                field<ComboBox>(list, "paketciCombo").SelectedItem = "Oya";
+                orders.CurrentCell = orders.Rows.Cast<DataGridViewRow>().First(r => r.Cells["PhoneNumber"].Value.ToString() == "5320000005").Cells[0];
+                click(list, "Paketçi Ata");
+                int headerId = DataService.getInt(fx.Db.getSqlValue("select max(HeaderId) from PhoneOrderHeader where PhoneNumber='5320000005'"), 0);
+                string answer = null;
+
+                whenShown<CollectingView>(collect =>
+                {
+                    field<ListBox>(collect, "paketciList").SelectedItem = "Oya";
+                    DataGridView grid = field<DataGridView>(collect, "siparisGrid");
+                    grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["PhoneNumber"].Value.ToString() == "5320000005").Cells[0];
+                    field<TextBox>(collect, "nakitText").Text = "130";
+                    click(collect, "Tahsil Et");
+                    answer = field<Label>(collect, "mesajLabel").Text;
+                });
+                click(list, "Tahsilat");
+                throwFailure();
+
+                Assert.Equal("Oya dan tahsilat alındı.", answer);
+                Assert.Equal(130m, DataService.getDecimal(fx.Db.getSqlValue("select CashPayment from Payment where HeaderId=@par1", headerId)));
+                Assert.Equal("Nakit", fx.Db.getSqlValue("select PaymentNote from PhoneOrderHeader where HeaderId=@par1", headerId));
+            }
+            finally
+            {
+                DataService.getLocalSettings().setValue("Feature.PaketServisOKC", null);
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
+            }
+            throwFailure();
+        }
+
+        [Fact]
         public void CollectingFromTheDelivererTotalsCashAndCard()
         {
             try

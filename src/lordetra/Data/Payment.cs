@@ -267,9 +267,7 @@ namespace lordetra.Data
             // A bill number of 0 is only allowed when the package-service option is off, there is
             // no debt and the sale is not a fast sale. In every other case the bill number must
             // have been set beforehand.
-            if (!FeatureManager.getInstance().isPaketServisOKC() && m_debit == decimal.Zero && !FastSale)
-                m_closedBillNumber = 0;
-            else if (m_closedBillNumber == 0)
+            if ((FeatureManager.getInstance().isPaketServisOKC() || m_debit != decimal.Zero || FastSale) && m_closedBillNumber == 0)
             {
                 throw new InvalidOperationException("Closed bill number set edilmedi");
             }
