@@ -292,6 +292,36 @@ namespace App.Tests
         }
 
         [Fact]
+        public void AllBillsPaidWithoutSendingToTheCashRegisterCloseEachBill()
+        {
+            order("A21", "Çay", 15m, "Kahve", 25m, "Tost", 40m);
+            using (Dialogs d = new Dialogs())
+            try
+            {
+                BillView v = openBill("A21");
+                foreach (string product in new[] { "Çay", "Kahve" })
+                {
+                    click(v, "Yeni Alt Pusula");
+                    select(grid(v, 0), product);
+                    click(v, "Alt Pusulaya >");
+                }
+                v.Close();
+                PaymentView pay = openPayment("A21");
+                click(pay, "Tüm Hesaplar");
+                enter(pay, 0, "80");
+                ((IPaymentViewListener)typeof(PaymentView).GetField("listener", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pay))
+                    .DoPayment(false, null, "", "", "", false);
+                Assert.Empty(d.Messages);
+                Assert.Equal(80m, DataService.getDecimal(fx.Db.getSqlValue("select sum(CashPayment) from Payment where TableNo='A21'")));
+                Assert.True(fx.Db.isTableClosed("A21"));
+            }
+            finally
+            {
+                closeForms();
+            }
+        }
+
+        [Fact]
         public void SubBillIsMadeAndPaidOnTheBillScreen()
         {
             order("A2", "Çay", 15m, "Kahve", 25m);

@@ -481,7 +481,7 @@ namespace lordetra.Controller
                     DataService.get().vePosFaturaCariKontrol(Int32.Parse(preCustId));                           
 
                 // A positive result is the new e-bill record id; only then is it sent.
-                int result = DataService.get().vePosEAdisyonKaydet(paidBill.getHeaderId(), paidBill.getTotal(), okcSeriNo, inInf.customerName, eFaturaEttnNo, preCustId);
+                int result = DataService.get().vePosEAdisyonKaydet(paidBill.getHeaderId(), paidBill.getTotal(), okcSeriNo, inInf == null ? "" : inInf.customerName, eFaturaEttnNo, preCustId);
                 if (result > 0)
                 {
                     eAdisyonGonder(result);
@@ -589,11 +589,6 @@ namespace lordetra.Controller
                         return;
                     }
                 }
-                else
-                {
-                    resetPayment();
-                    updateViewTotals();
-                }
 
                 if (p4202.Credit > 0)
                 {
@@ -646,11 +641,6 @@ namespace lordetra.Controller
                             updateViewTotals();
                             return;
                         }
-                    }
-                    else
-                    {
-                        resetPayment();
-                        updateViewTotals();
                     }
 
                     if (p4202.Credit > 0)
