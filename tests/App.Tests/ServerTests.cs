@@ -87,6 +87,12 @@ namespace App.Tests
         /// <summary>A frame as a handheld sends it: "JSON", the UTF-8 request, the end-of-data bytes.</summary>
         private static string json(string request)
         {
+            return JsonConvert.DeserializeObject<string>(raw(request));
+        }
+
+        /// <summary>The reply's JSON as it comes.</summary>
+        private static string raw(string request)
+        {
             using (TcpClient client = new TcpClient("127.0.0.1", SocketConnectionHelper.SERVER_PORT))
             {
                 NetworkStream stream = client.GetStream();
@@ -100,7 +106,7 @@ namespace App.Tests
                     if (n <= 0) break;
                     answer.Write(buffer, 0, n);
                 }
-                return JsonConvert.DeserializeObject<string>(Encoding.UTF8.GetString(answer.ToArray(), 0, (int)answer.Length - SocketUtil.END_OF_DATA_FLAG.Length));
+                return Encoding.UTF8.GetString(answer.ToArray(), 0, (int)answer.Length - SocketUtil.END_OF_DATA_FLAG.Length);
             }
         }
 
@@ -122,33 +128,37 @@ namespace App.Tests
             Assert.Contains(events, ev => ev.MethodName == "getTableGroups" && ev.ClientName.StartsWith("127.0.0.1:"));
         }
 
-        [Fact]
-        public void HandheldOrderIsSavedQueuedForTheKitchenAndClosedByCashPayment()
+        /// <summary>The order lines as the handheld builds them: Order's columns in a JsonTable; quantity Lahmacun at 60.</summary>
+        private string lines(string table, decimal quantity)
         {
             int productId = DataService.getInt(fx.Db.getSqlValue("select Id from Product where ProductName='Lahmacun'"), 0);
             if (productId == 0)
                 productId = DataService.getInt(fx.Db.getSqlValue("insert into Product (ProductName, ProductGroup, Price, VatRate) values ('Lahmacun', 'Ana Yemek', 60, 8); select @@IDENTITY"), 0);
 
-            // The order lines as the handheld builds them: Order's columns in a JsonTable.
             Order order = new Order();
             DataRow line = order.getData().Tables[0].NewRow();
             line["Date"] = DateTime.Now;
             line["UserName"] = "Admin";
-            line["TableNumber"] = "S1";
+            line["TableNumber"] = table;
             line["ProductName"] = "Lahmacun";
             line["ProductId"] = productId;
             line["Choice1Id"] = -1;
             line["Choice2Id"] = -1;
             line["Options"] = "";
             line["Price"] = 60m;
-            line["Quantity"] = 3m;
+            line["Quantity"] = quantity;
             line["Comment"] = "";
             line["OrderState"] = Order.ORDER_STATE_NORMAL;
             line["Ikram"] = false;
             line["Zayi"] = false;
             order.getData().Tables[0].Rows.Add(line);
-            string p1 = JsonConvert.SerializeObject(JsonTable.fromDataSet(order.getData()));
+            return JsonConvert.SerializeObject(JsonTable.fromDataSet(order.getData()));
+        }
 
+        [Fact]
+        public void HandheldOrderIsSavedQueuedForTheKitchenAndClosedByCashPayment()
+        {
+            string p1 = lines("S1", 3m);
             string reply = json("{\"methodName\":\"saveOrder4\",\"p1\":" + p1 + ",\"p2\":\"1234\",\"p3\":\"Admin\",\"p4\":\"EL1\",\"p6\":\"" + Guid.NewGuid() + "\"}");
             Assert.Equal("", reply);
 
@@ -162,6 +172,30 @@ namespace App.Tests
             Assert.Equal(DataService.Format(180m) + " Nakit tahsil edildi.", reply);
             Assert.Empty(fx.Db.getPendingBill("S1").Tables[0].Rows);
             Assert.Equal(180m, DataService.getDecimal(fx.Db.getSqlValue("select CashPayment from Payment where HeaderId=@par1", saved["HeaderId"])));
+        }
+
+        [Fact]
+        public void OrdersWithoutAKeyAreEachSavedAndOneLineIsStarted()
+        {
+            for (int i = 0; i < 2; i++)
+                Assert.Equal("", json("{\"methodName\":\"saveOrder4\",\"p1\":" + lines("S2", 1m) + ",\"p2\":\"1234\",\"p3\":\"Admin\",\"p4\":\"EL1\"}"));
+            DataRow[] saved = fx.Db.getPendingBill("S2").Tables[0].Select();
+            Assert.Equal(2, saved.Length);
+            Assert.Equal("true", raw("{\"methodName\":\"startOrder\",\"p1\":\"" + saved[0]["Id"] + "\",\"p2\":\"1234\",\"p3\":\"EL1\"}"));
+        }
+
+        [Fact]
+        public void ProductListLeavesOutHiddenGroupsAndANewCustomerKeepsItsAddress()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+            fx.Db.executeSql("insert into Product (ProductName, ProductGroup, Price) values (@par1, '$Gizli', 5)", "Gizli" + tag);
+            fx.Db.killProducts();
+            CacheManager.setDirty("products");
+            Assert.Contains(fx.Db.getProductsAll().Tables[0].Rows.Cast<DataRow>(), r => ("Gizli" + tag).Equals(r["ProductName"]));
+            Assert.DoesNotContain("Gizli" + tag, raw("{\"methodName\":\"getProducts\"}"));
+
+            json("{\"methodName\":\"createCustomer\",\"p1\":\"Cari" + tag + "\",\"p2\":\"5550000\",\"p3\":\"Ad Soyad\",\"p4\":\"K" + tag + "\",\"p5\":\"Çarşı Cad. 5\"}");
+            Assert.Equal("Çarşı Cad. 5", fx.Db.getSqlValue("select Address1 from Customer where CustomerName=@par1", "Cari" + tag));
         }
 
         [Fact]

@@ -115,8 +115,6 @@ namespace dortarel.server
 
         public DataSet getProductsAll()
         {
-            // This shares the 'products' field with getProducts, so whichever of the two runs
-            // first fills the cache for both until killProducts clears it.
             if (products == null)
             {
                 products = getDataSet("select * from Product where ProductName NOT LIKE '%\\[R]%' ESCAPE '\\' order by [Order]", "products");
@@ -126,11 +124,8 @@ namespace dortarel.server
 
         public DataSet getProducts()
         {
-            if (products == null)
-            {
-                products = getDataSet("select * from Product where (ProductGroup not Like '$%' and ProductName NOT LIKE '%\\[R]%' ESCAPE '\\') or ProductName like '%KUVER' order by [Order]", "products");
-            }
-            return products;
+            // Cached under a key of its own, which the "products" dirty mark clears too.
+            return getDataSet("select * from Product where (ProductGroup not Like '$%' and ProductName NOT LIKE '%\\[R]%' ESCAPE '\\') or ProductName like '%KUVER' order by [Order]", "productsShown");
         }
 
         public DataSet getProductsEqu()

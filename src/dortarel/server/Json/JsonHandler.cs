@@ -284,7 +284,7 @@ namespace dortarel.server.Json
             }
 
             int result = service.saveOrder(order, System.Guid.NewGuid().ToString("N"),true);
-            processedOrders.Add(orderKey);
+            if (orderKey != null) processedOrders.Add(orderKey);
             if (result == 0) return "";
             else
             {
@@ -863,7 +863,7 @@ namespace dortarel.server.Json
             PrintJobInfo pi =  new PrintJobInfo(8, 0, 0, 0, LoginModel.getUserName(), alias);
             pi.Data = tableNumbers;
             DataService.get().addPrintJob(pi);
-            return affectedItemCount > 1;
+            return affectedItemCount > 0;
         }
         public JsonTable getInventory(JObject r)
         {
@@ -1056,7 +1056,7 @@ namespace dortarel.server.Json
             String phoneNumber = r["p2"].Value<string>();
             String fullName = r["p3"].Value<string>();
             String code = r["p4"].Value<string>();
-            String address = r["p4"].Value<string>();
+            String address = tryToGetValue(r, "p5", "");
             try
             {
                 Customer c = new Customer();
