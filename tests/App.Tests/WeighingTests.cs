@@ -183,6 +183,45 @@ namespace App.Tests
         }
 
         [Fact]
+        public void WithoutAPortOrTheNetworkTheScaleIsReportedAndNothingIsAdded()
+        {
+            List<string> shown;
+            decimal q = weigh(new Dictionary<string, string> { { "WeMachPort", "" }, { "WeMachIPAdresiKullan", "0" } }, out shown);
+            Assert.Equal(new[] { "Ayarlardan Terazi portu seçilmemiş..." }, shown);
+            Assert.Equal(0m, q);
+        }
+
+        [Fact]
+        public void InitReturnsWhileTheScaleIsReadAndADroppedScaleIsNotPolledInABusyLoop()
+        {
+            var scale = start(Path.Combine(appBin(), "posdevice"), "scale 4 1.250 0 1001");
+            var settings = new Dictionary<string, string> { { "WeMachType", "4" }, { "WeMachIPAdres", "127.0.0.1" }, { "WeMachIPAdresiKullan", "1" }, { "WeMachOtomatikDara", "0" } };
+            var old = settings.Keys.ToDictionary(k => k, k => DataService.getLocalSettings().getValue(k, null));
+            try
+            {
+                System.Threading.Thread.Sleep(500);
+                foreach (var v in settings) DataService.getLocalSettings().setValue(v.Key, v.Value);
+                var init = new System.Threading.Thread(WeighingHelper.Init) { IsBackground = true };
+                init.Start();
+                Assert.True(init.Join(3000));
+                for (int i = 0; i < 30 && WeighingHelper.TeraziAgirlik.Trim() != "1.250"; i++) System.Threading.Thread.Sleep(100);
+                Assert.Equal("1.250", WeighingHelper.TeraziAgirlik.Trim());
+
+                scale.Kill();
+                System.Threading.Thread.Sleep(1000);
+                TimeSpan before = Process.GetCurrentProcess().TotalProcessorTime;
+                System.Threading.Thread.Sleep(3000);
+                Assert.True((Process.GetCurrentProcess().TotalProcessorTime - before).TotalSeconds < 1);
+            }
+            finally
+            {
+                WeighingHelper.Iptal();
+                foreach (var v in old) DataService.getLocalSettings().setValue(v.Key, v.Value);
+                if (!scale.HasExited) scale.Kill();
+            }
+        }
+
+        [Fact]
         public void ThePushHandsTheChosenProductsToTheScale()
         {
             string dir = Path.Combine(Path.GetTempPath(), "tscale" + Guid.NewGuid().ToString("N"));

@@ -97,7 +97,7 @@ namespace dortarel.Weighing
                 }
             }
 
-            if (RegistrySettings.getIPAdresiKullan() == 0)
+            if (RegistrySettings.getIPAdresiKullan() == 0 && RegistrySettings.getPortName() != "")
             {
 
 
@@ -168,9 +168,9 @@ namespace dortarel.Weighing
                 {
                     DaraAl();
                 }
-                // The first network read runs here on the calling thread before the timer takes
-                // over.
-                tmrCASIP_Tick(null, null);
+                // The first network read runs on a thread of its own, as the timer's reads do, so
+                // Init returns to the caller.
+                new System.Threading.Thread(() => tmrCASIP_Tick(null, null)) { IsBackground = true }.Start();
             }
         }
 
@@ -581,8 +581,8 @@ namespace dortarel.Weighing
         }
 
         /// <summary>
-        /// This loops until an exception is raised, such as a null or closed tClient after Tamam or
-        /// Iptal; the inner empty catch ends the loop quietly.
+        /// This loops while the scale is connected, or until an exception is raised, such as a null
+        /// or closed tClient after Tamam or Iptal; the inner empty catch ends the loop quietly.
         /// </summary>
         private static void getIPGelen()
         {
@@ -594,7 +594,7 @@ namespace dortarel.Weighing
                 {
                     int say = 0;
 
-                    while (true)
+                    while (tClient.Connected)
                     {
                         if (tClient.Connected == true)
                         {
@@ -679,7 +679,10 @@ namespace dortarel.Weighing
                             {
                                 // Other models collect every line currently buffered and take the
                                 // seven characters after the first one whenever an 'S' or 'U'
-                                // appears anywhere in them.
+                                // appears anywhere in them. A new reader's Peek waits for data,
+                                // so -1 here means the scale closed the connection.
+                                if (sReader.Peek() < 0)
+                                    break;
                                 while (sReader.Peek() >= 0)
                                 {
                                     tmp = tmp + sReader.ReadLine();

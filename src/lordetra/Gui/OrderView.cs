@@ -392,7 +392,7 @@ namespace lordetra.Gui
                     agirlik.Text = dortarel.Weighing.WeighingHelper.TeraziAgirlik + " kg" + Environment.NewLine + dortarel.Weighing.WeighingHelper.KgFiyat.ToString("N2");
                 };
                 dortarel.Weighing.WeighingHelper.SatisFiyati = price;
-                // Over TCP Init keeps reading the scale until Tamam or İptal closes the connection.
+                // Over TCP the scale is read on a thread until Tamam or İptal closes the connection.
                 form.Shown += (s, e) => { timer.Start(); dortarel.Weighing.WeighingHelper.Init(); };
                 form.ShowDialog(this);
                 dortarel.Weighing.WeighingHelper.DisableCasIPTimer();
