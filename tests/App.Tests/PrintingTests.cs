@@ -165,6 +165,27 @@ namespace App.Tests
         }
 
         [Fact]
+        public void FormalBillIsPaddedToWholeFormLengths()
+        {
+            saveOrder("P5");
+            int headerId = DataService.getInt(fx.Db.getPendingBill("P5").Tables[0].Rows[0]["HeaderId"], 0);
+            long from = length("Fatura");
+            DataService.getLocalSettings().setValue("FormalBill.FormLineCount", "40");
+            try
+            {
+                PrintQueue.addFormalBillPrint(headerId);
+                PrintJobRunner.printWaitingJobs();
+            }
+            finally
+            {
+                DataService.getLocalSettings().setValue("FormalBill.FormLineCount", null);
+            }
+
+            string slip = printed("Fatura", from);
+            Assert.Equal(40, slip.Split('\n').Length - 1);
+        }
+
+        [Fact]
         public void JobWhoseBillIsGoneLeavesTheQueueAndTheNextJobStillPrints()
         {
             saveOrder("P4");

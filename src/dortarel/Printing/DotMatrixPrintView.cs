@@ -482,9 +482,9 @@ namespace dortarel.Printing
             if (formLineCount > 0)
             {
                 // Pads the page to a multiple of the form length. Split gives one more piece than
-                // there are CRs. For example, with a form length of 10 and 7 lines there are 8
-                // pieces, so 2 more lines are added.
-                while (text.Split('\r').Length % formLineCount != 0)
+                // there are CRs, so the lines are the pieces less one. For example, with a form
+                // length of 10 and 7 lines, 3 more lines are added.
+                while ((text.Split('\r').Length - 1) % formLineCount != 0)
                 {
                     text += '\r';
                     text += '\n';

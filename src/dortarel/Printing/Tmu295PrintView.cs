@@ -260,6 +260,8 @@ namespace dortarel.Printing
             for (int i = 0; i < table.Rows.Count; i++)
             {
                 dr = table.Rows[i];
+                // A row of another order takes no line.
+                if (!shouldPrintDetail(dr)) continue;
                 for (int n = 0; n < dt.Rows.Count; n++)
                 {
                     ItemPrintInfo info = getItemPrintInfo(dt.Rows[n]);
