@@ -10,8 +10,8 @@ namespace lordetra.Data
 	{
 		/// <summary>
 		/// Only properties of obj1's type that obj2 also has by name are compared. Value types are
-		/// compared with object.Equals and strings by text; other reference types are ignored. A
-		/// null string value throws NullReferenceException.
+		/// compared with object.Equals and strings by text, two null strings being equal; other
+		/// reference types are ignored.
 		/// </summary>
 		public bool AreEqual(object obj1, object obj2)
 		{	
@@ -36,7 +36,7 @@ namespace lordetra.Data
 				//get all string types
 				else if(pi.PropertyType == typeof(string))
 				{
-					if(!pi.GetValue(obj1, null).ToString().Equals(pi2.GetValue(obj2, null).ToString()))
+					if(!object.Equals(pi.GetValue(obj1, null), pi2.GetValue(obj2, null)))
 						return false;
 				}
 				

@@ -94,12 +94,12 @@ namespace dortarel.Model.Integration
                         catch (Exception ex)
                         {
                             // In interactive mode the full exception is shown in a topmost message
-                            // box. Otherwise only a fixed line goes to the log file, and the count
-                            // stays eligible for the next run.
+                            // box. Otherwise its message goes to the log file. The count stays
+                            // eligible for the next run only when none of its documents was saved.
                             if (hataMsjVer)
                                 MessageBox.Show("Çıkış Belgesi Oluşturulamadı \n" + ex, "", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1, (MessageBoxOptions)0x40000);
                             else
-                                WriteToFile(DateTime.Now + ">>>Çıkış Belgesi Oluşturulamadı");
+                                WriteToFile(DateTime.Now + ">>>Çıkış Belgesi Oluşturulamadı" + ex.Message);
                         }
                     }
 
@@ -160,7 +160,7 @@ namespace dortarel.Model.Integration
                             if (hataMsjVer)
                                 MessageBox.Show("Çıkış Belgesi Oluşturulamadı \n" + ex, "", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1, (MessageBoxOptions)0x40000);
                             else
-                                WriteToFile(DateTime.Now + ">>>Çıkış Belgesi Oluşturulamadı");
+                                WriteToFile(DateTime.Now + ">>>Çıkış Belgesi Oluşturulamadı" + ex.Message);
                             
                         }
                     }
@@ -218,7 +218,7 @@ namespace dortarel.Model.Integration
                             if (hataMsjVer)
                                 MessageBox.Show("Giriş Belgesi Oluşturulamadı \n" + ex1, "", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1, (MessageBoxOptions)0x40000);
                             else 
-                                WriteToFile(DateTime.Now +">>>Giriş Belgesi Oluşturulamadı");
+                                WriteToFile(DateTime.Now +">>>Giriş Belgesi Oluşturulamadı" + ex1.Message);
                                 
                         }
                     }

@@ -168,8 +168,9 @@ namespace dortarel.Model.Integration
                                                 string equProduct = "";
                                                 // When the option has a mapped product, it is sold
                                                 // as that product at the menu price. The quantity is
-                                                // the product quantity times the mapped quantity: 3
-                                                // items with Miktar 2 give 6.
+                                                // the product quantity times the mapped quantity and
+                                                // the "Nx" count: 3 items of "2xCola" with Miktar 2
+                                                // give 12.
                                                 if (ds.Tables[0].Rows.Count != 0)
                                                 {
                                                     // Single quotes are doubled so that an option name
@@ -194,7 +195,7 @@ namespace dortarel.Model.Integration
                                                                 hareket3.StokNo = Convert.ToInt32(stokbilgi2[0]);
                                                                 hareket3.BirimNo = Convert.ToInt32(stokbilgi2[1]);
                                                                 hareket3.DepoNo = branchItem.Store.IND;
-                                                                hareket3.Miktar = Convert.ToDecimal(lItem.Quantity * quantityOpt);
+                                                                hareket3.Miktar = Convert.ToDecimal(lItem.Quantity * quantityOpt) * (carpan != "" ? int.Parse(carpan) : 1);
                                                                 hareket3.Fiyat = Convert.ToDecimal(menuPrice);
                                                                 hareket3.BirimMiktar = Convert.ToDecimal(stokbilgi2[3]);
                                                                 hareket3.Kdv = (decimal)lItem.VatRate;

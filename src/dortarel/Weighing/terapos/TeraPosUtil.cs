@@ -70,9 +70,8 @@ namespace dortarel.Weighing.terapos
             teraposDll.StartServer(port);
             System.Threading.Thread.Sleep(1000);
             Application.DoEvents();
-            // Sales are saved per port as terapos_<port>.csv in the application folder. Two scales
-            // on the same port write to the same file.
-            teraposDll.GetSalesFile(DataService.getAppDir() + "terapos_" + port + ".csv", ip);
+            // Sales are saved per scale as terapos_<ip>_<port>.csv in the application folder.
+            teraposDll.GetSalesFile(DataService.getAppDir() + "terapos_" + ip + "_" + port + ".csv", ip);
         }
 
         private static void sendProductsTo(ILogOutput log, string ip, uint port, List<teraProduct> secilenList)
