@@ -269,10 +269,7 @@ namespace dortarel.Printing
                     // afterwards on a line of their own below the row.
                     if ((info.m_line != 0) && (info.m_line != 1))
                     {
-                        if (shouldPrintDetail(dr))
-                        {
-                            PrintItem(info, dr);
-                        }
+                        PrintItem(info, dr);
                     }
                 }
                 bool AlimBaslat = true;
@@ -288,10 +285,7 @@ namespace dortarel.Printing
                             currentLine++;
                             AlimBaslat = false;
                         }
-                        if (shouldPrintDetail(dr))
-                        {
-                            PrintItem(info, dr);
-                        }
+                        PrintItem(info, dr);
                     }
                 }
                 // Each detail row ends by moving to a new line.
