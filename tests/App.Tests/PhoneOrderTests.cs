@@ -272,6 +272,27 @@ namespace App.Tests
             throwFailure();
         }
 
+        /// <summary>The list's orders of these phone numbers are assigned to the deliverer.</summary>
+        private static void assign(PhoneOrderView list, string deliverer, params string[] phones)
+        {
+            DataGridView orders = field<DataGridView>(list, "siparisGrid");
+            field<ComboBox>(list, "paketciCombo").SelectedItem = deliverer;
+            foreach (string phone in phones)
+            {
+                orders.CurrentCell = orders.Rows.Cast<DataGridViewRow>().First(r => r.Cells["PhoneNumber"].Value.ToString() == phone).Cells[0];
+                click(list, "Paketçi Ata");
+            }
+        }
+
+        /// <summary>On the collecting form: the order of the phone number, the amount typed in the box, "Tahsil Et".</summary>
+        private static void collectFrom(CollectingView collect, string phone, string box, string amount)
+        {
+            DataGridView grid = field<DataGridView>(collect, "siparisGrid");
+            grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["PhoneNumber"].Value.ToString() == phone).Cells[0];
+            field<TextBox>(collect, box).Text = amount;
+            click(collect, "Tahsil Et");
+        }
+
         [Fact]
         public void WithoutTheRegisterOptionTheCollectionIsRecordedOnItsOrder()
         {
@@ -282,20 +303,14 @@ namespace App.Tests
             {
                 PhoneOrderView list = openList();
                 newOrder(list, "5320000005", "Ece");
-                DataGridView orders = field<DataGridView>(list, "siparisGrid");
-                field<ComboBox>(list, "paketciCombo").SelectedItem = "Oya";
-                orders.CurrentCell = orders.Rows.Cast<DataGridViewRow>().First(r => r.Cells["PhoneNumber"].Value.ToString() == "5320000005").Cells[0];
-                click(list, "Paketçi Ata");
+                assign(list, "Oya", "5320000005");
                 int headerId = DataService.getInt(fx.Db.getSqlValue("select max(HeaderId) from PhoneOrderHeader where PhoneNumber='5320000005'"), 0);
                 string answer = null;
 
                 whenShown<CollectingView>(collect =>
                 {
                     field<ListBox>(collect, "paketciList").SelectedItem = "Oya";
-                    DataGridView grid = field<DataGridView>(collect, "siparisGrid");
-                    grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["PhoneNumber"].Value.ToString() == "5320000005").Cells[0];
-                    field<TextBox>(collect, "nakitText").Text = "130";
-                    click(collect, "Tahsil Et");
+                    collectFrom(collect, "5320000005", "nakitText", "130");
                     answer = field<Label>(collect, "mesajLabel").Text;
                 });
                 click(list, "Tahsilat");
@@ -321,25 +336,14 @@ namespace App.Tests
                 PhoneOrderView list = openList();
                 newOrder(list, "5320000003", "Zeynep");
                 newOrder(list, "5320000004", "Can");
-                DataGridView orders = field<DataGridView>(list, "siparisGrid");
-                field<ComboBox>(list, "paketciCombo").SelectedItem = "Ali";
-                foreach (string phone in new[] { "5320000003", "5320000004" })
-                {
-                    orders.CurrentCell = orders.Rows.Cast<DataGridViewRow>().First(r => r.Cells["PhoneNumber"].Value.ToString() == phone).Cells[0];
-                    click(list, "Paketçi Ata");
-                }
+                assign(list, "Ali", "5320000003", "5320000004");
 
                 CollectingModel.CollectTotals totals = null;
                 whenShown<CollectingView>(collect =>
                 {
                     field<ListBox>(collect, "paketciList").SelectedItem = "Ali";
-                    DataGridView grid = field<DataGridView>(collect, "siparisGrid");
-                    grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["PhoneNumber"].Value.ToString() == "5320000003").Cells[0];
-                    field<TextBox>(collect, "nakitText").Text = "130";
-                    click(collect, "Tahsil Et");
-                    grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["PhoneNumber"].Value.ToString() == "5320000004").Cells[0];
-                    field<TextBox>(collect, "krediText").Text = "130";
-                    click(collect, "Tahsil Et");
+                    collectFrom(collect, "5320000003", "nakitText", "130");
+                    collectFrom(collect, "5320000004", "krediText", "130");
                     totals = field<CollectingModel.CollectTotals>(collect, "toplamlar");
                 });
                 click(list, "Tahsilat");
