@@ -54,13 +54,12 @@ namespace App.Tests
             string product = "Tartılı " + Guid.NewGuid().ToString("N").Substring(0, 6);
             settings["WeMachType"] = settings.ContainsKey("WeMachType") ? settings["WeMachType"] : "13";
             settings["WeMachIPAdres"] = "127.0.0.1";
-            var old = settings.Keys.ToDictionary(k => k, k => DataService.getLocalSettings().getValue(k, null));
             var list = new List<string>();
             decimal q = -1;
             WeighingModel.getInstance().toggleWeighing(product);
+            var old = setAll(settings);
             try
             {
-                foreach (var v in settings) DataService.getLocalSettings().setValue(v.Key, v.Value);
                 using (var view = new OrderView())
                 using (var timer = new Timer { Interval = 20 })
                 {
@@ -87,11 +86,33 @@ namespace App.Tests
             }
             finally
             {
-                foreach (var v in old) DataService.getLocalSettings().setValue(v.Key, v.Value);
+                setAll(old);
                 WeighingModel.getInstance().toggleWeighing(product);
             }
             shown = list;
             return q;
+        }
+
+        /// <summary>Sets the local settings given and returns the values they had.</summary>
+        private static Dictionary<string, string> setAll(Dictionary<string, string> settings)
+        {
+            var old = settings.Keys.ToDictionary(k => k, k => DataService.getLocalSettings().getValue(k, null));
+            foreach (var v in settings) DataService.getLocalSettings().setValue(v.Key, v.Value);
+            return old;
+        }
+
+        /// <summary>The weight read, once it is the one given or after 3 s.</summary>
+        private static string waitFor(string weight)
+        {
+            for (int i = 0; i < 30 && WeighingHelper.TeraziAgirlik.Trim() != weight; i++) System.Threading.Thread.Sleep(100);
+            return WeighingHelper.TeraziAgirlik.Trim();
+        }
+
+        private static void init()
+        {
+            var init = new System.Threading.Thread(WeighingHelper.Init) { IsBackground = true };
+            init.Start();
+            Assert.True(init.Join(3000));
         }
 
         [Fact]
@@ -192,31 +213,73 @@ namespace App.Tests
         }
 
         [Fact]
-        public void InitReturnsWhileTheScaleIsReadAndADroppedScaleIsNotPolledInABusyLoop()
+        public void ANetworkScaleIsReadOnAThreadWithEachNewWeightAndNoTimerOutlivesItsWeighing()
         {
-            var scale = start(Path.Combine(appBin(), "posdevice"), "scale 4 1.250 0 1001");
-            var settings = new Dictionary<string, string> { { "WeMachType", "4" }, { "WeMachIPAdres", "127.0.0.1" }, { "WeMachIPAdresiKullan", "1" }, { "WeMachOtomatikDara", "0" } };
-            var old = settings.Keys.ToDictionary(k => k, k => DataService.getLocalSettings().getValue(k, null));
+            // 1.250 kg in a 0.150 kg dish, not tared at the start.
+            var scale = start(Path.Combine(appBin(), "posdevice"), "scale 4 1.250 0.150 1001");
+            FieldInfo timer = typeof(WeighingHelper).GetField("tmrCASIP", BindingFlags.NonPublic | BindingFlags.Static);
+            Dictionary<string, string> old = null;
             try
             {
                 System.Threading.Thread.Sleep(500);
-                foreach (var v in settings) DataService.getLocalSettings().setValue(v.Key, v.Value);
-                var init = new System.Threading.Thread(WeighingHelper.Init) { IsBackground = true };
-                init.Start();
-                Assert.True(init.Join(3000));
-                for (int i = 0; i < 30 && WeighingHelper.TeraziAgirlik.Trim() != "1.250"; i++) System.Threading.Thread.Sleep(100);
-                Assert.Equal("1.250", WeighingHelper.TeraziAgirlik.Trim());
+                old = setAll(new Dictionary<string, string> { { "WeMachType", "4" }, { "WeMachIPAdres", "127.0.0.1" }, { "WeMachIPAdresiKullan", "1" }, { "WeMachOtomatikDara", "0" } });
+                init();
+                Assert.Equal("1.400", waitFor("1.400"));
+                // The dish is tared on the scale while it is read: the new weight is shown.
+                using (var tare = new System.Net.Sockets.TcpClient("127.0.0.1", 1001)) tare.GetStream().WriteByte((byte)'T');
+                Assert.Equal("1.250", waitFor("1.250"));
 
                 scale.Kill();
                 System.Threading.Thread.Sleep(1000);
                 TimeSpan before = Process.GetCurrentProcess().TotalProcessorTime;
                 System.Threading.Thread.Sleep(3000);
                 Assert.True((Process.GetCurrentProcess().TotalProcessorTime - before).TotalSeconds < 1);
+
+                // The next weighing stops the timer that polls the dropped scale, and after its
+                // Tamam its own timer stays off.
+                var dropped = (System.Timers.Timer)timer.GetValue(null);
+                scale = start(Path.Combine(appBin(), "posdevice"), "scale 4 1.250 0 1001");
+                System.Threading.Thread.Sleep(500);
+                init();
+                Assert.False(dropped.Enabled);
+                Assert.Equal("1.250", waitFor("1.250"));
+                WeighingHelper.Tamam();
+                Assert.Equal(1.250m, WeighingHelper.miktar);
+                System.Threading.Thread.Sleep(1000);
+                Assert.False(((System.Timers.Timer)timer.GetValue(null)).Enabled);
             }
             finally
             {
                 WeighingHelper.Iptal();
-                foreach (var v in old) DataService.getLocalSettings().setValue(v.Key, v.Value);
+                if (old != null) setAll(old);
+                if (!scale.HasExited) scale.Kill();
+            }
+        }
+
+        [Fact]
+        public void AfterIptalTheNextWeighingClosesTheSerialPortBeforeItOpensItAgain()
+        {
+            string tty = Path.Combine(Path.GetTempPath(), "ttyW" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            var scale = start("socat", "pty,link=" + tty + ",raw,echo=0 EXEC:\"" + Path.Combine(appBin(), "posdevice") + " scale 5 1.250\"");
+            FieldInfo port = typeof(WeighingHelper).GetField("sr1", BindingFlags.NonPublic | BindingFlags.Static);
+            Dictionary<string, string> old = null;
+            try
+            {
+                for (int i = 0; i < 50 && !File.Exists(tty); i++) System.Threading.Thread.Sleep(100);
+                old = setAll(new Dictionary<string, string> { { "WeMachType", "5" }, { "WeMachPort", tty }, { "WeMachIPAdresiKullan", "0" }, { "WeMachOtomatikDara", "0" } });
+                init();
+                Assert.Equal("1,250", waitFor("1,250"));
+                var last = (System.IO.Ports.SerialPort)port.GetValue(null);
+                WeighingHelper.Iptal();
+                init();
+                Assert.False(last.IsOpen);
+                Assert.Equal("1,250", waitFor("1,250"));
+                WeighingHelper.Tamam();
+                Assert.Equal(1.250m, WeighingHelper.miktar);
+            }
+            finally
+            {
+                if (old != null) setAll(old);
                 if (!scale.HasExited) scale.Kill();
             }
         }

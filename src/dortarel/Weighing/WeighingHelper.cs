@@ -63,6 +63,9 @@ namespace dortarel.Weighing
         {            
             TeraziAgirlik = TeraziDefault;
             KgFiyat = 0;
+            // A port that Iptal left open until its next data is closed before the new one opens.
+            if (sr1 != null)
+                CloseSerialPort();
             sr1 = new SerialPort("COM1", 9600, Parity.None);
 
             if (RegistrySettings.getPortName() == "" && RegistrySettings.getIPAdresiKullan() == 0)
@@ -79,6 +82,11 @@ namespace dortarel.Weighing
             if ("1".Equals(DataService.getLocalSettings().getValue("WeMacDebug", "0")))
                 debugMode = true;
 
+            if (tmrCASIP != null)
+            {
+                tmrCASIP.Dispose();
+                tmrCASPD.Dispose();
+            }
             tmrCASIP = new System.Timers.Timer(5000);
             tmrCASPD = new System.Timers.Timer(10000);
             tmrCASIP.Elapsed += new ElapsedEventHandler(tmrCASIP_Tick);
@@ -565,7 +573,8 @@ namespace dortarel.Weighing
 
         /// <summary>
         /// The tick disables its own timer and re-enables it in finally, so an elapsed event can't
-        /// start a second read loop while one is running.
+        /// start a second read loop while one is running; after Tamam or Iptal, which clear
+        /// tClient, it stays off.
         /// </summary>
         private static void tmrCASIP_Tick(object sender, EventArgs e)
         {
@@ -576,7 +585,8 @@ namespace dortarel.Weighing
             }
             finally
             {
-                tmrCASIP.Enabled = true;
+                if (tClient != null)
+                    tmrCASIP.Enabled = true;
             }
         }
 
@@ -677,12 +687,13 @@ namespace dortarel.Weighing
                             }
                             else
                             {
-                                // Other models collect every line currently buffered and take the
-                                // seven characters after the first one whenever an 'S' or 'U'
-                                // appears anywhere in them. A new reader's Peek waits for data,
+                                // Other models collect every line buffered since the last pass and
+                                // take the seven characters after the first one whenever an 'S' or
+                                // 'U' appears anywhere in them. A new reader's Peek waits for data,
                                 // so -1 here means the scale closed the connection.
                                 if (sReader.Peek() < 0)
                                     break;
+                                tmp = "";
                                 while (sReader.Peek() >= 0)
                                 {
                                     tmp = tmp + sReader.ReadLine();
@@ -755,10 +766,11 @@ namespace dortarel.Weighing
             if (RegistrySettings.getIPAdresiKullan() == 1)
             {
                 tmrCASIP.Enabled = false;
-                // tClient is null when Init could not connect to the scale.
-                if (tClient != null)
-                    tClient.Close();
-                tClient = null;
+                // tClient is null when Init could not connect to the scale. It is cleared before the
+                // close ends the read loop, so the loop's finally finds it null.
+                TcpClient client = Interlocked.Exchange(ref tClient, null);
+                if (client != null)
+                    client.Close();
             }
 
             DialogSonuc = DialogResult.OK;
@@ -771,7 +783,8 @@ namespace dortarel.Weighing
         }
 
         /// <summary>
-        /// The serial port stays open until the next DataReceived event sees closeSerialPortFlag.
+        /// The serial port stays open until the next DataReceived event sees closeSerialPortFlag, or
+        /// the next Init closes it.
         /// </summary>
         public static void Iptal()
         {            
@@ -781,10 +794,11 @@ namespace dortarel.Weighing
             if (RegistrySettings.getIPAdresiKullan() == 1)
             {
                 tmrCASIP.Enabled = false;
-                // tClient is null when Init could not connect to the scale.
-                if (tClient != null)
-                    tClient.Close();
-                tClient = null;
+                // tClient is null when Init could not connect to the scale. It is cleared before the
+                // close ends the read loop, so the loop's finally finds it null.
+                TcpClient client = Interlocked.Exchange(ref tClient, null);
+                if (client != null)
+                    client.Close();
             }
                         
             TeraziAgirlik = TeraziDefault;
